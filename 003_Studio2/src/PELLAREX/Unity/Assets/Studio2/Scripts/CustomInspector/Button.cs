@@ -1,0 +1,7 @@
+using System;
+namespace Studio2.CustomInspector
+{
+    public class ButtonAttribute : Attribute
+    {
+    }
+}

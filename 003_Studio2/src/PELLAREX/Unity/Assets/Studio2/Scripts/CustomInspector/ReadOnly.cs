@@ -1,0 +1,7 @@
+using UnityEngine;
+namespace Studio2.CustomInspector
+{
+    public class ReadOnlyAttribute : PropertyAttribute
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Jalvorix.Smartsuit.Studio
+{
+    public interface IAmInstantiated
+    {
+        void OnInstantiate();
+        void OnDestroyed();
+    }
+}

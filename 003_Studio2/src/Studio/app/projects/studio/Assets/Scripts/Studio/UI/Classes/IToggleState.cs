@@ -1,0 +1,7 @@
+namespace Jalvorix.Smartsuit.Studio
+{
+    public interface IToggleState
+    {
+        int State { get; set; }
+    }
+}

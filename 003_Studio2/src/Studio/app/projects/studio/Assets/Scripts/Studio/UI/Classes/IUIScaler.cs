@@ -1,0 +1,7 @@
+namespace Studio.Scripts.Jalvorix.UI
+{
+    public interface IUIScaler
+    {
+        float GetScaleFactor();
+    }
+}

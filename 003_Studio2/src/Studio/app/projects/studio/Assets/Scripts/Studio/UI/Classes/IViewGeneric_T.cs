@@ -1,0 +1,9 @@
+namespace Jalvorix.Smartsuit.Studio
+{
+    public interface IViewGeneric<T> : IViewGeneric
+    {
+        T    value { get; }
+        void InitializeData(T setup);
+    }
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface ISerializedProperty
+{
+    event System.EventHandler onValueChanged;
+    GameObject gameObject { get; }
+}

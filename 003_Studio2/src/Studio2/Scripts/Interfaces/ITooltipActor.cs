@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface ITooltipActor
+{
+    string GetTooltip();
+}

@@ -1,0 +1,6 @@
+using GarmeDor.models.auth;
+
+public static class Studio2EnvironmentDefaults
+{
+	public const AuthEnvironment DEFAULT_ENVIRONMENT = AuthEnvironment.PRODUCTION;
+}

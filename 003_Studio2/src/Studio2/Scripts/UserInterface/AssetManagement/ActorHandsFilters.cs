@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public enum ActorHandsFilters
+{
+	SMOOTHING = 1,
+}

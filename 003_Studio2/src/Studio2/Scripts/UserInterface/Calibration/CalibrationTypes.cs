@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public enum CalibrationTypes
+{
+	Pose = 1,
+	Position = 2,
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[System.Serializable]
+public enum DetailsPanelType
+{
+    None = 0,
+    Entity = 1,
+    Clip = 2,
+    Action = 3,
+}

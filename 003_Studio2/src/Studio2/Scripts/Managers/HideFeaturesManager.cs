@@ -105,7 +105,7 @@ namespace Studio2.Scripts.Managers
             StudioRuntimeUnity.playerPrefs.Save();
             _environment = PlayerPrefsToStudioEnvironment();
             UpdateHiddenItemsVisibility();
-            NotificationSystem.Log("God Mode " + (StudioRuntimeUnity.playerPrefs.isGodModeEnabled ? "enabled" : "disabled"), NotificationType.Info);
+            NotificationSystem.Log("God Mode " + (StudioRuntimeUnity.playerPrefs.isGodModeEnabled ? "enabled" : "disabled"), NotificationType.Message);
             onGodModeToggled?.Invoke(this, StudioRuntimeUnity.playerPrefs.isGodModeEnabled);
         }
 

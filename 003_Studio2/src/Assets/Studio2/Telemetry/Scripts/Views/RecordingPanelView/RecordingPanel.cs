@@ -324,7 +324,7 @@ namespace Studio2.Scripts.Views.RecordingPanelView
         {
             if (!CanStartRecording)
             {
-                NotificationSystem.Log(_recordingAllowedStateDesc, NotificationType.WARNING);
+                NotificationSystem.Log(_recordingAllowedStateDesc, NotificationType.Warning);
                 _logger.Warning("Blocked an attempt to start a recording, since it's not allowed in the current state.\n{RecordingAllowedState}", _recordingAllowedStateDesc);
                 return;
             }
@@ -371,7 +371,7 @@ namespace Studio2.Scripts.Views.RecordingPanelView
         {
             if (!_isRecording)
             {
-                NotificationSystem.Log("No ongoing recording to stop", NotificationType.WARNING);
+                NotificationSystem.Log("No ongoing recording to stop", NotificationType.Warning);
                 _logger.Warning("Blocked an attempt to stop a recording, since it's not possible in the current state.");
                 return;
             }

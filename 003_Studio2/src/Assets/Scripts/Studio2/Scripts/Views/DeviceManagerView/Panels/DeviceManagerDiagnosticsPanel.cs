@@ -148,7 +148,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
 
                 NotificationSystem.Log(
                     "Device log generated",
-                    Entities.Persistence.Notifications.NotificationType.Information,
+                    Entities.Persistence.Notifications.NotificationType.Message,
                     "Open file",
                     () => { Jalvorix.CrossPlatform.OpenFile(filepath); }
                 );

@@ -1,0 +1,155 @@
+// Stand-in for Unity's object cloning behind Object.Instantiate: copies a GameObject with its components and children, copying
+// the components' serialized fields (public or [SerializeField]) and remapping references to objects inside the copied hierarchy.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine
+{
+    internal static class Cloner
+    {
+        private static readonly object Skip = new object();
+
+        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        {
+            if (ReferenceEquals(original, null) || original.destroyed)
+            {
+                throw new ArgumentException("The Object you want to instantiate is null.");
+            }
+            if (!(original is GameObject) && !(original is Component))
+            {
+                Object copy = (Object)CreateInstance(original.GetType());
+                CopyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance), 0);
+                copy.name = original.name + "(Clone)";
+                return copy;
+            }
+            GameObject source = original as GameObject ?? ((Component)original).gameObject;
+            Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+            GameObject root = Build(source, map);
+            root.name = source.name + "(Clone)";
+            foreach (KeyValuePair<object, object> pair in map)
+            {
+                if (pair.Key is Component)
+                {
+                    CopyFields(pair.Key, pair.Value, map, 0);
+                }
+            }
+            Transform rootTransform = root.transform;
+            if (parent != null)
+            {
+                rootTransform.AttachTo(parent);
+            }
+            if (position.HasValue)
+            {
+                rootTransform.position = position.Value;
+                rootTransform.rotation = rotation.Value;
+            }
+            else if (worldPositionStays)
+            {
+                rootTransform.position = source.transform.position;
+                rootTransform.rotation = source.transform.rotation;
+            }
+            UnityPlayerLoop.HierarchyAdded(root);
+            return (Object)map[original];
+        }
+
+        private static GameObject Build(GameObject source, Dictionary<object, object> map)
+        {
+            GameObject copy = new GameObject(source.name, source.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes, false);
+            copy.layer = source.layer;
+            copy.tag = source.tag;
+            copy.SetActiveWithoutNotify(source.activeSelf);
+            map[source] = copy;
+            foreach (Component component in source.components)
+            {
+                if (component.destroyed)
+                {
+                    continue;
+                }
+                if (component is Transform)
+                {
+                    map[component] = copy.transform;
+                    continue;
+                }
+                Component clone = (Component)Activator.CreateInstance(component.GetType(), true);
+                copy.AttachComponent(clone);
+                map[component] = clone;
+            }
+            foreach (Transform child in source.transform.children)
+            {
+                Build(child.gameObject, map).transform.AttachTo(copy.transform);
+            }
+            return copy;
+        }
+
+        private static object CreateInstance(Type type) =>
+            type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true)
+                : RuntimeHelpers.GetUninitializedObject(type);
+
+        private static void CopyFields(object source, object target, Dictionary<object, object> map, int depth)
+        {
+            for (Type type = source.GetType(); type != null && type != typeof(Object) && type != typeof(object); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsInitOnly || field.IsNotSerialized || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
+                    {
+                        continue;
+                    }
+                    object value = CopyValue(field.GetValue(source), map, depth);
+                    if (value != Skip)
+                    {
+                        field.SetValue(target, value);
+                    }
+                }
+            }
+        }
+
+        private static object CopyValue(object value, Dictionary<object, object> map, int depth)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+            if (value is Object unityObject)
+            {
+                return map.TryGetValue(unityObject, out object mapped) ? mapped : unityObject;
+            }
+            Type type = value.GetType();
+            if (type.IsValueType || value is string)
+            {
+                return value;
+            }
+            if (value is Array array)
+            {
+                Array copy = Array.CreateInstance(type.GetElementType(), array.Length);
+                for (int i = 0; i < array.Length; i++)
+                {
+                    object element = CopyValue(array.GetValue(i), map, depth);
+                    copy.SetValue(element == Skip ? null : element, i);
+                }
+                return copy;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                IList copy = (IList)Activator.CreateInstance(type);
+                foreach (object item in (IList)value)
+                {
+                    object element = CopyValue(item, map, depth);
+                    copy.Add(element == Skip ? null : element);
+                }
+                return copy;
+            }
+            if (type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(object).Assembly && !(value is Delegate) && depth < 10)
+            {
+                object copy = CreateInstance(type);
+                CopyFields(value, copy, map, depth + 1);
+                return copy;
+            }
+            return Skip;
+        }
+    }
+}

@@ -7,9 +7,8 @@ using Serilog.Events;
 namespace Entities.Abstractions.Helper
 {
     /// <summary>
-    /// The program's Serilog loggers. They write to the console and to the log file in <see cref="LogFolder"/>;
-    /// the program points that folder under its persistent data path at start, and loggers handed out before
-    /// then follow the move.
+    /// The program's Serilog loggers. They write to the console and to the log file in <see cref="LogFolder"/>,
+    /// "Logs" under the persistent data path.
     /// </summary>
     public static class Logger
     {
@@ -22,40 +21,27 @@ namespace Entities.Abstractions.Helper
             .WriteTo.Sink(s_fileSink)
             .CreateLogger();
 
-        public static string LogFolder
-        {
-            get => s_fileSink.Folder;
-            set => s_fileSink.Folder = value;
-        }
-
-        public static string LogFilePath => Path.Combine(LogFolder, LOG_FILE_NAME);
+        /// <summary>Folder of the log file, fixed when the first event is written.</summary>
+        public static string LogFolder => s_fileSink.Folder;
 
         public static ILogger GetLogger() => s_root;
 
         public static ILogger GetLogger<T>() => s_root.ForContext<T>();
 
         /// <summary>
-        /// Writes to <see cref="LOG_FILE_NAME"/> in the current folder, reopening the file when the folder changes.
+        /// Writes to <see cref="LOG_FILE_NAME"/> in the log folder, opened on the first event.
         /// </summary>
         private class FolderFileSink : ILogEventSink
         {
             private readonly object _lock = new object();
-            private string _folder = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Jalvorix", "Studio", "Logs");
+            private string _folder;
             private Serilog.Core.Logger _file;
 
             public string Folder
             {
-                get => _folder;
-                set
+                get
                 {
-                    lock (_lock)
-                    {
-                        if (_folder == value) return;
-                        _file?.Dispose();
-                        _file = null;
-                        _folder = value;
-                    }
+                    lock (_lock) return _folder ??= Path.Combine(UnityEngine.Application.persistentDataPath, "Logs");
                 }
             }
 
@@ -65,10 +51,10 @@ namespace Entities.Abstractions.Helper
                 {
                     if (_file == null)
                     {
-                        Directory.CreateDirectory(_folder);
+                        Directory.CreateDirectory(Folder);
                         _file = new LoggerConfiguration()
                             .MinimumLevel.Verbose()
-                            .WriteTo.File(Path.Combine(_folder, LOG_FILE_NAME), shared: true)
+                            .WriteTo.File(Path.Combine(Folder, LOG_FILE_NAME), shared: true)
                             .CreateLogger();
                     }
                     _file.Write(logEvent);

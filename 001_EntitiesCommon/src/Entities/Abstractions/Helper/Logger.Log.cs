@@ -1,0 +1,13 @@
+namespace Entities.Abstractions.Helper
+{
+    public static partial class Logger
+    {
+        /// <summary>
+        /// Writes an informational message to the program's log.
+        /// </summary>
+        public static void Log(string message)
+        {
+            Serilog.Log.Information("{Message}", message);
+        }
+    }
+}

@@ -1,4 +1,4 @@
-using Entities.Persistence;
+using Entities.Abstractions.Helper;
 using JetBrains.Profiler.Api;
 using JetBrains.Profiler.SelfApi;
 using Profiling.Exceptions;

@@ -7,7 +7,7 @@ namespace Entities.Abstractions.Helper
         /// </summary>
         public static void Log(string message)
         {
-            Serilog.Log.Information("{Message}", message);
+            s_root.Information("{Message}", message);
         }
     }
 }

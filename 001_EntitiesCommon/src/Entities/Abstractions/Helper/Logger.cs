@@ -10,7 +10,7 @@ namespace Entities.Abstractions.Helper
     /// The program's Serilog loggers. They write to the console and to the log file in <see cref="LogFolder"/>,
     /// "Logs" under the persistent data path.
     /// </summary>
-    public static class Logger
+    public static partial class Logger
     {
         public const string LOG_FILE_NAME = "Studio.log";
 

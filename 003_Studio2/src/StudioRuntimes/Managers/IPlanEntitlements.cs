@@ -1,0 +1,17 @@
+using System;
+using GarmeDor.models;
+
+namespace StudioRuntimes.Managers
+{
+    public interface IPlanEntitlements
+    {
+        RmpPlanType PlanType { get; }
+        bool DisableSyncing { get; }
+        TimeSpan OfflineDuration { get; }
+        bool AccessFaceCapture { get; }
+        bool AccessExportAdvancedFileFormats { get; }
+        bool AccessExportAdvancedOptions { get; }
+        bool AccessExportSkeletonPresetOverrides { get; }
+        int ActorPresetsLimit { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace StudioRuntimes.Managers
+{
+    public enum SyncStatus
+    {
+        Online,
+        Syncing,
+        Offline,
+        Error
+    }
+}

@@ -1,0 +1,7 @@
+namespace StudioRuntimes.Managers
+{
+    public enum TrialTypes
+    {
+        FaceCapture
+    }
+}

@@ -1,0 +1,7 @@
+namespace StudioRuntimes
+{
+    public enum StudioRuntimeTaskId
+    {
+        PROCESSING
+    }
+}

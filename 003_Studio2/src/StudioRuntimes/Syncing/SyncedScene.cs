@@ -1,0 +1,6 @@
+namespace StudioRuntimes.Syncing
+{
+    public class SyncedScene
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace StudioRuntimes.Syncing
+{
+    public class SyncingCompletedArgs : EventArgs
+    {
+    }
+}

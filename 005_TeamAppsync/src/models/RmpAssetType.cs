@@ -1,0 +1,9 @@
+namespace GarmeDor.models
+{
+    public enum RmpAssetType
+    {
+        E_actor,
+        E_character,
+        E_clip
+    }
+}

@@ -1,0 +1,11 @@
+namespace GarmeDor.models
+{
+    public enum RmpTeamRole
+    {
+        viewer,
+        member,
+        creator,
+        billing_admin,
+        owner
+    }
+}

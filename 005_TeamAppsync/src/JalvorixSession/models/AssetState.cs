@@ -1,0 +1,9 @@
+namespace JalvorixSession.models
+{
+    public enum AssetState
+    {
+        Available,
+        InCart,
+        Purchased
+    }
+}

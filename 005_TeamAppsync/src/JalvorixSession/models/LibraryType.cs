@@ -1,0 +1,8 @@
+namespace JalvorixSession.models
+{
+    public enum LibraryType
+    {
+        MotionLibrary,
+        TeamLibrary
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarmeDor.models
+{
+    public class RmpOrderItem
+    {
+        public string id { get; set; }
+    }
+}

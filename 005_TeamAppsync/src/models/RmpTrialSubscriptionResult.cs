@@ -1,0 +1,8 @@
+namespace GarmeDor.models
+{
+    public class RmpTrialSubscriptionResult
+    {
+        public bool result { get; set; }
+        public string error_message { get; set; }
+    }
+}

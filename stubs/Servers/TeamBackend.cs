@@ -1,0 +1,290 @@
+// Stand-in for the Jalvorix team backend (RMP GraphQL API): the signed-in user's teams, licences, members, trials,
+// projects and scenes, kept in memory from what it is sent. A user met for the first time gets a personal team on the
+// free plan. Licences are never upgraded by the stand-in itself: only a test's own call (SetTeamLicense, AddTeamMember,
+// GrantTrials) changes them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace Stubs.Servers
+{
+    public class TeamBackend
+    {
+        private readonly object _lock = new object();
+        private readonly Dictionary<string, JObject> _users = new Dictionary<string, JObject>();
+        private readonly Dictionary<string, Team> _teams = new Dictionary<string, Team>();
+        private readonly List<JObject> _projects = new List<JObject>();
+        private readonly List<JObject> _scenes = new List<JObject>();
+
+        public class Team
+        {
+            public string id;
+            public string name;
+            public string createdBy;
+            public readonly Dictionary<string, string> roles = new Dictionary<string, string>();
+            public JObject entitlements = FreeEntitlements();
+            public readonly HashSet<string> usedTrials = new HashSet<string>();
+            public bool grantsTrials;
+            public float balance;
+        }
+
+        public static JObject FreeEntitlements()
+        {
+            return new JObject
+            {
+                ["plan"] = "free",
+                ["access_export_advanced_file_formats"] = false,
+                ["access_export_advanced_options"] = false,
+                ["access_export_skeleton_preset_overrides"] = false,
+                ["access_face_capture"] = false,
+                ["actor_presets_limit"] = 1,
+                ["offline_days"] = 0,
+                ["skip_asset_sync"] = false
+            };
+        }
+
+        /// <summary>Answers one root field of a GraphQL operation for the user the access token names.</summary>
+        public bool TryHandle(string field, JObject args, JObject userClaims, out JToken result)
+        {
+            lock (_lock)
+            {
+                var userId = RegisterUser(userClaims);
+                result = field switch
+                {
+                    "listMyTeamsWithLicenses" => new JArray(_teams.Values.Where(t => t.roles.ContainsKey(userId)).Select(t => TeamJson(t, userId))),
+                    "getTeamLicense" => LicenseJson(MemberTeam(args, userId), userId),
+                    "getTeamDetails" => new JObject { ["users"] = new JArray(MemberTeam(args, userId).roles.Select(r => UserJson(r.Key, r.Value))) },
+                    "getUsedTrials" => new JArray(_teams.Values.Where(t => t.roles.ContainsKey(userId)).SelectMany(t => t.usedTrials).Distinct()),
+                    "getUsedTeamTrials" => new JArray(MemberTeam(args, userId).usedTrials),
+                    "startS2TrialSubscriptions" => StartTrial(MemberTeam(args, userId)),
+                    "listTeamProjects" => new JArray(_projects.Where(p => p["team_id"].ToString() == MemberTeam(args, userId).id)),
+                    "listTeamScenes" => new JArray(_scenes.Where(s => s["team_id"].ToString() == MemberTeam(args, userId).id && !(bool)s["is_deleted"])),
+                    "getTeamAssetCount" => AssetCount(MemberTeam(args, userId)),
+                    "createProject" => CreateProject(CreatorTeam(args, userId), args, userId),
+                    "renameProject" => Rename(Modifiable(_projects, "project_id", args, userId, "300.003"), args),
+                    "deleteProject" => DeleteProject(Modifiable(_projects, "project_id", args, userId, "300.003")),
+                    "createScene" => CreateScene(CreatorTeam(args, userId), args["project_id"].ToString(), args["name"].ToString(), userId),
+                    "renameScene" => Rename(Modifiable(_scenes, "scene_id", args, userId, "300.004"), args),
+                    "copyScene" => CopyScene(CreatorTeam(args, userId), args, userId),
+                    "deleteScene" => Delete(Modifiable(_scenes, "scene_id", args, userId, "300.004")),
+                    _ => null
+                };
+                return result != null;
+            }
+        }
+
+        /// <summary>Sets a team's licence: the plan and the entitlements that come with it (a test's own call).</summary>
+        public void SetTeamLicense(string teamId, JObject entitlements)
+        {
+            lock (_lock)
+            {
+                GetTeam(teamId).entitlements = entitlements;
+            }
+        }
+
+        /// <summary>Adds a user to a team with a role (a test's own call).</summary>
+        public void AddTeamMember(string teamId, string userId, string role, string email = null, string givenName = null, string familyName = null)
+        {
+            lock (_lock)
+            {
+                _users.TryAdd(userId, new JObject { ["user_id"] = userId, ["email"] = email, ["given_name"] = givenName, ["family_name"] = familyName });
+                GetTeam(teamId).roles[userId] = role;
+            }
+        }
+
+        /// <summary>Lets a team start trials (a test's own call); without it every trial is refused.</summary>
+        public void GrantTrials(string teamId)
+        {
+            lock (_lock)
+            {
+                GetTeam(teamId).grantsTrials = true;
+            }
+        }
+
+        public Team GetTeam(string teamId)
+        {
+            lock (_lock)
+            {
+                return _teams.TryGetValue(teamId ?? "", out var team) ? team : throw new BackendException("300.001", $"Team {teamId} not found");
+            }
+        }
+
+        public Team MemberTeam(JObject args, string userId)
+        {
+            var team = GetTeam(args["team_id"]?.ToString());
+            if (!team.roles.ContainsKey(userId))
+            {
+                throw new BackendException("Not Authorized", $"User {userId} is not a member of team {team.id}");
+            }
+            return team;
+        }
+
+        /// <summary>The user, known from the claims of the access token; a new user gets a personal team.</summary>
+        public string RegisterUser(JObject claims)
+        {
+            var userId = claims?["sub"]?.ToString();
+            if (string.IsNullOrEmpty(userId))
+            {
+                throw new BackendException("Not Authorized", "No valid access token");
+            }
+            lock (_lock)
+            {
+                if (_users.TryAdd(userId, new JObject { ["user_id"] = userId, ["email"] = claims["email"], ["given_name"] = claims["given_name"], ["family_name"] = claims["family_name"] }))
+                {
+                    var team = new Team { id = Guid.NewGuid().ToString(), name = $"{claims["given_name"]}'s team".Trim(), createdBy = userId };
+                    team.roles[userId] = "owner";
+                    _teams[team.id] = team;
+                }
+            }
+            return userId;
+        }
+
+        private Team CreatorTeam(JObject args, string userId)
+        {
+            var team = MemberTeam(args, userId);
+            if (!CanCreate(team.roles[userId]))
+            {
+                throw new BackendException("Not Authorized", $"Role {team.roles[userId]} cannot create in team {team.id}");
+            }
+            return team;
+        }
+
+        private static bool CanCreate(string role) => role == "owner" || role == "creator";
+
+        private JObject Modifiable(List<JObject> items, string idField, JObject args, string userId, string notFoundCode)
+        {
+            var team = CreatorTeam(args, userId);
+            var item = items.FirstOrDefault(i => i[idField].ToString() == args[idField]?.ToString() && i["team_id"].ToString() == team.id && !(bool)i["is_deleted"])
+                       ?? throw new BackendException(notFoundCode, $"{idField} {args[idField]} not found");
+            if (team.roles[userId] != "owner" && item["created_by"].ToString() != userId)
+            {
+                throw new BackendException("Not Authorized", $"Only the owner or the creator may change {args[idField]}");
+            }
+            return item;
+        }
+
+        private JObject TeamJson(Team team, string userId)
+        {
+            return new JObject
+            {
+                ["team_id"] = team.id,
+                ["name"] = team.name,
+                ["type"] = "team",
+                ["deleted"] = false,
+                ["created_by"] = team.createdBy,
+                ["rmp_owners"] = new JArray(team.roles.Where(r => r.Value == "owner").Select(r => r.Key)),
+                ["rmp_billing_admins"] = new JArray(team.roles.Where(r => r.Value == "billing_admin").Select(r => r.Key)),
+                ["rmp_members"] = new JArray(team.roles.Where(r => r.Value == "member").Select(r => r.Key)),
+                ["rmp_creators"] = new JArray(team.roles.Where(r => r.Value == "creator").Select(r => r.Key)),
+                ["rmp_viewers"] = new JArray(team.roles.Where(r => r.Value == "viewer").Select(r => r.Key)),
+                ["license"] = LicenseJson(team, userId)
+            };
+        }
+
+        private static JObject LicenseJson(Team team, string userId)
+        {
+            return new JObject
+            {
+                ["team_id"] = team.id,
+                ["role"] = team.roles[userId],
+                ["plan"] = team.entitlements["plan"],
+                ["entitlements"] = team.entitlements.DeepClone()
+            };
+        }
+
+        private JObject UserJson(string userId, string role)
+        {
+            var user = (JObject)_users[userId].DeepClone();
+            user["role"] = role;
+            return user;
+        }
+
+        private static JObject StartTrial(Team team)
+        {
+            if (!team.grantsTrials || team.usedTrials.Contains("FaceCapture"))
+            {
+                return new JObject { ["result"] = false, ["error_message"] = "No trial is available for this team" };
+            }
+            team.usedTrials.Add("FaceCapture");
+            team.entitlements = (JObject)team.entitlements.DeepClone();
+            team.entitlements["access_face_capture"] = true;
+            return new JObject { ["result"] = true, ["error_message"] = null };
+        }
+
+        private JObject AssetCount(Team team)
+        {
+            var count = _projects.Count(p => p["team_id"].ToString() == team.id && !(bool)p["is_deleted"])
+                        + _scenes.Count(s => s["team_id"].ToString() == team.id && !(bool)s["is_deleted"]);
+            return new JObject { ["team_id"] = team.id, ["asset_count"] = count };
+        }
+
+        private JObject CreateProject(Team team, JObject args, string userId)
+        {
+            var project = NewAsset(team, args["name"].ToString(), userId);
+            project["project_id"] = Guid.NewGuid().ToString();
+            project["is_sample"] = false;
+            _projects.Add(project);
+            return project;
+        }
+
+        private JObject CreateScene(Team team, string projectId, string name, string userId)
+        {
+            var project = _projects.FirstOrDefault(p => p["project_id"].ToString() == projectId && p["team_id"].ToString() == team.id && !(bool)p["is_deleted"])
+                          ?? throw new BackendException("300.003", $"Project {projectId} not found");
+            if ((bool)project["is_sample"])
+            {
+                throw new BackendException("Not Authorized", "Sample projects cannot be changed");
+            }
+            var scene = NewAsset(team, name, userId);
+            scene["scene_id"] = Guid.NewGuid().ToString();
+            scene["project_id"] = projectId;
+            _scenes.Add(scene);
+            return scene;
+        }
+
+        private JObject CopyScene(Team team, JObject args, string userId)
+        {
+            var source = _scenes.FirstOrDefault(s => s["scene_id"].ToString() == args["scene_id"]?.ToString() && s["team_id"].ToString() == team.id && !(bool)s["is_deleted"])
+                         ?? throw new BackendException("300.004", $"Scene {args["scene_id"]} not found");
+            return CreateScene(team, args["project_id"]?.ToString() ?? source["project_id"].ToString(), args["name"].ToString(), userId);
+        }
+
+        private static JObject NewAsset(Team team, string name, string userId)
+        {
+            var now = DateTime.UtcNow;
+            return new JObject
+            {
+                ["team_id"] = team.id,
+                ["name"] = name,
+                ["is_deleted"] = false,
+                ["created_by"] = userId,
+                ["created_at"] = now,
+                ["last_modified"] = now
+            };
+        }
+
+        private static JObject Rename(JObject item, JObject args)
+        {
+            item["name"] = args["name"].ToString();
+            item["last_modified"] = DateTime.UtcNow;
+            return item;
+        }
+
+        private static JObject Delete(JObject item)
+        {
+            item["is_deleted"] = true;
+            item["last_modified"] = DateTime.UtcNow;
+            return item;
+        }
+
+        private JObject DeleteProject(JObject project)
+        {
+            foreach (var scene in _scenes.Where(s => s["project_id"].ToString() == project["project_id"].ToString()))
+            {
+                Delete(scene);
+            }
+            return Delete(project);
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System;
+using System.Linq;
+using EntityTypes.LiveInputFrames;
+using Entities.Animation;
+
+namespace Entities.Animation.Actions.LiveActions
+{
+    /// <summary>
+    /// A live input source in the world (suit, gloves, face capture, Coil Pro). Devices push their frames in with
+    /// <see cref="PushFrame"/>; the frame poses the paired actor and is handed to listeners such as the recorder.
+    /// </summary>
+    public abstract class BaseLiveAction
+    {
+        private bool _isLive;
+
+        protected BaseLiveAction(string name, string deviceId, Entity liveInputEntity)
+        {
+            this.name = name;
+            DeviceID = deviceId;
+            this.liveInputEntity = liveInputEntity;
+        }
+
+        public Guid guid { get; } = Guid.NewGuid();
+
+        public string name { get; set; }
+
+        public string DeviceID { get; }
+
+        /// <summary>The entity holding the live-input component of the device.</summary>
+        public Entity liveInputEntity { get; }
+
+        /// <summary>The actor this input is paired to, or null.</summary>
+        public Entity pairedTarget { get; set; }
+
+        /// <summary>The part of an actor's clip this input records into.</summary>
+        public abstract LayerRole layerRole { get; }
+
+        public event EventHandler<bool> onDataReceiverLiveStateChanged;
+
+        public event EventHandler<LiveInputFrame> onFrameReceived;
+
+        public T GetLiveInputComponent<T>() where T : class => liveInputEntity?.GetComponent<T>();
+
+        public string GetDisplayName() => name;
+
+        public bool IsDataReceiverLive() => _isLive;
+
+        public void SetDataReceiverLive(bool isLive)
+        {
+            if (_isLive == isLive)
+                return;
+
+            _isLive = isLive;
+            onDataReceiverLiveStateChanged?.Invoke(this, isLive);
+        }
+
+        public void PushFrame(LiveInputFrame frame)
+        {
+            SetDataReceiverLive(true);
+
+            var target = pairedTarget ?? liveInputEntity;
+            if (target != null)
+            {
+                foreach (var bone in frame.bones)
+                {
+                    var entity = string.IsNullOrEmpty(bone.Key)
+                        ? target
+                        : target.GetSelfAndDescendants().FirstOrDefault(e => e.name == bone.Key);
+                    if (entity == null)
+                        continue;
+
+                    entity.transform.localPosition = bone.Value.position;
+                    entity.transform.localRotation = bone.Value.rotation;
+                }
+            }
+
+            onFrameReceived?.Invoke(this, frame);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Entities.Animation.Actions.LiveActions
+{
+    /// <summary>Live body capture input.</summary>
+    public class BodyCaptureLiveAction : BaseLiveAction
+    {
+        public BodyCaptureLiveAction(string name, string deviceId, Entity liveInputEntity) : base(name, deviceId, liveInputEntity)
+        {
+        }
+
+        public override LayerRole layerRole => LayerRole.Suit;
+    }
+}

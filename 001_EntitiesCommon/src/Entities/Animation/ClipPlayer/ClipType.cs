@@ -1,0 +1,9 @@
+namespace Entities.Animation.ClipPlayer
+{
+    public enum ClipType
+    {
+        Single,
+        Blend,
+        AniMate
+    }
+}

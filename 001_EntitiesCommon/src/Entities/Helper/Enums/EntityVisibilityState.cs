@@ -1,0 +1,9 @@
+namespace Entities.Helper.Enums
+{
+    public enum EntityVisibilityState
+    {
+        Visible,
+        Ghost,
+        Hidden
+    }
+}

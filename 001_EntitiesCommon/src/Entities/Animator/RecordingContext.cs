@@ -1,4 +1,4 @@
-using Entities;
+using GarmeDor.models.ValueObjects;
 
 namespace Entities.Animator
 {

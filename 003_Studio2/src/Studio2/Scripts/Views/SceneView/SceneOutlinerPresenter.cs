@@ -248,7 +248,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         {
             switch(outlinerItem.ItemType)
             {
-                case EntityTypes.Enums.SceneElementType.ACTOR:
+                case EntityTypes.Enums.SceneElementType.Actor:
                     if (StudioUIManager.uiContextManager.IsInClipIsolationMode.Value)
                     {
                         // Set Follow
@@ -260,11 +260,11 @@ namespace Assets.Studio2.Scripts.Views.SceneView
                         ScenePresenter.instance.RequestOpenActorEditPanel(outlinerItem);
                     }
                     break;
-                case EntityTypes.Enums.SceneElementType.CHARACTER:
+                case EntityTypes.Enums.SceneElementType.Character:
                     // Always set Follow
                     ScenePresenter.instance.RequestCameraFollow(outlinerItem);
                     break;
-                case EntityTypes.Enums.SceneElementType.CLIP:
+                case EntityTypes.Enums.SceneElementType.Clip:
                     var uiClip = outlinerItem as UIClip;
                     if(!uiClip.IsActiveClip)
                     {

@@ -300,9 +300,9 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
         private void OnEntryAddedRemoved(ISceneOutlinerItem item)
         {
-            if (item.ItemType == SceneElementType.Clip || item.ItemType == SceneElementType.ClipFolder)
+            if (item.ItemType == SceneElementType.Clip || item.ItemType == SceneElementType.Folder)
             {
-                bool hasClips = _outlinerEntries[SceneElementType.Clip].Count > 0 || _outlinerEntries[SceneElementType.ClipFolder].Count > 0;
+                bool hasClips = _outlinerEntries[SceneElementType.Clip].Count > 0 || _outlinerEntries[SceneElementType.Folder].Count > 0;
                 foreach (var entryInstancer in _entryInstancers.Values.Where(x => x is ISceneOutlinerClipsInstancer).Cast<ISceneOutlinerClipsInstancer>())
                 {
                     entryInstancer.SetHasClipsOrFolders(hasClips);

@@ -1124,7 +1124,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
                 EntityType.Character => CharacterHandler.CreateCharacterFromEntity(entity),
                 EntityType.Clip => null,
                 EntityType.GenericEntity => GenericEntityHandler.CreateGenericEntityFromEntity(entity),
-                EntityType.CoilPro => CoilProHandler.CreateUICoilDeviceFromEntity(entity, _activeScene!),
+                EntityType.Coil => CoilProHandler.CreateUICoilDeviceFromEntity(entity, _activeScene!),
                 _ => throw new NotImplementedException()
             };
         }
@@ -1638,7 +1638,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
                 EntityType.Character => CharacterHandler.GetUICharacterWithGuid(entity.guid),
                 EntityType.Clip => throw new NotImplementedException(),
                 EntityType.GenericEntity => GenericEntityHandler.GetUIGenericEntryFromGuid(entity.guid),
-                EntityType.CoilPro => CoilProHandler.GetUICoilDeviceWithGuid(entity.guid),
+                EntityType.Coil => CoilProHandler.GetUICoilDeviceWithGuid(entity.guid),
                 _ => throw new NotImplementedException()
             };
         }

@@ -48,7 +48,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         
         public Func<DragAndDropOperationEventArgs, UIActor, Task> DragAndDropReceivedCallback { get; }
 
-        public UIActor(string name, Guid guid, Func<DragAndDropOperationEventArgs, UIActor, Task> dragAndDropReceivedCallback) : base(name, guid, SceneElementType.ACTOR)
+        public UIActor(string name, Guid guid, Func<DragAndDropOperationEventArgs, UIActor, Task> dragAndDropReceivedCallback) : base(name, guid, SceneElementType.Actor)
         {
             DragAndDropReceivedCallback = dragAndDropReceivedCallback;
         }

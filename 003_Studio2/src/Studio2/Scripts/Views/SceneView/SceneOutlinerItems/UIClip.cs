@@ -42,7 +42,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         public event EventHandler<bool> onSelectedForExportChanged;
 
         public UIClip(string name, Guid guid, DragAndDropSenderInitializationArgs senderInitializationArgs, float duration, bool isClipGroup, bool isRecordedUsingCoil, UIClipMotion[] clipMotions)
-            : base(name, guid, SceneElementType.CLIP)
+            : base(name, guid, SceneElementType.Clip)
         {
             SenderInitializationArgs = senderInitializationArgs;
             Duration = duration;

@@ -16,7 +16,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         public bool HasClipsInFolder => FolderItems.Count > 0;
 
         public UIClipFolder(string name, System.Guid guid,
-            System.Func<DragAndDropOperationEventArgs, UIClipFolder, Task> dragAndDropReceivedCallback, bool shouldBeInRenameStateOnCreation) : base(name, guid, SceneElementType.ClipFolder)
+            System.Func<DragAndDropOperationEventArgs, UIClipFolder, Task> dragAndDropReceivedCallback, bool shouldBeInRenameStateOnCreation) : base(name, guid, SceneElementType.Folder)
         {
             DragAndDropReceivedCallback = dragAndDropReceivedCallback;
             ShouldBeInRenameStateOnCreation = shouldBeInRenameStateOnCreation;

@@ -17,7 +17,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         public List<UILiveInput> AffectedInputDevices { get; } = new List<UILiveInput>();
         public UITransform Transform { get; private set; } = new UITransform();
 
-        public UICoilDevice(string name, Guid guid) : base(name, guid, SceneElementType.Marker,
+        public UICoilDevice(string name, Guid guid) : base(name, guid, SceneElementType.CoilPro,
             InputDevices.COIL_PRO)
         {
         }

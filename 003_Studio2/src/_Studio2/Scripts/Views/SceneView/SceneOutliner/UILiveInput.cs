@@ -23,7 +23,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         public DragAndDropSenderInitializationArgs SenderInitializationArgs { get; }
 
         public UILiveInput(string name, Guid guid, InputDevices inputDevice, DragAndDropSenderInitializationArgs senderInitializationArgs) : base(name, guid,
-            SceneElementType.LinkedDevice, inputDevice)
+            SceneElementType.LiveInput, inputDevice)
         {
             SenderInitializationArgs = senderInitializationArgs;
         }

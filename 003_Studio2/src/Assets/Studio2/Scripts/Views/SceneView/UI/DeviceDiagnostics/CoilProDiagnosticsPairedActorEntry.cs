@@ -29,6 +29,6 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics
         public void UpdateUIValues() => _pairedDevicesInstancer.UpdateAllEntriesCoilData();
 
         public override string displayName => value.entity.name;
-        public Sprite EntityIcon => StudioIconManager.Config.SceneEntryTypes[SceneElementType.ACTOR];
+        public Sprite EntityIcon => StudioIconManager.Config.SceneEntryTypes[SceneElementType.Actor];
     }
 }

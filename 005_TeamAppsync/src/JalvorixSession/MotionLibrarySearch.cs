@@ -5,6 +5,7 @@ using Algolia.Search.Clients;
 using Algolia.Search.Models.Search;
 using GarmeDor.models.ValueObjects;
 using JalvorixSession.models;
+using TeamSearch;
 using TeamSearch.models;
 
 namespace JalvorixSession

@@ -4,7 +4,9 @@ using System.Threading.Tasks;
 using Entities.Abstractions.Generics;
 using GarmeDor.models;
 using GarmeDor.models.ValueObjects;
+using EntityTypes.MotionLibrary;
 using JalvorixSession.models;
+using TeamSearch;
 
 namespace JalvorixSession.Interfaces
 {

@@ -1,4 +1,4 @@
-namespace JalvorixSession.models
+namespace EntityTypes.MotionLibrary
 {
     public enum AssetState
     {

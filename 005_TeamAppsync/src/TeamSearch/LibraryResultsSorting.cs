@@ -1,4 +1,4 @@
-namespace JalvorixSession.models
+namespace TeamSearch
 {
     /// <summary>The order of search results; each sorting is its own replica of the search index.</summary>
     public enum LibraryResultsSorting

@@ -4,7 +4,6 @@ using Assets.Studio2.Scripts.Views.DashboardView.UI;
 using Assets.Studio2.Scripts.Views.SceneView.RightPanel;
 using Assets.Studio2.Scripts.Views.SceneView.UI.StudioSettings;
 using Assets.Studio2.Scripts.Views.UI.LiveStreamingView;
-using DeviceLibrary.Bluetooth;
 using DeviceLibrary.Models;
 using Entities;
 using Entities.Abstractions;

@@ -215,7 +215,7 @@ namespace Assets.Studio2.Scripts.Views.HeaderView
             }
             else if (device is IUSBDevice usbDevice && usbDevice.CanConfigureNetwork && !usbDevice.TryGetMatchingDevice(out IWiFiDevice _))
             {
-                BaseNotification notification = new BaseNotification($"Device is not yet connected to {ConnectionType.Wifi.GetDescription()}", NotificationType.Warning,
+                BaseNotification notification = new BaseNotification($"Device is not yet connected to {ConnectionType.WiFi.GetDescription()}", NotificationType.Warning,
                     "Setup", () =>
                     {
                         _deviceManager.SetDeviceAndOpen(device);

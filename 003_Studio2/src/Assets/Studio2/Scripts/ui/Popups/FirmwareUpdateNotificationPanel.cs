@@ -24,7 +24,7 @@ namespace Assets.Studio2.Scripts.UI.Popups
 
         private IDevice                                         _upgradeableDevice;
 
-        public bool                                             IsUSBDevice                                      => _upgradeableDevice != null && JalvorixDeviceHelper.GetConnectionType(_upgradeableDevice) == ConnectionType.Usb;
+        public bool                                             IsUSBDevice                                      => _upgradeableDevice != null && JalvorixDeviceHelper.GetConnectionType(_upgradeableDevice) == ConnectionType.USB;
 
         public bool                                             ShowNewHubVersionText                            => !string.IsNullOrWhiteSpace(NewHubVersionText);
 

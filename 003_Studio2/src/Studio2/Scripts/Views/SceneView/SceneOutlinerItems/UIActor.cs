@@ -88,16 +88,16 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         {
             switch (input.DeviceType)
             {
-                case InputDeviceTypes.SUIT:
+                case InputDeviceTypes.BodyCapture:
                     PairedSuit = input;
                     break;
-                case InputDeviceTypes.GLOVE_LEFT:
+                case InputDeviceTypes.SmartgloveLeft:
                     PairedGloveLeft = input;
                     break;
-                case InputDeviceTypes.GLOVE_RIGHT:
+                case InputDeviceTypes.SmartgloveRight:
                     PairedGloveRight = input;
                     break;
-                case InputDeviceTypes.FACE:
+                case InputDeviceTypes.FaceCapture:
                     PairedFace = input;
                     break;
             }
@@ -111,16 +111,16 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         {
             switch(input.DeviceType)
             {
-                case InputDeviceTypes.SUIT:
+                case InputDeviceTypes.BodyCapture:
                     PairedSuit = null;
                     break;
-                case InputDeviceTypes.GLOVE_LEFT:
+                case InputDeviceTypes.SmartgloveLeft:
                     PairedGloveLeft = null;
                     break;
-                case InputDeviceTypes.GLOVE_RIGHT:
+                case InputDeviceTypes.SmartgloveRight:
                     PairedGloveRight = null;
                     break;
-                case InputDeviceTypes.FACE:
+                case InputDeviceTypes.FaceCapture:
                     PairedFace = null;
                     break;
             }

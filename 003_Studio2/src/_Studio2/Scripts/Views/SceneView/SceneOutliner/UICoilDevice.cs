@@ -18,7 +18,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         public UITransform Transform { get; private set; } = new UITransform();
 
         public UICoilDevice(string name, Guid guid) : base(name, guid, SceneElementType.Marker,
-            InputDevices.COIL_PRO)
+            InputDevices.CoilPro)
         {
         }
 

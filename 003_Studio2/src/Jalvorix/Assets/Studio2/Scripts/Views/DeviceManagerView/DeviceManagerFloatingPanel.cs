@@ -389,17 +389,17 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView
 			{
 				case null:
 					return false;
-				case DeviceStatus.Busy:
+				case DeviceStatus.INITIALIZING:
 					return false;
-				case DeviceStatus.Warning:
+				case DeviceStatus.FIRMWARE_OUTDATED:
 					return false;
-				case DeviceStatus.Error:
+				case DeviceStatus.FIRMWARE_ERROR:
 					return true;
-				case DeviceStatus.Tutorial:
+				case DeviceStatus.DISCONNECTED:
 					return true;
-				case DeviceStatus.Updatable:
+				case DeviceStatus.HUB_UPDATE_AVAILABLE:
 					return false;
-				case DeviceStatus.RealtimeStreaming:
+				case DeviceStatus.CONNECTED:
 					return false;
 				default:
 					return true;
@@ -416,7 +416,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView
 			}
 			else if (SelectedDevice.HasError)
 			{
-				devicePropertiesPanelView = SelectedDevice.ErrorType == DeviceError.FirmwareUpdateRequired
+				devicePropertiesPanelView = SelectedDevice.ErrorType == DeviceError.OUTDATED_FIRMWARE
 					? DevicePropertiesPanelView.Firmware
 					: DevicePropertiesPanelView.Diagnostics;
 			}
@@ -446,7 +446,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView
 		public bool IsWifiPanelSelectable => _panels[DevicePropertiesPanelView.Wifi].HasValidDevice;
 		public bool IsFirmwarePanelSelectable => _panels[DevicePropertiesPanelView.Firmware].HasValidDevice;
 		public bool ShowStatusMessage => GetShowStatusMessage();
-		public bool ShowStatusErrorIcon => SelectedDevice?.GetStatus() == DeviceStatus.Error;
+		public bool ShowStatusErrorIcon => SelectedDevice?.GetStatus() == DeviceStatus.FIRMWARE_ERROR;
 		public bool ShowStatusWarningIcon { get; private set; }
 		public bool ShowStatusInfoIcon
 		{
@@ -454,9 +454,9 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView
 			{
 				switch (SelectedDevice?.GetStatus())
 				{
-					case DeviceStatus.Warning:
+					case DeviceStatus.FIRMWARE_OUTDATED:
 						return true;
-					case DeviceStatus.Tutorial:
+					case DeviceStatus.DISCONNECTED:
 						return true;
 					default:
 						return false;

@@ -87,7 +87,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics
 
         [SerializeField] private CoilProDiagnosticsPairedDevicesInstancer _connectedSmartglovesInstancer;
 
-        private readonly InputDevices _inputDevice = InputDevices.Coil;
+        private readonly InputDevices _inputDevice = InputDevices.CoilPro;
 
         protected CoilProComponent _coilProComponent;
 

@@ -1,0 +1,10 @@
+using System.ComponentModel;
+
+namespace DeviceLibrary
+{
+    public enum ConnectionType
+    {
+        [Description("USB")] USB = 0,
+        [Description("Wi-Fi")] WiFi = 1,
+    }
+}

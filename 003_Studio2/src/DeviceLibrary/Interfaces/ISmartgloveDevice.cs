@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace DeviceLibrary.Interfaces
+{
+    public interface ISmartgloveDevice : IDevice, ISmartgloveInputDevice
+    {
+        Task EMFReset();
+    }
+}

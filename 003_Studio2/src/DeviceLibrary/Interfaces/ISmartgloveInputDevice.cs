@@ -1,0 +1,7 @@
+namespace DeviceLibrary.Interfaces
+{
+    public interface ISmartgloveInputDevice : IInputDevice
+    {
+        bool IsRight { get; }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Threading.Tasks;
+
+namespace DeviceLibrary.Interfaces
+{
+    public interface ISmartsuitProDevice : IDevice
+    {
+        bool IsGloveReadySuit { get; }
+        ISmartgloveDevice ConnectedGloveLeft { get; }
+        ISmartgloveDevice ConnectedGloveRight { get; }
+        bool SupportsBoostMode { get; }
+        bool IsBoostModeEnabled { get; }
+
+        Task SetBoostModeEnabled(bool enabled);
+    }
+}

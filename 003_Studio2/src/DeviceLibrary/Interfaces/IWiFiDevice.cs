@@ -1,0 +1,17 @@
+using System.Net;
+using System.Threading.Tasks;
+using DeviceLibrary.WiFi;
+
+namespace DeviceLibrary.Interfaces
+{
+    public interface IWiFiDevice : IDevice
+    {
+        IPAddress IPAddress { get; }
+        SensorWifiData SensorWifiData { get; }
+        bool HasDefinitionFrameError { get; }
+        bool HasBadEmfResidualState { get; }
+
+        bool IsDeviceServiceCompatible();
+        Task RenameDevice(string name);
+    }
+}

@@ -1,10 +1,10 @@
 using System;
-using System.ComponentModel;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using DeviceLibrary.Interfaces;
 using DeviceLibrary.Models;
+using Entities.Extensions;
 using Entities.JalvorixCaptureTools.SensorHub.Smartglove;
 using Entities.JalvorixCaptureTools.SensorHub.SmartsuitPro;
 using EntityTypes.LiveInputFrames;
@@ -49,7 +49,7 @@ namespace DeviceLibrary.Helpers
         /// </summary>
         public static string GetInputDeviceDisplayName(this IInputDevice inputDevice, bool detailed = true)
         {
-            return GetDescription(inputDevice.GetInputDevice(detailed));
+            return inputDevice.GetInputDevice(detailed).GetDescription();
         }
 
         /// <summary>
@@ -120,6 +120,63 @@ namespace DeviceLibrary.Helpers
             return smartsuitPro is { IsGloveReadySuit: true } && IsInvalidSmartglovesPair(left, right);
         }
 
+        /// <summary>
+        /// Finds the connected device (or a suit's integrated glove) of the manager with the input device's id.
+        /// </summary>
+        public static bool TryGetDevice<T>(IDeviceManager manager, IInputDevice inputDevice, out T device) where T : IDevice
+        {
+            device = GetDevicesWithGloves(manager).OfType<T>().FirstOrDefault(x => x.DeviceID == inputDevice?.DeviceID);
+            return device != null;
+        }
+
+        /// <summary>
+        /// Finds the glove-ready suit of the manager the Smartglove is integrated in.
+        /// </summary>
+        public static bool TryGetIntegratedSmartsuitPro(IDeviceManager manager, ISmartgloveInputDevice smartglove, out ISmartsuitProDevice smartsuitPro)
+        {
+            smartsuitPro = manager?.GetDevices().OfType<ISmartsuitProDevice>().FirstOrDefault(x =>
+                x.ConnectedGloveLeft?.DeviceID == smartglove?.DeviceID || x.ConnectedGloveRight?.DeviceID == smartglove?.DeviceID);
+            return smartsuitPro != null;
+        }
+
+        /// <summary>
+        /// Finds the other glove of a Smartgloves pair: the glove of the other hand whose serial number is the same but
+        /// for its last (hand) character.
+        /// </summary>
+        public static bool TryGetMatchingSmartglovePair(IDeviceManager manager, ISmartgloveInputDevice smartglove, out ISmartgloveDevice otherSmartglove)
+        {
+            otherSmartglove = null;
+            var gloves = GetDevicesWithGloves(manager).OfType<ISmartgloveDevice>().ToList();
+            ISmartgloveDevice glove = gloves.FirstOrDefault(x => x.DeviceID == smartglove?.DeviceID);
+            string pairSerial = GetPairSerial(glove);
+            if (pairSerial == null)
+            {
+                return false;
+            }
+
+            otherSmartglove = gloves.FirstOrDefault(x => x.IsRight != glove.IsRight && GetPairSerial(x) == pairSerial);
+            return otherSmartglove != null;
+        }
+
+        private static string GetPairSerial(ISmartgloveDevice glove)
+        {
+            string serial = glove?.HubSerialNumber;
+            return string.IsNullOrEmpty(serial) ? null : serial.Substring(0, serial.Length - 1);
+        }
+
+        private static IEnumerable<IDevice> GetDevicesWithGloves(IDeviceManager manager)
+        {
+            foreach (IDevice device in manager?.GetDevices() ?? Enumerable.Empty<IDevice>())
+            {
+                yield return device;
+                if (device is ISmartsuitProDevice suit)
+                {
+                    if (suit.ConnectedGloveLeft != null) yield return suit.ConnectedGloveLeft;
+                    if (suit.ConnectedGloveRight != null) yield return suit.ConnectedGloveRight;
+                }
+            }
+        }
+
         public static SmartgloveMCUSensorName GetSmartgloveSensorName(IMCUSensorData sensor)
         {
             return (SmartgloveMCUSensorName)sensor.GetSensorType();
@@ -174,12 +231,6 @@ namespace DeviceLibrary.Helpers
 
             filePath = latest.path;
             return latest.version;
-        }
-
-        public static string GetDescription(Enum value)
-        {
-            FieldInfo field = value.GetType().GetField(value.ToString());
-            return field?.GetCustomAttribute<DescriptionAttribute>()?.Description ?? value.ToString();
         }
 
         private static bool TryGetHubRevision(string productionAssemblyNumber, out int revision)

@@ -1,0 +1,34 @@
+using System.Threading;
+using System.Threading.Tasks;
+using DeviceLibrary.Interfaces;
+using Newtonsoft.Json.Linq;
+
+namespace DeviceLibrary
+{
+    /// <summary>
+    /// A Smartglove plugged into a glove-ready Smartsuit Pro: it is reached through the suit's connection.
+    /// </summary>
+    public class IntegratedSmartgloveDevice : DeviceBase, IIntegratedSmartgloveDevice
+    {
+        private readonly string _port;
+
+        public ISmartsuitProDevice ParentSmartsuitPro { get; }
+
+        public IntegratedSmartgloveDevice(string deviceId, ISmartsuitProDevice parentSmartsuitPro, string port)
+            : base(deviceId)
+        {
+            ParentSmartsuitPro = parentSmartsuitPro;
+            _port = port;
+        }
+
+        public override ConnectionType GetConnectionType() => JalvorixDeviceHelper.GetConnectionType(ParentSmartsuitPro);
+
+        protected internal override async Task<JObject> SendCommand(JObject request, CancellationToken cancellationToken)
+        {
+            request["target"] = _port;
+            JObject reply = await ((DeviceBase)ParentSmartsuitPro).SendCommand(request, cancellationToken);
+            reply["state"] = reply["state"]?[_port == "left" ? "gloveLeft" : "gloveRight"];
+            return reply;
+        }
+    }
+}

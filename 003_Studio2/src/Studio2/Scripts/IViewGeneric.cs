@@ -4,6 +4,7 @@ public interface IViewGeneric
 {
     System.Type GetDataType();
     void InitializeData(object value);
+    void OnEntryDestroyed();
     GameObject gameObject { get; }
 }
 

@@ -69,8 +69,8 @@ namespace Studio2.Scripts.UI
             switch (handler.handlePosition)
             {
                 // If the handle is UP or DOWN, it should expand or reduce height only
-                case HandlePosition.UP:
-                case HandlePosition.DOWN:
+                case HandlePosition.TOP:
+                case HandlePosition.BOTTOM:
 	                return MouseCursorState.RESIZE_VERTICAL;
 
                 // If the handle is LEFT or RIGHT, it should expand or reduce width only

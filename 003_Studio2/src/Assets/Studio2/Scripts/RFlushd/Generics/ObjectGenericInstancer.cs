@@ -11,6 +11,7 @@ using ILogger = Serilog.ILogger;
 using Serilog;
 using Jalvorix.Smartsuit.Studio;
 using Studio2.Scripts.FilteredEventLists;
+using Studio2.Scripts.DependencyInjection;
 
 namespace Studio2.Scripts.Models
 {

@@ -6,7 +6,7 @@ namespace Studio2.Scripts.FilteredEventLists
     [System.Serializable]
     public enum RuleType
     {
-        None,
+        NoRule,
         DashboardTeamCollaborators,
         DashboardTeamProjects,
         DashboardTeamProjectScenes,

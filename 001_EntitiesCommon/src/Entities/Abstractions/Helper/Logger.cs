@@ -11,7 +11,7 @@ namespace Entities.Abstractions.Helper
     /// the program points that folder under its persistent data path at start, and loggers handed out before
     /// then follow the move.
     /// </summary>
-    public static class Logger
+    public static partial class Logger
     {
         public const string LOG_FILE_NAME = "Studio.log";
 

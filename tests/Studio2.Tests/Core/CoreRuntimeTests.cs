@@ -50,6 +50,16 @@ namespace Studio2.Tests.Core
         }
 
         [Fact]
+        public void InjectableValue_ResolvesItsServiceOnFirstRead()
+        {
+            var value = new StudioInjectableValue<IGreeter>(StudioInjectionKey.IInfoManager);
+            var greeter = new Greeter();
+            DependencySolver.Register(StudioInjectionKey.IInfoManager, greeter);
+
+            Assert.Same(greeter, value.Value);
+        }
+
+        [Fact]
         public async Task AsyncThread_RunsWorkFromOtherThreadsInTheFrameLoop()
         {
             var ran = new List<string>();

@@ -22,10 +22,10 @@ namespace Studio2.Scripts.DependencyInjection
             {
                 if (value == null)
                 {
-                    var field = GetType().GetField("value",
+                    var @field = GetType().GetField("value",
                         BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
                
-                    DependencySolver.Solve(this, field, key);
+                    DependencySolver.Solve(this, @field, key);
                 }
                 return value;
 

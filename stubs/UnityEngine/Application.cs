@@ -63,6 +63,11 @@ namespace UnityEngine
 
         public static string dataPath => AppContext.BaseDirectory;
 
+        /// <summary>Opens the address in the user's browser in Unity; the headless stand-in has none and does nothing.</summary>
+        public static void OpenURL(string url)
+        {
+        }
+
         public static void Quit() => UnityPlayerLoop.RequestQuit();
 
         public static void Quit(int exitCode) => UnityPlayerLoop.RequestQuit();

@@ -46,6 +46,7 @@ namespace UnityEngine
             Time.unscaledTime += deltaTime;
             Time.deltaTime = deltaTime * Time.timeScale;
             Time.time += Time.deltaTime;
+            Input.BeginFrame();
 
             foreach (AsyncOperation operation in pendingOperations.ToArray())
             {
@@ -63,6 +64,7 @@ namespace UnityEngine
             SendToStarted("Update");
             StepCoroutines(false);
             SendToStarted("LateUpdate");
+            UI.LayoutRebuilder.RebuildDirty();
             SendToStarted("OnGUI");
             StepCoroutines(true);
             foreach ((Object target, float time) in pendingDestroys.ToArray())
@@ -135,7 +137,7 @@ namespace UnityEngine
             {
                 return found;
             }
-            for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
             {
                 found = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
                 if (found != null)
@@ -147,17 +149,20 @@ namespace UnityEngine
             return found;
         }
 
-        private static void Send(MonoBehaviour mb, string message)
+        private static void Send(MonoBehaviour mb, string message) => SendMessage(mb, message);
+
+        /// <summary>Calls Unity's message <paramref name="message"/> (public or not) on the target; an exception is logged, as Unity does.</summary>
+        internal static void SendMessage(Object target, string message)
         {
-            MethodInfo method = FindMessage(mb.GetType(), message);
+            MethodInfo method = FindMessage(target.GetType(), message);
             if (method == null)
             {
                 return;
             }
             try
             {
-                object result = method.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, null, null);
-                if (result is IEnumerator routine)
+                object result = method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null);
+                if (result is IEnumerator routine && target is MonoBehaviour mb)
                 {
                     mb.StartCoroutine(routine);
                 }

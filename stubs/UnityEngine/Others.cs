@@ -1,5 +1,5 @@
 // Stand-in for small Unity modules the first commit touches: UnityEngine.Rendering.OnDemandRendering,
-// UnityEngine.Pool.ObjectPool, UnityEngine.CrashReportHandler, Unity.Profiling (ProfilerCategory, ProfilerRecorder),
+// UnityEngine.Pool.ObjectPool, UnityEngine.CrashReportHandler,
 // Unity.Mathematics.math, and the namespaces imported with nothing used from them (UIElements, LowLevel, PlayerLoop).
 using System;
 using System.Collections.Generic;
@@ -112,36 +112,15 @@ namespace UnityEngine.CrashReportHandler
     }
 }
 
-namespace Unity.Profiling
-{
-    public readonly partial struct ProfilerCategory
-    {
-        private readonly string name;
-
-        private ProfilerCategory(string name)
-        {
-            this.name = name;
-        }
-
-        public string Name => name;
-
-        public static ProfilerCategory Render => new ProfilerCategory("Render");
-
-        public static ProfilerCategory Memory => new ProfilerCategory("Memory");
-
-        public static ProfilerCategory Internal => new ProfilerCategory("Internal");
-
-        public override string ToString() => name;
-    }
-}
-
 namespace Unity.Mathematics
 {
+#pragma warning disable CS8981 // Unity.Mathematics names its class in lower case
     public static partial class math
     {
         /// <summary>Maps x from the range [a, b] to the range [c, d].</summary>
         public static float remap(float a, float b, float c, float d, float x) => c + (x - a) / (b - a) * (d - c);
     }
+#pragma warning restore CS8981
 }
 
 namespace UnityEngine.UIElements

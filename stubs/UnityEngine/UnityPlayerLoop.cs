@@ -41,6 +41,7 @@ namespace UnityEngine
         /// <summary>Runs one frame that advances the clock by <paramref name="deltaTime"/> seconds.</summary>
         public static void RunFrame(float deltaTime)
         {
+            double frameStart = Time.realtimeSinceStartupAsDouble;
             Time.frameCount++;
             Time.unscaledDeltaTime = deltaTime;
             Time.unscaledTime += deltaTime;
@@ -75,6 +76,7 @@ namespace UnityEngine
                     DestroyNow(target);
                 }
             }
+            Unity.Profiling.ProfilerRecorder.EndFrame((long)((Time.realtimeSinceStartupAsDouble - frameStart) * 1e9));
             if (quitRequested && !HasQuit)
             {
                 HasQuit = true;

@@ -1,0 +1,9 @@
+namespace GarmeDor.models
+{
+    public enum RmpUserPlatform
+    {
+        MacOS,
+        Windows,
+        STUDIO
+    }
+}

@@ -1,0 +1,10 @@
+namespace GarmeDor.models.auth
+{
+    public enum AuthEnvironment
+    {
+        Development,
+        DevRelease,
+        Staging,
+        Production
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarmeDor.models.responses
+{
+    public class CreateRequestTokenResponse
+    {
+        public RmpRequestTokenInfo CreateRequestToken { get; set; }
+    }
+}

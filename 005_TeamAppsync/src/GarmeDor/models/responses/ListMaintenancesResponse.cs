@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace GarmeDor.models.responses
+{
+    public class ListMaintenancesResponse
+    {
+        public List<RmpMaintenance> ListMaintenances { get; set; }
+    }
+}

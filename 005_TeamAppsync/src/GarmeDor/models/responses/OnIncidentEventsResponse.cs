@@ -1,0 +1,7 @@
+namespace GarmeDor.models.responses
+{
+    public class OnIncidentEventsResponse
+    {
+        public RmpIncident OnIncidentEvents { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarmeDor.models.responses
+{
+    public class OnMaintenanceEventsResponse
+    {
+        public RmpMaintenance OnMaintenanceEvents { get; set; }
+    }
+}

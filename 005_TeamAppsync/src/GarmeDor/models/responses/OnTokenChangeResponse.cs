@@ -1,0 +1,7 @@
+namespace GarmeDor.models.responses
+{
+    public class OnTokenChangeResponse
+    {
+        public RmpRequestTokenInfo OnTokenChange { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarmeDor.models.responses
+{
+    public class TrackEventsResponse
+    {
+        public bool TrackEvents { get; set; }
+    }
+}

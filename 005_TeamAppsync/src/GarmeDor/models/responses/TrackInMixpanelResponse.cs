@@ -1,0 +1,7 @@
+namespace GarmeDor.models.responses
+{
+    public class TrackInMixpanelResponse
+    {
+        public bool TrackInMixpanel { get; set; }
+    }
+}

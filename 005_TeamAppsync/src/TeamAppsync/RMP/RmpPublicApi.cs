@@ -30,7 +30,7 @@ namespace GarmeDor
         {
             var data = await Query<ListIncidentsResponse>(
                   RmpSchema.Queries.ListIncidents, null, throwOnError: throwOnError,
-                  cacheTimeSpan: TimeSpan.FromHours(1));
+                  cacheTtl: TimeSpan.FromHours(1));
 
             return data?.Data?.ListIncidents;
         }
@@ -39,14 +39,14 @@ namespace GarmeDor
         {
             var data = await Query<ListMaintenancesResponse>(
                   RmpSchema.Queries.ListMaintenances, null, throwOnError: throwOnError,
-                  cacheTimeSpan: TimeSpan.FromHours(1));
+                  cacheTtl: TimeSpan.FromHours(1));
 
             return data?.Data?.ListMaintenances;
         }
         
         public async Task<RmpRequestTokenInfo> CreateRequestToken(string clientId)
         {
-            var q = new { clientId = clientId };
+            var q = new { client_id = clientId };
     
             var data = await Mutation<CreateRequestTokenResponse>(
                 RmpSchema.Mutations.CreateRequestToken, q);

@@ -77,13 +77,13 @@ namespace Studio2.Scripts.Managers
         {
             switch (env)
             {
-                case AuthEnvironment.DEVELOPMENT:
+                case AuthEnvironment.Development:
                     return StudioUIEnvironment.Development;
-                case AuthEnvironment.DEV_RELEASE:
+                case AuthEnvironment.DevRelease:
                     return StudioUIEnvironment.DevRelease;
-                case AuthEnvironment.PRODUCTION:
+                case AuthEnvironment.Production:
                     return StudioUIEnvironment.Production;
-                case AuthEnvironment.STAGING:
+                case AuthEnvironment.Staging:
                     return StudioUIEnvironment.Staging;
                 default:
                     return StudioUIEnvironment.None;

@@ -2,5 +2,5 @@ using GarmeDor.models.auth;
 
 public static class Studio2EnvironmentDefaults
 {
-	public const AuthEnvironment DEFAULT_ENVIRONMENT = AuthEnvironment.PRODUCTION;
+	public const AuthEnvironment DEFAULT_ENVIRONMENT = AuthEnvironment.Production;
 }

@@ -5,7 +5,7 @@ using Jalvorix.Configuration;
 
 public static class Studio2Environment
 {
-    private static Lazy<AuthEnvironment> s_lazyEnvironment = new(() => AuthEnvironment.Release);
+    private static Lazy<AuthEnvironment> s_lazyEnvironment = new(() => AuthEnvironment.Production);
 
     public static AuthEnvironment environment => s_lazyEnvironment.Value;
 

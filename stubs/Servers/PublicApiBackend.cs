@@ -8,9 +8,9 @@ using System.Linq;
 using System.Security.Cryptography;
 using Newtonsoft.Json.Linq;
 
-namespace Stubs.Servers.Backend
+namespace Stubs.Servers
 {
-    public sealed class PublicApiOperations : IBackendOperations
+    public sealed class PublicApiBackend : IBackendOperations
     {
         private readonly List<JObject> _incidents = new List<JObject>();
         private readonly List<JObject> _maintenances = new List<JObject>();
@@ -57,7 +57,7 @@ namespace Stubs.Servers.Backend
         {
             var requestId = request.RequireString("request_id");
             if (!_requestTokens.TryGetValue(requestId, out var token))
-                throw new BackendError($"Request token {requestId} not found");
+                throw new BackendException("Not found", $"request token {requestId}");
 
             token["username"] = request.RequireString("username");
             token["email"] = request.Argument("email")?.ToString();
@@ -72,7 +72,7 @@ namespace Stubs.Servers.Backend
 
         private JToken TrackEvents(FieldRequest request)
         {
-            var input = request.Argument("input") as JObject ?? throw new BackendError("Validation error: 'input' is required by trackEvents");
+            var input = request.Argument("input") as JObject ?? throw new BackendException("Validation error", "'input' is required by trackEvents");
             var events = input["events"] as JArray;
             if (events == null || events.Count == 0)
                 return false;
@@ -90,7 +90,7 @@ namespace Stubs.Servers.Backend
 
         private JToken TrackInMixpanel(FieldRequest request)
         {
-            var input = request.Argument("input") as JObject ?? throw new BackendError("Validation error: 'input' is required by trackInMixpanel");
+            var input = request.Argument("input") as JObject ?? throw new BackendException("Validation error", "'input' is required by trackInMixpanel");
             var tracked = new JObject
             {
                 ["distinct_id"] = request.RequireString("distinct_id", input),
@@ -104,7 +104,7 @@ namespace Stubs.Servers.Backend
 
         private static JToken Post(List<JObject> list, FieldRequest request)
         {
-            var input = request.Argument("input") as JObject ?? throw new BackendError($"Validation error: 'input' is required by {request.Name}");
+            var input = request.Argument("input") as JObject ?? throw new BackendException("Validation error", $"'input' is required by {request.Name}");
             request.RequireString("title", input);
             var item = (JObject)input.DeepClone();
             var now = Now();
@@ -126,7 +126,7 @@ namespace Stubs.Servers.Backend
             }
             catch (Newtonsoft.Json.JsonException)
             {
-                throw new BackendError("Validation error: event_properties is not JSON");
+                throw new BackendException("Validation error", "event_properties is not JSON");
             }
         }
 

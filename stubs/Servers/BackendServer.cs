@@ -19,7 +19,7 @@ using GraphQLParser.Exceptions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace Stubs.Servers.Backend
+namespace Stubs.Servers
 {
     public sealed class BackendServer : IDisposable
     {
@@ -149,7 +149,7 @@ namespace Stubs.Servers.Backend
                 else
                     Write(response, ExecuteFields(operation, fields, variables, authorization, api));
             }
-            catch (Exception e) when (e is JsonException || e is GraphQLParserException || e is BackendError)
+            catch (Exception e) when (e is JsonException || e is GraphQLParserException || e is BackendException)
             {
                 response.StatusCode = (int)HttpStatusCode.BadRequest;
                 Write(response, ErrorResponse(e.Message, null));
@@ -157,19 +157,19 @@ namespace Stubs.Servers.Backend
             catch (Exception e)
             {
                 response.StatusCode = (int)HttpStatusCode.InternalServerError;
-                Write(response, ErrorResponse("000.001 Internal server error: " + e.Message, null));
+                Write(response, ErrorResponse("000.001: internal server error: " + e.Message, null));
             }
         }
 
         private static (OperationType, List<GraphQLField>) Parse(string query, string operationName)
         {
             if (string.IsNullOrWhiteSpace(query))
-                throw new BackendError("Validation error: the request has no query");
+                throw new BackendException("Validation error", "the request has no query");
 
             var document = Parser.Parse(query);
             var operation = document.Definitions.OfType<GraphQLOperationDefinition>()
                 .FirstOrDefault(o => operationName == null || o.Name?.StringValue == operationName)
-                ?? throw new BackendError($"Validation error: no operation {operationName}");
+                ?? throw new BackendException("Validation error", $"no operation {operationName}");
 
             return (operation.Operation, operation.SelectionSet.Selections.OfType<GraphQLField>().ToList());
         }
@@ -189,16 +189,16 @@ namespace Stubs.Servers.Backend
                     try
                     {
                         if (string.IsNullOrEmpty(authorization))
-                            throw new BackendError($"Not Authorized to access {name} on type {operation}");
+                            throw new BackendException("Not Authorized", $"to access {name} on type {operation}");
                         if (!handlers.TryGetValue(name, out var handler))
-                            throw new BackendError($"Validation error: field '{name}' is undefined on type {operation}");
+                            throw new BackendException("Validation error", $"field '{name}' is undefined on type {operation}");
 
                         var result = handler(new FieldRequest(name, ReadArguments(field, variables), authorization, api)) ?? JValue.CreateNull();
                         data[key] = Select(result, field.SelectionSet);
                         if (operation == OperationType.Mutation)
                             Publish(name, result);
                     }
-                    catch (BackendError e)
+                    catch (BackendException e)
                     {
                         data[key] = JValue.CreateNull();
                         errors.Add(new JObject { ["message"] = e.Message, ["path"] = new JArray(key) });
@@ -222,7 +222,7 @@ namespace Stubs.Servers.Backend
             if (string.IsNullOrEmpty(authorization) || !_subscriptionTriggers.ContainsKey(name))
             {
                 var message = string.IsNullOrEmpty(authorization)
-                    ? $"Not Authorized to access {name} on type Subscription"
+                    ? $"Not Authorized: to access {name} on type Subscription"
                     : $"Validation error: field '{name}' is undefined on type Subscription";
                 subscriber.Send(ErrorResponse(message, name));
                 response.Close();

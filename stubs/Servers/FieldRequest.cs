@@ -1,7 +1,7 @@
 // Part of the backend stand-in (the Jalvorix AppSync GraphQL APIs): one root field of an operation as its handler gets it.
 using Newtonsoft.Json.Linq;
 
-namespace Stubs.Servers.Backend
+namespace Stubs.Servers
 {
     public sealed class FieldRequest
     {
@@ -32,7 +32,7 @@ namespace Stubs.Servers.Backend
         {
             var value = (from ?? Arguments)[name];
             if (value == null || value.Type == JTokenType.Null || string.IsNullOrEmpty(value.ToString()))
-                throw new BackendError($"Validation error: '{name}' is required by {Name}");
+                throw new BackendException("Validation error", $"'{name}' is required by {Name}");
 
             return value.ToString();
         }

@@ -13,7 +13,7 @@ namespace Entities.Persistence
 {
     /// <summary>The entities of a scene, its clips and live actions, the active clip and the property watches.</summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public partial class World : IWorldOfEntities
+    public partial class World : WorldBase, IWorldOfEntities
     {
         private readonly Dictionary<int, (EntityComponent component, string propertyName)> _watches =
             new Dictionary<int, (EntityComponent, string)>();

@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using DeviceLibrary;
+using DeviceLibrary.Interfaces;
 using EntityTypes.LiveInputFrames;
-using Entities.Animation;
+using Entities.Components.LiveInput;
 
 namespace Entities.Animation.Actions.LiveActions
 {
@@ -9,7 +11,7 @@ namespace Entities.Animation.Actions.LiveActions
     /// A live input source in the world (suit, gloves, face capture, Coil Pro). Devices push their frames in with
     /// <see cref="PushFrame"/>; the frame poses the paired actor and is handed to listeners such as the recorder.
     /// </summary>
-    public abstract class BaseLiveAction
+    public abstract class BaseLiveAction : IInputDevice
     {
         private bool _isLive;
 
@@ -34,6 +36,12 @@ namespace Entities.Animation.Actions.LiveActions
 
         /// <summary>The part of an actor's clip this input records into.</summary>
         public abstract LayerRole layerRole { get; }
+
+        /// <summary>The product family of this kind of input, when the input entity does not say more.</summary>
+        protected abstract InputDevices family { get; }
+
+        public InputDevices GetInputDevice(bool detailed = false) =>
+            GetLiveInputComponent<BaseLiveInputComponent>()?.GetInputDevice(detailed) ?? family;
 
         public event EventHandler<bool> onDataReceiverLiveStateChanged;
 

@@ -1,3 +1,5 @@
+using DeviceLibrary;
+
 namespace Entities.Animation.Actions.LiveActions
 {
     /// <summary>Live input of a Coil Pro: places its entity in the capture space; it records no layer of its own.</summary>
@@ -8,6 +10,8 @@ namespace Entities.Animation.Actions.LiveActions
         }
 
         public override LayerRole layerRole => LayerRole.None;
+
+        protected override InputDevices family => InputDevices.CoilPro;
 
         public Entity GetSyncedLiveEntity() => liveInputEntity;
     }

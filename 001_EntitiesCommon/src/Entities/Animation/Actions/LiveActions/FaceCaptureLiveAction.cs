@@ -1,3 +1,5 @@
+using DeviceLibrary;
+
 namespace Entities.Animation.Actions.LiveActions
 {
     /// <summary>Live face capture input.</summary>
@@ -8,5 +10,7 @@ namespace Entities.Animation.Actions.LiveActions
         }
 
         public override LayerRole layerRole => LayerRole.FaceCapture;
+
+        protected override InputDevices family => InputDevices.FaceCapture;
     }
 }

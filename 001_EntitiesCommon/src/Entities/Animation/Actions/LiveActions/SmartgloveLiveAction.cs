@@ -1,9 +1,11 @@
+using DeviceLibrary;
+using DeviceLibrary.Interfaces;
 using System;
 
 namespace Entities.Animation.Actions.LiveActions
 {
     /// <summary>Live input of one Smartglove; records into the left or right hand layer.</summary>
-    public class SmartgloveLiveAction : BaseLiveAction
+    public class SmartgloveLiveAction : BaseLiveAction, ISmartgloveInputDevice
     {
         private bool _isCoilProAvailable;
 
@@ -16,6 +18,8 @@ namespace Entities.Animation.Actions.LiveActions
         public bool IsRight { get; }
 
         public override LayerRole layerRole => IsRight ? LayerRole.GloveR : LayerRole.GloveL;
+
+        protected override InputDevices family => InputDevices.Smartgloves;
 
         public event EventHandler<SmartglovesCoilProAvailableEventArg> OnCoilProAvailableStateChanged;
 

@@ -27,7 +27,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 using static Entities.Persistence.IWorld.WorldBase;
-using static EntityTypes.CommandApiTypes;
+using EntityTypes.CommandApiTypes;
 using Vector3 = UnityEngine.Vector3;
 using Logger = Entities.Abstractions.Helper.Logger;
 

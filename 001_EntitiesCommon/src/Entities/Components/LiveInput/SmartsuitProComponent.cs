@@ -1,0 +1,17 @@
+using DeviceLibrary;
+using Newtonsoft.Json;
+
+namespace Entities.Components.LiveInput
+{
+    /// <summary>A Smartsuit Pro (body capture) in the scene.</summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    public class SmartsuitProComponent : BaseLiveInputComponent
+    {
+        public SmartsuitProComponent(string deviceId, InputDevices detailedInputDevice = InputDevices.SmartsuitPro)
+            : base(deviceId, detailedInputDevice)
+        {
+        }
+
+        protected override InputDevices family => InputDevices.Suit;
+    }
+}

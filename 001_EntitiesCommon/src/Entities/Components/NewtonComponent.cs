@@ -1,0 +1,152 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Numerics;
+using DeviceLibrary;
+using DeviceLibrary.Helpers;
+using EntityTypes.Animation;
+using EntityTypes.CommandApiTypes;
+using Entities.Animation;
+using Entities.Animation.Actions.LiveActions;
+using Entities.Components.LiveInput;
+using Entities.Helper;
+using Newtonsoft.Json;
+using static Entities.Persistence.IWorld.WorldBase;
+
+namespace Entities.Components
+{
+    /// <summary>An actor: a skeleton driven by paired input devices (suit, gloves, face) and calibrated to them.</summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    public class NewtonComponent : EntityComponent
+    {
+        private readonly Dictionary<LayerRole, BaseLiveAction> _pairings = new Dictionary<LayerRole, BaseLiveAction>();
+
+        [JsonProperty("isCalibrated")]
+        private bool _isCalibrated;
+
+        public AnimatableComponent animatableComponent => entity?.GetComponent<AnimatableComponent>();
+
+        public bool isCalibrated => _isCalibrated;
+
+        public BalancedNewtonPose calibrationPose { get; private set; }
+
+        /// <summary>Pairs a live action to this actor in its role (body, left or right hand, face); null unpairs the role.</summary>
+        public void SetPairing(LayerRole role, BaseLiveAction liveAction)
+        {
+            if (_pairings.TryGetValue(role, out var previous) && previous.pairedTarget == entity)
+                previous.pairedTarget = null;
+
+            if (liveAction == null)
+            {
+                _pairings.Remove(role);
+            }
+            else
+            {
+                _pairings[role] = liveAction;
+                liveAction.pairedTarget = entity;
+            }
+
+            if (role == LayerRole.Suit)
+                SetValue(ref _isCalibrated, false, nameof(isCalibrated));
+        }
+
+        public BaseLiveAction GetPairedLiveAction(LayerRole role) => _pairings.TryGetValue(role, out var action) ? action : null;
+
+        public IEnumerable<BaseLiveAction> GetPairedLiveActions() => _pairings.Values;
+
+        private bool TryGetPaired<T>(LayerRole role, bool requireLive, out PairedSensorhubDevice<T> paired) where T : BaseLiveInputComponent
+        {
+            paired = null;
+            var action = GetPairedLiveAction(role);
+            var device = action?.GetLiveInputComponent<T>();
+            if (device == null || (requireLive && !action.IsDataReceiverLive()))
+                return false;
+
+            paired = new PairedSensorhubDevice<T>(device, action);
+            return true;
+        }
+
+        public bool TryGetPairedBodyCapture(out PairedSensorhubDevice<BaseLiveInputComponent> paired, bool requireLive = false) =>
+            TryGetPaired(LayerRole.Suit, requireLive, out paired);
+
+        public bool TryGetPairedSmartgloveLeft(out PairedSensorhubDevice<SmartglovesComponent> paired, bool requireLive = false) =>
+            TryGetPaired(LayerRole.GloveL, requireLive, out paired);
+
+        public bool TryGetPairedSmartgloveRight(out PairedSensorhubDevice<SmartglovesComponent> paired, bool requireLive = false) =>
+            TryGetPaired(LayerRole.GloveR, requireLive, out paired);
+
+        public bool TryGetPairedFaceCapture(out PairedSensorhubDevice<FaceCaptureComponent> paired, bool requireLive = false) =>
+            TryGetPaired(LayerRole.FaceCapture, requireLive, out paired);
+
+        public PairedSensorhubDevice<BaseLiveInputComponent> GetPairedBodyCapture() => TryGetPairedBodyCapture(out var p) ? p : null;
+        public PairedSensorhubDevice<SmartglovesComponent> GetPairedSmartgloveLeft() => TryGetPairedSmartgloveLeft(out var p) ? p : null;
+        public PairedSensorhubDevice<SmartglovesComponent> GetPairedSmartgloveRight() => TryGetPairedSmartgloveRight(out var p) ? p : null;
+        public PairedSensorhubDevice<FaceCaptureComponent> GetPairedFaceCapture() => TryGetPairedFaceCapture(out var p) ? p : null;
+
+        public bool IsPairedToBodyCapture(bool requireLive) => TryGetPairedBodyCapture(out _, requireLive);
+
+        public bool IsPairedToSmartgloves(bool requireLive) =>
+            TryGetPairedSmartgloveLeft(out _, requireLive) || TryGetPairedSmartgloveRight(out _, requireLive);
+
+        public bool IsPairedToSmartsuitPro(bool requireLive) =>
+            TryGetPairedBodyCapture(out var body, requireLive) && body.device.GetInputDevice().IsSmartsuitPro();
+
+        /// <summary>An actor wearing live body capture must be calibrated before its motion is right.</summary>
+        public bool NeedsCalibration() => IsPairedToBodyCapture(true) && !_isCalibrated;
+
+        public bool IsCalibrationAllowed() => IsCalibrationAllowed(out _);
+
+        public bool IsCalibrationAllowed(out string reason)
+        {
+            reason = null;
+            if (!IsPairedToBodyCapture(false) && !IsPairedToSmartgloves(false))
+                reason = $"{entity?.name} has no suit or gloves paired.";
+            else if (!IsPairedToBodyCapture(true) && !IsPairedToSmartgloves(true))
+                reason = $"The devices paired to {entity?.name} are not live.";
+
+            return reason == null;
+        }
+
+        public bool IsCalibratable(out string reason) => IsCalibrationAllowed(out reason);
+
+        public bool IsCoilProCalibrationAllowed() => IsCoilProCalibrationAllowed(out _, out _);
+
+        public bool IsCoilProCalibrationAllowed(out string reason, out CoilCalibrationState state)
+        {
+            if (!CoilProHelper.IsCoilProAttached(this, out var coilPro))
+                state = CoilCalibrationState.NoCoilPro;
+            else if (entity?.world?.GetLiveActionByDeviceID(coilPro.DeviceID)?.IsDataReceiverLive() != true)
+                state = CoilCalibrationState.CoilProNotLive;
+            else if (!IsPairedToSmartgloves(true))
+                state = CoilCalibrationState.GlovesNotLive;
+            else
+                state = CoilCalibrationState.Ready;
+
+            reason = state switch
+            {
+                CoilCalibrationState.NoCoilPro => "No Coil Pro is attached to the actor.",
+                CoilCalibrationState.CoilProNotLive => "The Coil Pro is not live.",
+                CoilCalibrationState.GlovesNotLive => "The actor's Smartgloves are not live.",
+                _ => null
+            };
+            return state == CoilCalibrationState.Ready;
+        }
+
+        public void SetCalibrationState(bool calibrated, BalancedNewtonPose pose)
+        {
+            calibrationPose = pose;
+            SetValue(ref _isCalibrated, calibrated, nameof(isCalibrated));
+        }
+
+        public void SetCalibrationState(bool calibrated, CommandAPICalibrationInput input) =>
+            SetCalibrationState(calibrated, input.useCustomPose ? BalancedNewtonPose.TPose : BalancedNewtonPose.Standing);
+
+        /// <summary>The hips in world space, or the actor's root when it has no hips bone.</summary>
+        public Vector3 GetCenterOfMass()
+        {
+            var hips = entity.GetSelfAndDescendants().FirstOrDefault(e => e.name == "Hips") ?? entity;
+            return hips.transform.position;
+        }
+
+        public bool IsCoilProAttached(out CoilProComponent coilPro) => CoilProHelper.IsCoilProAttached(this, out coilPro);
+    }
+}

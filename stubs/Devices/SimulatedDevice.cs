@@ -161,7 +161,7 @@ namespace DeviceSimulators
         {
             if (image.Length < 8 || !image.Take(4).SequenceEqual(FirmwareMagic))
             {
-                throw new InvalidOperationException("Invalid firmware image");
+                throw new ArgumentException("Invalid firmware image");
             }
 
             return BitConverter.ToUInt32(image, 4);

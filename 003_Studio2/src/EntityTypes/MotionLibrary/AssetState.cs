@@ -1,0 +1,9 @@
+namespace EntityTypes.MotionLibrary
+{
+    public enum AssetState
+    {
+        Available,
+        InCart,
+        Purchased
+    }
+}

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Algolia.Search.Models.Search;
 using Newtonsoft.Json;
+using Stubs.Servers;
 
 namespace Algolia.Search.Clients
 {
@@ -25,7 +26,8 @@ namespace Algolia.Search.Clients
         {
             var body = JsonConvert.SerializeObject(query, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
             using var content = new StringContent(body, Encoding.UTF8, "application/json");
-            using var response = await _httpClient.PostAsync($"/1/indexes/{Uri.EscapeDataString(IndexName)}/query", content, ct);
+            var backend = BackendAddress.Url ?? throw new HttpRequestException("No search service is reachable: the backend stand-in is not running");
+            using var response = await _httpClient.PostAsync(new Uri(backend, $"/1/indexes/{Uri.EscapeDataString(IndexName)}/query"), content, ct);
             var json = await response.Content.ReadAsStringAsync(ct);
             if (!response.IsSuccessStatusCode)
             {

@@ -33,6 +33,7 @@ namespace Stubs.Servers.Backend
         private readonly Dictionary<string, string[]> _subscriptionTriggers = new Dictionary<string, string[]>();
         private readonly List<Subscriber> _subscribers = new List<Subscriber>();
         private readonly Dictionary<Type, IBackendOperations> _operations = new Dictionary<Type, IBackendOperations>();
+        private readonly Dictionary<string, Func<string, JObject, JToken>> _routes = new Dictionary<string, Func<string, JObject, JToken>>();
 
         public int Port { get; }
         public Uri Url => new Uri($"http://127.0.0.1:{Port}/");
@@ -62,6 +63,9 @@ namespace Stubs.Servers.Backend
         public void Query(string field, Func<FieldRequest, JToken> handler) => _queries[field] = handler;
 
         public void Mutation(string field, Func<FieldRequest, JToken> handler) => _mutations[field] = handler;
+
+        /// <summary>Serves POSTs whose path starts with <paramref name="pathPrefix"/> (a REST API beside GraphQL, e.g. search).</summary>
+        public void Route(string pathPrefix, Func<string, JObject, JToken> handler) => _routes[pathPrefix] = handler;
 
         /// <summary>Declares a subscription field and the mutations whose results it receives.</summary>
         public void Subscription(string field, params string[] triggeringMutations) => _subscriptionTriggers[field] = triggeringMutations;
@@ -131,6 +135,13 @@ namespace Stubs.Servers.Backend
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                     text = await reader.ReadToEndAsync();
                 var body = JObject.Parse(text);
+
+                var route = _routes.FirstOrDefault(r => context.Request.Url.AbsolutePath.StartsWith(r.Key, StringComparison.Ordinal));
+                if (route.Value != null)
+                {
+                    Write(response, (JObject)route.Value(context.Request.Url.AbsolutePath, body));
+                    return;
+                }
 
                 var authorization = context.Request.Headers["x-api-key"] ?? context.Request.Headers["Authorization"];
                 if (body["data"]?.Type == JTokenType.String)

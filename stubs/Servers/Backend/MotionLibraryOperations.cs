@@ -1,4 +1,5 @@
-// Stand-in for the Jalvorix motion-library backend (ML GraphQL API) and its Algolia search indices: publishers,
+// Part of the backend stand-in (the Jalvorix AppSync GraphQL APIs): the motion-library API, and Algolia's query route
+// for its search indices: publishers,
 // assets, team carts, checkout against the team's balance, orders and the items each team owns. Assets, publishers
 // and balances come only from a test's own calls (AddOrganization, AddMotionAsset, SetTeamBalance); a team starts with
 // no balance and owns nothing.
@@ -7,26 +8,20 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
-namespace Stubs.Servers
+namespace Stubs.Servers.Backend
 {
-    public class MotionLibraryBackend
+    public sealed class MotionLibraryOperations : IBackendOperations
     {
-        private readonly object _lock = new object();
-        private readonly TeamBackend _teams;
+        private BackendServer _server;
         private readonly List<JObject> _organizations = new List<JObject>();
         private readonly List<JObject> _assets = new List<JObject>();
         private readonly List<JObject> _carts = new List<JObject>();
         private readonly List<JObject> _orders = new List<JObject>();
         private readonly List<JObject> _entitlements = new List<JObject>();
 
-        public MotionLibraryBackend(TeamBackend teams)
-        {
-            _teams = teams;
-        }
-
         public void AddOrganization(string id, string name)
         {
-            lock (_lock)
+            lock (Teams.Lock)
             {
                 _organizations.Add(new JObject { ["id"] = id, ["name"] = name });
             }
@@ -36,7 +31,7 @@ namespace Stubs.Servers
         public void AddMotionAsset(string id, string title, string organizationId, string priceTier, int priceUsd, DateTime createdAt,
             IEnumerable<string> categories, string actorGender = "Male", bool isLooping = false)
         {
-            lock (_lock)
+            lock (Teams.Lock)
             {
                 _assets.Add(new JObject
                 {
@@ -59,34 +54,31 @@ namespace Stubs.Servers
 
         public void SetTeamBalance(string teamId, float balanceUsd)
         {
-            lock (_lock)
+            lock (Teams.Lock)
             {
-                _teams.GetTeam(teamId).balance = balanceUsd;
+                Teams.GetTeam(teamId).balance = balanceUsd;
             }
         }
 
-        public bool TryHandle(string field, JObject args, JObject userClaims, out JToken result)
+        public void Register(BackendServer server)
         {
-            lock (_lock)
-            {
-                var userId = _teams.RegisterUser(userClaims);
-                result = field switch
-                {
-                    "listOrganizations" => new JArray(_organizations),
-                    "getMotionAssets" => new JArray(_assets.Where(a => args["ids"].Any(id => id.ToString() == a["id"].ToString()))),
-                    "listTeamItemEntitlements" => new JArray(_entitlements.Where(e => e["team_id"].ToString() == _teams.MemberTeam(args, userId).id)),
-                    "getTeamAccountBalance" => _teams.MemberTeam(args, userId).balance,
-                    "getUserTeamCart" => (JToken)ActiveCart(_teams.MemberTeam(args, userId).id, userId) ?? JValue.CreateNull(),
-                    "createTeamCart" => CreateCart(_teams.MemberTeam(args, userId).id, userId),
-                    "addTeamCartItem" => AddCartItem(UserCart(args, userId), _teams.MemberTeam(args, userId).id, args["product_id"].ToString()),
-                    "removeCartItem" => RemoveCartItems(UserCart(args, userId), args["product_id"].ToString()),
-                    "emptyCart" => RemoveCartItems(UserCart(args, userId), null),
-                    "checkoutV2" => Checkout((JObject)args["input"], userId),
-                    _ => null
-                };
-                return result != null;
-            }
+            _server = server;
+            server.Query("listOrganizations", Handler((args, userId) => new JArray(_organizations)));
+            server.Query("getMotionAssets", Handler((args, userId) => new JArray(_assets.Where(a => args["ids"].Any(id => id.ToString() == a["id"].ToString())))));
+            server.Query("listTeamItemEntitlements", Handler((args, userId) => new JArray(_entitlements.Where(e => e["team_id"].ToString() == Teams.MemberTeam(args, userId).id))));
+            server.Query("getTeamAccountBalance", Handler((args, userId) => Teams.MemberTeam(args, userId).balance));
+            server.Query("getUserTeamCart", Handler((args, userId) => (JToken)ActiveCart(Teams.MemberTeam(args, userId).id, userId) ?? JValue.CreateNull()));
+            server.Mutation("createTeamCart", Handler((args, userId) => CreateCart(Teams.MemberTeam(args, userId).id, userId)));
+            server.Mutation("addTeamCartItem", Handler((args, userId) => AddCartItem(UserCart(args, userId), Teams.MemberTeam(args, userId).id, args["product_id"].ToString())));
+            server.Mutation("removeCartItem", Handler((args, userId) => RemoveCartItems(UserCart(args, userId), args["product_id"].ToString())));
+            server.Mutation("emptyCart", Handler((args, userId) => RemoveCartItems(UserCart(args, userId), null)));
+            server.Mutation("checkoutV2", Handler((args, userId) => Checkout((JObject)args["input"], userId)));
+            server.Route("/1/indexes/", (path, body) => Search(Uri.UnescapeDataString(path.Split('/')[3]), body));
         }
+
+        private TeamOperations Teams => _server.Operations<TeamOperations>();
+
+        private Func<FieldRequest, JToken> Handler(Func<JObject, string, JToken> handler) => Teams.Handler(handler);
 
         /// <summary>
         /// Algolia's query route for the indices "motion_library" and "team_library" and their sorting replicas
@@ -95,7 +87,7 @@ namespace Stubs.Servers
         /// </summary>
         public JObject Search(string indexName, JObject query)
         {
-            lock (_lock)
+            lock (Teams.Lock)
             {
                 var words = (query["query"]?.ToString() ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 var records = _assets.Select(SearchRecord)
@@ -207,15 +199,15 @@ namespace Stubs.Servers
         private JObject UserCart(JObject args, string userId)
         {
             return _carts.FirstOrDefault(c => c["cart_id"].ToString() == args["cart_id"]?.ToString() && c["user_id"].ToString() == userId && (bool)c["active"])
-                   ?? throw new BackendException("300.006", $"Cart {args["cart_id"]} not found");
+                   ?? throw new BackendError($"300.006 Cart {args["cart_id"]} not found");
         }
 
         private JObject AddCartItem(JObject cart, string teamId, string productId)
         {
-            var asset = _assets.FirstOrDefault(a => a["id"].ToString() == productId) ?? throw new BackendException("300.005", $"Asset {productId} not found");
+            var asset = _assets.FirstOrDefault(a => a["id"].ToString() == productId) ?? throw new BackendError($"300.005 Asset {productId} not found");
             if (cart["team_id"].ToString() != teamId)
             {
-                throw new BackendException("Not Authorized", "The cart belongs to another team");
+                throw new BackendError($"Not Authorized The cart belongs to another team");
             }
             var lines = (JArray)cart["item_lines"];
             if (lines.All(l => l["id"].ToString() != productId))
@@ -238,10 +230,10 @@ namespace Stubs.Servers
         /// <summary>Buys the cart's items the team does not own yet, paid from the team's balance; refused if it is short.</summary>
         private JObject Checkout(JObject input, string userId)
         {
-            var team = _teams.MemberTeam(input, userId);
+            var team = Teams.MemberTeam(input, userId);
             if (team.roles[userId] == "viewer")
             {
-                throw new BackendException("Not Authorized", "Viewers cannot purchase");
+                throw new BackendError($"Not Authorized Viewers cannot purchase");
             }
             var cart = UserCart(input, userId);
             var owned = _entitlements.Where(e => e["team_id"].ToString() == team.id).Select(e => e["item_id"].ToString()).ToHashSet();
@@ -249,7 +241,7 @@ namespace Stubs.Servers
             var total = toBuy.Sum(l => (int)l["price_category"]["price_usd"]);
             if (total > team.balance)
             {
-                throw new BackendException("Insufficient balance", $"The cart costs ${total}, the team has ${team.balance}");
+                throw new BackendError($"Insufficient balance The cart costs ${total}, the team has ${team.balance}");
             }
             team.balance -= total;
             var order = new JObject

@@ -1,18 +1,24 @@
-// Stand-in for the Jalvorix team backend (RMP GraphQL API): the signed-in user's teams, licences, members, trials,
-// projects and scenes, kept in memory from what it is sent. A user met for the first time gets a personal team on the
+// Part of the backend stand-in (the Jalvorix AppSync GraphQL APIs): the RMP API of the signed-in user — teams, licences,
+// members, trials, projects and scenes — kept from what it is sent. The user is the one the access token (from the
+// sign-in stand-in) names. A user met for the first time gets a personal team on the
 // free plan. Licences are never upgraded by the stand-in itself: only a test's own call (SetTeamLicense, AddTeamMember,
 // GrantTrials) changes them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Amazon.CognitoIdentityProvider;
 using Newtonsoft.Json.Linq;
 
-namespace Stubs.Servers
+namespace Stubs.Servers.Backend
 {
-    public class TeamBackend
+    public sealed class TeamOperations : IBackendOperations
     {
         private readonly object _lock = new object();
+
+        /// <summary>Taken by every handler of the team and motion-library operations, which share the teams.</summary>
+        public object Lock => _lock;
         private readonly Dictionary<string, JObject> _users = new Dictionary<string, JObject>();
+        private readonly HashSet<string> _signedInUsers = new HashSet<string>();
         private readonly Dictionary<string, Team> _teams = new Dictionary<string, Team>();
         private readonly List<JObject> _projects = new List<JObject>();
         private readonly List<JObject> _scenes = new List<JObject>();
@@ -44,34 +50,36 @@ namespace Stubs.Servers
             };
         }
 
-        /// <summary>Answers one root field of a GraphQL operation for the user the access token names.</summary>
-        public bool TryHandle(string field, JObject args, JObject userClaims, out JToken result)
+        public void Register(BackendServer server)
         {
-            lock (_lock)
+            server.Query("listMyTeamsWithLicenses", Handler((args, userId) => new JArray(_teams.Values.Where(t => t.roles.ContainsKey(userId)).Select(t => TeamJson(t, userId)))));
+            server.Query("getTeamLicense", Handler((args, userId) => LicenseJson(MemberTeam(args, userId), userId)));
+            server.Query("getTeamDetails", Handler((args, userId) => new JObject { ["users"] = new JArray(MemberTeam(args, userId).roles.Select(r => UserJson(r.Key, r.Value))) }));
+            server.Query("getUsedTrials", Handler((args, userId) => new JArray(_teams.Values.Where(t => t.roles.ContainsKey(userId)).SelectMany(t => t.usedTrials).Distinct())));
+            server.Query("getUsedTeamTrials", Handler((args, userId) => new JArray(MemberTeam(args, userId).usedTrials)));
+            server.Mutation("startS2TrialSubscriptions", Handler((args, userId) => StartTrial(MemberTeam(args, userId))));
+            server.Query("listTeamProjects", Handler((args, userId) => new JArray(_projects.Where(p => p["team_id"].ToString() == MemberTeam(args, userId).id))));
+            server.Query("listTeamScenes", Handler((args, userId) => new JArray(_scenes.Where(s => s["team_id"].ToString() == MemberTeam(args, userId).id && !(bool)s["is_deleted"]))));
+            server.Query("getTeamAssetCount", Handler((args, userId) => AssetCount(MemberTeam(args, userId))));
+            server.Mutation("createProject", Handler((args, userId) => CreateProject(CreatorTeam(args, userId), args, userId)));
+            server.Mutation("renameProject", Handler((args, userId) => Rename(Modifiable(_projects, "project_id", args, userId, "300.003"), args)));
+            server.Mutation("deleteProject", Handler((args, userId) => DeleteProject(Modifiable(_projects, "project_id", args, userId, "300.003"))));
+            server.Mutation("createScene", Handler((args, userId) => CreateScene(CreatorTeam(args, userId), args["project_id"].ToString(), args["name"].ToString(), userId)));
+            server.Mutation("renameScene", Handler((args, userId) => Rename(Modifiable(_scenes, "scene_id", args, userId, "300.004"), args)));
+            server.Mutation("copyScene", Handler((args, userId) => CopyScene(CreatorTeam(args, userId), args, userId)));
+            server.Mutation("deleteScene", Handler((args, userId) => Delete(Modifiable(_scenes, "scene_id", args, userId, "300.004"))));
+        }
+
+        /// <summary>A field handler run for the user the request's access token names.</summary>
+        public Func<FieldRequest, JToken> Handler(Func<JObject, string, JToken> handler)
+        {
+            return request =>
             {
-                var userId = RegisterUser(userClaims);
-                result = field switch
+                lock (_lock)
                 {
-                    "listMyTeamsWithLicenses" => new JArray(_teams.Values.Where(t => t.roles.ContainsKey(userId)).Select(t => TeamJson(t, userId))),
-                    "getTeamLicense" => LicenseJson(MemberTeam(args, userId), userId),
-                    "getTeamDetails" => new JObject { ["users"] = new JArray(MemberTeam(args, userId).roles.Select(r => UserJson(r.Key, r.Value))) },
-                    "getUsedTrials" => new JArray(_teams.Values.Where(t => t.roles.ContainsKey(userId)).SelectMany(t => t.usedTrials).Distinct()),
-                    "getUsedTeamTrials" => new JArray(MemberTeam(args, userId).usedTrials),
-                    "startS2TrialSubscriptions" => StartTrial(MemberTeam(args, userId)),
-                    "listTeamProjects" => new JArray(_projects.Where(p => p["team_id"].ToString() == MemberTeam(args, userId).id)),
-                    "listTeamScenes" => new JArray(_scenes.Where(s => s["team_id"].ToString() == MemberTeam(args, userId).id && !(bool)s["is_deleted"])),
-                    "getTeamAssetCount" => AssetCount(MemberTeam(args, userId)),
-                    "createProject" => CreateProject(CreatorTeam(args, userId), args, userId),
-                    "renameProject" => Rename(Modifiable(_projects, "project_id", args, userId, "300.003"), args),
-                    "deleteProject" => DeleteProject(Modifiable(_projects, "project_id", args, userId, "300.003")),
-                    "createScene" => CreateScene(CreatorTeam(args, userId), args["project_id"].ToString(), args["name"].ToString(), userId),
-                    "renameScene" => Rename(Modifiable(_scenes, "scene_id", args, userId, "300.004"), args),
-                    "copyScene" => CopyScene(CreatorTeam(args, userId), args, userId),
-                    "deleteScene" => Delete(Modifiable(_scenes, "scene_id", args, userId, "300.004")),
-                    _ => null
-                };
-                return result != null;
-            }
+                    return handler(request.Arguments, RegisterUser(LocalCognitoIdentityProvider.ReadClaims(request.Authorization)));
+                }
+            };
         }
 
         /// <summary>Sets a team's licence: the plan and the entitlements that come with it (a test's own call).</summary>
@@ -106,7 +114,7 @@ namespace Stubs.Servers
         {
             lock (_lock)
             {
-                return _teams.TryGetValue(teamId ?? "", out var team) ? team : throw new BackendException("300.001", $"Team {teamId} not found");
+                return _teams.TryGetValue(teamId ?? "", out var team) ? team : throw new BackendError($"300.001 Team {teamId} not found");
             }
         }
 
@@ -115,29 +123,41 @@ namespace Stubs.Servers
             var team = GetTeam(args["team_id"]?.ToString());
             if (!team.roles.ContainsKey(userId))
             {
-                throw new BackendException("Not Authorized", $"User {userId} is not a member of team {team.id}");
+                throw new BackendError($"Not Authorized User {userId} is not a member of team {team.id}");
             }
             return team;
         }
 
-        /// <summary>The user, known from the claims of the access token; a new user gets a personal team.</summary>
+        /// <summary>The user, known from the claims of the access token; a user signing in for the first time gets a personal team.</summary>
         public string RegisterUser(JObject claims)
         {
             var userId = claims?["sub"]?.ToString();
             if (string.IsNullOrEmpty(userId))
             {
-                throw new BackendException("Not Authorized", "No valid access token");
+                throw new BackendError("Not Authorized to access the API: no valid access token");
             }
             lock (_lock)
             {
-                if (_users.TryAdd(userId, new JObject { ["user_id"] = userId, ["email"] = claims["email"], ["given_name"] = claims["given_name"], ["family_name"] = claims["family_name"] }))
+                _users[userId] = new JObject { ["user_id"] = userId, ["email"] = claims["email"], ["given_name"] = claims["given_name"], ["family_name"] = claims["family_name"] };
+                if (_signedInUsers.Add(userId))
                 {
-                    var team = new Team { id = Guid.NewGuid().ToString(), name = $"{claims["given_name"]}'s team".Trim(), createdBy = userId };
+                    var team = CreateTeam($"{claims["given_name"]}'s team".Trim());
+                    team.createdBy = userId;
                     team.roles[userId] = "owner";
-                    _teams[team.id] = team;
                 }
             }
             return userId;
+        }
+
+        /// <summary>Creates a team without members (a test's own call; members join through AddTeamMember).</summary>
+        public Team CreateTeam(string name)
+        {
+            lock (_lock)
+            {
+                var team = new Team { id = Guid.NewGuid().ToString(), name = name };
+                _teams[team.id] = team;
+                return team;
+            }
         }
 
         private Team CreatorTeam(JObject args, string userId)
@@ -145,7 +165,7 @@ namespace Stubs.Servers
             var team = MemberTeam(args, userId);
             if (!CanCreate(team.roles[userId]))
             {
-                throw new BackendException("Not Authorized", $"Role {team.roles[userId]} cannot create in team {team.id}");
+                throw new BackendError($"Not Authorized Role {team.roles[userId]} cannot create in team {team.id}");
             }
             return team;
         }
@@ -156,10 +176,10 @@ namespace Stubs.Servers
         {
             var team = CreatorTeam(args, userId);
             var item = items.FirstOrDefault(i => i[idField].ToString() == args[idField]?.ToString() && i["team_id"].ToString() == team.id && !(bool)i["is_deleted"])
-                       ?? throw new BackendException(notFoundCode, $"{idField} {args[idField]} not found");
+                       ?? throw new BackendError($"{notFoundCode} {idField} {args[idField]} not found");
             if (team.roles[userId] != "owner" && item["created_by"].ToString() != userId)
             {
-                throw new BackendException("Not Authorized", $"Only the owner or the creator may change {args[idField]}");
+                throw new BackendError($"Not Authorized Only the owner or the creator may change {args[idField]}");
             }
             return item;
         }
@@ -231,10 +251,10 @@ namespace Stubs.Servers
         private JObject CreateScene(Team team, string projectId, string name, string userId)
         {
             var project = _projects.FirstOrDefault(p => p["project_id"].ToString() == projectId && p["team_id"].ToString() == team.id && !(bool)p["is_deleted"])
-                          ?? throw new BackendException("300.003", $"Project {projectId} not found");
+                          ?? throw new BackendError($"300.003 Project {projectId} not found");
             if ((bool)project["is_sample"])
             {
-                throw new BackendException("Not Authorized", "Sample projects cannot be changed");
+                throw new BackendError($"Not Authorized Sample projects cannot be changed");
             }
             var scene = NewAsset(team, name, userId);
             scene["scene_id"] = Guid.NewGuid().ToString();
@@ -246,7 +266,7 @@ namespace Stubs.Servers
         private JObject CopyScene(Team team, JObject args, string userId)
         {
             var source = _scenes.FirstOrDefault(s => s["scene_id"].ToString() == args["scene_id"]?.ToString() && s["team_id"].ToString() == team.id && !(bool)s["is_deleted"])
-                         ?? throw new BackendException("300.004", $"Scene {args["scene_id"]} not found");
+                         ?? throw new BackendError($"300.004 Scene {args["scene_id"]} not found");
             return CreateScene(team, args["project_id"]?.ToString() ?? source["project_id"].ToString(), args["name"].ToString(), userId);
         }
 

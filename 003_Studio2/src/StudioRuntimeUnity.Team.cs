@@ -1,0 +1,117 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Algolia.Search.Clients;
+using Amazon.CognitoIdentityProvider;
+using GarmeDor;
+using GarmeDor.models;
+using GarmeDor.models.auth;
+using GarmeDor.models.ValueObjects;
+using Jalvorix.Configuration;
+using JalvorixSession;
+using JalvorixSession.Interfaces;
+using JalvorixSession.models;
+using Studio2.Scripts.DependencyInjection;
+using Studio2.Scripts.Managers.Standalone;
+using StudioRuntimes.Analytics;
+using StudioRuntimes.FileAPI.Dashboard;
+using StudioRuntimes.FileAPI.Team;
+using StudioRuntimes.Login;
+using StudioRuntimes.Managers;
+using Logger = Entities.Abstractions.Helper.Logger;
+
+/// <summary>The team services: sign-in, teams, the dashboard's projects and scenes, commerce, connectivity, sync and the motion library.</summary>
+public partial class StudioRuntimeUnity
+{
+    /// <summary>Raised when the selected team's data (members, licence, projects and scenes, library) has been loaded.</summary>
+    public static event EventHandler onTeamDataLoaded;
+
+    private static LoginAPI s_loginAPI;
+    private static TeamAPI s_teamAPI;
+    private static DashboardAPI s_dashboardAPI;
+    private static CommercialManager s_commercialManager;
+    private static InternetConnectivityManager s_internetConnectivityManager;
+    private static AuthEnvironment s_environment;
+
+    public static ILoginAPI loginAPI => s_loginAPI;
+    public static ITeamAPI teamAPI => s_teamAPI;
+    public static IDashboardAPI dashboardAPI => s_dashboardAPI;
+    public static ICommercialManager s_CommercialManager => s_commercialManager;
+    public static IInternetConnectivityManager internetConnectivityManager => s_internetConnectivityManager;
+    public static ISyncFrameworkManager syncFrameworkManager { get; private set; }
+    public static IMotionLibraryManager motionLibraryManager { get; private set; }
+    public static MixpanelEventPublisher mixpanelEventPublisher { get; private set; }
+
+    public static StudioUser activeUser => s_loginAPI?.user;
+    public static TeamId selectedTeamId => s_teamAPI?.selectedTeamId;
+
+    /// <summary>
+    /// Creates the team services against the environment's backend APIs and registers them for injection. The
+    /// sign-in service signs in the local user the settings name ("LocalUser.*"); usage events go through the public API.
+    /// </summary>
+    public static void InitializeTeamServices(AuthEnvironment environment, ISettings settings, IPublicApi publicApi)
+    {
+        s_environment = environment;
+        var logger = Logger.GetLogger();
+        var rmpApi = new RmpApi(logger, JalvorixUrls.GetRmpApiUrl(environment));
+        var motionLibraryApi = new MotionLibraryApi(logger, JalvorixUrls.GetMlApiUrl(environment));
+        var identityProvider = new LocalCognitoIdentityProvider(
+            settings.GetValue("LocalUser.UserId", "local-user"),
+            settings.GetValue("LocalUser.Email", "local.user@localhost"),
+            settings.GetValue("LocalUser.GivenName", "Local"),
+            settings.GetValue("LocalUser.FamilyName", "User"));
+
+        s_loginAPI = new LoginAPI(identityProvider, rmpApi, motionLibraryApi);
+        s_teamAPI = new TeamAPI(rmpApi, s_loginAPI);
+        s_dashboardAPI = new DashboardAPI(rmpApi, s_teamAPI);
+        s_commercialManager = new CommercialManager(rmpApi, s_teamAPI, s_dashboardAPI, environment == AuthEnvironment.DevRelease);
+        s_internetConnectivityManager = new InternetConnectivityManager(new Uri(JalvorixUrls.GetRmpApiUrl(environment)));
+        syncFrameworkManager = new SyncFrameworkManagerDummy();
+        motionLibraryManager = new MotionLibraryManager(motionLibraryApi,
+            new MotionLibrarySearch(new SearchClient(new SearchConfig(settings.GetValue("MotionLibrary.SearchAppId", "studio"), settings.GetValue("MotionLibrary.SearchApiKey", "search-only")))));
+        mixpanelEventPublisher = new MixpanelEventPublisher(publicApi);
+
+        DependencySolver.Register(StudioInjectionKey.ILoginAPI, s_loginAPI);
+        DependencySolver.Register(StudioInjectionKey.TeamAPI, s_teamAPI);
+        DependencySolver.Register(StudioInjectionKey.DashboardAPI, s_dashboardAPI);
+        DependencySolver.Register(StudioInjectionKey.ICommercialManager, s_commercialManager);
+        DependencySolver.Register(StudioInjectionKey.IInternetConnectivityManager, s_internetConnectivityManager);
+        DependencySolver.Register(StudioInjectionKey.ISyncFrameworkManager, syncFrameworkManager);
+        DependencySolver.Register(StudioInjectionKey.IMotionLibraryManager, motionLibraryManager);
+    }
+
+    /// <summary>Signs the local user in, checks the connection, loads the user's teams and selects the first.</summary>
+    public static async Task SignInAndLoadTeamData()
+    {
+        await s_internetConnectivityManager.CheckConnectivity();
+        await s_loginAPI.SignIn();
+        await s_teamAPI.LoadTeams();
+        await RequestTeamChange(s_teamAPI.rootData.teams.First().team_id);
+    }
+
+    /// <summary>Selects another of the user's teams and loads its data.</summary>
+    public static async Task RequestTeamChange(TeamId teamId)
+    {
+        await s_teamAPI.SelectTeam(teamId);
+        await s_dashboardAPI.LoadDashboardData();
+        await motionLibraryManager.InitializeAndLoad(teamId, null);
+        onTeamDataLoaded?.Invoke(null, EventArgs.Empty);
+    }
+
+    /// <summary>The team-settings page of the selected team on the account website.</summary>
+    public static string GetCurrentTeamSettingsUrl()
+    {
+        return new JalvorixUrls(s_environment).GetTeamUrl(s_teamAPI.rootData.teams.IndexOf(s_teamAPI.selectedTeam));
+    }
+
+    /// <summary>The id Mixpanel knows the user by: the signed-in user's id (the public API falls back to the machine's).</summary>
+    public static string GetMixpanelDistinctId()
+    {
+        return activeUser?.userId?.Value;
+    }
+
+    public static Task<RmpTrialSubscriptionResult> StartFCTrialSubscriptions()
+    {
+        return s_commercialManager.StartFaceCaptureTrial();
+    }
+}

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using GarmeDor.models;
+using GarmeDor.models.ValueObjects;
+using GarmeDor.schemas;
+using JalvorixSession.models;
+using Serilog;
+
+namespace GarmeDor
+{
+    /// <summary>
+    /// The signed-in user's API: teams and their licences, team members, trials, and the team's projects and scenes.
+    /// </summary>
+    public class RmpApi : AppSyncFieldClient
+    {
+        public RmpApi(ILogger logger, string endPoint, ResiliencePolicy policy = null)
+            : base(logger.ForContext<RmpApi>(), endPoint, policy)
+        {
+        }
+
+        public Task<List<RmpTeam>> ListMyTeamsWithLicenses()
+        {
+            return QueryField<List<RmpTeam>>(RmpSchema.Queries.ListMyTeamsWithLicenses, "listMyTeamsWithLicenses", null);
+        }
+
+        public Task<RmpTeamLicense> GetTeamLicense(TeamId teamId)
+        {
+            return QueryField<RmpTeamLicense>(RmpSchema.Queries.GetTeamLicense, "getTeamLicense", new { team_id = teamId });
+        }
+
+        public async Task<List<StudioUser>> GetTeamUsers(TeamId teamId)
+        {
+            var details = await QueryField<TeamDetails>(RmpSchema.Queries.GetTeamDetails, "getTeamDetails", new { team_id = teamId });
+            return details.users;
+        }
+
+        public Task<List<string>> GetUsedTrials()
+        {
+            return QueryField<List<string>>(RmpSchema.Queries.GetUsedTrials, "getUsedTrials", null);
+        }
+
+        public Task<List<string>> GetUsedTeamTrials(TeamId teamId)
+        {
+            return QueryField<List<string>>(RmpSchema.Queries.GetUsedTeamTrials, "getUsedTeamTrials", new { team_id = teamId });
+        }
+
+        public Task<RmpTrialSubscriptionResult> StartS2TrialSubscriptions(TeamId teamId)
+        {
+            return MutateField<RmpTrialSubscriptionResult>(RmpSchema.Mutations.StartS2TrialSubscriptions, "startS2TrialSubscriptions", new { team_id = teamId });
+        }
+
+        public Task<List<RmpProject>> ListTeamProjects(TeamId teamId)
+        {
+            return QueryField<List<RmpProject>>(FileApiSchema.Queries.ListTeamProjects, "listTeamProjects", new { team_id = teamId });
+        }
+
+        public Task<List<RmpScene>> ListTeamScenes(TeamId teamId)
+        {
+            return QueryField<List<RmpScene>>(FileApiSchema.Queries.ListTeamScenes, "listTeamScenes", new { team_id = teamId });
+        }
+
+        public Task<RmpTeamAssetCount> GetTeamAssetCount(TeamId teamId)
+        {
+            return QueryField<RmpTeamAssetCount>(FileApiSchema.Queries.GetTeamAssetCount, "getTeamAssetCount", new { team_id = teamId });
+        }
+
+        public Task<RmpProject> CreateProject(TeamId teamId, string name)
+        {
+            return MutateField<RmpProject>(FileApiSchema.Mutations.CreateProject, "createProject", new { team_id = teamId, name });
+        }
+
+        public Task<RmpProject> RenameProject(TeamId teamId, ProjectId projectId, string name)
+        {
+            return MutateField<RmpProject>(FileApiSchema.Mutations.RenameProject, "renameProject", new { team_id = teamId, project_id = projectId, name });
+        }
+
+        public Task<RmpProject> DeleteProject(TeamId teamId, ProjectId projectId)
+        {
+            return MutateField<RmpProject>(FileApiSchema.Mutations.DeleteProject, "deleteProject", new { team_id = teamId, project_id = projectId });
+        }
+
+        public Task<RmpScene> CreateScene(TeamId teamId, ProjectId projectId, string name)
+        {
+            return MutateField<RmpScene>(FileApiSchema.Mutations.CreateScene, "createScene", new { team_id = teamId, project_id = projectId, name });
+        }
+
+        public Task<RmpScene> RenameScene(TeamId teamId, SceneId sceneId, string name)
+        {
+            return MutateField<RmpScene>(FileApiSchema.Mutations.RenameScene, "renameScene", new { team_id = teamId, scene_id = sceneId, name });
+        }
+
+        public Task<RmpScene> CopyScene(TeamId teamId, SceneId sceneId, ProjectId projectId, string name)
+        {
+            return MutateField<RmpScene>(FileApiSchema.Mutations.CopyScene, "copyScene", new { team_id = teamId, scene_id = sceneId, project_id = projectId, name });
+        }
+
+        public Task<RmpScene> DeleteScene(TeamId teamId, SceneId sceneId)
+        {
+            return MutateField<RmpScene>(FileApiSchema.Mutations.DeleteScene, "deleteScene", new { team_id = teamId, scene_id = sceneId });
+        }
+
+        private class TeamDetails
+        {
+            public List<StudioUser> users { get; set; }
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Serilog;
+
+namespace GarmeDor
+{
+    /// <summary>An AppSync client whose operations each answer one root field, returned as that field's value.</summary>
+    public abstract class AppSyncFieldClient : AppSyncClient
+    {
+        protected AppSyncFieldClient(ILogger logger, string endPoint, ResiliencePolicy policy)
+            : base(logger, endPoint, null, policy)
+        {
+        }
+
+        protected async Task<T> QueryField<T>(string query, string field, object variables)
+        {
+            var response = await Query<Dictionary<string, T>>(query, variables, throwOnError: true);
+            return response.Data[field];
+        }
+
+        protected async Task<T> MutateField<T>(string mutation, string field, object variables)
+        {
+            var response = await Mutation<Dictionary<string, T>>(mutation, variables, throwOnError: true);
+            return response.Data[field];
+        }
+    }
+}

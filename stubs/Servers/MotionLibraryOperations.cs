@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
-namespace Stubs.Servers.Backend
+namespace Stubs.Servers
 {
     public sealed class MotionLibraryOperations : IBackendOperations
     {
@@ -199,15 +199,15 @@ namespace Stubs.Servers.Backend
         private JObject UserCart(JObject args, string userId)
         {
             return _carts.FirstOrDefault(c => c["cart_id"].ToString() == args["cart_id"]?.ToString() && c["user_id"].ToString() == userId && (bool)c["active"])
-                   ?? throw new BackendError($"300.006 Cart {args["cart_id"]} not found");
+                   ?? throw new BackendException("300.006", $"Cart {args["cart_id"]} not found");
         }
 
         private JObject AddCartItem(JObject cart, string teamId, string productId)
         {
-            var asset = _assets.FirstOrDefault(a => a["id"].ToString() == productId) ?? throw new BackendError($"300.005 Asset {productId} not found");
+            var asset = _assets.FirstOrDefault(a => a["id"].ToString() == productId) ?? throw new BackendException("300.005", $"Asset {productId} not found");
             if (cart["team_id"].ToString() != teamId)
             {
-                throw new BackendError($"Not Authorized The cart belongs to another team");
+                throw new BackendException("Not Authorized", $"The cart belongs to another team");
             }
             var lines = (JArray)cart["item_lines"];
             if (lines.All(l => l["id"].ToString() != productId))
@@ -233,7 +233,7 @@ namespace Stubs.Servers.Backend
             var team = Teams.MemberTeam(input, userId);
             if (team.roles[userId] == "viewer")
             {
-                throw new BackendError($"Not Authorized Viewers cannot purchase");
+                throw new BackendException("Not Authorized", $"Viewers cannot purchase");
             }
             var cart = UserCart(input, userId);
             var owned = _entitlements.Where(e => e["team_id"].ToString() == team.id).Select(e => e["item_id"].ToString()).ToHashSet();
@@ -241,7 +241,7 @@ namespace Stubs.Servers.Backend
             var total = toBuy.Sum(l => (int)l["price_category"]["price_usd"]);
             if (total > team.balance)
             {
-                throw new BackendError($"Insufficient balance The cart costs ${total}, the team has ${team.balance}");
+                throw new BackendException("Insufficient balance", $"The cart costs ${total}, the team has ${team.balance}");
             }
             team.balance -= total;
             var order = new JObject

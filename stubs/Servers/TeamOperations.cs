@@ -9,7 +9,7 @@ using System.Linq;
 using Amazon.CognitoIdentityProvider;
 using Newtonsoft.Json.Linq;
 
-namespace Stubs.Servers.Backend
+namespace Stubs.Servers
 {
     public sealed class TeamOperations : IBackendOperations
     {
@@ -114,7 +114,7 @@ namespace Stubs.Servers.Backend
         {
             lock (_lock)
             {
-                return _teams.TryGetValue(teamId ?? "", out var team) ? team : throw new BackendError($"300.001 Team {teamId} not found");
+                return _teams.TryGetValue(teamId ?? "", out var team) ? team : throw new BackendException("300.001", $"Team {teamId} not found");
             }
         }
 
@@ -123,7 +123,7 @@ namespace Stubs.Servers.Backend
             var team = GetTeam(args["team_id"]?.ToString());
             if (!team.roles.ContainsKey(userId))
             {
-                throw new BackendError($"Not Authorized User {userId} is not a member of team {team.id}");
+                throw new BackendException("Not Authorized", $"User {userId} is not a member of team {team.id}");
             }
             return team;
         }
@@ -134,7 +134,7 @@ namespace Stubs.Servers.Backend
             var userId = claims?["sub"]?.ToString();
             if (string.IsNullOrEmpty(userId))
             {
-                throw new BackendError("Not Authorized to access the API: no valid access token");
+                throw new BackendException("Not Authorized", "no valid access token");
             }
             lock (_lock)
             {
@@ -165,7 +165,7 @@ namespace Stubs.Servers.Backend
             var team = MemberTeam(args, userId);
             if (!CanCreate(team.roles[userId]))
             {
-                throw new BackendError($"Not Authorized Role {team.roles[userId]} cannot create in team {team.id}");
+                throw new BackendException("Not Authorized", $"Role {team.roles[userId]} cannot create in team {team.id}");
             }
             return team;
         }
@@ -176,10 +176,10 @@ namespace Stubs.Servers.Backend
         {
             var team = CreatorTeam(args, userId);
             var item = items.FirstOrDefault(i => i[idField].ToString() == args[idField]?.ToString() && i["team_id"].ToString() == team.id && !(bool)i["is_deleted"])
-                       ?? throw new BackendError($"{notFoundCode} {idField} {args[idField]} not found");
+                       ?? throw new BackendException(notFoundCode, $"{idField} {args[idField]} not found");
             if (team.roles[userId] != "owner" && item["created_by"].ToString() != userId)
             {
-                throw new BackendError($"Not Authorized Only the owner or the creator may change {args[idField]}");
+                throw new BackendException("Not Authorized", $"Only the owner or the creator may change {args[idField]}");
             }
             return item;
         }
@@ -251,10 +251,10 @@ namespace Stubs.Servers.Backend
         private JObject CreateScene(Team team, string projectId, string name, string userId)
         {
             var project = _projects.FirstOrDefault(p => p["project_id"].ToString() == projectId && p["team_id"].ToString() == team.id && !(bool)p["is_deleted"])
-                          ?? throw new BackendError($"300.003 Project {projectId} not found");
+                          ?? throw new BackendException("300.003", $"Project {projectId} not found");
             if ((bool)project["is_sample"])
             {
-                throw new BackendError($"Not Authorized Sample projects cannot be changed");
+                throw new BackendException("Not Authorized", $"Sample projects cannot be changed");
             }
             var scene = NewAsset(team, name, userId);
             scene["scene_id"] = Guid.NewGuid().ToString();
@@ -266,7 +266,7 @@ namespace Stubs.Servers.Backend
         private JObject CopyScene(Team team, JObject args, string userId)
         {
             var source = _scenes.FirstOrDefault(s => s["scene_id"].ToString() == args["scene_id"]?.ToString() && s["team_id"].ToString() == team.id && !(bool)s["is_deleted"])
-                         ?? throw new BackendError($"300.004 Scene {args["scene_id"]} not found");
+                         ?? throw new BackendException("300.004", $"Scene {args["scene_id"]} not found");
             return CreateScene(team, args["project_id"]?.ToString() ?? source["project_id"].ToString(), args["name"].ToString(), userId);
         }
 

@@ -1,5 +1,4 @@
 using System;
-using Entities.Abstractions.Configs.StudioRuntimeConfigs;
 using GarmeDor.models.auth;
 using Jalvorix.Configuration;
 

@@ -1,5 +1,4 @@
 using System;
-using Entities.Abstractions.Configs.StudioRuntimeConfigs;
 using GarmeDor.models;
 
 public static class Studio2Platform

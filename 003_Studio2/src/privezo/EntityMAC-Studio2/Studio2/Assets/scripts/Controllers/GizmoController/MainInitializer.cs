@@ -3,7 +3,6 @@ using System.Collections;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Managers;
 using Assets.Studio2.Scripts.UI;
-using Entities.Abstractions.Configs.StudioRuntimeConfigs;
 using Entities.Abstractions.Helper;
 using GarmeDor.models;
 using GarmeDor.models.auth;

@@ -89,9 +89,10 @@ public partial class StudioRuntimeUnity
         await RequestTeamChange(s_teamAPI.rootData.teams.First().team_id);
     }
 
-    /// <summary>Selects another of the user's teams and loads its data.</summary>
+    /// <summary>Selects another of the user's teams (teams and licences are read anew) and loads its data.</summary>
     public static async Task RequestTeamChange(TeamId teamId)
     {
+        await s_teamAPI.LoadTeams();
         await s_teamAPI.SelectTeam(teamId);
         await s_dashboardAPI.LoadDashboardData();
         await motionLibraryManager.InitializeAndLoad(teamId, null);

@@ -78,7 +78,7 @@ namespace Stubs.Servers
 
         private TeamOperations Teams => _server.Operations<TeamOperations>();
 
-        private Func<FieldRequest, JToken> Handler(Func<JObject, string, JToken> handler) => Teams.Handler(handler);
+        private Func<FieldRequest, JToken> Handler(Func<JObject, string, JToken> handler) => request => Teams.Handler(handler)(request);
 
         /// <summary>
         /// Algolia's query route for the indices "motion_library" and "team_library" and their sorting replicas

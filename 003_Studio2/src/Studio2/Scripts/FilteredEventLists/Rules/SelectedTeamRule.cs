@@ -1,25 +1,19 @@
 using System.Collections.Generic;
 using System.Linq;
 using GarmeDor.models;
+using Studio2.Scripts.FilteredEventLists.Rules.Generic;
 
 namespace Studio2.Scripts.FilteredEventLists.Rules
 {
-    /// <summary>Only the selected team.</summary>
-    public class SelectedTeamRule : FilteredEventListRule<RmpTeam>
+    /// <summary>
+    /// Only the selected team.
+    /// </summary>
+    public class SelectedTeamRule : MaxInstancedElementsRuleGeneric<RmpTeam>
     {
         public override IEnumerable<RmpTeam> FilterList(IEnumerable<RmpTeam> listToFilter)
         {
-            return listToFilter.Where(team => team.team_id == StudioRuntimeUnity.selectedTeamId);
-        }
-
-        public override IEnumerable<RmpTeam> SortList(IEnumerable<RmpTeam> listToSort)
-        {
-            return listToSort;
-        }
-
-        public override IEnumerable<RmpTeam> LimitList(IEnumerable<RmpTeam> listToLimit)
-        {
-            return listToLimit.Take(1);
+            var selectedTeam = StudioUIManager.config.selectedTeam.Value;
+            return listToFilter.Where(x => selectedTeam != null && Equals(x.team_id, selectedTeam.team_id));
         }
     }
 }

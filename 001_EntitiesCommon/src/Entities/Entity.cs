@@ -41,7 +41,7 @@ namespace Entities
         /// <summary>True while the entity is driven by live input.</summary>
         public bool isLive { get; set; }
 
-        [JsonProperty("components", Order = 1)]
+        [JsonProperty("components", Order = 1, ObjectCreationHandling = ObjectCreationHandling.Replace)]
         private List<EntityComponent> SerializedComponents
         {
             get => components.ToList();
@@ -53,7 +53,7 @@ namespace Entities
             }
         }
 
-        [JsonProperty("children", Order = 2)]
+        [JsonProperty("children", Order = 2, ObjectCreationHandling = ObjectCreationHandling.Replace)]
         private List<Entity> SerializedChildren
         {
             get => _children;

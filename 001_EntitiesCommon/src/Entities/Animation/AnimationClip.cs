@@ -48,7 +48,7 @@ namespace Entities.Animation
 
         public virtual ClipType clipType => ClipType.Single;
 
-        [JsonProperty("layers", Order = 1)]
+        [JsonProperty("layers", Order = 1, ObjectCreationHandling = ObjectCreationHandling.Replace)]
         private List<BaseLayer> SerializedLayers
         {
             get => _layers.ToList();

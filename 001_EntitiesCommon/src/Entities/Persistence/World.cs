@@ -45,7 +45,7 @@ namespace Entities.Persistence
         public event EventHandler<ActiveClipEventArg> onClearActiveClip;
         public event EventHandler<Entity> onEntityRemoved;
 
-        [JsonProperty("entities", Order = 1)]
+        [JsonProperty("entities", Order = 1, ObjectCreationHandling = ObjectCreationHandling.Replace)]
         private List<Entity> SerializedRootEntities
         {
             get => RootEntities.ToList();

@@ -15,7 +15,7 @@ namespace Entities.Persistence
 
         public readonly EventList<BaseLiveAction> sceneLiveActions = new EventList<BaseLiveAction>();
 
-        [JsonProperty("clips", TypeNameHandling = TypeNameHandling.Auto, ItemTypeNameHandling = TypeNameHandling.Auto)]
+        [JsonProperty("clips", ItemTypeNameHandling = TypeNameHandling.Auto, ObjectCreationHandling = ObjectCreationHandling.Replace)]
         private List<IClipPlayer> SerializedClips
         {
             get => sceneAnimationClips.ToList();

@@ -1,0 +1,38 @@
+using System;
+using EntitiesUserFunctions;
+using EntitiesUserFunctions.Commands;
+
+namespace StudioRuntimes.TransformHandles
+{
+    /// <summary>A float change handle over a getter and setter, committing into a scene's undo history.</summary>
+    public class FloatChangeHandle : IFloatChangeHandle
+    {
+        private readonly Func<float> _get;
+        private readonly Action<float> _set;
+        private readonly CommandHistory _history;
+        private float _startValue;
+
+        public FloatChangeHandle(Func<float> get, Action<float> set, CommandHistory history)
+        {
+            _get = get;
+            _set = set;
+            _history = history;
+            _startValue = get();
+        }
+
+        public float GetCurrentValue() => _get();
+
+        public void UpdateContinuous(float value) => _set(value);
+
+        public void Commit()
+        {
+            var from = _startValue;
+            var to = _get();
+            if (from == to)
+                return;
+
+            _history.Push(new DelegateCommand(() => _set(to), () => _set(from)));
+            _startValue = to;
+        }
+    }
+}

@@ -10,6 +10,7 @@ using Entities.Components;
 using Entities.Components.LiveInput;
 using Entities.Helper;
 using Entities.Persistence;
+using Persistence = Entities.Persistence;
 using EntitiesUserFunctions;
 using EntitiesUserFunctions.Commands.LiveInputPairing;
 using EntitiesUserFunctions.Interfaces;

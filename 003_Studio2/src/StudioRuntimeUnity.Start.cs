@@ -1,15 +1,26 @@
 using System;
 using System.Reactive.Disposables;
+using System.Threading.Tasks;
 using DorvaTix.Profilers;
 using TaskManagement;
 using TaskManagement.Schedulers;
 using UnityEngine;
 
 /// <summary>
-/// The start's part of the runtime: the application's log messages for the profilers, and the export scheduler.
+/// The start's part of the runtime: Initialize, the application's log messages for the profilers, and the export scheduler.
 /// </summary>
 public partial class StudioRuntimeUnity : ILogMessageReceiver
 {
+    /// <summary>
+    /// Creates the runtime services, called once by MainInitializer at start with the machine's description (for the
+    /// usage tracking) and the environment's folder under the persistent data path.
+    /// </summary>
+    public async Task Initialize(Studio2.Scripts.Managers.SystemInfo systemInfo, string persistentDataPath)
+    {
+        // Each area's services, in the order they depend on each other (the areas add their lines here).
+        await StartDeviceServices();
+    }
+
     private static readonly Lazy<QueueTaskScheduler> s_exportScheduler = new Lazy<QueueTaskScheduler>(
         () => new QueueTaskScheduler(Entities.Abstractions.Helper.Logger.GetLogger<QueueTaskScheduler>()));
 

@@ -1,11 +1,9 @@
 using System.Text;
 using DorvaTix;
 using DorvaTix.Profilers;
-using Studio2.Entities.Configuration;
 using Jalvorix.Configuration;
 using Studio2.Scripts.DependencyInjection;
 using UnityEngine;
-using Studio2.Scripts.Messaging.Events;
 
 public class JalvorixProfilerViewer : MonoBehaviour, IDeveloperGUIWindow
 {

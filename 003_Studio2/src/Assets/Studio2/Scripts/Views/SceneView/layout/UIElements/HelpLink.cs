@@ -1,5 +1,5 @@
 using Entities.Extensions;
-using Studio2.Scripts.ApplicationLayer;
+using Assets.Studio2.Scripts.UI;
 using Studio2.Scripts.UI;
 using UnityEngine;
 

@@ -1,0 +1,9 @@
+namespace EntityTypes.Enums
+{
+    public enum TransformType
+    {
+        Position,
+        Rotation,
+        Scale
+    }
+}

@@ -14,6 +14,7 @@ using Entities.Helper.Enums;
 using Entities.Persistence;
 using EntitiesUserFunctions.Interfaces;
 using EntityTypes.CommandApiTypes;
+using EntityTypes.Enums;
 using EntityTypes.Folders;
 using GarmeDor.models.ValueObjects;
 using StudioRuntimes.TransformHandles;
@@ -60,6 +61,12 @@ namespace StudioRuntimes
         void PlayRangeChangeCommand(IClipPlayer clipPlayer, TimeRangeLong playRange);
         void RangeChangeCommand(AnimationClip clip, BaseLayer layer, TimeRangeLong range);
         void TrimLayerCommand(AnimationClip clip, BaseLayer layer, TimeRangeLong range);
+
+        /// <summary>Records a transform edit already shown (from <paramref name="from"/> to <paramref name="to"/>) as one undoable step.</summary>
+        void TransformChangeCommand(Entity entity, TransformType type, System.Numerics.Vector3 from, System.Numerics.Vector3 to);
+
+        /// <summary>Retargets an actor to a character's animatable, or detaches it when null; raises onActorRetargetUpdated.</summary>
+        void SetActorRetargetTarget(NewtonComponent actor, AnimatableComponent target);
 
         void NewtonPairingBundledCommands(List<ICommand> commands, NewtonComponent newton);
 

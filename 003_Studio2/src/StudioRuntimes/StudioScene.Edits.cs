@@ -7,12 +7,14 @@ using Entities.Animation;
 using Entities.Animation.ClipPlayer;
 using Entities.Animation.Layers;
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Components.LiveInput;
 using Entities.Helper;
 using Entities.Helper.Enums;
 using EntitiesUserFunctions.Commands;
 using EntitiesUserFunctions.Interfaces;
 using EntityTypes;
+using EntityTypes.Enums;
 using StudioRuntimes.TransformHandles;
 
 namespace StudioRuntimes
@@ -88,6 +90,49 @@ namespace StudioRuntimes
         }
 
         #endregion
+
+        public void TransformChangeCommand(Entity entity, TransformType type, Vector3 from, Vector3 to)
+        {
+            var transform = entity.transform;
+            ApplyTransformValue(transform, type, to);
+            if (from != to)
+                _history.Push(new DelegateCommand(() => ApplyTransformValue(transform, type, to), () => ApplyTransformValue(transform, type, from)));
+        }
+
+        internal static void ApplyTransformValue(TransformComponent transform, TransformType type, Vector3 value)
+        {
+            switch (type)
+            {
+                case TransformType.Position:
+                    transform.SetWorldPosition(value);
+                    break;
+                case TransformType.Rotation:
+                    transform.localRotationEuler = value;
+                    break;
+                default:
+                    transform.localScale = value;
+                    break;
+            }
+        }
+
+        public void SetActorRetargetTarget(NewtonComponent actor, AnimatableComponent target)
+        {
+            var previous = actor.entity.GetComponent<RetargetedSkinSourceComponent>()?.target.component as AnimatableComponent;
+            if (previous == target)
+                return;
+
+            _history.Execute(new DelegateCommand(() => Retarget(actor, previous, target), () => Retarget(actor, target, previous)));
+        }
+
+        private void Retarget(NewtonComponent actor, AnimatableComponent from, AnimatableComponent to)
+        {
+            if (to == null)
+                actor.entity.RemoveComponent(actor.entity.GetComponent<RetargetedSkinSourceComponent>());
+            else
+                actor.entity.AddComponentIfNotExist<RetargetedSkinSourceComponent>().target = new ComponentReference(to);
+
+            RaiseActorRetargetUpdated(actor, from, to);
+        }
 
         public void NewtonPairingBundledCommands(List<ICommand> commands, NewtonComponent newton)
         {

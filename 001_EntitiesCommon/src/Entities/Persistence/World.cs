@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using Entities.Abstractions.Generics;
 using Entities.Animation.ClipPlayer;
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Events;
 using Entities.Persistence.IWorld;
 using Newtonsoft.Json;
@@ -88,6 +89,9 @@ namespace Entities.Persistence
         {
             foreach (var clip in animation.sceneAnimationClips)
                 clip.ResolveReferences(this);
+
+            foreach (var retarget in entities.Select(e => e.GetComponent<RetargetedSkinSourceComponent>()).Where(r => r != null))
+                retarget.target.Resolve(this);
         }
 
         public Entity GetEntityByGuid(Guid guid) => entities.FirstOrDefault(e => e.guid == guid);

@@ -1,11 +1,10 @@
 using System;
-using Entities.Abstractions.Configs.StudioRuntimeConfigs;
 using GarmeDor.models.auth;
 using Jalvorix.Configuration;
 
 public static class Studio2Environment
 {
-    private static Lazy<AuthEnvironment> s_lazyEnvironment = new(() => AuthEnvironment.Release);
+    private static Lazy<AuthEnvironment> s_lazyEnvironment = new(() => AuthEnvironment.Production);
 
     public static AuthEnvironment environment => s_lazyEnvironment.Value;
 

@@ -21,7 +21,6 @@ namespace GraphQL.Client.Http
         {
             Query = request.Query;
             Variables = request.Variables;
-            OperationName = request.OperationName;
         }
     }
 

@@ -11,9 +11,6 @@ namespace GraphQL
 
         [JsonProperty("variables", NullValueHandling = NullValueHandling.Ignore)]
         public object Variables { get; set; }
-
-        [JsonProperty("operationName", NullValueHandling = NullValueHandling.Ignore)]
-        public string OperationName { get; set; }
     }
 
     public interface IGraphQLResponse
@@ -37,8 +34,5 @@ namespace GraphQL
     {
         [JsonProperty("message")]
         public string Message { get; set; }
-
-        [JsonProperty("path")]
-        public object[] Path { get; set; }
     }
 }

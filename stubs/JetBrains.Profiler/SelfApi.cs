@@ -37,7 +37,6 @@ namespace JetBrains.Profiler.SelfApi
         private static int s_snapshotIndex;
 
         public static bool IsAttached => s_config != null;
-        public static bool IsCollecting => s_collecting != null;
 
         public static void EnsurePrerequisite()
         {

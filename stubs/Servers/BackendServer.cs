@@ -78,7 +78,7 @@ namespace Stubs.Servers
         /// <summary>Runs a query or mutation in-process, as a caller holding <paramref name="authorization"/> would.</summary>
         public JObject Execute(string query, JObject variables = null, string authorization = "in-process")
         {
-            var (operation, fields) = Parse(query, null);
+            var (operation, fields) = Parse(query);
             return ExecuteFields(operation, fields, variables, authorization, null);
         }
 
@@ -141,7 +141,7 @@ namespace Stubs.Servers
                 }
 
                 var api = context.Request.Url.Segments.Length > 2 ? context.Request.Url.Segments[1].TrimEnd('/') : null;
-                var (operation, fields) = Parse((string)body["query"], (string)body["operationName"]);
+                var (operation, fields) = Parse((string)body["query"]);
                 var variables = body["variables"] as JObject;
 
                 if (operation == OperationType.Subscription)
@@ -161,15 +161,14 @@ namespace Stubs.Servers
             }
         }
 
-        private static (OperationType, List<GraphQLField>) Parse(string query, string operationName)
+        private static (OperationType, List<GraphQLField>) Parse(string query)
         {
             if (string.IsNullOrWhiteSpace(query))
                 throw new BackendException("Validation error", "the request has no query");
 
             var document = Parser.Parse(query);
-            var operation = document.Definitions.OfType<GraphQLOperationDefinition>()
-                .FirstOrDefault(o => operationName == null || o.Name?.StringValue == operationName)
-                ?? throw new BackendException("Validation error", $"no operation {operationName}");
+            var operation = document.Definitions.OfType<GraphQLOperationDefinition>().FirstOrDefault()
+                ?? throw new BackendException("Validation error", "the request has no operation");
 
             return (operation.Operation, operation.SelectionSet.Selections.OfType<GraphQLField>().ToList());
         }

@@ -132,6 +132,6 @@ namespace Stubs.Servers
 
         private static string Now() => DateTime.UtcNow.ToString("o");
 
-        private static string NewToken() => Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
+        private static string NewToken() => Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
     }
 }

@@ -187,14 +187,14 @@ namespace DeviceLibrary.Helpers
             return (SmartsuitMCUSensorType)sensor.GetSensorType();
         }
 
-        public static string GetSensorDisplayName(InputDevices inputDevice, IMCUSensorData sensor)
+        public static string GetSensorDisplayName(InputDevices inputDevice, byte sensorType)
         {
             if (inputDevice.IsSmartglove())
             {
-                return GetSmartgloveSensorName(sensor).ToString();
+                return ((SmartgloveMCUSensorName)sensorType).ToString();
             }
 
-            return inputDevice.IsSmartsuitPro() ? GetSmartsuitSensorName(sensor).ToString() : $"Sensor {sensor.GetSensorType()}";
+            return inputDevice.IsSmartsuitPro() ? ((SmartsuitMCUSensorType)sensorType).ToString() : $"Sensor {sensorType}";
         }
 
         /// <summary>

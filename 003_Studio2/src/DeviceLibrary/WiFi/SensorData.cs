@@ -20,7 +20,7 @@ namespace DeviceLibrary.WiFi
 
         public SensorData(InputDevices inputDevice, IMCUSensorData sensor, IDevice device)
         {
-            SensorName = DeviceLibraryHelper.GetSensorDisplayName(inputDevice, sensor);
+            SensorName = DeviceLibraryHelper.GetSensorDisplayName(inputDevice, sensor.GetSensorType());
             ComSensorInfo info = null;
             if (device != null && device.TryGetSensorData(out ComSensorData sensorData))
             {

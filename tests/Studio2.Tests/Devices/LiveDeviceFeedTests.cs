@@ -1,0 +1,46 @@
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using DeviceLibrary.WiFi;
+using DeviceSimulators;
+using Entities.Animation.Actions.LiveActions;
+using Entities.Persistence;
+using StudioRuntimes.Devices;
+using UnityEngine;
+using Xunit;
+
+namespace Studio2.Tests.Devices
+{
+    [Collection("UnityPlayerLoop")]
+    public class LiveDeviceFeedTests
+    {
+        [Fact]
+        public async Task GloveReadySuitFramesArriveAsLiveActionsInTheWorld()
+        {
+            var world = new World("Live");
+            using var wifi = new WiFiManager(new IPEndPoint(IPAddress.Loopback, 0));
+            wifi.StartListening();
+            using var feed = new LiveDeviceFeed(wifi, world);
+            using var rack = new SimulatedDeviceRack(wifi.MotionEngineListener.LocalEndPoint, new IPEndPoint(IPAddress.Loopback, 9));
+            rack.Add(SimulatedDeviceRack.Create("smartsuit-gloveready", "SS20"), false, true);
+
+            int framesOnSuit = 0;
+            for (int i = 0; i < 200 && framesOnSuit < 3; i++)
+            {
+                await Task.Delay(20);
+                UnityPlayerLoop.RunFrame(0.02f);
+                BaseLiveAction suitAction = world.GetLiveActionByDeviceID("SS20");
+                if (suitAction != null && framesOnSuit == 0)
+                {
+                    suitAction.onFrameReceived += (_, frame) => framesOnSuit += frame.bones.ContainsKey("Chest") ? 1 : 0;
+                    framesOnSuit = suitAction.IsDataReceiverLive() ? 1 : 0;
+                }
+            }
+
+            Assert.True(framesOnSuit >= 3);
+            Assert.IsType<BodyCaptureLiveAction>(world.GetLiveActionByDeviceID("SS20"));
+            Assert.True(((SmartgloveLiveAction)world.GetLiveActionByDeviceID("SS20R")).IsRight);
+            Assert.Equal(3, world.animation.sceneLiveActions.Count(a => a.DeviceID.StartsWith("SS20")));
+        }
+    }
+}

@@ -45,6 +45,15 @@ namespace DeviceLibrary.Helpers
         }
 
         /// <summary>
+        /// The inputs an actor can be paired with: a body, each hand and a face (a Coil Pro is attached, not paired).
+        /// </summary>
+        public static bool CanPairToActor(this InputDeviceTypes inputDeviceType)
+        {
+            return inputDeviceType is InputDeviceTypes.BodyCapture or InputDeviceTypes.SmartgloveLeft
+                or InputDeviceTypes.SmartgloveRight or InputDeviceTypes.FaceCapture;
+        }
+
+        /// <summary>
         /// The product name of the device: its family, or with <paramref name="detailed"/> its exact variant.
         /// </summary>
         public static string GetInputDeviceDisplayName(this IInputDevice inputDevice, bool detailed = true)

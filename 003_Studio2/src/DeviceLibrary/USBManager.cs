@@ -16,7 +16,7 @@ namespace DeviceLibrary
 {
     /// <summary>
     /// The devices connected over USB: while listening it enumerates the USB bus, adds and initializes new devices and
-    /// removes unplugged ones.
+    /// removes unplugged ones. Not listening leaves the connected devices as they are (e.g. during a firmware update).
     /// </summary>
     public class USBManager : IDeviceManager
     {
@@ -51,7 +51,8 @@ namespace DeviceLibrary
 
             _isListening = false;
             UsbBus.onChanged -= UsbBus_onChanged;
-            await Enumerate();
+            await _enumerateLock.WaitAsync();
+            _enumerateLock.Release();
         }
 
         private void UsbBus_onChanged(object sender, EventArgs e)
@@ -64,7 +65,12 @@ namespace DeviceLibrary
             await _enumerateLock.WaitAsync();
             try
             {
-                var ports = _isListening ? UsbBus.Enumerate() : Array.Empty<UsbPort>();
+                if (!_isListening)
+                {
+                    return;
+                }
+
+                var ports = UsbBus.Enumerate();
                 foreach (USBDevice device in ConnectedDevices.Cast<USBDevice>().Where(d => ports.All(p => p.PortId != d.PortId)).ToList())
                 {
                     _logger.Information("USB device disconnected: {Device}", device.GetLogInfo());

@@ -44,21 +44,23 @@ namespace Studio2.Tests.Devices
         }
 
         [Fact]
-        public async Task SilentOrBlacklistedWifiDeviceIsRemoved()
+        public async Task BlacklistedWifiDeviceIsKeptButNotUpdatedAndASilentOneIsRemoved()
         {
             using var desk = new SimulatedDesk();
-            SimulatedDevice simulated = SimulatedDeviceRack.Create("coil", "CP10");
-            var coil = await desk.ConnectWifi<IWiFiDevice>(simulated);
+            SimulatedDevice simulated = SimulatedDeviceRack.Create("smartsuit", "SS11");
+            var suit = await desk.ConnectWifi<ISmartsuitProDevice>(simulated);
 
-            desk.Wifi.BlacklistIPAddress(coil.IPAddress);
-            Assert.DoesNotContain(coil, desk.Wifi.ConnectedDevices);
-            await Task.Delay(200);
-            Assert.Empty(desk.Wifi.ConnectedDevices);
+            desk.Wifi.BlacklistIPAddress(((IWiFiDevice)suit).IPAddress);
+            simulated.BoostMode = true;
+            await Task.Delay(300);
+            Assert.False(suit.IsBoostModeEnabled);
+            Assert.Contains((IWiFiDevice)suit, desk.Wifi.ConnectedDevices);
 
-            desk.Wifi.UnBlacklistIPAddress(coil.IPAddress);
-            await SimulatedDesk.WaitFor(() => desk.Wifi.ConnectedDevices.FirstOrDefault());
+            desk.Wifi.UnBlacklistIPAddress(((IWiFiDevice)suit).IPAddress);
+            await SimulatedDesk.WaitUntil(() => suit.IsBoostModeEnabled);
             desk.Rack.Remove(simulated);
             await SimulatedDesk.WaitUntil(() => desk.Wifi.ConnectedDevices.Count == 0);
+            Assert.Equal(DeviceStatus.DISCONNECTED, suit.GetStatus(Path.GetTempPath()));
         }
 
         [Fact]

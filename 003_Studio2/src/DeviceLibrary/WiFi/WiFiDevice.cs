@@ -49,7 +49,7 @@ namespace DeviceLibrary.WiFi
         public void OnFramePacket(IPEndPoint sender, JObject packet)
         {
             EndPoint = sender;
-            LastPacketTime = DateTime.UtcNow;
+            MarkPacketReceived();
             ProtocolVersion = (int?)packet["protocol"] ?? DEVICE_SERVICE_PROTOCOL;
             var state = (JObject)packet["state"];
             SensorWifiData.Sensors = (state["sensors"] as JArray ?? new JArray()).Select(s => new WifiSensorData
@@ -62,6 +62,11 @@ namespace DeviceLibrary.WiFi
                 accelerometerSaturated = (bool)s["accSaturated"]
             }).ToArray();
             ApplyState(state);
+        }
+
+        public void MarkPacketReceived()
+        {
+            LastPacketTime = DateTime.UtcNow;
         }
 
         public void OnReplyPacket(JObject packet)

@@ -14,7 +14,7 @@ namespace DeviceLibrary.WiFi
 {
     /// <summary>
     /// The devices streaming to this computer over Wi-Fi: a device appears with its first frame, is initialized, and is
-    /// removed when its frames stop or its address is blacklisted. Live frames are handed on, glove rotations smoothed
+    /// removed when its frames stop. The packets of a blacklisted address are ignored while its devices are kept. Live frames are handed on, glove rotations smoothed
     /// when hands smoothing is enabled.
     /// </summary>
     public class WiFiManager : IDeviceManager, IDisposable
@@ -48,7 +48,8 @@ namespace DeviceLibrary.WiFi
                     RemoveDevices(_ => true);
                 }
             };
-            _timeoutTimer = new Timer(_ => RemoveDevices(d => (DateTime.UtcNow - ((WiFiDevice)d).LastPacketTime).TotalMilliseconds > DEVICE_TIMEOUT_MS),
+            _timeoutTimer = new Timer(_ => RemoveDevices(d => !IsBlacklisted(d.IPAddress) &&
+                    (DateTime.UtcNow - ((WiFiDevice)d).LastPacketTime).TotalMilliseconds > DEVICE_TIMEOUT_MS),
                 null, DEVICE_TIMEOUT_MS / 4, DEVICE_TIMEOUT_MS / 4);
         }
 
@@ -57,7 +58,7 @@ namespace DeviceLibrary.WiFi
         public void StopListening() => MotionEngineListener.StopDeviceDriver();
 
         /// <summary>
-        /// Ignores the packets of this address (e.g. while the device is updated over USB) and drops its devices.
+        /// Ignores the packets of this address (e.g. while the device is updated over USB); its devices stay listed.
         /// </summary>
         public void BlacklistIPAddress(IPAddress address)
         {
@@ -65,15 +66,29 @@ namespace DeviceLibrary.WiFi
             {
                 _blacklist.Add(address);
             }
-
-            RemoveDevices(d => d.IPAddress.Equals(address));
         }
 
+        /// <summary>
+        /// Takes the packets of this address again; its devices get the usual time to send before they count as gone.
+        /// </summary>
         public void UnBlacklistIPAddress(IPAddress address)
         {
             lock (_lock)
             {
                 _blacklist.Remove(address);
+            }
+
+            foreach (WiFiDevice device in ConnectedDevices.Where(d => d.IPAddress.Equals(address)).Cast<WiFiDevice>())
+            {
+                device.MarkPacketReceived();
+            }
+        }
+
+        private bool IsBlacklisted(IPAddress address)
+        {
+            lock (_lock)
+            {
+                return _blacklist.Contains(address);
             }
         }
 
@@ -89,12 +104,9 @@ namespace DeviceLibrary.WiFi
         private void OnPacketReceived(IPEndPoint sender, JObject packet)
         {
             string deviceId = (string)packet["state"]?["deviceId"] ?? (string)packet["deviceId"];
-            lock (_lock)
+            if (IsBlacklisted(sender.Address) || string.IsNullOrEmpty(deviceId))
             {
-                if (_blacklist.Contains(sender.Address) || string.IsNullOrEmpty(deviceId))
-                {
-                    return;
-                }
+                return;
             }
 
             var device = (WiFiDevice)ConnectedDevices.Find(x => x.DeviceID == deviceId);

@@ -98,14 +98,17 @@ namespace Studio2.Tests.Devices
             await Assert.ThrowsAsync<ArgumentException>(() => suit.WriteDeviceNetworkData(securedWithoutPassword, CancellationToken.None));
             Assert.Equal("", simulated.Ssid);
 
-            await suit.WriteDeviceNetworkData(new NetworkSettingsInput("StudioNet", "secret", "192.168.1.20", 14041,
-                SecurityType.Wpa2Personal, RsiBand.FullBand5GHz, DhcpMode.STATIC, "192.168.1.128", "192.168.1.1"), CancellationToken.None);
+            await suit.ScanForWifiNetworks(CancellationToken.None);
+            WifiScanData scanned = suit.ScannedWifiNetworks.Find(x => x.ToString() == "StudioNet (5 GHz)");
+            await suit.WriteDeviceNetworkData(new NetworkSettingsInput(scanned.GetSSID(), "secret", "192.168.1.20", 14041,
+                scanned.GetSecurityType(), scanned.GetChannelBand(), DhcpMode.STATIC, "192.168.1.128", "192.168.1.1"), CancellationToken.None);
 
             NetworkConfiguration stored = suit.NetworkConfiguration;
             Assert.Equal("StudioNet", stored.ssid);
             Assert.Equal("192.168.1.20", USBLibraryHelper.ParseUIntAsIPAddress(stored.server_ip));
             Assert.Equal(14041, stored.server_port);
             Assert.Equal(DhcpMode.STATIC, (DhcpMode)stored.dhcp_mode);
+            Assert.Equal(RsiBand.FullBand5GHz, (RsiBand)stored.rsi_band);
             Assert.Equal("192.168.1.1", USBLibraryHelper.ParseUIntAsIPAddress(stored.network_ip_id));
         }
     }

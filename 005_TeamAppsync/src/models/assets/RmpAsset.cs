@@ -1,7 +1,7 @@
 using GarmeDor.models.ValueObjects;
 using Newtonsoft.Json;
 
-namespace GarmeDor.models
+namespace GarmeDor.models.assets
 {
     public class RmpAsset : RmpAssetBase
     {

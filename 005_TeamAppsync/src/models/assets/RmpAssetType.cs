@@ -1,4 +1,4 @@
-namespace GarmeDor.models
+namespace GarmeDor.models.assets
 {
     public enum RmpAssetType
     {

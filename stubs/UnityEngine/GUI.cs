@@ -1,6 +1,7 @@
 // Stand-in for Unity's immediate-mode GUI (UnityEngine.IMGUIModule): GUI, GUIContent, GUIStyle, GUIStyleState, GUISkin,
-// GUIUtility. Nothing is drawn and no control is clicked: buttons answer false, toggles keep their value, windows run
-// their window function; the copy buffer keeps its text.
+// GUIUtility. Nothing is drawn; windows run their window function; the copy buffer keeps its text. A button answers
+// true once after GUI.Click with its label (the user's click), a toggle flips then, and the texts of the labels and
+// buttons drawn in the current frame can be read (what the user sees).
 namespace UnityEngine
 {
     public partial class GUIContent
@@ -79,31 +80,23 @@ namespace UnityEngine
 
         public static GUISkin skin { get; set; } = new GUISkin();
 
-        public static void Label(Rect position, string text)
-        {
-        }
+        public static void Label(Rect position, string text) => Draw(text);
 
-        public static void Label(Rect position, GUIContent content)
-        {
-        }
+        public static void Label(Rect position, GUIContent content) => Draw(content?.text);
 
-        public static void Label(Rect position, string text, GUIStyle style)
-        {
-        }
+        public static void Label(Rect position, string text, GUIStyle style) => Draw(text);
 
-        public static void Label(Rect position, GUIContent content, GUIStyle style)
-        {
-        }
+        public static void Label(Rect position, GUIContent content, GUIStyle style) => Draw(content?.text);
 
         public static void Box(Rect position, string text)
         {
         }
 
-        public static bool Button(Rect position, string text) => false;
+        public static bool Button(Rect position, string text) => Press(text);
 
-        public static bool Button(Rect position, GUIContent content) => false;
+        public static bool Button(Rect position, GUIContent content) => Press(content?.text);
 
-        public static bool Toggle(Rect position, bool value, string text) => value;
+        public static bool Toggle(Rect position, bool value, string text) => Press(text) ? !value : value;
 
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
         {

@@ -46,12 +46,12 @@ namespace DorvaTix.Profilers
             CurrentFPS = (short)(Mathf.RoundToInt(1f / m_unscaledDeltaTime));
 
             UInt32 total = 0;
+            m_fpsSamples[m_indexSample] = CurrentFPS;
             m_indexSample++;
             if (m_indexSample >= m_fpsSamplesCapacity)
             {
                 m_indexSample = 0;
             }
-            m_fpsSamples[m_indexSample] = CurrentFPS;
             if (m_fpsSamplesCount < m_fpsSamplesCapacity)
             {
                 m_fpsSamplesCount += 1;

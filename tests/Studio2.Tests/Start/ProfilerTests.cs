@@ -1,0 +1,32 @@
+using DorvaTix;
+using DorvaTix.Profilers;
+using UnityEngine;
+using Xunit;
+
+namespace Studio2.Tests.Start
+{
+    [Collection("Start")]
+    public class ProfilerTests
+    {
+        [Fact]
+        public void SubscribersShareOneProfilerThatStopsWithTheLastOne()
+        {
+            UnityPlayerLoop.Reset();
+            var go = new GameObject("Profiling");
+            var manager = go.AddComponent<JalvorixProfilerManager>();
+            var receiver = go.AddComponent<StudioRuntimeUnity>();
+
+            var first = manager.Subscribe(() => new WarningMessageCountProfiler(receiver));
+            var second = manager.Subscribe(() => new WarningMessageCountProfiler(receiver));
+            manager.Unsubscribe(first);
+            Debug.LogWarning("counted");
+            Debug.Log("not a warning");
+            manager.Unsubscribe(second);
+            Debug.LogWarning("after the last subscriber left");
+
+            Assert.Same(first, second);
+            Assert.Equal(1, second.currentValue);
+            UnityPlayerLoop.Reset();
+        }
+    }
+}

@@ -112,6 +112,24 @@ namespace Studio2.Tests.Backend
             Assert.Equal(new[] { "First", "Second" }, (await uncached.ListIncidents()).Select(i => i.title));
         }
 
+        [Fact]
+        public async Task A_request_failing_on_the_server_side_is_retried()
+        {
+            TestBackend.UseShippedSettings();
+            using var server = TestBackend.Start();
+            var attempts = 0;
+            server.Query("listMaintenances", _ =>
+            {
+                if (++attempts == 1)
+                    throw new InvalidOperationException("database restarting");
+                return new JArray(new JObject { ["id"] = "m-1", ["title"] = "Database upgrade" });
+            });
+            using var api = new RmpPublicApi(s_logger, AuthEnvironment.Production, new ResiliencePolicy());
+
+            Assert.Equal("Database upgrade", Assert.Single(await api.ListMaintenances(throwOnError: true)).title);
+            Assert.Equal(2, attempts);
+        }
+
         private sealed class UnauthenticatedClient : AppSyncClient
         {
             public UnauthenticatedClient(string endPoint) : base(s_logger, endPoint, null, (ResiliencePolicy)null)

@@ -1,4 +1,3 @@
-using Assets.Studio2.Scripts.Audio;
 using Assets.Studio2.Scripts.Utilities;
 using Assets.Studio2.Scripts.Views.DashboardView.UI;
 using Assets.Studio2.Scripts.Views.SceneView.RightPanel;
@@ -25,13 +24,9 @@ using PropertyAttribute = Newtonsoft.Json.JsonPropertyAttribute;
 using IgnoreAttribute = Newtonsoft.Json.JsonIgnoreAttribute;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UIElements;
 using Debug = UnityEngine.Debug;
 using JsonConvert = Newtonsoft.Json.JsonConvert;
 using StudioRuntimes.LiveStreaming;
-using Toggle = UnityEngine.UIElements.Toggle;
-using Assets.Studio2.Scripts.Views.NUX;
-using Studio2.Scripts.UI.StatusMessages;
 
 namespace Studio2.Scripts.Managers
 {

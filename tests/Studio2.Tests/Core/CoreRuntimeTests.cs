@@ -50,6 +50,33 @@ namespace Studio2.Tests.Core
         }
 
         [Fact]
+        public void Solve_KeepsValuesAlreadyAssignedUnlessAskedToOverride()
+        {
+            var original = new Greeter();
+            var registered = new Greeter();
+            DependencySolver.Register(StudioInjectionKey.IIncidentManager, registered);
+            var holder = new GreeterHolder(original);
+
+            DependencySolver.Solve(holder, false);
+            Assert.Same(original, holder.Greeter);
+
+            DependencySolver.Solve(holder);
+            Assert.Same(registered, holder.Greeter);
+        }
+
+        private class GreeterHolder
+        {
+            [StudioInject(StudioInjectionKey.IIncidentManager)] private readonly IGreeter _greeter;
+
+            public GreeterHolder(IGreeter greeter)
+            {
+                _greeter = greeter;
+            }
+
+            public IGreeter Greeter => _greeter;
+        }
+
+        [Fact]
         public void InjectableValue_ResolvesItsServiceOnFirstRead()
         {
             var value = new StudioInjectableValue<IGreeter>(StudioInjectionKey.IInfoManager);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// A value that tells its listeners when it changes. It reads as its value where a T is expected.
@@ -7,7 +8,7 @@ using System.Collections.Generic;
 [Serializable]
 public class EventVariable<T> : IEventVariable<T>
 {
-    private T _value;
+    [SerializeField] private T _value;
 
     public event EventHandler<T> onValueChanged;
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Entities.Abstractions.Generics;
 using Studio2.Scripts.DependencyInjection;
 using UnityEngine;
 using Xunit;
@@ -109,6 +110,32 @@ namespace Studio2.Tests.Core
 
             UnityPlayerLoop.RunFrame(0.5f);
             Assert.Equal(new[] { "now", "refresh2", "later" }, ran);
+        }
+
+        public class ListPanel : MonoBehaviour
+        {
+            [SerializeField] private EventVariable<bool> _isExpanded = new EventVariable<bool>();
+            public EventList<string> entries = new EventList<string>();
+
+            public EventVariable<bool> IsExpanded => _isExpanded;
+        }
+
+        [Fact]
+        public void InstantiatedCopy_GetsItsOwnEventVariablesAndListsWithTheirValues()
+        {
+            var original = new GameObject("list").AddComponent<ListPanel>();
+            original.IsExpanded.Value = true;
+            original.entries.Add("a");
+
+            var copy = Object.Instantiate(original);
+            copy.entries.Add("b");
+
+            Assert.True(copy.IsExpanded);
+            Assert.NotSame(original.IsExpanded, copy.IsExpanded);
+            Assert.Equal(new[] { "a" }, original.entries);
+            Assert.Equal(new[] { "a", "b" }, copy.entries);
+            Object.DestroyImmediate(original.gameObject);
+            Object.DestroyImmediate(copy.gameObject);
         }
 
         [Fact]

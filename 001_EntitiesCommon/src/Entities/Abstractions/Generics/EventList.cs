@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Entities.Abstractions.Events;
+using UnityEngine;
 
 namespace Entities.Abstractions.Generics
 {
@@ -12,7 +13,8 @@ namespace Entities.Abstractions.Generics
     [Serializable]
     public class EventList<T> : IList<T>, IReadOnlyList<T>, IEventList
     {
-        private readonly List<T> _items = new List<T>();
+        // Serialized as Unity does, so that a copied object (Instantiate) gets a copy of the items.
+        [SerializeField] private List<T> _items = new List<T>();
         private readonly object _lock = new object();
 
         public event EventHandler<T> onItemAdded;

@@ -1,5 +1,4 @@
 using System;
-using Entities.ECSManagers;
 using Assets.Studio2.Scripts.Views.SceneView;
 using StudioRuntimes;
 using UnityEngine.UI;

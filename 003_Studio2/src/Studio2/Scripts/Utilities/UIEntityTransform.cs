@@ -1,8 +1,9 @@
 using System.Numerics;
 using Entities;
 using EntityTypes.Enums;
+using StudioRuntimes;
 
-namespace StudioRuntimes.TransformHandles
+namespace Studio2.Scripts.Utilities
 {
     /// <summary>
     /// A handle on one part of an entity's transform (world position, rotation as Euler degrees, or scale) for the

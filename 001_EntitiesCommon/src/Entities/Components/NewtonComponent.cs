@@ -7,6 +7,7 @@ using EntityTypes.Animation;
 using EntityTypes.CommandApiTypes;
 using Entities.Animation;
 using Entities.Animation.Actions.LiveActions;
+using Entities.Animation.Layers;
 using Entities.Components.LiveInput;
 using Entities.Helper;
 using Newtonsoft.Json;
@@ -23,14 +24,27 @@ namespace Entities.Components
         [JsonProperty("isCalibrated")]
         private bool _isCalibrated;
 
+        private ActorClip _liveClip;
+
         public AnimatableComponent animatableComponent => entity?.GetComponent<AnimatableComponent>();
 
         public bool isCalibrated => _isCalibrated;
 
         public BalancedNewtonPose calibrationPose { get; private set; }
 
-        /// <summary>Pairs a live action to this actor in its role (body, left or right hand, face); null unpairs the role.</summary>
-        public void SetPairing(LayerRole role, BaseLiveAction liveAction)
+        /// <summary>The clip showing this actor's live input: one layer per paired device.</summary>
+        public ActorClip GetLiveClip()
+        {
+            _liveClip ??= new ActorClip($"{entity?.name} live") { IsLiveClip = true, mainTarget = new ComponentReference(animatableComponent ?? (EntityComponent)entity.transform) };
+            foreach (var layer in _liveClip.GetLayers().Where(l => !_pairings.ContainsKey(l.role)).ToList())
+                _liveClip.GetLayers().Remove(layer);
+            foreach (var role in _pairings.Keys.Where(r => _liveClip.GetLayer(r) == null))
+                _liveClip.AddLayer(new BaseLayer { role = role, target = new ComponentReference(entity.transform) });
+            return _liveClip;
+        }
+
+        /// <summary>Pairs a live action to this actor in its role (body, left or right hand, face); null unpairs the role. Use World.SetPairing to tell listeners.</summary>
+        internal void SetPairing(LayerRole role, BaseLiveAction liveAction)
         {
             if (_pairings.TryGetValue(role, out var previous) && previous.pairedTarget == entity)
                 previous.pairedTarget = null;

@@ -35,7 +35,5 @@ namespace Entities.Components.LiveInput
         public string GetInputDeviceTypeDisplayName() => GetInputDeviceType().GetDescription();
 
         public string GetInputDeviceDisplayName(bool detailed = true) => DeviceLibraryHelper.GetInputDeviceDisplayName(this, detailed);
-
-        public string GetDisplayName() => entity?.name ?? DeviceID;
     }
 }

@@ -49,8 +49,6 @@ namespace Entities.Animation.Actions.LiveActions
 
         public T GetLiveInputComponent<T>() where T : class => liveInputEntity?.GetComponent<T>();
 
-        public string GetDisplayName() => name;
-
         public bool IsDataReceiverLive() => _isLive;
 
         public void SetDataReceiverLive(bool isLive)

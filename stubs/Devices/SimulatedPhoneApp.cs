@@ -1,5 +1,6 @@
 // Stand-in for the Jalvorix Face Capture phone app on the local network: it announces itself over UDP to the program's
-// remote-API port (127.0.0.1 only) and answers pairing requests; the user's accept/deny is a setting of the stand-in.
+// remote-API port (127.0.0.1 only), answers pairing requests (the user's accept/deny is a setting of the stand-in) and,
+// while paired, streams face frames (blendshape weights) with its announcements.
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -40,6 +41,16 @@ namespace DeviceSimulators
                 try
                 {
                     await Send(new JObject { ["type"] = "announce" });
+                    if (IsPaired)
+                    {
+                        double t = Environment.TickCount64 / 1000.0;
+                        await Send(new JObject
+                        {
+                            ["type"] = "frame",
+                            ["blendshapes"] = new JObject { ["jawOpen"] = (Math.Sin(t) + 1) / 2, ["eyeBlinkLeft"] = (Math.Cos(t) + 1) / 2 }
+                        });
+                    }
+
                     await Task.Delay(intervalMs, _cancellation.Token);
                 }
                 catch (OperationCanceledException)

@@ -3,6 +3,7 @@ using System.Net;
 using System.Threading.Tasks;
 using DeviceLibrary.WiFi;
 using DeviceSimulators;
+using Entities.Abstractions.Remote;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Persistence;
 using StudioRuntimes.Devices;
@@ -15,14 +16,18 @@ namespace Studio2.Tests.Devices
     public class LiveDeviceFeedTests
     {
         [Fact]
-        public async Task GloveReadySuitFramesArriveAsLiveActionsInTheWorld()
+        public async Task SuitGloveAndFaceFramesArriveAsLiveActionsInTheWorld()
         {
             var world = new World("Live");
             using var wifi = new WiFiManager(new IPEndPoint(IPAddress.Loopback, 0));
+            using var remote = new RemoteApiDeviceManager(new IPEndPoint(IPAddress.Loopback, 0));
             wifi.StartListening();
-            using var feed = new LiveDeviceFeed(wifi, world);
-            using var rack = new SimulatedDeviceRack(wifi.MotionEngineListener.LocalEndPoint, new IPEndPoint(IPAddress.Loopback, 9));
+            using var feed = new LiveDeviceFeed(wifi, remote, world);
+            using var rack = new SimulatedDeviceRack(wifi.MotionEngineListener.LocalEndPoint, remote.LocalEndPoint);
             rack.Add(SimulatedDeviceRack.Create("smartsuit-gloveready", "SS20"), false, true);
+            rack.AddPhone("IP20", "iPhone of Alice");
+            IJalvorixGenericDevice app = await SimulatedDesk.WaitFor(() => remote.GetDevices().FirstOrDefault());
+            await remote.PairDevice(app, "api-key", "user-1");
 
             int framesOnSuit = 0;
             for (int i = 0; i < 200 && framesOnSuit < 3; i++)
@@ -41,6 +46,13 @@ namespace Studio2.Tests.Devices
             Assert.IsType<BodyCaptureLiveAction>(world.GetLiveActionByDeviceID("SS20"));
             Assert.True(((SmartgloveLiveAction)world.GetLiveActionByDeviceID("SS20R")).IsRight);
             Assert.Equal(3, world.animation.sceneLiveActions.Count(a => a.DeviceID.StartsWith("SS20")));
+            for (int i = 0; i < 200 && world.GetLiveActionByDeviceID("IP20")?.IsDataReceiverLive() != true; i++)
+            {
+                await Task.Delay(20);
+                UnityPlayerLoop.RunFrame(0.02f);
+            }
+
+            Assert.IsType<FaceCaptureLiveAction>(world.GetLiveActionByDeviceID("IP20"));
         }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.Numerics;
 using DeviceLibrary;
@@ -7,6 +9,7 @@ using DeviceLibrary.Interfaces;
 using DeviceLibrary.WiFi;
 using Entities;
 using Entities.Animation.Actions.LiveActions;
+using Entities.Abstractions.Remote;
 using Entities.Components.LiveInput;
 using Entities.Persistence;
 using EntityTypes;
@@ -15,19 +18,29 @@ using EntityTypes.LiveInputFrames;
 namespace StudioRuntimes.Devices
 {
     /// <summary>
-    /// Brings the Wi-Fi devices into a world: each connected device (and a glove-ready suit's gloves) gets a live-input
-    /// entity and live action, and the device's frames are pushed into that live action on the main thread.
+    /// Brings the devices into a world: each connected Wi-Fi device (and a glove-ready suit's gloves) and each paired
+    /// Face Capture app gets a live-input entity and live action, and the device's frames are pushed into that live
+    /// action on the main thread.
     /// </summary>
     public class LiveDeviceFeed : IDisposable
     {
         private readonly WiFiManager _wifiManager;
+        private readonly IRemoteApiDeviceManager _remoteApiDeviceManager;
         private readonly World _world;
         private readonly Stopwatch _clock = Stopwatch.StartNew();
 
-        public LiveDeviceFeed(WiFiManager wifiManager, World world)
+        public LiveDeviceFeed(WiFiManager wifiManager, IRemoteApiDeviceManager remoteApiDeviceManager, World world)
         {
             _wifiManager = wifiManager;
+            _remoteApiDeviceManager = remoteApiDeviceManager;
             _world = world;
+            _remoteApiDeviceManager.onDeviceConnected += RemoteApiDeviceManager_onDeviceConnected;
+            _remoteApiDeviceManager.onDeviceDisconnected += RemoteApiDeviceManager_onDeviceDisconnected;
+            foreach (IJalvorixGenericDevice app in _remoteApiDeviceManager.GetDevices())
+            {
+                RemoteApiDeviceManager_onDeviceConnected(this, new DeviceConnectionUpdateArgs(app, app.isPaired));
+            }
+
             _wifiManager.ConnectedDevices.onItemAdded += ConnectedDevices_onItemAdded;
             _wifiManager.ConnectedDevices.onItemRemoved += ConnectedDevices_onItemRemoved;
             _wifiManager.onFrameReceived += WifiManager_onFrameReceived;
@@ -47,6 +60,45 @@ namespace StudioRuntimes.Devices
                     EnsureLiveAction(suit.ConnectedGloveLeft);
                     EnsureLiveAction(suit.ConnectedGloveRight);
                 }
+            });
+        }
+
+        private void RemoteApiDeviceManager_onDeviceConnected(object sender, DeviceConnectionUpdateArgs e)
+        {
+            if (e.Device is RemotePhoneAppDevice app)
+            {
+                app.onFaceFrameReceived += App_onFaceFrameReceived;
+            }
+        }
+
+        private void RemoteApiDeviceManager_onDeviceDisconnected(object sender, DeviceConnectionUpdateArgs e)
+        {
+            if (e.Device is RemotePhoneAppDevice app)
+            {
+                app.onFaceFrameReceived -= App_onFaceFrameReceived;
+                AsyncThread.RunOnMainThread(() => _world.GetLiveActionByDeviceID(app.deviceId)?.SetDataReceiverLive(false));
+            }
+        }
+
+        private void App_onFaceFrameReceived(object sender, Dictionary<string, float> blendshapes)
+        {
+            var app = (RemotePhoneAppDevice)sender;
+            var liveFrame = new LiveInputFrame(new TimeLong(_clock.Elapsed.TotalSeconds));
+            foreach (KeyValuePair<string, float> blendshape in blendshapes)
+            {
+                liveFrame.blendshapes[blendshape.Key] = blendshape.Value;
+            }
+
+            AsyncThread.RunOnMainThread(() =>
+            {
+                if (_world.GetLiveActionByDeviceID(app.deviceId) == null)
+                {
+                    var entity = new Entity(app.deviceName);
+                    entity.AddComponent(new FaceCaptureComponent(app.deviceId));
+                    AddLiveAction(entity, new FaceCaptureLiveAction(app.deviceName, app.deviceId, entity));
+                }
+
+                _world.GetLiveActionByDeviceID(app.deviceId).PushFrame(liveFrame);
             });
         }
 
@@ -104,6 +156,11 @@ namespace StudioRuntimes.Devices
                     return;
             }
 
+            AddLiveAction(entity, action);
+        }
+
+        private void AddLiveAction(Entity entity, BaseLiveAction action)
+        {
             _world.AddEntity(entity);
             _world.animation.sceneLiveActions.Add(action);
         }
@@ -113,6 +170,12 @@ namespace StudioRuntimes.Devices
             _wifiManager.ConnectedDevices.onItemAdded -= ConnectedDevices_onItemAdded;
             _wifiManager.ConnectedDevices.onItemRemoved -= ConnectedDevices_onItemRemoved;
             _wifiManager.onFrameReceived -= WifiManager_onFrameReceived;
+            _remoteApiDeviceManager.onDeviceConnected -= RemoteApiDeviceManager_onDeviceConnected;
+            _remoteApiDeviceManager.onDeviceDisconnected -= RemoteApiDeviceManager_onDeviceDisconnected;
+            foreach (RemotePhoneAppDevice app in _remoteApiDeviceManager.GetDevices().OfType<RemotePhoneAppDevice>())
+            {
+                app.onFaceFrameReceived -= App_onFaceFrameReceived;
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -16,6 +17,8 @@ namespace Entities.Abstractions.Remote
         public event EventHandler<PairEventArgs> onDevicePaired;
         public event EventHandler<PairEventArgs> onDevicePairRequestDenied;
         public event EventHandler<PairEventArgs> onDeviceUnpaired;
+        /// <summary>A face frame from the paired app: blendshape weights by name.</summary>
+        public event EventHandler<Dictionary<string, float>> onFaceFrameReceived;
 
         public string deviceId { get; }
         public string deviceName { get; private set; }
@@ -64,6 +67,9 @@ namespace Entities.Abstractions.Remote
                     break;
                 case "unpaired":
                     onDeviceUnpaired?.Invoke(this, args);
+                    break;
+                case "frame" when isPaired:
+                    onFaceFrameReceived?.Invoke(this, message["blendshapes"]?.ToObject<Dictionary<string, float>>() ?? new Dictionary<string, float>());
                     break;
                 case "announce" when wasPaired && !isPaired:
                     onDeviceUnpaired?.Invoke(this, args);

@@ -11,6 +11,8 @@ using Entities.Abstractions.Remote;
 using Jalvorix;
 using Jalvorix.Configuration;
 using Studio2.Scripts.DependencyInjection;
+using StudioRuntimes.Devices;
+using StudioRuntimes.Managers;
 
 /// <summary>
 /// The device services: the USB and Wi-Fi device managers, the devices connected through either, and the remote
@@ -21,6 +23,8 @@ public partial class StudioRuntimeUnity
     public const string DEVICE_RECEIVER_HOST_SETTING = "Devices:Receiver:Host";
     public const string DEVICE_RECEIVER_PORT_SETTING = "Devices:Receiver:Port";
     public const string REMOTE_API_PORT_SETTING = "Devices:RemoteApi:Port";
+
+    private static LiveDeviceFeed s_liveDeviceFeed;
 
     public static WiFiManager WifiManager { get; private set; }
     public static USBManager USBManager { get; private set; }
@@ -68,10 +72,29 @@ public partial class StudioRuntimeUnity
             await USBManager.StopListening();
         }
 
+        s_liveDeviceFeed?.Dispose();
+        s_liveDeviceFeed = null;
         WifiManager?.Dispose();
         RemoteApiDeviceManager?.Dispose();
         DependencySolver.Register(StudioInjectionKey.IRemoteApiDeviceManager, null);
         UsbAndWifiDevices.Clear();
+    }
+
+    /// <summary>
+    /// Feeds the devices into the world of each scene the scene manager opens.
+    /// </summary>
+    public static void FeedDevicesIntoOpenScenes(ISceneManager sceneManager)
+    {
+        sceneManager.onSceneLoaded += (_, scene) =>
+        {
+            s_liveDeviceFeed?.Dispose();
+            s_liveDeviceFeed = new LiveDeviceFeed(WifiManager, RemoteApiDeviceManager, scene.world);
+        };
+        sceneManager.onSceneUnloaded += (_, _) =>
+        {
+            s_liveDeviceFeed?.Dispose();
+            s_liveDeviceFeed = null;
+        };
     }
 
     public static void OpenUsbDeviceLogFilesFolder()

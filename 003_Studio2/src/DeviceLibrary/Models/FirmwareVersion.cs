@@ -49,9 +49,5 @@ namespace DeviceLibrary.Models
 
         public static bool operator <(FirmwareVersion a, FirmwareVersion b) => a.Value < b.Value;
         public static bool operator >(FirmwareVersion a, FirmwareVersion b) => a.Value > b.Value;
-        public static bool operator <=(FirmwareVersion a, FirmwareVersion b) => a.Value <= b.Value;
-        public static bool operator >=(FirmwareVersion a, FirmwareVersion b) => a.Value >= b.Value;
-        public static bool operator ==(FirmwareVersion a, FirmwareVersion b) => a.Value == b.Value;
-        public static bool operator !=(FirmwareVersion a, FirmwareVersion b) => a.Value != b.Value;
     }
 }

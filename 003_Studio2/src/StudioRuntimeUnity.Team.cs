@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Algolia.Search.Clients;
 using Amazon.CognitoIdentityProvider;
+using Entities.Character.Humanoid;
 using GarmeDor;
 using GarmeDor.models;
 using GarmeDor.models.auth;
@@ -31,6 +33,7 @@ public partial class StudioRuntimeUnity
     private static DashboardAPI s_dashboardAPI;
     private static CommercialManager s_commercialManager;
     private static InternetConnectivityManager s_internetConnectivityManager;
+    private static RmpApi s_rmpApi;
     private static AuthEnvironment s_environment;
 
     public static ILoginAPI loginAPI => s_loginAPI;
@@ -53,7 +56,7 @@ public partial class StudioRuntimeUnity
     {
         s_environment = environment;
         var logger = Logger.GetLogger();
-        var rmpApi = new RmpApi(logger, JalvorixUrls.GetRmpApiUrl(environment));
+        var rmpApi = s_rmpApi = new RmpApi(logger, JalvorixUrls.GetRmpApiUrl(environment));
         var motionLibraryApi = new MotionLibraryApi(logger, JalvorixUrls.GetMlApiUrl(environment));
         var identityProvider = new LocalCognitoIdentityProvider(
             settings.GetValue("LocalUser.UserId", "local-user"),
@@ -109,6 +112,18 @@ public partial class StudioRuntimeUnity
     public static string GetMixpanelDistinctId()
     {
         return activeUser?.userId?.Value;
+    }
+
+    /// <summary>The humanoid mappings the selected team has saved.</summary>
+    public static Task<List<HumanoidCharacterBoneMap>> ListTeamCharacterHumanoidMaps()
+    {
+        return s_rmpApi.ListTeamHumanoidMaps(selectedTeamId);
+    }
+
+    /// <summary>Saves a humanoid mapping for the selected team under the name the user gave it.</summary>
+    public static Task CreateHumanoidMapPreset(string name, HumanoidCharacterBoneMap map)
+    {
+        return s_rmpApi.CreateTeamHumanoidMap(selectedTeamId, name, map);
     }
 
     public static Task<RmpTrialSubscriptionResult> StartFCTrialSubscriptions()

@@ -1,7 +1,6 @@
 // Part of the backend stand-in (the Jalvorix AppSync GraphQL APIs): the RMP API of the signed-in user — teams, licences,
-// members, trials, projects and scenes — kept from what it is sent. The user is the one the access token (from the
-// sign-in stand-in) names. A user met for the first time gets a personal team on the
-// free plan. Licences are never upgraded by the stand-in itself: only a test's own call (SetTeamLicense, AddTeamMember,
+// members, trials, projects, scenes and humanoid mappings — kept from what it is sent. The user is the one the access
+// token (from the sign-in stand-in) names. A user signing in for the first time gets a personal team on the free plan. Licences are never upgraded by the stand-in itself: only a test's own call (SetTeamLicense, AddTeamMember,
 // GrantTrials) changes them.
 using System;
 using System.Collections.Generic;
@@ -22,6 +21,7 @@ namespace Stubs.Servers
         private readonly Dictionary<string, Team> _teams = new Dictionary<string, Team>();
         private readonly List<JObject> _projects = new List<JObject>();
         private readonly List<JObject> _scenes = new List<JObject>();
+        private readonly List<JObject> _humanoidMaps = new List<JObject>();
 
         public class Team
         {
@@ -67,6 +67,8 @@ namespace Stubs.Servers
             server.Mutation("createScene", Handler((args, userId) => CreateScene(CreatorTeam(args, userId), args["project_id"].ToString(), args["name"].ToString(), userId)));
             server.Mutation("renameScene", Handler((args, userId) => Rename(Modifiable(_scenes, "scene_id", args, userId, "300.004"), args)));
             server.Mutation("copyScene", Handler((args, userId) => CopyScene(CreatorTeam(args, userId), args, userId)));
+            server.Query("listTeamHumanoidMaps", Handler((args, userId) => new JArray(_humanoidMaps.Where(m => m["team_id"].ToString() == MemberTeam(args, userId).id))));
+            server.Mutation("createTeamHumanoidMap", Handler((args, userId) => AddHumanoidMap(CreatorTeam(args, userId), args)));
             server.Mutation("deleteScene", Handler((args, userId) => Delete(Modifiable(_scenes, "scene_id", args, userId, "300.004"))));
         }
 
@@ -282,6 +284,16 @@ namespace Stubs.Servers
                 ["created_at"] = now,
                 ["last_modified"] = now
             };
+        }
+
+        /// <summary>Keeps a humanoid mapping under its name; saving under a name already used replaces that mapping.</summary>
+        private JObject AddHumanoidMap(Team team, JObject args)
+        {
+            var name = args["name"].ToString();
+            _humanoidMaps.RemoveAll(m => m["team_id"].ToString() == team.id && m["name"].ToString() == name);
+            var map = new JObject { ["team_id"] = team.id, ["name"] = name, ["bone_map"] = args["bone_map"].ToString() };
+            _humanoidMaps.Add(map);
+            return map;
         }
 
         private static JObject Rename(JObject item, JObject args)

@@ -37,6 +37,13 @@ namespace GarmeDor.schemas
                 $@"query($team_id: ID!) {{
                     listTeamScenes(team_id: $team_id) {SCENE_FIELDS}}}";
 
+            public static readonly string ListTeamHumanoidMaps =
+                @"query($team_id: ID!) {
+                    listTeamHumanoidMaps(team_id: $team_id) {
+                        name
+                        bone_map
+                    }}";
+
             public static readonly string GetTeamAssetCount =
                 @"query($team_id: ID!) {
                     getTeamAssetCount(team_id: $team_id) {
@@ -70,6 +77,13 @@ namespace GarmeDor.schemas
             public static readonly string CopyScene =
                 $@"mutation($team_id: ID!, $scene_id: ID!, $project_id: ID!, $name: String!) {{
                     copyScene(team_id: $team_id, scene_id: $scene_id, project_id: $project_id, name: $name) {SCENE_FIELDS}}}";
+
+            public static readonly string CreateTeamHumanoidMap =
+                @"mutation($team_id: ID!, $name: String!, $bone_map: AWSJSON!) {
+                    createTeamHumanoidMap(team_id: $team_id, name: $name, bone_map: $bone_map) {
+                        name
+                        bone_map
+                    }}";
 
             public static readonly string DeleteScene =
                 $@"mutation($team_id: ID!, $scene_id: ID!) {{

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
+using Entities.Character.Humanoid;
 using GarmeDor.models;
 using GarmeDor.models.ValueObjects;
 using GarmeDor.schemas;
 using JalvorixSession.models;
+using Newtonsoft.Json;
 using Serilog;
 
 namespace GarmeDor
@@ -98,6 +101,24 @@ namespace GarmeDor
         public Task<RmpScene> DeleteScene(TeamId teamId, SceneId sceneId)
         {
             return MutateField<RmpScene>(FileApiSchema.Mutations.DeleteScene, "deleteScene", new { team_id = teamId, scene_id = sceneId });
+        }
+
+        public async Task<List<HumanoidCharacterBoneMap>> ListTeamHumanoidMaps(TeamId teamId)
+        {
+            var maps = await QueryField<List<HumanoidMapPreset>>(FileApiSchema.Queries.ListTeamHumanoidMaps, "listTeamHumanoidMaps", new { team_id = teamId });
+            return maps.Select(map => new HumanoidCharacterBoneMap(map.name, JsonConvert.DeserializeObject<HumanoidCharacterBoneMap>(map.bone_map).boneNames)).ToList();
+        }
+
+        public Task CreateTeamHumanoidMap(TeamId teamId, string name, HumanoidCharacterBoneMap map)
+        {
+            return MutateField<HumanoidMapPreset>(FileApiSchema.Mutations.CreateTeamHumanoidMap, "createTeamHumanoidMap",
+                new { team_id = teamId, name, bone_map = JsonConvert.SerializeObject(map) });
+        }
+
+        private class HumanoidMapPreset
+        {
+            public string name { get; set; }
+            public string bone_map { get; set; }
         }
 
         private class TeamDetails

@@ -1,7 +1,8 @@
 // Part of the backend stand-in (the Jalvorix AppSync GraphQL APIs): the RMP API of the signed-in user — teams, licences,
 // members, trials, projects, scenes and humanoid mappings — kept from what it is sent. The user is the one the access
-// token (from the sign-in stand-in) names. A user signing in for the first time gets a personal team on the free plan. Licences are never upgraded by the stand-in itself: only a test's own call (SetTeamLicense, AddTeamMember,
-// GrantTrials) changes them.
+// token (from the sign-in stand-in) names. A user signing in for the first time gets a personal team on the free plan.
+// Licences are never upgraded by the stand-in itself: only a test's own call (SetTeamLicense, AddTeamMember, GrantTrials)
+// changes them.
 using System;
 using System.Collections.Generic;
 using System.Linq;

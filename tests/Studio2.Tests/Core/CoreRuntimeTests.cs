@@ -127,7 +127,7 @@ namespace Studio2.Tests.Core
             original.IsExpanded.Value = true;
             original.entries.Add("a");
 
-            var copy = Object.Instantiate(original);
+            var copy = Object.Instantiate(original, (Transform)null);
             copy.entries.Add("b");
 
             Assert.True(copy.IsExpanded);

@@ -1,6 +1,6 @@
 // Stand-in for TextMesh Pro (com.unity.textmeshpro, namespace TMPro): TMP_Text, TextMeshProUGUI, TMP_InputField,
-// FontStyles. Texts keep their values; the input field raises onValueChanged when its text changes, onSelect when
-// activated, onSubmit on submit and onEndEdit when editing ends; SetTextWithoutNotify stays silent. Nothing is drawn.
+// FontStyles. Texts keep their values; the input field raises onValueChanged when its text changes, onSubmit on
+// submit and onEndEdit when editing ends; SetTextWithoutNotify stays silent. Nothing is drawn.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -25,16 +25,13 @@ namespace TMPro
         Highlight = 512
     }
 
-    public abstract partial class TMP_Text : MaskableGraphic, ILayoutElement
+    public abstract partial class TMP_Text : MaskableGraphic
     {
         [SerializeField]
         protected string m_text = "";
 
         [SerializeField]
         protected FontStyles m_fontStyle = FontStyles.Normal;
-
-        [SerializeField]
-        protected float m_fontSize = 36f;
 
         public virtual string text
         {
@@ -48,35 +45,6 @@ namespace TMPro
         {
             get => m_fontStyle;
             set => m_fontStyle = value;
-        }
-
-        public float fontSize
-        {
-            get => m_fontSize;
-            set => m_fontSize = value;
-        }
-
-        /// <summary>An estimate of the laid-out width: about half the font size a character.</summary>
-        public virtual float preferredWidth => m_text.Length * m_fontSize * 0.5f;
-
-        public virtual float preferredHeight => m_fontSize * 1.2f;
-
-        public virtual float minWidth => 0f;
-
-        public virtual float minHeight => 0f;
-
-        public virtual float flexibleWidth => -1f;
-
-        public virtual float flexibleHeight => -1f;
-
-        public virtual int layoutPriority => 0;
-
-        public virtual void CalculateLayoutInputHorizontal()
-        {
-        }
-
-        public virtual void CalculateLayoutInputVertical()
-        {
         }
     }
 
@@ -93,11 +61,6 @@ namespace TMPro
 
         [Serializable]
         public partial class SubmitEvent : UnityEvent<string>
-        {
-        }
-
-        [Serializable]
-        public partial class SelectionEvent : UnityEvent<string>
         {
         }
 
@@ -119,19 +82,7 @@ namespace TMPro
         [SerializeField]
         private SubmitEvent m_OnSubmit = new SubmitEvent();
 
-        [SerializeField]
-        private SelectionEvent m_OnSelect = new SelectionEvent();
-
-        [SerializeField]
-        private SelectionEvent m_OnDeselect = new SelectionEvent();
-
         private bool focused;
-
-        public TMP_Text textComponent
-        {
-            get => m_TextComponent;
-            set => m_TextComponent = value;
-        }
 
         public Graphic placeholder
         {
@@ -155,18 +106,6 @@ namespace TMPro
         {
             get => m_OnSubmit;
             set => m_OnSubmit = value;
-        }
-
-        public SelectionEvent onSelect
-        {
-            get => m_OnSelect;
-            set => m_OnSelect = value;
-        }
-
-        public SelectionEvent onDeselect
-        {
-            get => m_OnDeselect;
-            set => m_OnDeselect = value;
         }
 
         public bool isFocused => focused;
@@ -201,19 +140,18 @@ namespace TMPro
             }
         }
 
-        /// <summary>Starts editing: the field takes the focus and raises onSelect.</summary>
-        public void ActivateInputField()
+        /// <summary>Starts editing: the field takes the focus.</summary>
+        private void ActivateInputField()
         {
             if (focused || !IsActive() || !IsInteractable())
             {
                 return;
             }
             focused = true;
-            m_OnSelect.Invoke(m_Text);
         }
 
         /// <summary>Ends editing: the field loses the focus and raises onEndEdit.</summary>
-        public void DeactivateInputField()
+        private void DeactivateInputField()
         {
             if (!focused)
             {
@@ -232,7 +170,6 @@ namespace TMPro
         public override void OnDeselect(BaseEventData eventData)
         {
             DeactivateInputField();
-            m_OnDeselect.Invoke(m_Text);
             base.OnDeselect(eventData);
         }
 

@@ -24,17 +24,9 @@ namespace UnityEngine
 
         public static string productName => "Studio2";
 
-        public static string version => typeof(Application).Assembly.GetName().Version?.ToString(3) ?? "0.0.0";
-
-        public static string unityVersion => "2022.3.0f1";
-
         public static bool isPlaying => true;
 
-        public static bool isEditor => false;
-
         public static bool isFocused => true;
-
-        public static bool runInBackground { get; set; } = true;
 
         public static int targetFrameRate { get; set; } = -1;
 
@@ -61,16 +53,12 @@ namespace UnityEngine
             }
         }
 
-        public static string dataPath => AppContext.BaseDirectory;
-
         /// <summary>Opens the address in the user's browser in Unity; the headless stand-in has none and does nothing.</summary>
         public static void OpenURL(string url)
         {
         }
 
         public static void Quit() => UnityPlayerLoop.RequestQuit();
-
-        public static void Quit(int exitCode) => UnityPlayerLoop.RequestQuit();
 
         internal static void RaiseQuitting() => quitting?.Invoke();
 

@@ -12,7 +12,7 @@ namespace UnityEngine
     {
         private static readonly object Skip = new object();
 
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original, Transform parent)
         {
             if (ReferenceEquals(original, null) || original.destroyed)
             {
@@ -36,20 +36,9 @@ namespace UnityEngine
                     CopyFields(pair.Key, pair.Value, map, 0);
                 }
             }
-            Transform rootTransform = root.transform;
             if (parent != null)
             {
-                rootTransform.AttachTo(parent);
-            }
-            if (position.HasValue)
-            {
-                rootTransform.position = position.Value;
-                rootTransform.rotation = rotation.Value;
-            }
-            else if (worldPositionStays)
-            {
-                rootTransform.position = source.transform.position;
-                rootTransform.rotation = source.transform.rotation;
+                root.transform.AttachTo(parent);
             }
             UnityPlayerLoop.HierarchyAdded(root);
             return (Object)map[original];

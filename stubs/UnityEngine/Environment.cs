@@ -44,13 +44,9 @@ namespace UnityEngine
 
     public static partial class Random
     {
-        private static System.Random generator = new System.Random();
+        private static readonly System.Random generator = new System.Random();
 
         public static float value => (float)generator.NextDouble();
-
-        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
-
-        public static int Range(int minInclusive, int maxExclusive) => maxExclusive > minInclusive ? generator.Next(minInclusive, maxExclusive) : minInclusive;
 
         public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax) =>
             Color.HSVToRGB(Mathf.Lerp(hueMin, hueMax, value), Mathf.Lerp(saturationMin, saturationMax, value), Mathf.Lerp(valueMin, valueMax, value));
@@ -62,8 +58,6 @@ namespace UnityEngine
         {
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", ""
         };
-
-        public int value { get; set; }
 
         /// <summary>Unity's built-in layers; any other name gets the next free user layer (8 to 31), as the project's layer settings would.</summary>
         public static int NameToLayer(string layerName)
@@ -80,12 +74,6 @@ namespace UnityEngine
             layerNames.Add(layerName);
             return layerNames.Count - 1;
         }
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < layerNames.Count ? layerNames[layer] : "";
-
-        public static implicit operator int(LayerMask mask) => mask.value;
-
-        public static implicit operator LayerMask(int intVal) => new LayerMask { value = intVal };
     }
 
     public sealed partial class Input
@@ -102,8 +90,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
 
         public static bool anyKeyDown => down.Count > 0;
-
-        public static bool anyKey => held.Count > 0;
 
         /// <summary>Presses a key: it reads as down during the next frame and as held until <see cref="ReleaseKey"/>.</summary>
         public static void PressKey(KeyCode key)

@@ -27,9 +27,6 @@ namespace UnityEngine
 
     public sealed partial class GUIStyleState
     {
-        public Color textColor { get; set; } = Color.black;
-
-        public Texture2D background { get; set; }
     }
 
     public sealed partial class GUIStyle
@@ -63,12 +60,6 @@ namespace UnityEngine
         public GUIStyle button { get; set; } = new GUIStyle();
 
         public GUIStyle label { get; set; } = new GUIStyle();
-
-        public GUIStyle box { get; set; } = new GUIStyle();
-
-        public GUIStyle toggle { get; set; } = new GUIStyle();
-
-        public GUIStyle window { get; set; } = new GUIStyle();
     }
 
     public partial class GUI

@@ -104,12 +104,9 @@ namespace UnityEngine
             }
             foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                if (require.m_Type0 != null && GetComponent(require.m_Type0) == null)
                 {
-                    if (required != null && GetComponent(required) == null)
-                    {
-                        AddComponent(required);
-                    }
+                    AddComponent(require.m_Type0);
                 }
             }
             Component component = (Component)Activator.CreateInstance(componentType, true);
@@ -132,12 +129,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => Live.OfType<T>().ToArray();
 
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(Live.OfType<T>());
-        }
-
         private IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy)
@@ -153,8 +144,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -183,8 +172,5 @@ namespace UnityEngine
             }
             return results.ToArray();
         }
-
-        public static GameObject Find(string name) =>
-            UnityPlayerLoop.FindObjects(typeof(GameObject), false).Cast<GameObject>().FirstOrDefault(go => go.name == name);
     }
 }

@@ -12,27 +12,13 @@ namespace UnityEngine
         [SerializeField]
         private bool m_Interactable = true;
 
-        [SerializeField]
-        private bool m_BlocksRaycasts = true;
-
         public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-
-        public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
     }
 
     public partial class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(type, true);
-            UnityPlayerLoop.SendMessage(instance, "Awake");
-            UnityPlayerLoop.SendMessage(instance, "OnEnable");
-            return instance;
-        }
     }
 
     [Serializable]
@@ -47,39 +33,11 @@ namespace UnityEngine
         [SerializeField]
         private int m_Top;
 
-        [SerializeField]
-        private int m_Bottom;
-
-        public RectOffset()
-        {
-        }
-
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            m_Left = left;
-            m_Right = right;
-            m_Top = top;
-            m_Bottom = bottom;
-        }
-
         public int left { get => m_Left; set => m_Left = value; }
 
         public int right { get => m_Right; set => m_Right = value; }
 
         public int top { get => m_Top; set => m_Top = value; }
-
-        public int bottom { get => m_Bottom; set => m_Bottom = value; }
-
-        public int horizontal => m_Left + m_Right;
-
-        public int vertical => m_Top + m_Bottom;
-    }
-
-    public partial class UnityException : SystemException
-    {
-        public UnityException(string message) : base(message)
-        {
-        }
     }
 
     public partial class MissingComponentException : SystemException

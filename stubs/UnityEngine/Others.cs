@@ -15,7 +15,7 @@ namespace UnityEngine.Rendering
 namespace UnityEngine.Pool
 {
     /// <summary>A stack of released objects handed out again by Get before new ones are created.</summary>
-    public partial class ObjectPool<T> : IDisposable where T : class
+    public partial class ObjectPool<T> where T : class
     {
         private readonly Stack<T> pool = new Stack<T>();
         private readonly Func<T> createFunc;
@@ -37,10 +37,6 @@ namespace UnityEngine.Pool
         }
 
         public int CountAll { get; private set; }
-
-        public int CountInactive => pool.Count;
-
-        public int CountActive => CountAll - CountInactive;
 
         public T Get()
         {
@@ -75,40 +71,17 @@ namespace UnityEngine.Pool
                 actionOnDestroy?.Invoke(element);
             }
         }
-
-        public void Clear()
-        {
-            foreach (T element in pool)
-            {
-                actionOnDestroy?.Invoke(element);
-            }
-            pool.Clear();
-            CountAll = 0;
-        }
-
-        public void Dispose() => Clear();
     }
 }
 
 namespace UnityEngine.CrashReportHandler
 {
+    /// <summary>Unity's crash reporting; the stand-in sends no crash reports, so the metadata goes nowhere.</summary>
     public static partial class CrashReportHandler
     {
-        private static readonly Dictionary<string, string> metadata = new Dictionary<string, string>();
-
         public static void SetUserMetadata(string key, string value)
         {
-            if (value == null)
-            {
-                metadata.Remove(key);
-            }
-            else
-            {
-                metadata[key] = value;
-            }
         }
-
-        public static string GetUserMetadata(string key) => metadata.TryGetValue(key, out string value) ? value : null;
     }
 }
 

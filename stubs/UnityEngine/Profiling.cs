@@ -33,8 +33,6 @@ namespace Unity.Profiling
         }
 
         public long Value { get; }
-
-        public long Count => 1;
     }
 
     public partial struct ProfilerRecorder : IDisposable
@@ -67,8 +65,6 @@ namespace Unity.Profiling
             return new ProfilerRecorder(samples);
         }
 
-        public bool Valid => samples != null && running.Contains(samples);
-
         public int Count => samples?.values.Count ?? 0;
 
         public long LastValue
@@ -86,8 +82,6 @@ namespace Unity.Profiling
                 return last;
             }
         }
-
-        public long CurrentValue => samples == null ? 0 : Measure(samples.statName, 0);
 
         public ProfilerRecorderSample GetSample(int index)
         {

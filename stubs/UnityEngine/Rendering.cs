@@ -8,10 +8,6 @@ namespace UnityEngine
     {
         public float fieldOfView { get; set; } = 60f;
 
-        public float nearClipPlane { get; set; } = 0.3f;
-
-        public float farClipPlane { get; set; } = 1000f;
-
         /// <summary>The first enabled camera tagged "MainCamera".</summary>
         public static Camera main
         {
@@ -48,30 +44,16 @@ namespace UnityEngine
 
         private MaterialPropertyBlock propertyBlock;
 
-        public bool enabled { get; set; } = true;
-
         public Material material
         {
             get => m_Materials.Length > 0 ? m_Materials[0] : null;
             set => m_Materials = new[] { value };
         }
 
-        public Material sharedMaterial
-        {
-            get => material;
-            set => material = value;
-        }
-
         public Material[] materials
         {
             get => (Material[])m_Materials.Clone();
             set => m_Materials = (Material[])value.Clone();
-        }
-
-        public Material[] sharedMaterials
-        {
-            get => materials;
-            set => materials = value;
         }
 
         public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyFrom(propertyBlock);
@@ -91,19 +73,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-
-        public Material(Material source)
-        {
-            name = source.name;
-            floats = new Dictionary<string, float>(source.floats);
-            colors = new Dictionary<string, Color>(source.colors);
-        }
-
-        public Color color
-        {
-            get => GetColor("_Color");
-            set => SetColor("_Color", value);
-        }
 
         public void SetFloat(string name, float value) => floats[name] = value;
 
@@ -130,17 +99,9 @@ namespace UnityEngine
             }
         }
 
-        public bool isEmpty => values.Count == 0;
-
         public void Clear() => values.Clear();
 
         public void SetColor(string name, Color value) => values[name] = value;
-
-        public Color GetColor(string name) => values.TryGetValue(name, out object value) && value is Color c ? c : Color.clear;
-
-        public void SetFloat(string name, float value) => values[name] = value;
-
-        public float GetFloat(string name) => values.TryGetValue(name, out object value) && value is float f ? f : 0f;
     }
 
     public partial class Texture : Object
@@ -152,19 +113,11 @@ namespace UnityEngine
 
     public sealed partial class Texture2D : Texture
     {
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
     }
 
     public enum RenderTextureFormat
     {
-        ARGB32 = 0,
-        Depth = 1,
-        ARGBHalf = 2,
-        Default = 7
+        ARGB32 = 0
     }
 
     public partial class RenderTexture : Texture

@@ -15,10 +15,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex { get; internal set; }
 
         public string name => buildIndex >= 0 && buildIndex < SceneManager.sceneCountInBuildSettings ? SceneManager.BuildSceneNames[buildIndex] : null;
-
-        public bool isLoaded => buildIndex >= 0;
-
-        public bool IsValid() => isLoaded;
     }
 
     public partial class SceneManager
@@ -29,8 +25,6 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
         public static int sceneCountInBuildSettings => BuildSceneNames.Length;
-
-        public static Scene GetActiveScene() => new Scene { buildIndex = 0 };
 
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
         {

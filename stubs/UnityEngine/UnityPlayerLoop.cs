@@ -139,7 +139,7 @@ namespace UnityEngine
             {
                 return found;
             }
-            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
+            for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 found = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
                 if (found != null)
@@ -151,20 +151,18 @@ namespace UnityEngine
             return found;
         }
 
-        private static void Send(MonoBehaviour mb, string message) => SendMessage(mb, message);
-
-        /// <summary>Calls Unity's message <paramref name="message"/> (public or not) on the target; an exception is logged, as Unity does.</summary>
-        internal static void SendMessage(Object target, string message)
+        /// <summary>Calls Unity's message <paramref name="message"/> (public or not) on the behaviour; an exception is logged, as Unity does.</summary>
+        private static void Send(MonoBehaviour mb, string message)
         {
-            MethodInfo method = FindMessage(target.GetType(), message);
+            MethodInfo method = FindMessage(mb.GetType(), message);
             if (method == null)
             {
                 return;
             }
             try
             {
-                object result = method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null);
-                if (result is IEnumerator routine && target is MonoBehaviour mb)
+                object result = method.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, null, null);
+                if (result is IEnumerator routine)
                 {
                     mb.StartCoroutine(routine);
                 }
@@ -403,9 +401,6 @@ namespace UnityEngine
                 coroutines.Remove(coroutine);
             }
         }
-
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine) =>
-            StopCoroutine(coroutines.FirstOrDefault(c => c.owner == owner && c.routine == routine));
 
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {

@@ -90,16 +90,7 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public abstract partial class AbstractEventData
-    {
-        public bool used { get; private set; }
-
-        public virtual void Use() => used = true;
-
-        public virtual void Reset() => used = false;
-    }
-
-    public partial class BaseEventData : AbstractEventData
+    public partial class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem)
         {
@@ -107,12 +98,6 @@ namespace UnityEngine.EventSystems
         }
 
         protected EventSystem eventSystem { get; }
-
-        public GameObject selectedObject
-        {
-            get => eventSystem?.currentSelectedGameObject;
-            set => eventSystem?.SetSelectedGameObject(value, this);
-        }
     }
 
     public partial class PointerEventData : BaseEventData
@@ -132,21 +117,9 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position { get; set; }
 
-        public Vector2 delta { get; set; }
-
-        public Vector2 pressPosition { get; set; }
-
         public float clickTime { get; set; }
 
-        public int clickCount { get; set; }
-
         public bool fullyExited { get; set; }
-
-        public bool dragging { get; set; }
-
-        public GameObject pointerEnter { get; set; }
-
-        public GameObject pointerPress { get; set; }
     }
 
     public partial interface IEventSystemHandler

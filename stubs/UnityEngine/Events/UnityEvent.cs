@@ -7,7 +7,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract partial class UnityEventBase
@@ -35,8 +34,6 @@ namespace UnityEngine.Events
         }
 
         public void RemoveAllListeners() => listeners.Clear();
-
-        public int GetPersistentEventCount() => 0;
     }
 
     [Serializable]
@@ -83,22 +80,6 @@ namespace UnityEngine.Events
             foreach (UnityAction<T0, T1> call in Calls<UnityAction<T0, T1>>())
             {
                 call(arg0, arg1);
-            }
-        }
-    }
-
-    [Serializable]
-    public partial class UnityEvent<T0, T1, T2> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
-
-        public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
-
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-        {
-            foreach (UnityAction<T0, T1, T2> call in Calls<UnityAction<T0, T1, T2>>())
-            {
-                call(arg0, arg1, arg2);
             }
         }
     }

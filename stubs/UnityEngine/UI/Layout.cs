@@ -1,39 +1,13 @@
-// Stand-in for Unity's UnityEngine.UI layout (com.unity.ugui): ILayoutElement, LayoutElement, LayoutGroup and its
-// horizontal/vertical/grid kinds, LayoutUtility, LayoutRebuilder. Layout groups keep their settings; a rebuild
-// (LayoutRebuilder.ForceRebuildLayoutImmediate, or the end of a frame after SetDirty) runs their layout methods,
-// which the built-in kinds leave empty (placing is drawing) and the program's own groups override.
+// Stand-in for Unity's UnityEngine.UI layout (com.unity.ugui): LayoutElement, LayoutGroup and its horizontal/vertical/grid
+// kinds, LayoutUtility, LayoutRebuilder. Layout groups keep their settings; a rebuild (LayoutRebuilder.ForceRebuildLayoutImmediate,
+// or the end of a frame after SetDirty) runs their layout methods, which the built-in kinds leave empty (placing is
+// drawing) and the program's own groups override.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public partial interface ILayoutElement
-    {
-        void CalculateLayoutInputHorizontal();
-
-        void CalculateLayoutInputVertical();
-
-        float minWidth { get; }
-
-        float preferredWidth { get; }
-
-        float flexibleWidth { get; }
-
-        float minHeight { get; }
-
-        float preferredHeight { get; }
-
-        float flexibleHeight { get; }
-
-        int layoutPriority { get; }
-    }
-
-    public partial interface ILayoutIgnorer
-    {
-        bool ignoreLayout { get; }
-    }
-
-    public partial class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
+    public partial class LayoutElement : UIBehaviour
     {
         [SerializeField]
         private bool m_IgnoreLayout;
@@ -42,46 +16,16 @@ namespace UnityEngine.UI
         private float m_MinWidth = -1f;
 
         [SerializeField]
-        private float m_MinHeight = -1f;
-
-        [SerializeField]
         private float m_PreferredWidth = -1f;
-
-        [SerializeField]
-        private float m_PreferredHeight = -1f;
-
-        [SerializeField]
-        private float m_FlexibleWidth = -1f;
-
-        [SerializeField]
-        private float m_FlexibleHeight = -1f;
-
-        public virtual bool ignoreLayout { get => m_IgnoreLayout; set => m_IgnoreLayout = value; }
 
         public virtual float minWidth { get => m_MinWidth; set => m_MinWidth = value; }
 
-        public virtual float minHeight { get => m_MinHeight; set => m_MinHeight = value; }
+        internal float PreferredWidth => Mathf.Max(m_MinWidth, m_PreferredWidth);
 
-        public virtual float preferredWidth { get => m_PreferredWidth; set => m_PreferredWidth = value; }
-
-        public virtual float preferredHeight { get => m_PreferredHeight; set => m_PreferredHeight = value; }
-
-        public virtual float flexibleWidth { get => m_FlexibleWidth; set => m_FlexibleWidth = value; }
-
-        public virtual float flexibleHeight { get => m_FlexibleHeight; set => m_FlexibleHeight = value; }
-
-        public virtual int layoutPriority => 1;
-
-        public virtual void CalculateLayoutInputHorizontal()
-        {
-        }
-
-        public virtual void CalculateLayoutInputVertical()
-        {
-        }
+        internal bool IgnoreLayout => m_IgnoreLayout;
     }
 
-    public abstract partial class LayoutGroup : UIBehaviour, ILayoutElement
+    public abstract partial class LayoutGroup : UIBehaviour
     {
         [SerializeField]
         protected RectOffset m_Padding = new RectOffset();
@@ -89,7 +33,6 @@ namespace UnityEngine.UI
         private readonly List<RectTransform> children = new List<RectTransform>();
         private Vector2 totalMinSize;
         private Vector2 totalPreferredSize;
-        private Vector2 totalFlexibleSize;
 
         public RectOffset padding
         {
@@ -102,6 +45,8 @@ namespace UnityEngine.UI
         /// <summary>The active RectTransform children that do not ignore layout.</summary>
         protected List<RectTransform> rectChildren => children;
 
+        internal float PreferredWidth => Mathf.Max(totalMinSize.x, totalPreferredSize.x);
+
         public virtual void CalculateLayoutInputHorizontal()
         {
             children.Clear();
@@ -109,8 +54,8 @@ namespace UnityEngine.UI
             {
                 if (child is RectTransform rect && child.gameObject.activeInHierarchy)
                 {
-                    ILayoutIgnorer ignorer = rect.GetComponent<ILayoutIgnorer>();
-                    if (ignorer == null || !ignorer.ignoreLayout)
+                    LayoutElement element = rect.GetComponent<LayoutElement>();
+                    if (element == null || !element.isActiveAndEnabled || !element.IgnoreLayout)
                     {
                         children.Add(rect);
                     }
@@ -124,25 +69,11 @@ namespace UnityEngine.UI
 
         public abstract void SetLayoutVertical();
 
-        public virtual float minWidth => totalMinSize.x;
-
-        public virtual float preferredWidth => totalPreferredSize.x;
-
-        public virtual float flexibleWidth => totalFlexibleSize.x;
-
-        public virtual float minHeight => totalMinSize.y;
-
-        public virtual float preferredHeight => totalPreferredSize.y;
-
-        public virtual float flexibleHeight => totalFlexibleSize.y;
-
-        public virtual int layoutPriority => 0;
-
+        /// <summary>Sets the group's own minimum and preferred size along the axis (0 horizontal, 1 vertical).</summary>
         protected void SetLayoutInputForAxis(float totalMin, float totalPreferred, float totalFlexible, int axis)
         {
             totalMinSize[axis] = totalMin;
             totalPreferredSize[axis] = totalPreferred;
-            totalFlexibleSize[axis] = totalFlexible;
         }
 
         /// <summary>Places the child at <paramref name="pos"/> from the top-left corner along the axis (0 horizontal, 1 vertical).</summary>
@@ -263,32 +194,21 @@ namespace UnityEngine.UI
 
     public static partial class LayoutUtility
     {
-        /// <summary>The preferred width of the layout elements on the object: the highest priority wins, never below the minimum width.</summary>
+        /// <summary>The preferred width on the object: a LayoutElement's, which overrides a layout group's, else 0.</summary>
         public static float GetPreferredWidth(RectTransform rect)
         {
-            float min = 0f;
-            float preferred = 0f;
-            int priority = int.MinValue;
-            foreach (ILayoutElement element in rect.GetComponents<ILayoutElement>())
+            LayoutElement element = rect.GetComponent<LayoutElement>();
+            if (element != null && element.isActiveAndEnabled)
             {
-                if (element is Behaviour behaviour && !behaviour.isActiveAndEnabled)
-                {
-                    continue;
-                }
-                if (element.layoutPriority > priority)
-                {
-                    priority = element.layoutPriority;
-                    min = 0f;
-                    preferred = 0f;
-                }
-                if (element.layoutPriority == priority)
-                {
-                    element.CalculateLayoutInputHorizontal();
-                    min = Mathf.Max(min, element.minWidth);
-                    preferred = Mathf.Max(preferred, element.preferredWidth);
-                }
+                return Mathf.Max(0f, element.PreferredWidth);
             }
-            return Mathf.Max(min, preferred);
+            LayoutGroup group = rect.GetComponent<LayoutGroup>();
+            if (group != null && group.IsActive())
+            {
+                group.CalculateLayoutInputHorizontal();
+                return group.PreferredWidth;
+            }
+            return 0f;
         }
     }
 

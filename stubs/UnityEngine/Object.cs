@@ -16,6 +16,8 @@ namespace UnityEngine
             set => objectName = value;
         }
 
+        public HideFlags hideFlags { get; set; }
+
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
@@ -59,5 +61,20 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object => FindObjectOfType<T>(false);
 
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)UnityPlayerLoop.FindObjects(typeof(T), includeInactive).FirstOrDefault();
+    }
+
+    /// <summary>Editor and scene-saving flags; the stand-in keeps them and nothing reads them.</summary>
+    [System.Flags]
+    public enum HideFlags
+    {
+        None = 0,
+        HideInHierarchy = 1,
+        HideInInspector = 2,
+        DontSaveInEditor = 4,
+        NotEditable = 8,
+        DontSaveInBuild = 16,
+        DontUnloadUnusedAsset = 32,
+        DontSave = 52,
+        HideAndDontSave = 61
     }
 }

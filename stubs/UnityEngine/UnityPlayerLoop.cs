@@ -17,11 +17,11 @@ namespace UnityEngine
     public static partial class UnityPlayerLoop
     {
         private const float MaximumDeltaTime = 1f / 3f;
-        private static readonly List<GameObject> gameObjects = new List<GameObject>();
-        private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
-        private static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        private static readonly List<(Object target, float time)> pendingDestroys = new List<(Object, float)>();
-        private static readonly List<AsyncOperation> pendingOperations = new List<AsyncOperation>();
+        private static readonly SyncList<GameObject> gameObjects = new SyncList<GameObject>();
+        private static readonly SyncList<MonoBehaviour> behaviours = new SyncList<MonoBehaviour>();
+        private static readonly SyncList<Coroutine> coroutines = new SyncList<Coroutine>();
+        private static readonly SyncList<(Object target, float time)> pendingDestroys = new SyncList<(Object, float)>();
+        private static readonly SyncList<AsyncOperation> pendingOperations = new SyncList<AsyncOperation>();
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         private static float lastFrameRealtime = -1f;
         private static bool quitRequested;
@@ -49,12 +49,12 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             Input.BeginFrame();
 
-            foreach (AsyncOperation operation in pendingOperations.ToArray())
+            foreach (AsyncOperation operation in pendingOperations.Snapshot())
             {
                 pendingOperations.Remove(operation);
                 operation.Complete();
             }
-            foreach (MonoBehaviour mb in behaviours.ToArray())
+            foreach (MonoBehaviour mb in behaviours.Snapshot())
             {
                 if (!mb.destroyed && !mb.started && mb.isActiveAndEnabled)
                 {
@@ -68,7 +68,7 @@ namespace UnityEngine
             UI.LayoutRebuilder.RebuildDirty();
             SendToStarted("OnGUI");
             StepCoroutines(true);
-            foreach ((Object target, float time) in pendingDestroys.ToArray())
+            foreach ((Object target, float time) in pendingDestroys.Snapshot())
             {
                 if (time <= Time.time)
                 {
@@ -80,7 +80,7 @@ namespace UnityEngine
             if (quitRequested && !HasQuit)
             {
                 HasQuit = true;
-                foreach (MonoBehaviour mb in behaviours.ToArray())
+                foreach (MonoBehaviour mb in behaviours.Snapshot())
                 {
                     Send(mb, "OnApplicationQuit");
                 }
@@ -112,7 +112,7 @@ namespace UnityEngine
 
         internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
         {
-            foreach (GameObject go in gameObjects.ToArray())
+            foreach (GameObject go in gameObjects.Snapshot())
             {
                 if (go.destroyed || (!includeInactive && !go.activeInHierarchy))
                 {
@@ -175,7 +175,7 @@ namespace UnityEngine
 
         private static void SendToStarted(string message)
         {
-            foreach (MonoBehaviour mb in behaviours.ToArray())
+            foreach (MonoBehaviour mb in behaviours.Snapshot())
             {
                 if (!mb.destroyed && mb.started && mb.isActiveAndEnabled)
                 {
@@ -363,7 +363,7 @@ namespace UnityEngine
         /// <summary>Destroys every object and forgets the pending work, so that a test can start from an empty scene.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in gameObjects.Where(g => g.transform.parent == null).ToArray())
+            foreach (GameObject go in gameObjects.Snapshot().Where(g => g.transform.parent == null))
             {
                 DestroyNow(go);
             }
@@ -404,7 +404,7 @@ namespace UnityEngine
 
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
-            foreach (Coroutine coroutine in coroutines.Where(c => ReferenceEquals(c.owner, owner)).ToArray())
+            foreach (Coroutine coroutine in coroutines.Snapshot().Where(c => ReferenceEquals(c.owner, owner)))
             {
                 StopCoroutine(coroutine);
             }
@@ -479,12 +479,58 @@ namespace UnityEngine
 
         private static void StepCoroutines(bool endOfFrame)
         {
-            foreach (Coroutine coroutine in coroutines.ToArray())
+            foreach (Coroutine coroutine in coroutines.Snapshot())
             {
                 if (!coroutine.done && Ready(coroutine, endOfFrame))
                 {
                     Step(coroutine);
                 }
+            }
+        }
+    }
+
+    /// <summary>A list that the frame loop reads as snapshots while other threads may add to it (Unity forbids that, code does it).</summary>
+    internal sealed class SyncList<T>
+    {
+        private readonly List<T> items = new List<T>();
+
+        internal void Add(T item)
+        {
+            lock (items)
+            {
+                items.Add(item);
+            }
+        }
+
+        internal void AddRange(IEnumerable<T> range)
+        {
+            lock (items)
+            {
+                items.AddRange(range);
+            }
+        }
+
+        internal void Remove(T item)
+        {
+            lock (items)
+            {
+                items.Remove(item);
+            }
+        }
+
+        internal void Clear()
+        {
+            lock (items)
+            {
+                items.Clear();
+            }
+        }
+
+        internal T[] Snapshot()
+        {
+            lock (items)
+            {
+                return items.ToArray();
             }
         }
     }

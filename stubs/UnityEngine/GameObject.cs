@@ -145,6 +145,8 @@ namespace UnityEngine
             }
         }
 
+        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             List<T> results = new List<T>();

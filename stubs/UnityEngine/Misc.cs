@@ -12,9 +12,14 @@ namespace UnityEngine
         [SerializeField]
         private bool m_Interactable = true;
 
+        [SerializeField]
+        private bool m_BlocksRaycasts = true;
+
         public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
+
+        public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
     }
 
     public partial class ScriptableObject : Object

@@ -20,6 +20,8 @@ namespace UnityEngine
             Application.RaiseLog(message, stackTrace, type);
         }
 
+        public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null", "");
+        public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null", "");
         public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null", Environment.StackTrace);
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");

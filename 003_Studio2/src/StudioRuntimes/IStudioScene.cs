@@ -5,6 +5,7 @@ using Entities;
 using Entities.Abstractions.Generics;
 using Entities.Animation;
 using Entities.Animation.ClipPlayer;
+using Entities.Animation.Constraints;
 using Entities.Animation.Layers;
 using Entities.Animator;
 using Entities.Components;
@@ -17,6 +18,7 @@ using EntityTypes.CommandApiTypes;
 using EntityTypes.Enums;
 using EntityTypes.Folders;
 using GarmeDor.models.ValueObjects;
+using Serilog;
 using StudioRuntimes.TransformHandles;
 
 namespace StudioRuntimes
@@ -69,6 +71,14 @@ namespace StudioRuntimes
         void SetActorRetargetTarget(NewtonComponent actor, AnimatableComponent target);
 
         void NewtonPairingBundledCommands(List<ICommand> commands, NewtonComponent newton);
+
+        void RequestSetLocomotionFilter(IActorClip clip, bool enable);
+        void SetActiveSnapSpacing(IActorClip clip, bool enable);
+        void SetKneePopFilterState(IActorClip clip, bool enable);
+        void SetTreadmillConstraint(IActorClip clip, bool enable, ILogger logger);
+        void SetToeBendConstraint(IActorClip clip, bool enable, ILogger logger);
+        IFloatChangeHandle RequestHandleForStepHeightChange(IActorClip clip);
+        void ChangeFaceCaptureConfiguration(IActorClip clip, FaceCorrectionConfiguration configuration);
 
         void ChangeEntityVisibilityState(AnimatableComponent animatable, EntityVisibilityState state);
         void ChangeHumanoidMeshVisibilityState(AnimatableComponent animatable, MeshVisibilityState state);

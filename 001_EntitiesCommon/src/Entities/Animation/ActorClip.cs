@@ -1,4 +1,7 @@
 using System.Linq;
+using DeviceLibrary;
+using Entities.Components.LiveInput;
+using Entities.Helper;
 using Entities.Animation.Constraints;
 using Entities.Animation.Layers;
 using Newtonsoft.Json;
@@ -19,7 +22,9 @@ namespace Entities.Animation
 
         /// <summary>True for the clip that shows live input rather than a recording.</summary>
         [JsonProperty]
-        public bool IsLiveClip { get; set; }
+        public bool isLiveClip;
+
+        public bool IsLiveClip() => isLiveClip;
 
         public static LayerRole GetLayerRole(BaseLayer layer) => layer.role;
 
@@ -53,5 +58,53 @@ namespace Entities.Animation
         }
 
         public bool IsLocomotionActive() => TryGetLocomotionConstraint(out var locomotion) && locomotion.enabled;
+
+        public bool HasBodyFilters() => GetBodyLayer() != null;
+        public bool HasHandsFilters() => HasLeftHandLayer() || HasRightHandLayer();
+        public bool HasFaceFilters() => HasFaceLayer();
+
+        public bool TryGetIsSnapSpaceActive(out bool isActive)
+        {
+            isActive = TryGetLocomotionConstraint(out var locomotion) && locomotion.snapSpacing;
+            return locomotion != null;
+        }
+
+        public bool IsTreadmillActive() => GetBodyLayer()?.action.GetFirstConstraintByType<TreadmillConstraint>()?.enabled == true;
+
+        public bool IsToeBendActive() => GetBodyLayer()?.action.GetFirstConstraintByType<ToeBendConstraint>()?.enabled == true;
+
+        public void GetTreadmillConstraintStatus(out bool isAvailable, out bool isEnabled) => GetStatus<TreadmillConstraint>(out isAvailable, out isEnabled);
+
+        public void GetToeBendConstraintStatus(out bool isAvailable, out bool isEnabled) => GetStatus<ToeBendConstraint>(out isAvailable, out isEnabled);
+
+        private void GetStatus<T>(out bool isAvailable, out bool isEnabled) where T : BaseConstraint
+        {
+            var constraint = GetBodyLayer()?.action.GetFirstConstraintByType<T>();
+            isAvailable = constraint != null;
+            isEnabled = constraint?.enabled == true;
+        }
+
+        /// <summary>Elevation tracking (snap spacing) needs a Smartsuit Pro II.</summary>
+        public LocomotionData GetLocomotionData()
+        {
+            if (!TryGetLocomotionConstraint(out var locomotion))
+                return default;
+
+            GetBodyLayer().TryGetFirstLayerLiveInputComponent(out BaseLiveInputComponent suit);
+            var device = suit?.GetInputDevice(true);
+            return new LocomotionData
+            {
+                IsLocomotionAvailable = true,
+                IsLocomotionEnabled = locomotion.enabled,
+                IsKneePopFilterAvailable = locomotion.enabled,
+                IsKneePopFilterEnabled = locomotion.kneePopFilter,
+                IsElevationTrackingAvailable = locomotion.enabled,
+                CanAccessElevationTracking = device == InputDevices.Smartsuit_Pro_II || device == InputDevices.SmartsuitProGloveReady,
+                IsElevationTrackingEnabled = locomotion.snapSpacing,
+                StepHeight = locomotion.stepHeight
+            };
+        }
+
+        public bool IsCoilProAttached(out CoilProComponent coilPro) => CoilProHelper.IsCoilProAttached(this, out coilPro);
     }
 }

@@ -40,7 +40,7 @@ namespace Entities.Animation
 
         public event EventHandler<string> onClipPlayerRenamed;
 
-        public event EventHandler<TimeRangeLong> onChangeRequested;
+        public event EventHandler<ChangeRequestEventArgs> onChangeRequested;
 
         public string Name => name;
 
@@ -64,7 +64,7 @@ namespace Entities.Animation
 
         public void AddLayer(BaseLayer layer)
         {
-            layer.onChangeRequested += (_, range) => onChangeRequested?.Invoke(this, range);
+            layer.onChangeRequested += (_, args) => onChangeRequested?.Invoke(this, args);
             _layers.Add(layer);
         }
 
@@ -153,7 +153,10 @@ namespace Entities.Animation
         {
             mainTarget.Resolve(world);
             foreach (var layer in _layers)
+            {
                 layer.target.Resolve(world);
+                layer.liveInput.Resolve(world);
+            }
         }
     }
 }

@@ -1,5 +1,7 @@
+using System;
 using Entities.Animation.ClipPlayer;
 using Entities.Animation.Layers;
+using Entities.Components.LiveInput;
 
 namespace Entities.Animation
 {
@@ -13,7 +15,19 @@ namespace Entities.Animation
         BaseLayer GetRightHandLayer();
         bool HasFaceLayer();
         BaseLayer GetFaceLayer();
-        bool IsLiveClip { get; }
+        bool IsLiveClip();
         bool TryGetMainTargetEntity(ref Entity entity);
+        event EventHandler<ChangeRequestEventArgs> onChangeRequested;
+        bool HasBodyFilters();
+        bool HasHandsFilters();
+        bool HasFaceFilters();
+        LocomotionData GetLocomotionData();
+        bool TryGetIsSnapSpaceActive(out bool isActive);
+        bool IsLocomotionActive();
+        bool IsTreadmillActive();
+        bool IsToeBendActive();
+        void GetTreadmillConstraintStatus(out bool isAvailable, out bool isEnabled);
+        void GetToeBendConstraintStatus(out bool isAvailable, out bool isEnabled);
+        bool IsCoilProAttached(out CoilProComponent coilPro);
     }
 }

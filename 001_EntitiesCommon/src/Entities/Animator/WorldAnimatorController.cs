@@ -8,8 +8,10 @@ using Entities.Animation;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Animation.AnimXCurves;
 using Entities.Animation.ClipPlayer;
+using Entities.Animation.Constraints;
 using Entities.Animation.Layers;
 using Entities.Components;
+using Entities.Components.LiveInput;
 using Entities.Helper;
 using Entities.Helper.Clock;
 using Entities.Persistence;
@@ -186,7 +188,9 @@ namespace Entities.Animator
                 _recordedLayers.Clear();
                 foreach (var action in actions)
                 {
-                    _recordedLayers[action] = new BaseLayer { role = action.layerRole };
+                    var layer = new BaseLayer { role = action.layerRole, liveInput = new ComponentReference(action.GetLiveInputComponent<BaseLiveInputComponent>()) };
+                    layer.action.constraints.AddRange(BaseConstraint.CreateDefaults(action.layerRole));
+                    _recordedLayers[action] = layer;
                     action.onFrameReceived += LiveAction_onFrameReceived;
                 }
 

@@ -35,7 +35,7 @@ namespace Entities.Components
         /// <summary>The clip showing this actor's live input: one layer per paired device.</summary>
         public ActorClip GetLiveClip()
         {
-            _liveClip ??= new ActorClip($"{entity?.name} live") { IsLiveClip = true, mainTarget = new ComponentReference(animatableComponent ?? (EntityComponent)entity.transform) };
+            _liveClip ??= new ActorClip($"{entity?.name} live") { isLiveClip = true, mainTarget = new ComponentReference(animatableComponent ?? (EntityComponent)entity.transform) };
             foreach (var layer in _liveClip.GetLayers().Where(l => !_pairings.ContainsKey(l.role)).ToList())
                 _liveClip.GetLayers().Remove(layer);
             foreach (var role in _pairings.Keys.Where(r => _liveClip.GetLayer(r) == null))

@@ -28,7 +28,7 @@ namespace StudioRuntimes.Utilities
             return element switch
             {
                 Entity entity => !entity.isLive,
-                Entities.Animation.ActorClip clip => !clip.IsLiveClip,
+                Entities.Animation.ActorClip clip => !clip.IsLiveClip(),
                 _ => true
             };
         }

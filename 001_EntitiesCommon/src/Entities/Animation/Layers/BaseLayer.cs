@@ -27,7 +27,11 @@ namespace Entities.Animation.Layers
         [JsonProperty]
         public ComponentReference target = new ComponentReference();
 
-        public event EventHandler<TimeRangeLong> onChangeRequested;
+        /// <summary>The live-input component (device) the layer was recorded from.</summary>
+        [JsonProperty]
+        public ComponentReference liveInput = new ComponentReference();
+
+        public event EventHandler<ChangeRequestEventArgs> onChangeRequested;
 
         public Guid guid => _guid;
 
@@ -43,6 +47,12 @@ namespace Entities.Animation.Layers
         };
 
         /// <summary>Asks the clip to re-run its filters over a part of this layer.</summary>
-        public void RequestChange(TimeRangeLong changedRange) => onChangeRequested?.Invoke(this, changedRange);
+        public void RequestChange(TimeRangeLong changedRange) => onChangeRequested?.Invoke(this, new ChangeRequestEventArgs(changedRange));
+
+        public bool TryGetFirstLayerLiveInputComponent<T>(out T component) where T : class
+        {
+            component = liveInput.component as T;
+            return component != null;
+        }
     }
 }

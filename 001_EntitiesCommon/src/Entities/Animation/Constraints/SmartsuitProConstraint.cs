@@ -1,0 +1,7 @@
+namespace Entities.Animation.Constraints
+{
+    /// <summary>Suit solver settings of a body layer recorded from a Smartsuit Pro.</summary>
+    public class SmartsuitProConstraint : BaseConstraint
+    {
+    }
+}

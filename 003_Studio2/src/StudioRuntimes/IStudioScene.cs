@@ -9,6 +9,7 @@ using Entities.Animation.Constraints;
 using Entities.Animation.Layers;
 using Entities.Animator;
 using Entities.Components;
+using Entities.Connection;
 using Entities.Components.LiveInput;
 using Entities.Helper;
 using Entities.Helper.Enums;
@@ -40,6 +41,8 @@ namespace StudioRuntimes
         event EventHandler<CommandAPICalibrationInput> onCalibrateCommand;
         event EventHandler<CommandAPIRecordingInput> onStartRecordingCommand;
         event EventHandler<CommandAPIRecordingInput> onStopRecordingCommand;
+        /// <summary>Raised after changes made by another session of a shared scene were applied.</summary>
+        event EventHandler<SerializedPropertyChange> onRemoteChangesApplied;
 
         bool Undo();
         bool Redo();

@@ -9,6 +9,7 @@ using Entities.Animation.ClipPlayer;
 using Entities.Animation.Layers;
 using Entities.Animator;
 using Entities.Components;
+using Entities.Connection;
 using Entities.Components.LiveInput;
 using Entities.Helper;
 using Entities.Helper.Enums;
@@ -50,6 +51,7 @@ namespace StudioRuntimes
         public event EventHandler<CommandAPICalibrationInput> onCalibrateCommand;
         public event EventHandler<CommandAPIRecordingInput> onStartRecordingCommand;
         public event EventHandler<CommandAPIRecordingInput> onStopRecordingCommand;
+        public event EventHandler<SerializedPropertyChange> onRemoteChangesApplied;
 
         public bool Undo() => _history.Undo();
 

@@ -5,9 +5,11 @@ using Entities;
 using Entities.Abstractions.Generics;
 using Entities.Animation;
 using Entities.Animation.ClipPlayer;
+using Entities.Animation.Constraints;
 using Entities.Animation.Layers;
 using Entities.Animator;
 using Entities.Components;
+using Entities.Connection;
 using Entities.Components.LiveInput;
 using Entities.Helper;
 using Entities.Helper.Enums;
@@ -17,6 +19,7 @@ using EntityTypes.CommandApiTypes;
 using EntityTypes.Enums;
 using EntityTypes.Folders;
 using GarmeDor.models.ValueObjects;
+using Serilog;
 using StudioRuntimes.TransformHandles;
 
 namespace StudioRuntimes
@@ -38,6 +41,8 @@ namespace StudioRuntimes
         event EventHandler<CommandAPICalibrationInput> onCalibrateCommand;
         event EventHandler<CommandAPIRecordingInput> onStartRecordingCommand;
         event EventHandler<CommandAPIRecordingInput> onStopRecordingCommand;
+        /// <summary>Raised after changes made by another session of a shared scene were applied.</summary>
+        event EventHandler<SerializedPropertyChange> onRemoteChangesApplied;
 
         bool Undo();
         bool Redo();
@@ -69,6 +74,14 @@ namespace StudioRuntimes
         void SetActorRetargetTarget(NewtonComponent actor, AnimatableComponent target);
 
         void NewtonPairingBundledCommands(List<ICommand> commands, NewtonComponent newton);
+
+        void RequestSetLocomotionFilter(IActorClip clip, bool enable);
+        void SetActiveSnapSpacing(IActorClip clip, bool enable);
+        void SetKneePopFilterState(IActorClip clip, bool enable);
+        void SetTreadmillConstraint(IActorClip clip, bool enable, ILogger logger);
+        void SetToeBendConstraint(IActorClip clip, bool enable, ILogger logger);
+        IFloatChangeHandle RequestHandleForStepHeightChange(IActorClip clip);
+        void ChangeFaceCaptureConfiguration(IActorClip clip, FaceCorrectionConfiguration configuration);
 
         void ChangeEntityVisibilityState(AnimatableComponent animatable, EntityVisibilityState state);
         void ChangeHumanoidMeshVisibilityState(AnimatableComponent animatable, MeshVisibilityState state);

@@ -32,7 +32,7 @@ namespace Studio2.Tests.Devices
             SimulatedDevice simulated = SimulatedDeviceRack.Create("smartsuit", "SS10");
 
             var suit = await desk.ConnectWifi<IWiFiDevice>(simulated);
-            await suit.RenameDevice("Alice's suit");
+            await suit.SetDeviceName("Alice's suit");
             await ((ISmartsuitProDevice)suit).SetBoostModeEnabled(true);
 
             Assert.Equal("Alice's suit", simulated.CustomName);

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Threading.Tasks;
 using DeviceLibrary.WiFi;
 
 namespace DeviceLibrary.Interfaces
@@ -12,6 +11,5 @@ namespace DeviceLibrary.Interfaces
         bool HasBadEmfResidualState { get; }
 
         bool IsDeviceServiceCompatible();
-        Task RenameDevice(string name);
     }
 }

@@ -41,8 +41,6 @@ namespace DeviceLibrary.WiFi
 
         public bool IsDeviceServiceCompatible() => ProtocolVersion == DEVICE_SERVICE_PROTOCOL;
 
-        public Task RenameDevice(string name) => SetDeviceName(name);
-
         /// <summary>
         /// Takes a frame packet: the device's state and its sensors' live state.
         /// </summary>

@@ -1,16 +1,21 @@
 using Serilog;
-using Object = UnityEngine.Object;
 
 namespace Assets.Studio2.Scripts.Managers
 {
     public static class UnityLoggerExtensions
     {
         /// <summary>
-        /// Tags the events written through the returned logger with the Unity object they concern.
+        /// Adds the Unity object an event is about (its name and type) to the events written through the returned logger.
         /// </summary>
-        public static ILogger WithUnityContext(this ILogger logger, Object context)
+        public static ILogger WithUnityContext(this ILogger logger, UnityEngine.Object context)
         {
-            return logger.ForContext("UnityObject", context != null ? context.name : null);
+            if (context == null)
+            {
+                return logger;
+            }
+            return logger
+                .ForContext("UnityObject", context.name)
+                .ForContext("UnityObjectType", context.GetType().Name);
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for small Unity modules the first commit touches: UnityEngine.Rendering.OnDemandRendering,
-// UnityEngine.Pool.ObjectPool, UnityEngine.CrashReportHandler, Unity.Profiling (ProfilerCategory, ProfilerRecorder),
+// UnityEngine.Pool.ObjectPool, UnityEngine.CrashReportHandler,
 // Unity.Mathematics.math, and the namespaces imported with nothing used from them (UIElements, LowLevel, PlayerLoop).
 using System;
 using System.Collections.Generic;
@@ -15,7 +15,7 @@ namespace UnityEngine.Rendering
 namespace UnityEngine.Pool
 {
     /// <summary>A stack of released objects handed out again by Get before new ones are created.</summary>
-    public partial class ObjectPool<T> : IDisposable where T : class
+    public partial class ObjectPool<T> where T : class
     {
         private readonly Stack<T> pool = new Stack<T>();
         private readonly Func<T> createFunc;
@@ -37,10 +37,6 @@ namespace UnityEngine.Pool
         }
 
         public int CountAll { get; private set; }
-
-        public int CountInactive => pool.Count;
-
-        public int CountActive => CountAll - CountInactive;
 
         public T Get()
         {
@@ -75,73 +71,29 @@ namespace UnityEngine.Pool
                 actionOnDestroy?.Invoke(element);
             }
         }
-
-        public void Clear()
-        {
-            foreach (T element in pool)
-            {
-                actionOnDestroy?.Invoke(element);
-            }
-            pool.Clear();
-            CountAll = 0;
-        }
-
-        public void Dispose() => Clear();
     }
 }
 
 namespace UnityEngine.CrashReportHandler
 {
+    /// <summary>Unity's crash reporting; the stand-in sends no crash reports, so the metadata goes nowhere.</summary>
     public static partial class CrashReportHandler
     {
-        private static readonly Dictionary<string, string> metadata = new Dictionary<string, string>();
-
         public static void SetUserMetadata(string key, string value)
         {
-            if (value == null)
-            {
-                metadata.Remove(key);
-            }
-            else
-            {
-                metadata[key] = value;
-            }
         }
-
-        public static string GetUserMetadata(string key) => metadata.TryGetValue(key, out string value) ? value : null;
-    }
-}
-
-namespace Unity.Profiling
-{
-    public readonly partial struct ProfilerCategory
-    {
-        private readonly string name;
-
-        private ProfilerCategory(string name)
-        {
-            this.name = name;
-        }
-
-        public string Name => name;
-
-        public static ProfilerCategory Render => new ProfilerCategory("Render");
-
-        public static ProfilerCategory Memory => new ProfilerCategory("Memory");
-
-        public static ProfilerCategory Internal => new ProfilerCategory("Internal");
-
-        public override string ToString() => name;
     }
 }
 
 namespace Unity.Mathematics
 {
+#pragma warning disable CS8981 // Unity.Mathematics names its class in lower case
     public static partial class math
     {
         /// <summary>Maps x from the range [a, b] to the range [c, d].</summary>
         public static float remap(float a, float b, float c, float d, float x) => c + (x - a) / (b - a) * (d - c);
     }
+#pragma warning restore CS8981
 }
 
 namespace UnityEngine.UIElements

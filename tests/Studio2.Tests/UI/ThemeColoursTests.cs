@@ -13,7 +13,7 @@ namespace Studio2.Tests.UI
         {
             var theme = new ColorTheme();
             theme.uiColors[UIColorTags.SignalErrorPrimary] = Color.red;
-            theme.studioColors[StudioColorTags.Suit] = Color.cyan;
+            theme.studioColors[StudioColorTags.Suit] = Color.green;
             theme.studioColors[StudioColorTags.ColorNotFound] = Color.magenta;
 
             var go = UnityHost.NewInactive("ColorManager");
@@ -22,7 +22,7 @@ namespace Studio2.Tests.UI
             go.SetActive(true);
 
             Assert.Equal(Color.red, StudioColorManager.GetColor(UIColorTags.SignalErrorPrimary));
-            Assert.Equal(Color.cyan, StudioColorManager.GetColor(StudioColorTags.Suit));
+            Assert.Equal(Color.green, StudioColorManager.GetColor(StudioColorTags.Suit));
             // a tag the theme lacks shows the theme's "not found" colour
             Assert.Equal(Color.magenta, StudioColorManager.GetColor(UIColorTags.SignalWarningPrimary));
         }

@@ -25,7 +25,7 @@ namespace Assets.Studio2.Scripts.Utilities
                 return;
             }
             var current = rectTransform.rect;
-            if (current == _lastRect)
+            if (current.Equals(_lastRect))
             {
                 return;
             }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 
@@ -26,7 +27,7 @@ namespace Assets.Studio2.Scripts.Views.HelpAndSupportView.KeyboardShortcuts
             {
                 var keyView = Instantiate(keyPrefab, container != null ? container : transform);
                 keyView.name = key;
-                var text = keyView.GetComponentInChildren<TMP_Text>(true);
+                var text = keyView.GetComponentsInChildren<TMP_Text>(true).FirstOrDefault();
                 if (text != null)
                 {
                     text.text = key;

@@ -27,20 +27,23 @@ namespace Player
             SetField(mainInitializer, "_sceneLoader", Child(root, "LoadAllScenes").AddComponent<LoadAllScenes>());
             SetField(mainInitializer, "_runtimeUnity", Child(root, "StudioRuntimeUnity").AddComponent<StudioRuntimeUnity>());
             SetField(mainInitializer, "_rokoProfilerViewer", profilerViewer);
-            SetField(mainInitializer, "_splashScreen", CreateSplashScreen(root));
+            SplashScreen splash = CreateSplashScreen(root, out TMP_Text progressText);
+            SetField(mainInitializer, "_splashScreen", splash);
+            root.AddComponent<ConsoleSplashView>().progressText = progressText;
 
             root.SetActive(true);
             return mainInitializer;
         }
 
-        private static SplashScreen CreateSplashScreen(GameObject root)
+        private static SplashScreen CreateSplashScreen(GameObject root, out TMP_Text progressText)
         {
             GameObject splashObject = Child(root, "SplashScreen");
             splashObject.AddComponent<CanvasGroup>();
             var splash = splashObject.AddComponent<SplashScreen>();
             SetField(splash, "_versionText", Child(splashObject, "Version").AddComponent<TextMeshProUGUI>());
             SetField(splash, "_statusText", Child(splashObject, "Status").AddComponent<TextMeshProUGUI>());
-            SetField(splash, "_progressText", Child(splashObject, "Progress").AddComponent<TextMeshProUGUI>());
+            progressText = Child(splashObject, "Progress").AddComponent<TextMeshProUGUI>();
+            SetField(splash, "_progressText", progressText);
             SetField(splash, "_percentageText", Child(splashObject, "Percentage").AddComponent<TextMeshProUGUI>());
             SetField(splash, "_progressBar", Child(splashObject, "ProgressBar").AddComponent<Slider>());
             SetField(splash, "_loadingSpinner", Child(splashObject, "Spinner"));

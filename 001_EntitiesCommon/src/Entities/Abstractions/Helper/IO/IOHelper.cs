@@ -8,7 +8,10 @@ namespace Entities.Abstractions.Helper.IO
 
         public static bool DirectoryExists(string path) => Directory.Exists(path);
 
-        public static string ReadAllText(string path) => File.ReadAllText(path);
+        /// <summary>
+        /// The file's text, or null when there is no such file (the build writes some files only in release builds).
+        /// </summary>
+        public static string ReadAllText(string path) => File.Exists(path) ? File.ReadAllText(path) : null;
 
         /// <summary>
         /// Deletes the file if it is there.

@@ -32,8 +32,6 @@ namespace Studio2.Scripts.Views.Splash
         {
             _versionText.text = environmentVersion;
             _statusText.text = string.Empty;
-            _progressLog.Clear();
-            _progressText.text = string.Empty;
             SetShowProgressBar(false);
             SetShowLoadingSpinner(false);
         }

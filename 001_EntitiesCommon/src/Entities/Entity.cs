@@ -36,6 +36,10 @@ namespace Entities
 
         public IReadOnlyList<Entity> children => _children;
 
+        public int childCount => _children.Count;
+
+        public Entity GetChild(int index) => _children[index];
+
         public TransformComponent transform => GetComponent<TransformComponent>();
 
         /// <summary>True while the entity is driven by live input.</summary>

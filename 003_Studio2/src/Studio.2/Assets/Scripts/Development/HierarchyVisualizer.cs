@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Entities;
-using Entities.Assets;
-using Entities.Core;
-using Entities.Shaders;
 using UnityEngine;
 using Jalvorix.Configuration;
 

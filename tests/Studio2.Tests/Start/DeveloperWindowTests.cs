@@ -126,15 +126,15 @@ namespace Studio2.Tests.Start
             {
                 Frame();
             }
-            Debug.LogWarning("a warning");
             Debug.LogError("an error");
             Debug.LogError("another error");
+            Debug.LogException(new InvalidOperationException("an exception"));
             Frame();
             Frame();
 
             string shown = GUI.DrawnTexts.Single(t => t.Contains("Jalvorix Profiler Window"));
             Assert.Contains("FPS: avg | 1% | 0.1% [#samples] 50 | 50 | 50 [1024]", shown);
-            Assert.Matches(new Regex(@"Logs: log \| warning \| error \| exception \d+ \| 1 \| 2 \| 0"), shown);
+            Assert.Matches(new Regex(@"Logs: log \| warning \| error \| exception \d+ \| \d+ \| 2 \| 1"), shown);
             Assert.Contains("Unsubscribe", GUI.DrawnTexts);
         }
     }

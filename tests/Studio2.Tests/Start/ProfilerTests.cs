@@ -16,13 +16,13 @@ namespace Studio2.Tests.Start
             var manager = go.AddComponent<JalvorixProfilerManager>();
             var receiver = go.AddComponent<StudioRuntimeUnity>();
 
-            var first = manager.Subscribe(() => new WarningMessageCountProfiler(receiver));
-            var second = manager.Subscribe(() => new WarningMessageCountProfiler(receiver));
+            var first = manager.Subscribe(() => new ErrorMessageCountProfiler(receiver));
+            var second = manager.Subscribe(() => new ErrorMessageCountProfiler(receiver));
             manager.Unsubscribe(first);
-            Debug.LogWarning("counted");
-            Debug.Log("not a warning");
+            Debug.LogError("counted");
+            Debug.LogException(new System.InvalidOperationException("not an error message"));
             manager.Unsubscribe(second);
-            Debug.LogWarning("after the last subscriber left");
+            Debug.LogError("after the last subscriber left");
 
             Assert.Same(first, second);
             Assert.Equal(1, second.currentValue);

@@ -39,6 +39,9 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) => !(a == b);
 
+        /// <summary>Copies the object (a component: its GameObject with its components and children).</summary>
+        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null);
+
         /// <summary>Copies the object (a component: its GameObject) under <paramref name="parent"/>, keeping its local position.</summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent);
 

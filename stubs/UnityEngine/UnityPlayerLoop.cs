@@ -2,6 +2,7 @@
 // calls them, steps coroutines, carries out Destroy, and ends when Application.Quit is called.
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -17,23 +18,24 @@ namespace UnityEngine
     public static partial class UnityPlayerLoop
     {
         private const float MaximumDeltaTime = 1f / 3f;
+        private const float FirstDeltaTime = 0.02f;
         private static readonly SyncList<GameObject> gameObjects = new SyncList<GameObject>();
         private static readonly SyncList<MonoBehaviour> behaviours = new SyncList<MonoBehaviour>();
         private static readonly SyncList<Coroutine> coroutines = new SyncList<Coroutine>();
         private static readonly SyncList<(Object target, float time)> pendingDestroys = new SyncList<(Object, float)>();
         private static readonly SyncList<AsyncOperation> pendingOperations = new SyncList<AsyncOperation>();
-        private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+        private static readonly ConcurrentDictionary<(Type, string), MethodInfo> messages = new ConcurrentDictionary<(Type, string), MethodInfo>();
         private static float lastFrameRealtime = -1f;
         private static bool quitRequested;
 
         /// <summary>True once Application.Quit was called and the frame that saw it has ended.</summary>
         public static bool HasQuit { get; private set; }
 
-        /// <summary>Runs one frame; Time.deltaTime is the real time since the previous frame.</summary>
+        /// <summary>Runs one frame; Time.deltaTime is the real time since the previous frame (0.02 s for the first, at most 1/3 s).</summary>
         public static void RunFrame()
         {
             float now = Time.realtimeSinceStartup;
-            float delta = lastFrameRealtime < 0f ? 0f : Math.Min(now - lastFrameRealtime, MaximumDeltaTime);
+            float delta = lastFrameRealtime < 0f ? FirstDeltaTime : Math.Min(now - lastFrameRealtime, MaximumDeltaTime);
             lastFrameRealtime = now;
             RunFrame(delta);
         }

@@ -1,5 +1,6 @@
-// Stand-in for Unity's object cloning behind Object.Instantiate: copies a GameObject with its components and children, copying
-// the components' serialized fields (public or [SerializeField]) and remapping references to objects inside the copied hierarchy.
+// Stand-in for Unity's serializer as Object.Instantiate and AddComponent use it: copies a GameObject with its components and
+// children, copying the components' serialized fields (public or [SerializeField]) and remapping references to objects inside
+// the copied hierarchy; and gives a new component's null serialized fields the values Unity's serializer gives them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -34,6 +35,7 @@ namespace UnityEngine
                 if (pair.Key is Component)
                 {
                     CopyFields(pair.Key, pair.Value, map, 0);
+                    InitializeSerializedFields(pair.Value, 0);
                 }
             }
             if (parent != null)
@@ -78,21 +80,70 @@ namespace UnityEngine
                 ? Activator.CreateInstance(type, true)
                 : RuntimeHelpers.GetUninitializedObject(type);
 
-        private static void CopyFields(object source, object target, Dictionary<object, object> map, int depth)
+        /// <summary>The fields Unity serializes: public or [SerializeField], neither readonly nor [NonSerialized].</summary>
+        private static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
-            for (Type type = source.GetType(); type != null && type != typeof(Object) && type != typeof(object); type = type.BaseType)
+            for (; type != null && type != typeof(Object) && type != typeof(object); type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false) || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
+                    if (!field.IsInitOnly && !field.IsDefined(typeof(NonSerializedAttribute), false) && (field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
                     {
-                        continue;
+                        yield return field;
                     }
-                    object value = CopyValue(field.GetValue(source), map, depth);
-                    if (value != Skip)
+                }
+            }
+        }
+
+        private static bool IsSerializableClass(Type type) =>
+            type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(object).Assembly
+            && !typeof(Delegate).IsAssignableFrom(type) && !typeof(Object).IsAssignableFrom(type);
+
+        private static void CopyFields(object source, object target, Dictionary<object, object> map, int depth)
+        {
+            foreach (FieldInfo field in SerializedFields(source.GetType()))
+            {
+                object value = CopyValue(field.GetValue(source), map, depth);
+                if (value != Skip)
+                {
+                    field.SetValue(target, value);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Unity's serializer leaves no serialized field null but object references: a null string becomes "", a null array
+        /// or List empty, a null [Serializable] class (a UnityEvent among them) a new instance, filled the same way.
+        /// </summary>
+        internal static void InitializeSerializedFields(object target, int depth)
+        {
+            foreach (FieldInfo field in SerializedFields(target.GetType()))
+            {
+                Type type = field.FieldType;
+                object value = field.GetValue(target);
+                if (value == null)
+                {
+                    if (type == typeof(string))
                     {
-                        field.SetValue(target, value);
+                        value = "";
                     }
+                    else if (type.IsArray)
+                    {
+                        value = Array.CreateInstance(type.GetElementType(), 0);
+                    }
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        value = Activator.CreateInstance(type);
+                    }
+                    else if (IsSerializableClass(type) && depth < 10)
+                    {
+                        value = CreateInstance(type);
+                    }
+                    field.SetValue(target, value);
+                }
+                if (value != null && IsSerializableClass(value.GetType()) && depth < 10)
+                {
+                    InitializeSerializedFields(value, depth + 1);
                 }
             }
         }
@@ -132,7 +183,7 @@ namespace UnityEngine
                 }
                 return copy;
             }
-            if (type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(object).Assembly && !(value is Delegate) && depth < 10)
+            if (IsSerializableClass(type) && depth < 10)
             {
                 object copy = CreateInstance(type);
                 CopyFields(value, copy, map, depth + 1);

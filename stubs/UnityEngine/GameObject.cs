@@ -110,6 +110,7 @@ namespace UnityEngine
                 }
             }
             Component component = (Component)Activator.CreateInstance(componentType, true);
+            Cloner.InitializeSerializedFields(component, 0);
             AttachComponent(component);
             UnityPlayerLoop.ComponentAdded(component);
             return component;

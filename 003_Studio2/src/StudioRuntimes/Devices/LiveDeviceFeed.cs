@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Diagnostics;
+using System.Numerics;
+using DeviceLibrary;
+using DeviceLibrary.Helpers;
+using DeviceLibrary.Interfaces;
+using DeviceLibrary.WiFi;
+using Entities;
+using Entities.Animation.Actions.LiveActions;
+using Entities.Abstractions.Remote;
+using Entities.Components.LiveInput;
+using Entities.Persistence;
+using EntityTypes;
+using EntityTypes.LiveInputFrames;
+
+namespace StudioRuntimes.Devices
+{
+    /// <summary>
+    /// Brings the devices into a world: each connected Wi-Fi device (and a glove-ready suit's gloves) and each paired
+    /// Face Capture app gets a live-input entity and live action, and the device's frames are pushed into that live
+    /// action on the main thread.
+    /// </summary>
+    public class LiveDeviceFeed : IDisposable
+    {
+        private readonly WiFiManager _wifiManager;
+        private readonly IRemoteApiDeviceManager _remoteApiDeviceManager;
+        private readonly World _world;
+        private readonly Stopwatch _clock = Stopwatch.StartNew();
+
+        public LiveDeviceFeed(WiFiManager wifiManager, IRemoteApiDeviceManager remoteApiDeviceManager, World world)
+        {
+            _wifiManager = wifiManager;
+            _remoteApiDeviceManager = remoteApiDeviceManager;
+            _world = world;
+            _remoteApiDeviceManager.onDeviceConnected += RemoteApiDeviceManager_onDeviceConnected;
+            _remoteApiDeviceManager.onDeviceDisconnected += RemoteApiDeviceManager_onDeviceDisconnected;
+            foreach (IJalvorixGenericDevice app in _remoteApiDeviceManager.GetDevices())
+            {
+                RemoteApiDeviceManager_onDeviceConnected(this, new DeviceConnectionUpdateArgs(app, app.isPaired));
+            }
+
+            _wifiManager.ConnectedDevices.onItemAdded += ConnectedDevices_onItemAdded;
+            _wifiManager.ConnectedDevices.onItemRemoved += ConnectedDevices_onItemRemoved;
+            _wifiManager.onFrameReceived += WifiManager_onFrameReceived;
+            foreach (IWiFiDevice device in _wifiManager.ConnectedDevices)
+            {
+                ConnectedDevices_onItemAdded(this, device);
+            }
+        }
+
+        private void ConnectedDevices_onItemAdded(object sender, IWiFiDevice device)
+        {
+            AsyncThread.RunOnMainThread(() =>
+            {
+                EnsureLiveAction(device);
+                if (device is ISmartsuitProDevice { IsGloveReadySuit: true } suit)
+                {
+                    EnsureLiveAction(suit.ConnectedGloveLeft);
+                    EnsureLiveAction(suit.ConnectedGloveRight);
+                }
+            });
+        }
+
+        private void RemoteApiDeviceManager_onDeviceConnected(object sender, DeviceConnectionUpdateArgs e)
+        {
+            if (e.Device is RemotePhoneAppDevice app)
+            {
+                app.onFaceFrameReceived += App_onFaceFrameReceived;
+            }
+        }
+
+        private void RemoteApiDeviceManager_onDeviceDisconnected(object sender, DeviceConnectionUpdateArgs e)
+        {
+            if (e.Device is RemotePhoneAppDevice app)
+            {
+                app.onFaceFrameReceived -= App_onFaceFrameReceived;
+                AsyncThread.RunOnMainThread(() => _world.GetLiveActionByDeviceID(app.deviceId)?.SetDataReceiverLive(false));
+            }
+        }
+
+        private void App_onFaceFrameReceived(object sender, Dictionary<string, float> blendshapes)
+        {
+            var app = (RemotePhoneAppDevice)sender;
+            var liveFrame = new LiveInputFrame(new TimeLong(_clock.Elapsed.TotalSeconds));
+            foreach (KeyValuePair<string, float> blendshape in blendshapes)
+            {
+                liveFrame.blendshapes[blendshape.Key] = blendshape.Value;
+            }
+
+            AsyncThread.RunOnMainThread(() =>
+            {
+                if (_world.GetLiveActionByDeviceID(app.deviceId) == null)
+                {
+                    var entity = new Entity(app.deviceName);
+                    entity.AddComponent(new FaceCaptureComponent(app.deviceId));
+                    AddLiveAction(entity, new FaceCaptureLiveAction(app.deviceName, app.deviceId, entity));
+                }
+
+                _world.GetLiveActionByDeviceID(app.deviceId).PushFrame(liveFrame);
+            });
+        }
+
+        private void ConnectedDevices_onItemRemoved(object sender, IWiFiDevice device)
+        {
+            AsyncThread.RunOnMainThread(() => _world.GetLiveActionByDeviceID(device.DeviceID)?.SetDataReceiverLive(false));
+        }
+
+        private void WifiManager_onFrameReceived(object sender, WiFiDeviceFrame frame)
+        {
+            var liveFrame = new LiveInputFrame(new TimeLong(_clock.Elapsed.TotalSeconds));
+            InputDevices family = frame.Device.GetInputDevice(false);
+            for (int i = 0; i < frame.Rotations.Length && i < frame.SensorTypes.Length; i++)
+            {
+                float[] q = frame.Rotations[i];
+                liveFrame.bones[GetBoneName(family, frame.SensorTypes[i])] = new BonePose(Vector3.Zero, new Quaternion(q[1], q[2], q[3], q[0]));
+            }
+
+            AsyncThread.RunOnMainThread(() => _world.GetLiveActionByDeviceID(frame.Device.DeviceID)?.PushFrame(liveFrame));
+        }
+
+        private static string GetBoneName(InputDevices family, byte sensorType)
+        {
+            return family is InputDevices.Suit or InputDevices.Smartgloves ? DeviceLibraryHelper.GetSensorDisplayName(family, sensorType) : "";
+        }
+
+        private void EnsureLiveAction(IDevice device)
+        {
+            if (device == null || _world.GetLiveActionByDeviceID(device.DeviceID) != null)
+            {
+                return;
+            }
+
+            string name = DeviceLibraryHelper.GetDeviceDisplayName(device, true);
+            var entity = new Entity(name);
+            InputDevices detailed = device.GetInputDevice(true);
+            BaseLiveAction action;
+            switch (device.GetInputDeviceType())
+            {
+                case InputDeviceTypes.BodyCapture:
+                    entity.AddComponent(new SmartsuitProComponent(device.DeviceID, detailed));
+                    action = new BodyCaptureLiveAction(name, device.DeviceID, entity);
+                    break;
+                case InputDeviceTypes.SmartgloveLeft:
+                case InputDeviceTypes.SmartgloveRight:
+                    bool isRight = device.GetInputDeviceType() == InputDeviceTypes.SmartgloveRight;
+                    entity.AddComponent(new SmartglovesComponent(device.DeviceID, isRight, detailed));
+                    action = new SmartgloveLiveAction(name, device.DeviceID, entity, isRight);
+                    break;
+                case InputDeviceTypes.CoilPro:
+                    entity.AddComponent(new CoilProComponent(device.DeviceID, detailed));
+                    action = new CoilProLiveAction(name, device.DeviceID, entity);
+                    break;
+                default:
+                    return;
+            }
+
+            AddLiveAction(entity, action);
+        }
+
+        private void AddLiveAction(Entity entity, BaseLiveAction action)
+        {
+            _world.AddEntity(entity);
+            _world.animation.sceneLiveActions.Add(action);
+        }
+
+        public void Dispose()
+        {
+            _wifiManager.ConnectedDevices.onItemAdded -= ConnectedDevices_onItemAdded;
+            _wifiManager.ConnectedDevices.onItemRemoved -= ConnectedDevices_onItemRemoved;
+            _wifiManager.onFrameReceived -= WifiManager_onFrameReceived;
+            _remoteApiDeviceManager.onDeviceConnected -= RemoteApiDeviceManager_onDeviceConnected;
+            _remoteApiDeviceManager.onDeviceDisconnected -= RemoteApiDeviceManager_onDeviceDisconnected;
+            foreach (RemotePhoneAppDevice app in _remoteApiDeviceManager.GetDevices().OfType<RemotePhoneAppDevice>())
+            {
+                app.onFaceFrameReceived -= App_onFaceFrameReceived;
+            }
+        }
+    }
+}

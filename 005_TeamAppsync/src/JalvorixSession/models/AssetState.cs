@@ -1,9 +1,0 @@
-namespace JalvorixSession.models
-{
-    public enum AssetState
-    {
-        Available,
-        InCart,
-        Purchased
-    }
-}

@@ -35,7 +35,7 @@ namespace StudioRuntimes
         {
             Uri manifestUri = StudioVersion.GetManifestUri(_settings, _environment, _platform);
             StudioVersionManifest manifest = await StudioVersion.GetStudioVersionManifest(manifestUri);
-            var versionInfo = new StudioVersion(manifest.Version, _currentVersion, new Uri(manifestUri, manifest.Installer ?? ""));
+            var versionInfo = new StudioVersion(manifest.Version, _currentVersion, new Uri(manifestUri, manifest.Installer));
             _logger.Information("Running {CurrentVersion}, latest {LatestVersion}: update {UpdateType}",
                 _currentVersion, manifest.Version, versionInfo.UpdateType);
             return versionInfo;

@@ -49,8 +49,13 @@ namespace StudioRuntimes
         public static async Task<StudioVersionManifest> GetStudioVersionManifest(Uri manifestUri)
         {
             string json = await s_httpClient.GetStringAsync(manifestUri);
-            return JsonConvert.DeserializeObject<StudioVersionManifest>(json)
-                ?? throw new FormatException($"Empty version manifest at {manifestUri}");
+            StudioVersionManifest manifest = JsonConvert.DeserializeObject<StudioVersionManifest>(json);
+            if (manifest?.Version == null || string.IsNullOrWhiteSpace(manifest.Installer))
+            {
+                throw new FormatException($"The version manifest at {manifestUri} names no version or no installer");
+            }
+
+            return manifest;
         }
 
         public static Task<StudioVersionManifest> GetStudioVersionManifest(AuthEnvironment environment, RmpUserPlatform platform)

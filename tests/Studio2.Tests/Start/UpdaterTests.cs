@@ -86,6 +86,14 @@ namespace Studio2.Tests.Start
         }
 
         [Fact]
+        public async Task ManifestNamingNoInstallerIsRefused()
+        {
+            File.WriteAllText(Path.Combine(_folder, "version_manifest.json"), "{ \"version\": \"9.0.0.0\" }");
+
+            await Assert.ThrowsAsync<FormatException>(() => Updater("3.40.2.7").GetVersionInfoAsync());
+        }
+
+        [Fact]
         public async Task InstallerMissingOnTheServerGivesNoPath()
         {
             Publish("9.0.0.0", "missing.exe");

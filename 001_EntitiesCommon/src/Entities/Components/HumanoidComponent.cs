@@ -48,6 +48,17 @@ namespace Entities.Components
             return entity.GetSelfAndDescendants().FirstOrDefault(e => e.name == boneName);
         }
 
+        /// <summary>Maps a humanoid bone to a bone entity of this character's skeleton, or unmaps it with null.</summary>
+        public void SetBoneEntity(HumanBodyBone bone, Entity boneEntity)
+        {
+            var map = new Dictionary<HumanBodyBone, string>(_boneNames);
+            if (boneEntity == null)
+                map.Remove(bone);
+            else
+                map[bone] = boneEntity.name;
+            SetBoneNames(map);
+        }
+
         public HumanoidCharacterBoneMap CreateNewMapFromReferences() =>
             new HumanoidCharacterBoneMap(entity?.name, new Dictionary<HumanBodyBone, string>(_boneNames));
 

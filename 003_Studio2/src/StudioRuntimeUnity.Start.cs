@@ -18,6 +18,7 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
     public async Task Initialize(Studio2.Scripts.Managers.SystemInfo systemInfo, string persistentDataPath)
     {
         // Each area's services, in the order they depend on each other (the areas add their lines here).
+        StudioRuntimeUnity.persistentDataPath = persistentDataPath;
         await StartDeviceServices();
     }
 

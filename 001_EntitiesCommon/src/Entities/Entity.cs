@@ -24,8 +24,15 @@ namespace Entities
 
         public Entity(string name)
         {
-            this.name = name;
+            base.name = name;
             AddComponent(new TransformComponent());
+        }
+
+        /// <summary>The entity's name; setting it renames the entity.</summary>
+        public new string name
+        {
+            get => base.name;
+            set => Rename(value);
         }
 
         public Entity parent { get; private set; }
@@ -72,7 +79,7 @@ namespace Entities
             if (name == newName)
                 return;
 
-            name = newName;
+            base.name = newName;
             onEntityRenamed?.Invoke(this, newName);
         }
 

@@ -9,6 +9,7 @@ using Entities.Animation.Constraints;
 using Entities.Animation.Layers;
 using Entities.Animator;
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Connection;
 using Entities.Components.LiveInput;
 using Entities.Helper;
@@ -18,6 +19,7 @@ using EntitiesUserFunctions.Interfaces;
 using EntityTypes.CommandApiTypes;
 using EntityTypes.Enums;
 using EntityTypes.Folders;
+using GarmeDor.models;
 using GarmeDor.models.ValueObjects;
 using Serilog;
 using StudioRuntimes.TransformHandles;
@@ -48,6 +50,9 @@ namespace StudioRuntimes
         bool Redo();
 
         Task CreateSceneElement(Entity entity);
+        /// <summary>Adds an element of a backend asset type (an actor, a character…) to the scene.</summary>
+        Task CreateSceneElement<T>(T element, RmpAssetType assetType) where T : ISceneElement;
+        void SetActorProfileData(Entity actor, ActorProfileData data);
         Task DeleteSceneElement(ISceneElement element);
         void RemoveComponent(EntityComponent component);
         void RenameEntity(Entity entity, string newName);

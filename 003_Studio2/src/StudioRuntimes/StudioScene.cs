@@ -9,6 +9,7 @@ using Entities.Animation.ClipPlayer;
 using Entities.Animation.Layers;
 using Entities.Animator;
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Connection;
 using Entities.Components.LiveInput;
 using Entities.Helper;
@@ -19,6 +20,7 @@ using EntitiesUserFunctions.Commands;
 using EntitiesUserFunctions.Interfaces;
 using EntityTypes.CommandApiTypes;
 using EntityTypes.Folders;
+using GarmeDor.models;
 using GarmeDor.models.ValueObjects;
 using StudioRuntimes.TransformHandles;
 
@@ -72,6 +74,20 @@ namespace StudioRuntimes
         {
             _history.Execute(new DelegateCommand(() => world.AddEntity(entity), () => world.RemoveEntity(entity)));
             return Task.CompletedTask;
+        }
+
+        public Task CreateSceneElement<T>(T element, RmpAssetType assetType) where T : ISceneElement =>
+            element is Entity entity
+                ? CreateSceneElement(entity)
+                : throw new ArgumentException($"A {assetType} asset is added as an entity", nameof(element));
+
+        /// <summary>Applies a profile (name, colour, measurements) to an actor as one undoable step.</summary>
+        public void SetActorProfileData(Entity actor, ActorProfileData data)
+        {
+            var profile = actor.GetComponent<ActorProfileComponent>() ?? throw new ArgumentException($"{actor.name} has no actor profile", nameof(actor));
+            var before = new ActorProfileData(profile);
+            var after = new ActorProfileData(data.Name, data.Color, data.Measurements);
+            _history.Execute(new DelegateCommand(() => profile.SetFromActorProfileData(after), () => profile.SetFromActorProfileData(before)));
         }
 
         public Task DeleteSceneElement(ISceneElement element)

@@ -2,6 +2,7 @@ using System.Numerics;
 using Entities;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Persistence;
 using EntityTypes;
 using EntityTypes.LiveInputFrames;

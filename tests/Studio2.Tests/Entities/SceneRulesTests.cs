@@ -6,6 +6,7 @@ using Entities;
 using Entities.Animation;
 using Entities.Animation.ClipPlayer;
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Events;
 using Entities.Helper.Enums;
 using Entities.Persistence;

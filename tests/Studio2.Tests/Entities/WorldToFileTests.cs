@@ -4,6 +4,7 @@ using System.Linq;
 using Entities.Animation;
 using Entities.Animator;
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Components.LiveInput;
 using Entities.Helper.Enums;
 using Entities.Persistence;

@@ -11,6 +11,7 @@ using Entities.Animation.ClipPlayer;
 using Entities.Animation.Constraints;
 using Entities.Animation.Layers;
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Components.LiveInput;
 using Entities.Helper;
 using Entities.Helper.Clock;

@@ -8,6 +8,7 @@ using EntityTypes.CommandApiTypes;
 using Entities.Animation;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Animation.Layers;
+using Entities.Components.Animation;
 using Entities.Components.LiveInput;
 using Entities.Helper;
 using Newtonsoft.Json;

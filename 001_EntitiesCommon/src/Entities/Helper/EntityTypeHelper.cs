@@ -1,4 +1,5 @@
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Components.LiveInput;
 using EntityTypes.Enums;
 

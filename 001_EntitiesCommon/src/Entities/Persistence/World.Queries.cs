@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Numerics;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Components;
 using Entities.Components.LiveInput;
@@ -21,6 +22,24 @@ namespace Entities.Persistence
         }
 
         public List<NewtonComponent> GetActors() => RootEntities.Select(e => e.GetComponent<NewtonComponent>()).Where(n => n != null).ToList();
+
+        /// <summary>A floor position for a new actor: the first point on a 1 m grid around the origin at least 1 m from every actor.</summary>
+        public Vector3 GetFreeNewtonPosition()
+        {
+            var taken = GetActors().Select(a => a.entity.transform.position).ToList();
+            for (var ring = 0; ; ring++)
+            {
+                for (var x = -ring; x <= ring; x++)
+                {
+                    foreach (var z in new[] { -ring, ring })
+                    {
+                        var candidate = new Vector3(x, 0f, z);
+                        if (taken.All(p => Vector2.Distance(new Vector2(p.X, p.Z), new Vector2(candidate.X, candidate.Z)) >= 1f))
+                            return candidate;
+                    }
+                }
+            }
+        }
 
         public CoilProComponent GetCoilPro() => entities.Select(e => e.GetComponent<CoilProComponent>()).FirstOrDefault(c => c != null);
     }

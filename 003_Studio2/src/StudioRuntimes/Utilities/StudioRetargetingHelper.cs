@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Entities;
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Helper;
 
 namespace StudioRuntimes.Utilities

@@ -1,7 +1,7 @@
 using Entities.Helper.Enums;
 using Newtonsoft.Json;
 
-namespace Entities.Components
+namespace Entities.Components.Animation
 {
     /// <summary>Marks an entity that clips can animate (an actor or a character) and holds how it is shown.</summary>
     [JsonObject(MemberSerialization.OptIn)]

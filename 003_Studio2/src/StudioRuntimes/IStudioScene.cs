@@ -4,6 +4,8 @@ using System.Threading.Tasks;
 using Entities;
 using Entities.Abstractions.Generics;
 using Entities.Animation;
+using Entities.Animation.Actions;
+using Entities.Animation.AnimXCurves;
 using Entities.Animation.ClipPlayer;
 using Entities.Animation.Constraints;
 using Entities.Animation.Layers;
@@ -86,6 +88,8 @@ namespace StudioRuntimes
         void SetTreadmillConstraint(IActorClip clip, bool enable, ILogger logger);
         void SetToeBendConstraint(IActorClip clip, bool enable, ILogger logger);
         IFloatChangeHandle RequestHandleForStepHeightChange(IActorClip clip);
+        void EditBoolCurve(AnimationAction action, FloatCurve curve, List<EditCurveOperation> operations);
+        void RevertLocomotionFootLocks(BaseLayer layer);
         void ChangeFaceCaptureConfiguration(IActorClip clip, FaceCorrectionConfiguration configuration);
 
         void ChangeEntityVisibilityState(AnimatableComponent animatable, EntityVisibilityState state);

@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Entities.Animation;
+using Entities.Animation.Actions;
+using Entities.Animation.AnimXCurves;
+using Entities.Animation.Layers;
 using Entities.Animation.Constraints;
 using EntitiesUserFunctions.Commands;
 using Serilog;
@@ -51,6 +56,43 @@ namespace StudioRuntimes
         {
             var locomotion = GetLocomotion(clip);
             return new FloatChangeHandle(() => locomotion.stepHeight, value => locomotion.stepHeight = value, _history);
+        }
+
+        /// <summary>Applies key edits to a bool curve (foot locks) as one undoable step.</summary>
+        public void EditBoolCurve(AnimationAction action, FloatCurve curve, List<EditCurveOperation> operations)
+        {
+            if (operations == null || operations.Count == 0)
+                return;
+
+            List<EditCurveOperation> undo = null;
+            var changedAt = operations[0].time;
+            _history.Execute(new DelegateCommand(
+                () =>
+                {
+                    undo = curve.Apply(operations);
+                    curve.RaiseChangeRequested(changedAt);
+                },
+                () =>
+                {
+                    curve.Apply(undo);
+                    curve.RaiseChangeRequested(changedAt);
+                }));
+        }
+
+        /// <summary>Puts both feet's lock curves back to the generated ones, as one undoable step.</summary>
+        public void RevertLocomotionFootLocks(BaseLayer layer)
+        {
+            layer.GenerateLocomotionCurves(out var left, out var right);
+            foreach (var (curve, foot) in new[] { ((FloatCurve)left, BaseLayer.LeftFoot), ((FloatCurve)right, BaseLayer.RightFoot) })
+            {
+                var generated = layer.GetGeneratedFootLockCurve(foot);
+                var operations = Enumerable.Range(0, curve.keyCount)
+                    .Select(i => new EditCurveOperation(EditCurveOperation.OperationType.RemoveKey, curve.GetKeyTime(i)))
+                    .Concat(Enumerable.Range(0, generated.keyCount)
+                        .Select(i => new EditCurveOperation(EditCurveOperation.OperationType.SetKey, generated.GetKeyTime(i), generated.GetKeyValue(i))))
+                    .ToList();
+                EditBoolCurve(layer.action, curve, operations);
+            }
         }
 
         public void ChangeFaceCaptureConfiguration(IActorClip clip, FaceCorrectionConfiguration configuration)

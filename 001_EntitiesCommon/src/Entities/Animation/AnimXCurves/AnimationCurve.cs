@@ -41,6 +41,13 @@ namespace Entities.Animation.AnimXCurves
             _values.Insert(index, value);
         }
 
+        /// <summary>The index of the key at exactly that time, or -1.</summary>
+        public int FindKey(TimeLong time)
+        {
+            var index = _times.BinarySearch(time);
+            return index >= 0 ? index : -1;
+        }
+
         public void RemoveKeyAt(int index)
         {
             _times.RemoveAt(index);

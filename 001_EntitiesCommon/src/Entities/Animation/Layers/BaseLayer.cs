@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Entities.Animation.Actions;
+using Entities.Animation.AnimXCurves;
 using Entities.Animation.Constraints;
 using Entities.Helper;
 using Newtonsoft.Json;
@@ -48,6 +49,59 @@ namespace Entities.Animation.Layers
 
         /// <summary>Asks the clip to re-run its filters over a part of this layer.</summary>
         public void RequestChange(TimeRangeLong changedRange) => onChangeRequested?.Invoke(this, new ChangeRequestEventArgs(changedRange));
+
+        public const string LeftFoot = "LeftFoot";
+        public const string RightFoot = "RightFoot";
+        private const string FootLock = "footLock";
+        private const string GeneratedFootLock = "footLockGenerated";
+
+        /// <summary>Largest movement of a foot between two frames (metres per second) that still counts as planted.</summary>
+        public const float FootLockSpeed = 0.1f;
+
+        /// <summary>
+        /// The foot-lock bool curves of the layer (1 while a foot is planted). The first time, they are generated from
+        /// the feet's recorded positions: a foot is planted while it moves slower than <see cref="FootLockSpeed"/>.
+        /// </summary>
+        public void GenerateLocomotionCurves(out IAnimationCurve leftFoot, out IAnimationCurve rightFoot)
+        {
+            leftFoot = GetFootLockCurve(LeftFoot);
+            rightFoot = GetFootLockCurve(RightFoot);
+        }
+
+        public FloatCurve GetGeneratedFootLockCurve(string foot)
+        {
+            GetFootLockCurve(foot);
+            return (FloatCurve)action.baseFCurves.GetBaseCurve(AnimationClip.GetCurvePath(foot, GeneratedFootLock));
+        }
+
+        private FloatCurve GetFootLockCurve(string foot)
+        {
+            var locks = action.baseFCurves.GetOrAddCurve<FloatCurve>(AnimationClip.GetCurvePath(foot, FootLock));
+            locks.isBoolean = true;
+            if (action.baseFCurves.GetBaseCurve(AnimationClip.GetCurvePath(foot, GeneratedFootLock)) != null)
+                return locks;
+
+            var generated = action.baseFCurves.GetOrAddCurve<FloatCurve>(AnimationClip.GetCurvePath(foot, GeneratedFootLock));
+            generated.isBoolean = true;
+            if (action.baseFCurves.GetBaseCurve(AnimationClip.GetCurvePath(foot, AnimationClip.PositionProperty)) is Vector3Curve positions)
+            {
+                var wasPlanted = (bool?)null;
+                for (var i = 1; i < positions.keyCount; i++)
+                {
+                    var seconds = (positions.GetKeyTime(i) - positions.GetKeyTime(i - 1)).GetSeconds();
+                    var speed = seconds <= 0 ? 0 : (positions.GetKeyValue(i) - positions.GetKeyValue(i - 1)).Length() / seconds;
+                    var planted = speed < FootLockSpeed;
+                    if (planted != wasPlanted)
+                    {
+                        generated.AddKey(positions.GetKeyTime(i - 1), planted ? 1f : 0f);
+                        locks.AddKey(positions.GetKeyTime(i - 1), planted ? 1f : 0f);
+                        wasPlanted = planted;
+                    }
+                }
+            }
+
+            return locks;
+        }
 
         public bool TryGetFirstLayerLiveInputComponent<T>(out T component) where T : class
         {

@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using EntityTypes;
+using Entities.Animation.Layers;
+using Entities.Helper;
+
+namespace Entities.Animation.AnimXCurves
+{
+    /// <summary>
+    /// Reads a bool (step) curve as on-segments and works out the key edits that add, move or remove a segment.
+    /// The edits are returned, not applied: the scene applies them so that they can be undone.
+    /// </summary>
+    public class BooleanCurveSegmentManager
+    {
+        public static readonly TimeLong DefaultSegmentLength = new TimeLong(0.2);
+
+        private readonly FloatCurve _curve;
+        private readonly BaseLayer _layer;
+
+        public BooleanCurveSegmentManager(FloatCurve curve, BaseLayer layer)
+        {
+            _curve = curve;
+            _layer = layer;
+        }
+
+        public FloatCurve GetCurve() => _curve;
+
+        public List<BoolCurveSegment> GenerateSegments()
+        {
+            var segments = new List<BoolCurveSegment>();
+            TimeLong? start = null;
+            for (var i = 0; i < _curve.keyCount; i++)
+            {
+                var on = _curve.GetKeyBoolValue(i);
+                if (on && start == null)
+                    start = _curve.GetKeyTime(i);
+                else if (!on && start != null)
+                {
+                    segments.Add(new BoolCurveSegment(start.Value, _curve.GetKeyTime(i)));
+                    start = null;
+                }
+            }
+
+            if (start != null)
+                segments.Add(new BoolCurveSegment(start.Value, TimeLong.Max(start.Value, _layer.range.end)));
+
+            return segments;
+        }
+
+        /// <summary>A segment of the default length starting at <paramref name="time"/>, cut short by the next segment.</summary>
+        public void AddSegment(out List<EditCurveOperation> operations, TimeLong time)
+        {
+            operations = new List<EditCurveOperation>();
+            var end = time + DefaultSegmentLength;
+            foreach (var segment in GenerateSegments())
+            {
+                if (time >= segment.startKey.time && time <= segment.endKey.time)
+                    return;
+                if (segment.startKey.time > time && segment.startKey.time < end)
+                    end = segment.startKey.time;
+            }
+
+            operations.Add(new EditCurveOperation(EditCurveOperation.OperationType.SetKey, time, 1f));
+            operations.Add(new EditCurveOperation(EditCurveOperation.OperationType.SetKey, end, 0f));
+        }
+
+        /// <summary>Moves one end of a segment by an offset, keeping the segment at least one tick long.</summary>
+        public void MoveSegment(out List<EditCurveOperation> operations, BoolCurveSegment segment, TimeLong offset, ResizeHandlerSide side)
+        {
+            var start = segment.startKey.time;
+            var end = segment.endKey.time;
+            var one = new TimeLong(1L);
+            var moved = side == ResizeHandlerSide.Left
+                ? TimeLong.Min(start + offset, end - one)
+                : TimeLong.Max(end + offset, start + one);
+            var old = side == ResizeHandlerSide.Left ? start : end;
+
+            operations = new List<EditCurveOperation>
+            {
+                new EditCurveOperation(EditCurveOperation.OperationType.RemoveKey, old),
+                new EditCurveOperation(EditCurveOperation.OperationType.SetKey, moved, side == ResizeHandlerSide.Left ? 1f : 0f)
+            };
+        }
+
+        public List<EditCurveOperation> RemoveSegment(BoolCurveSegment segment) => new List<EditCurveOperation>
+        {
+            new EditCurveOperation(EditCurveOperation.OperationType.RemoveKey, segment.startKey.time),
+            new EditCurveOperation(EditCurveOperation.OperationType.RemoveKey, segment.endKey.time)
+        };
+    }
+}

@@ -1,0 +1,9 @@
+namespace Entities.Helper
+{
+    /// <summary>Which end of a segment a drag moves.</summary>
+    public enum ResizeHandlerSide
+    {
+        Left,
+        Right
+    }
+}

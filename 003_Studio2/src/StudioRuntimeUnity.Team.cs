@@ -68,7 +68,7 @@ public partial class StudioRuntimeUnity
         s_teamAPI = new TeamAPI(rmpApi, s_loginAPI);
         s_dashboardAPI = new DashboardAPI(rmpApi, s_teamAPI);
         s_commercialManager = new CommercialManager(rmpApi, s_teamAPI, s_dashboardAPI, environment == AuthEnvironment.DevRelease);
-        s_internetConnectivityManager = new InternetConnectivityManager(new Uri(JalvorixUrls.GetRmpApiUrl(environment)));
+        s_internetConnectivityManager = new InternetConnectivityManager(rmpApi.IsReachable);
         syncFrameworkManager = new SyncFrameworkManagerDummy();
         motionLibraryManager = new MotionLibraryManager(motionLibraryApi,
             new MotionLibrarySearch(new SearchClient(new SearchConfig(settings.GetValue("MotionLibrary.SearchAppId", "studio"), settings.GetValue("MotionLibrary.SearchApiKey", "search-only")))));
@@ -83,18 +83,18 @@ public partial class StudioRuntimeUnity
         DependencySolver.Register(StudioInjectionKey.IMotionLibraryManager, motionLibraryManager);
     }
 
-    /// <summary>Signs the local user in, checks the connection, loads the user's teams and selects the first.</summary>
+    /// <summary>Signs the local user in, loads the user's teams and selects the first.</summary>
     public static async Task SignInAndLoadTeamData()
     {
-        await s_internetConnectivityManager.CheckConnectivity();
         await s_loginAPI.SignIn();
         await s_teamAPI.LoadTeams();
         await RequestTeamChange(s_teamAPI.rootData.teams.First().team_id);
     }
 
-    /// <summary>Selects another of the user's teams (teams and licences are read anew) and loads its data.</summary>
+    /// <summary>Selects another of the user's teams (connection checked, teams and licences read anew) and loads its data.</summary>
     public static async Task RequestTeamChange(TeamId teamId)
     {
+        await s_internetConnectivityManager.CheckConnectivity();
         await s_teamAPI.LoadTeams();
         await s_teamAPI.SelectTeam(teamId);
         await s_dashboardAPI.LoadDashboardData();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Amazon.CognitoIdentityProvider.Model;
@@ -49,6 +50,21 @@ namespace Studio2.Tests.Team
             Assert.Empty(StudioRuntimeUnity.dashboardAPI.dashboardData.projects);
             Assert.Equal("Grace Hopper", StudioRuntimeUnity.teamAPI.GetTeamUsernameById(new UserId("user-grace")));
             Assert.Throws<UserNotFoundException>(() => StudioRuntimeUnity.teamAPI.GetTeamUsernameById(new UserId("user-unknown")));
+        }
+
+        [Fact]
+        public async Task ConnectivityFollowsWhetherTheBackendAnswers()
+        {
+            using var backend = new TeamBackendFixture();
+            var changes = new List<bool>();
+            StudioRuntimeUnity.internetConnectivityManager.onInternetConnectivityChanged += (_, online) => changes.Add(online);
+            await backend.SignIn();
+            Assert.True(StudioRuntimeUnity.internetConnectivityManager.hasInternetConnectivity);
+
+            backend.Server.Dispose();
+            Assert.False(await ((InternetConnectivityManager)StudioRuntimeUnity.internetConnectivityManager).CheckConnectivity());
+
+            Assert.Equal(new[] { true, false }, changes);
         }
     }
 }

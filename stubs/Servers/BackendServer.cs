@@ -33,6 +33,7 @@ namespace Stubs.Servers
         private readonly Dictionary<string, string[]> _subscriptionTriggers = new Dictionary<string, string[]>();
         private readonly List<Subscriber> _subscribers = new List<Subscriber>();
         private readonly Dictionary<Type, IBackendOperations> _operations = new Dictionary<Type, IBackendOperations>();
+        private readonly Dictionary<string, Func<string, JObject, JToken>> _routes = new Dictionary<string, Func<string, JObject, JToken>>();
 
         public int Port { get; }
         public Uri Url => new Uri($"http://127.0.0.1:{Port}/");
@@ -63,6 +64,9 @@ namespace Stubs.Servers
 
         public void Mutation(string field, Func<FieldRequest, JToken> handler) => _mutations[field] = handler;
 
+        /// <summary>Serves POSTs whose path starts with <paramref name="pathPrefix"/> (a REST API beside GraphQL, e.g. search).</summary>
+        public void Route(string pathPrefix, Func<string, JObject, JToken> handler) => _routes[pathPrefix] = handler;
+
         /// <summary>Declares a subscription field and the mutations whose results it receives.</summary>
         public void Subscription(string field, params string[] triggeringMutations) => _subscriptionTriggers[field] = triggeringMutations;
 
@@ -78,7 +82,7 @@ namespace Stubs.Servers
         /// <summary>Runs a query or mutation in-process, as a caller holding <paramref name="authorization"/> would.</summary>
         public JObject Execute(string query, JObject variables = null, string authorization = "in-process")
         {
-            var (operation, fields) = Parse(query, null);
+            var (operation, fields) = Parse(query);
             return ExecuteFields(operation, fields, variables, authorization, null);
         }
 
@@ -132,6 +136,13 @@ namespace Stubs.Servers
                     text = await reader.ReadToEndAsync();
                 var body = JObject.Parse(text);
 
+                var route = _routes.FirstOrDefault(r => context.Request.Url.AbsolutePath.StartsWith(r.Key, StringComparison.Ordinal));
+                if (route.Value != null)
+                {
+                    Write(response, (JObject)route.Value(context.Request.Url.AbsolutePath, body));
+                    return;
+                }
+
                 var authorization = context.Request.Headers["x-api-key"] ?? context.Request.Headers["Authorization"];
                 if (body["data"]?.Type == JTokenType.String)
                 {
@@ -141,7 +152,7 @@ namespace Stubs.Servers
                 }
 
                 var api = context.Request.Url.Segments.Length > 2 ? context.Request.Url.Segments[1].TrimEnd('/') : null;
-                var (operation, fields) = Parse((string)body["query"], (string)body["operationName"]);
+                var (operation, fields) = Parse((string)body["query"]);
                 var variables = body["variables"] as JObject;
 
                 if (operation == OperationType.Subscription)
@@ -161,15 +172,14 @@ namespace Stubs.Servers
             }
         }
 
-        private static (OperationType, List<GraphQLField>) Parse(string query, string operationName)
+        private static (OperationType, List<GraphQLField>) Parse(string query)
         {
             if (string.IsNullOrWhiteSpace(query))
                 throw new BackendException("Validation error", "the request has no query");
 
             var document = Parser.Parse(query);
-            var operation = document.Definitions.OfType<GraphQLOperationDefinition>()
-                .FirstOrDefault(o => operationName == null || o.Name?.StringValue == operationName)
-                ?? throw new BackendException("Validation error", $"no operation {operationName}");
+            var operation = document.Definitions.OfType<GraphQLOperationDefinition>().FirstOrDefault()
+                ?? throw new BackendException("Validation error", "the request has no operation");
 
             return (operation.Operation, operation.SelectionSet.Selections.OfType<GraphQLField>().ToList());
         }

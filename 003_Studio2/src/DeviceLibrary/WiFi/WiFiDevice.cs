@@ -41,15 +41,13 @@ namespace DeviceLibrary.WiFi
 
         public bool IsDeviceServiceCompatible() => ProtocolVersion == DEVICE_SERVICE_PROTOCOL;
 
-        public Task RenameDevice(string name) => SetDeviceName(name);
-
         /// <summary>
         /// Takes a frame packet: the device's state and its sensors' live state.
         /// </summary>
         public void OnFramePacket(IPEndPoint sender, JObject packet)
         {
             EndPoint = sender;
-            LastPacketTime = DateTime.UtcNow;
+            MarkPacketReceived();
             ProtocolVersion = (int?)packet["protocol"] ?? DEVICE_SERVICE_PROTOCOL;
             var state = (JObject)packet["state"];
             SensorWifiData.Sensors = (state["sensors"] as JArray ?? new JArray()).Select(s => new WifiSensorData
@@ -62,6 +60,11 @@ namespace DeviceLibrary.WiFi
                 accelerometerSaturated = (bool)s["accSaturated"]
             }).ToArray();
             ApplyState(state);
+        }
+
+        public void MarkPacketReceived()
+        {
+            LastPacketTime = DateTime.UtcNow;
         }
 
         public void OnReplyPacket(JObject packet)

@@ -1,12 +1,7 @@
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
-using DeviceLibrary;
 using DeviceLibrary.Interfaces;
 using DeviceSimulators;
-using Jalvorix.Configuration;
 using Xunit;
 
 namespace Studio2.Tests.Devices
@@ -17,15 +12,8 @@ namespace Studio2.Tests.Devices
         [Fact]
         public async Task DevicesOnUsbAndWifiAreListedTogetherAndLeaveWhenUnplugged()
         {
-            int receiverPort = FreeUdpPort();
-            int remotePort = FreeUdpPort();
-            string settingsFile = Path.Combine(Path.GetTempPath(), $"devices-settings-{receiverPort}.json");
-            File.WriteAllText(settingsFile, $"{{ \"Devices\": {{ \"Receiver\": {{ \"Host\": \"127.0.0.1\", \"Port\": {receiverPort} }}, \"RemoteApi\": {{ \"Port\": {remotePort} }} }} }}");
-            SettingsManager.AddFile(settingsFile, false);
-
-            await StudioRuntimeUnity.StartDeviceServices();
-            using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS30@wifi; coil:CP30@usb; phone:IP30",
-                new IPEndPoint(IPAddress.Loopback, receiverPort), new IPEndPoint(IPAddress.Loopback, remotePort));
+            var (receiver, remoteApi) = await SimulatedDesk.StartDeviceServicesOnFreePorts();
+            using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS30@wifi; coil:CP30@usb; phone:IP30", receiver, remoteApi);
             try
             {
                 await SimulatedDesk.WaitUntil(() => StudioRuntimeUnity.UsbAndWifiDevices.Count == 2 &&
@@ -40,14 +28,7 @@ namespace Studio2.Tests.Devices
             finally
             {
                 await StudioRuntimeUnity.StopDeviceServices();
-                File.Delete(settingsFile);
             }
-        }
-
-        private static int FreeUdpPort()
-        {
-            using var socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-            return ((IPEndPoint)socket.Client.LocalEndPoint).Port;
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using DeviceLibrary;
@@ -8,6 +10,7 @@ using DeviceLibrary.Interfaces;
 using DeviceLibrary.WiFi;
 using DeviceSimulators;
 using Entities.Abstractions.Remote;
+using Jalvorix.Configuration;
 using Xunit;
 
 namespace Studio2.Tests.Devices
@@ -55,6 +58,27 @@ namespace Studio2.Tests.Devices
             }
 
             throw new TimeoutException("The simulated device did not show up");
+        }
+
+        /// <summary>
+        /// Starts the program's device services with receiver and remote-API ports that are free, given by a settings file.
+        /// </summary>
+        public static async Task<(IPEndPoint receiver, IPEndPoint remoteApi)> StartDeviceServicesOnFreePorts()
+        {
+            int receiverPort = FreeUdpPort();
+            int remotePort = FreeUdpPort();
+            string settingsFile = Path.Combine(Path.GetTempPath(), $"devices-settings-{receiverPort}.json");
+            File.WriteAllText(settingsFile, $"{{ \"Devices\": {{ \"Receiver\": {{ \"Host\": \"127.0.0.1\", \"Port\": {receiverPort} }}, \"RemoteApi\": {{ \"Port\": {remotePort} }} }} }}");
+            SettingsManager.AddFile(settingsFile, false);
+            File.Delete(settingsFile);
+            await StudioRuntimeUnity.StartDeviceServices();
+            return (new IPEndPoint(IPAddress.Loopback, receiverPort), new IPEndPoint(IPAddress.Loopback, remotePort));
+        }
+
+        private static int FreeUdpPort()
+        {
+            using var socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            return ((IPEndPoint)socket.Client.LocalEndPoint).Port;
         }
 
         public static async Task WaitUntil(Func<bool> condition)

@@ -252,7 +252,7 @@ namespace Studio2.Scripts.LiveProductionMetrics
             
             private float GetTotalExportedClipLength()
             {
-                return _exportOptions.Aggregate(0f, (s, option) => s + option.ClipGuidsToExport.Aggregate(0f, (h, clipGuid) => h + _world.GetClipPlayerByID(clipGuid).GetDuration()));
+                return _exportOptions.Aggregate(0f, (s, option) => s + option.ClipGuidsToExport.Aggregate(0f, (h, clipGuid) => h + (float)_world.GetClipPlayerByID(clipGuid).GetDuration().GetSeconds()));
             }
 
             private IEnumerable<string> GetExportedClipIds()

@@ -29,6 +29,7 @@ namespace Studio2.Scripts.LiveProductionMetrics
 
         public Task Succeeded(IClipPlayer recordedClip)
         {
+            if (finishRecordingContainer == null) return Task.CompletedTask; // already posted
             var eventProps = finishRecordingContainer.FinalizeEvent(recordedClip);
             finishRecordingContainer = null;
             return PostSuccess(EVENT_NAME, EVENT_VERSION, eventProps);
@@ -36,6 +37,7 @@ namespace Studio2.Scripts.LiveProductionMetrics
 
         public Task Failed(Exception exception)
         {
+            if (finishRecordingContainer == null) return Task.CompletedTask; // already posted
             var eventProps = finishRecordingContainer.FinalizeEvent();
             finishRecordingContainer = null;
             return PostFailure(EVENT_NAME, EVENT_VERSION, exception, eventProps);
@@ -43,6 +45,7 @@ namespace Studio2.Scripts.LiveProductionMetrics
 
         public Task Cancelled(OperationCancelledReason reason)
         {
+            if (finishRecordingContainer == null) return Task.CompletedTask; // already posted
             var eventProps = finishRecordingContainer.FinalizeEvent();
             finishRecordingContainer = null;
             return PostCancelled(EVENT_NAME, EVENT_VERSION, reason, eventProps);

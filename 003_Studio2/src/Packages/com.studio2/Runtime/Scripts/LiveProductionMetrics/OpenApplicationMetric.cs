@@ -33,6 +33,7 @@ namespace Studio2.Scripts.LiveProductionMetrics
 
         public Task Succeeded(int teamsCount, int teamMembersCount, int projectsCount, int scenesCount)
         {
+            if (_openApplicationEventContainer == null) return Task.CompletedTask; // already posted
             var eventProps = _openApplicationEventContainer.FinalizeEvent(teamsCount, teamMembersCount, projectsCount, scenesCount);
             _openApplicationEventContainer = null;
             return PostSuccess(EVENT_NAME, EVENT_VERSION, eventProps);
@@ -40,6 +41,7 @@ namespace Studio2.Scripts.LiveProductionMetrics
 
         public Task Succeeded()
         {
+            if (_openApplicationEventContainer == null) return Task.CompletedTask; // already posted
             var eventProps = _openApplicationEventContainer.FinalizeEvent();
             _openApplicationEventContainer = null;
             return PostSuccess(EVENT_NAME, EVENT_VERSION, eventProps);
@@ -47,6 +49,7 @@ namespace Studio2.Scripts.LiveProductionMetrics
 
         public Task Failed(Exception exception)
         {
+            if (_openApplicationEventContainer == null) return Task.CompletedTask; // already posted
             var eventProps = _openApplicationEventContainer.FinalizeEvent();
             _openApplicationEventContainer = null;
             return PostFailure(EVENT_NAME, EVENT_VERSION, exception, eventProps);
@@ -54,6 +57,7 @@ namespace Studio2.Scripts.LiveProductionMetrics
 
         public Task Cancelled(OperationCancelledReason reason)
         {
+            if (_openApplicationEventContainer == null) return Task.CompletedTask; // already posted
             var eventProps = _openApplicationEventContainer.FinalizeEvent();
             _openApplicationEventContainer = null;
             return PostCancelled(EVENT_NAME, EVENT_VERSION, reason, eventProps);

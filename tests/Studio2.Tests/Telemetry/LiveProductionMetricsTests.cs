@@ -190,5 +190,49 @@ namespace Studio2.Tests.Telemetry
 
             Assert.Equal(1, (int)Properties(backend.Single("internetconnectivity_drops"))["amount"]);
         }
+
+        [Fact]
+        public async Task Recording_statistics_count_the_frames_of_each_live_input_and_an_aborted_recording_posts_nothing()
+        {
+            using var backend = new TelemetryBackend();
+            var manager = NewSceneManager();
+            var (scene, clip) = await OpenSceneAndRecord(manager);
+            var suit = scene.world.animation.sceneLiveActions[0];
+
+            var aborted = LiveProductionMetricFactory.InitiateNewRecordingStatisticsMetric(scene.sceneId, scene.world);
+            var metric = LiveProductionMetricFactory.InitiateNewRecordingStatisticsMetric(scene.sceneId, scene.world);
+            suit.PushFrame(EntityTestWorlds.Frame(2.0, 1f));
+            aborted.Abort();
+            suit.PushFrame(EntityTestWorlds.Frame(2.1, 1f));
+            suit.PushFrame(EntityTestWorlds.Frame(2.2, 1f));
+            metric.StopMeasuring();
+            suit.PushFrame(EntityTestWorlds.Frame(2.3, 1f));
+            await metric.CompleteAndPost(clip);
+            await aborted.CompleteAndPost(clip);
+            manager.CloseActiveScene();
+
+            var properties = Properties(backend.Single("recordingstatistics_event"));
+            Assert.Equal(1, (int)properties["no_live_inputs"]);
+            Assert.Equal(3, (int)properties["frame_count"]);
+            Assert.Equal(clip.guid.ToString(), (string)properties["clip_id"]);
+            Assert.True((double)properties["avg_frame_rate"] > 0);
+            Assert.Single(backend.Events);
+        }
+
+        [Fact]
+        public async Task A_wifi_settings_metric_that_succeeded_posts_nothing_more_when_the_application_quits()
+        {
+            using var backend = new TelemetryBackend();
+            var metric = LiveProductionMetricFactory.InitiateNewApplyWiFiSettingsMetric();
+
+            await metric.Succeeded();
+            await StudioRuntimeUnity.RaiseApplicationExit();
+            await metric.Failed(new TimeoutException());
+
+            var properties = Properties(backend.Single("applywifisettings_operation"));
+            Assert.Equal("success", (string)properties["result"]);
+            Assert.True((double)properties["time_ms"] >= 0);
+            Assert.Single(backend.Events);
+        }
     }
 }

@@ -25,6 +25,27 @@ namespace Studio2.Scripts.LiveProductionMetrics
             return metric;
         }
 
+        public static RecordingStatisticsMetric InitiateNewRecordingStatisticsMetric(SceneId sceneId, World world)
+        {
+            var metric = new RecordingStatisticsMetric(GetBaseProperties());
+            metric.Initiate(sceneId, world);
+            return metric;
+        }
+
+        public static UpgradeFirmwareMetric InitiateNewUpgradeFirmwareMetric()
+        {
+            var metric = new UpgradeFirmwareMetric(GetBaseProperties());
+            metric.Initiate();
+            return metric;
+        }
+
+        public static ApplyWiFiSettingsMetric InitiateNewApplyWiFiSettingsMetric()
+        {
+            var metric = new ApplyWiFiSettingsMetric(GetBaseProperties());
+            metric.Initiate();
+            return metric;
+        }
+
         public static OpenApplicationMetric InitiateNewOpenApplicationMetric()
         {
             var metric = new OpenApplicationMetric(GetBaseProperties());

@@ -28,7 +28,7 @@ using System.Globalization;
 using System.Linq;
 using System.Numerics;
 using System.Runtime.CompilerServices;
-using static UiContextManager;
+using static Studio2.Scripts.Managers.UiContextManager;
 
 namespace Studio2.Scripts.Managers
 {
@@ -134,7 +134,7 @@ namespace Studio2.Scripts.Managers
             }
         }
 
-        public static void AppendExceptionProperties(Dictionary<string, object> props, Exception exception)
+        public static void AppendExceptionProperties(this Dictionary<string, object> props, Exception exception)
         {
             if (exception == null) { return; }
 

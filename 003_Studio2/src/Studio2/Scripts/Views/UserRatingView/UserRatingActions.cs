@@ -1,4 +1,3 @@
-using Analytics.Attributes;
 using UnityEngine;
 
 namespace Assets.Studio2.Scripts.Views.UserRatingView

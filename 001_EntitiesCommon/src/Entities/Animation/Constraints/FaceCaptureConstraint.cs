@@ -2,9 +2,15 @@ using Newtonsoft.Json;
 
 namespace Entities.Animation.Constraints
 {
-    /// <summary>Marks a layer whose motion comes from face capture.</summary>
+    /// <summary>Face-capture corrections of a face layer.</summary>
     [JsonObject(MemberSerialization.OptIn)]
     public class FaceCaptureConstraint : BaseConstraint
     {
+        [JsonProperty]
+        public FaceCorrectionConfiguration Configuration { get; private set; } = FaceCorrectionConfiguration.DEFAULT;
+
+        public bool DebugDraw { get; set; }
+        public bool DebugDrawRegions { get; set; }
+        public bool DebugDrawCollisions { get; set; }
     }
 }

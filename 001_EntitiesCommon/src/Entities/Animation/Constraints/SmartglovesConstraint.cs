@@ -1,9 +1,6 @@
-using Newtonsoft.Json;
-
 namespace Entities.Animation.Constraints
 {
-    /// <summary>Marks a layer whose motion comes from Smartgloves hand capture.</summary>
-    [JsonObject(MemberSerialization.OptIn)]
+    /// <summary>Hand solver settings of a hand layer recorded from Smartgloves.</summary>
     public class SmartglovesConstraint : BaseConstraint
     {
     }

@@ -1,9 +1,6 @@
-using Newtonsoft.Json;
-
 namespace Entities.Animation.Constraints
 {
-    /// <summary>Marks a layer whose motion comes from Smartsuit Pro body capture.</summary>
-    [JsonObject(MemberSerialization.OptIn)]
+    /// <summary>Suit solver settings of a body layer recorded from a Smartsuit Pro.</summary>
     public class SmartsuitProConstraint : BaseConstraint
     {
     }

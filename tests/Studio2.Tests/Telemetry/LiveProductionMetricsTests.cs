@@ -5,7 +5,6 @@ using DorvaTix.Profilers;
 using Entities;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Animation.ClipPlayer;
-using Entities.Animation.Constraints;
 using Entities.Animator;
 using Entities.Components;
 using Entities.Exporters;
@@ -36,7 +35,7 @@ namespace Studio2.Tests.Telemetry
             return manager;
         }
 
-        /// <summary>Opens a scene with an actor worn suit and records a 0.1 s take of it, its layer marked as from a Smartsuit Pro.</summary>
+        /// <summary>Opens a scene with an actor wearing a suit and records a 0.1 s take of it.</summary>
         private static async Task<(IStudioScene scene, IClipPlayer clip)> OpenSceneAndRecord(StudioSceneManager manager)
         {
             var scene = manager.OpenScene(new SceneId("scene-" + Guid.NewGuid()), new ProjectId("project-b3"), "B3 world");
@@ -53,7 +52,6 @@ namespace Studio2.Tests.Telemetry
             suit.PushFrame(EntityTestWorlds.Frame(1.0, 1f));
             suit.PushFrame(EntityTestWorlds.Frame(1.1, 1.05f));
             var clip = await scene.worldAnimatorController.StopRecording(TimeLong.zero, null, false, false);
-            clip.GetClips()[0].GetLayers()[0].action.constraints.Add(new SmartsuitProConstraint());
             return (scene, clip);
         }
 

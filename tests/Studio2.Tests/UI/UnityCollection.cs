@@ -1,0 +1,12 @@
+using Xunit;
+
+namespace Studio2.Tests.UI
+{
+    /// <summary>
+    /// The UI tests host components on the Unity stand-in and run its frame loop: they run alone.
+    /// </summary>
+    [CollectionDefinition("Unity", DisableParallelization = true)]
+    public class UnityCollection
+    {
+    }
+}

@@ -20,6 +20,7 @@ using EntityTypes.CommandApiTypes;
 using EntityTypes.Enums;
 using EntityTypes.Folders;
 using GarmeDor.models;
+using GarmeDor.models.assets;
 using GarmeDor.models.ValueObjects;
 using Serilog;
 using StudioRuntimes.TransformHandles;

@@ -21,6 +21,7 @@ using EntitiesUserFunctions.Interfaces;
 using EntityTypes.CommandApiTypes;
 using EntityTypes.Folders;
 using GarmeDor.models;
+using GarmeDor.models.assets;
 using GarmeDor.models.ValueObjects;
 using StudioRuntimes.TransformHandles;
 

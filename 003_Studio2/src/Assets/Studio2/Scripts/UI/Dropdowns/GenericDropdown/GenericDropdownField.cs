@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Assets.Studio2.Scripts.Models.Sources;
 using Entities.Abstractions.Generics;
 using TMPro;
 using UnityEngine;

@@ -1,4 +1,4 @@
-namespace Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown
+namespace Assets.Studio2.Scripts.Models.Sources
 {
     /// <summary>
     /// One option of a dropdown: its shown name, the id of what it stands for, whether it is locked (shown but

@@ -15,5 +15,11 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI
             }
             Application.OpenURL(url);
         }
+
+        /// <summary>Opens the settings page of the selected team on the web.</summary>
+        public static void OpenSelectedTeamSettings()
+        {
+            OpenUrl(StudioRuntimeUnity.GetCurrentTeamSettingsUrl());
+        }
     }
 }

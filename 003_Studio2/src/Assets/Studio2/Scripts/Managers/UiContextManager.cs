@@ -2,14 +2,9 @@ using System;
 using Entities;
 using Entities.Abstractions.Generics;
 using JalvorixSession.models;
-using Entities.Core.Studio;
-using Entities.Graphical;
-using Jalvorix.Analytics.Constants;
-using Studio2.Scripts.Components.FirstTimeUserOnboarding;
 using Studio2.Scripts.Views.LibraryView;
 using StudioRuntimes;
 using StudioRuntimes.Analytics;
-using StudioRuntimes.Scene;
 using EntityMathematics;
 
 namespace Studio2.Scripts.Managers

@@ -1,4 +1,3 @@
-using JalvorixVideo.UnityBased;
 using TMPro;
 using UnityEngine;
 

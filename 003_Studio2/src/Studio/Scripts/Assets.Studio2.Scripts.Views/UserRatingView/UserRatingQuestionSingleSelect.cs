@@ -1,4 +1,3 @@
-using JalvorixVideo.UnityBased;
 using System.Collections.Generic;
 using UnityEngine;
 

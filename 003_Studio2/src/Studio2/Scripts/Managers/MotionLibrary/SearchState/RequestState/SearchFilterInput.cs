@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace Studio2.Scripts.Managers.MotionLibrary.SearchState.RequestState
+{
+    /// <summary>What a library search asks for: the text and, per facet category, the chosen values.</summary>
+    public class SearchFilterInput
+    {
+        public string query { get; }
+        public Dictionary<string, List<string>> filters { get; }
+
+        public SearchFilterInput(string query, Dictionary<string, List<string>> filters)
+        {
+            this.query = query;
+            this.filters = filters;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using Studio2.Scripts.Managers.MotionLibrary.SearchState.RequestState;
+
+namespace Studio2.Scripts.Managers.MotionLibrary.SearchState
+{
+    public class SearchResultsReturnedArgs : EventArgs
+    {
+        public SearchFilterInput searchInput { get; }
+        public PaginationState paginationState { get; }
+        public int resultsCount { get; }
+
+        public SearchResultsReturnedArgs(SearchFilterInput searchInput, PaginationState paginationState, int resultsCount)
+        {
+            this.searchInput = searchInput;
+            this.paginationState = paginationState;
+            this.resultsCount = resultsCount;
+        }
+    }
+}

@@ -156,9 +156,9 @@ namespace Entities
             return GetComponentsInChildren<T>().FirstOrDefault();
         }
 
-        public List<T> GetComponentsInChildren<T>() where T : class
+        public T[] GetComponentsInChildren<T>() where T : class
         {
-            return GetSelfAndDescendants().SelectMany(e => e.components.OfType<T>()).ToList();
+            return GetSelfAndDescendants().SelectMany(e => e.components.OfType<T>()).ToArray();
         }
 
         public override string ToString() => name;

@@ -6,7 +6,7 @@ namespace Entities.Components.LiveInput
 {
     /// <summary>One Smartglove in the scene.</summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public class SmartglovesComponent : BaseLiveInputComponent, ISmartgloveInputDevice
+    public class SmartglovesComponent : SensorHubComponent, ISmartgloveInputDevice
     {
         [JsonProperty("isRight")]
         private bool _isRight;

@@ -5,7 +5,7 @@ namespace Entities.Components.LiveInput
 {
     /// <summary>A Smartsuit Pro (body capture) in the scene.</summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public class SmartsuitProComponent : BaseLiveInputComponent
+    public class SmartsuitProComponent : SensorHubComponent
     {
         public SmartsuitProComponent(string deviceId, InputDevices detailedInputDevice = InputDevices.SmartsuitPro)
             : base(deviceId, detailedInputDevice)

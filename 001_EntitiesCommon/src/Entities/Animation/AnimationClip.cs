@@ -156,6 +156,7 @@ namespace Entities.Animation
             {
                 layer.target.Resolve(world);
                 layer.liveInput.Resolve(world);
+                layer.action.ResolveReferences(world);
             }
         }
     }

@@ -13,6 +13,7 @@ using Entities.Animation.Layers;
 using Entities.Components;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
+using Entities.Devices;
 using Entities.Helper;
 using Entities.Helper.Clock;
 using Entities.Persistence;
@@ -300,6 +301,10 @@ namespace Entities.Animator
                 {
                     pair.Value.range = range;
                     pair.Value.target = new ComponentReference(target.transform);
+                    if (target.GetComponent<AnimatableComponent>() is AnimatableComponent animatable)
+                        pair.Value.action.AddAnimatable(animatable);
+                    if (pair.Value.action.GetFirstConstraintByType<FaceCaptureConstraint>() is FaceCaptureConstraint face)
+                        face.faceCaptureSource = new DeviceSourceReference<FaceCaptureComponent>(pair.Key.DeviceID);
                     clip.AddLayer(pair.Value);
                 }
 

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Entities.Animation.Constraints;
+using Entities.Components.Animation;
+using Entities.Persistence;
 using Newtonsoft.Json;
 
 namespace Entities.Animation.Actions
@@ -15,6 +17,16 @@ namespace Entities.Animation.Actions
 
         [JsonProperty("constraints", ItemTypeNameHandling = TypeNameHandling.Auto)]
         public readonly List<BaseConstraint> constraints = new List<BaseConstraint>();
+
+        [JsonProperty("animatables")]
+        private readonly List<ComponentReference> _animatables = new List<ComponentReference>();
+
+        /// <summary>The animatable entities (actor, character) this action animates.</summary>
+        public List<AnimatableComponent> animatables => _animatables.Select(r => r.component as AnimatableComponent).Where(a => a != null).ToList();
+
+        public void AddAnimatable(AnimatableComponent animatable) => _animatables.Add(new ComponentReference(animatable));
+
+        internal void ResolveReferences(World world) => _animatables.ForEach(r => r.Resolve(world));
 
         public T GetFirstConstraintByType<T>() where T : BaseConstraint => constraints.OfType<T>().FirstOrDefault();
 

@@ -1,3 +1,5 @@
+using Entities.Components.LiveInput;
+using Entities.Devices;
 using Newtonsoft.Json;
 
 namespace Entities.Animation.Constraints
@@ -8,6 +10,10 @@ namespace Entities.Animation.Constraints
     {
         [JsonProperty]
         public FaceCorrectionConfiguration Configuration { get; private set; } = FaceCorrectionConfiguration.DEFAULT;
+
+        /// <summary>The face-capture app the layer was recorded from.</summary>
+        [JsonProperty]
+        public DeviceSourceReference<FaceCaptureComponent> faceCaptureSource { get; set; } = new DeviceSourceReference<FaceCaptureComponent>();
 
         public bool DebugDraw { get; set; }
         public bool DebugDrawRegions { get; set; }

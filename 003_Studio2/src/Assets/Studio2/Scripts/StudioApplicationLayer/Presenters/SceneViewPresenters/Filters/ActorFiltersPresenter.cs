@@ -9,7 +9,6 @@ using Entities.Helper;
 using Jalvorix.Smartsuit;
 using Jalvorix.Smartsuit.Studio;
 using Serilog;
-using StudioRuntimeUnity;
 using StudioRuntimes;
 using StudioRuntimes.TransformHandles;
 using StudioRuntimes.Utilities;

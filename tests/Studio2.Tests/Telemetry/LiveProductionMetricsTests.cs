@@ -177,13 +177,15 @@ namespace Studio2.Tests.Telemetry
         public async Task The_internet_connectivity_metric_counts_the_connection_drops()
         {
             using var backend = new TelemetryBackend();
-            using var connectivity = new InternetConnectivityManager(backend.Server.Url);
+            var connectivity = (InternetConnectivityManager)StudioRuntimeUnity.internetConnectivityManager;
             var metric = LiveProductionMetricFactory.InitiateNewInternetConnectivityMetric(connectivity);
 
             Assert.True(await connectivity.CheckConnectivity());
-            backend.Restart();
+            backend.StopServer();
             Assert.False(await connectivity.CheckConnectivity());
             Assert.False(await connectivity.CheckConnectivity());
+            backend.StartServer();
+            Assert.True(await connectivity.CheckConnectivity());
             await metric.FinishInternetConnectivityEvent();
 
             Assert.Equal(1, (int)Properties(backend.Single("internetconnectivity_drops"))["amount"]);

@@ -188,9 +188,11 @@ namespace Studio2.Tests.Telemetry
             var metric = LiveProductionMetricFactory.InitiateNewInternetConnectivityMetric(connectivity);
 
             Assert.True(await connectivity.CheckConnectivity());
-            backend.Restart();
+            backend.StopServer();
             Assert.False(await connectivity.CheckConnectivity());
             Assert.False(await connectivity.CheckConnectivity());
+            backend.StartServer();
+            Assert.True(await connectivity.CheckConnectivity());
             await metric.FinishInternetConnectivityEvent();
 
             Assert.Equal(1, (int)Properties(backend.Single("internetconnectivity_drops"))["amount"]);

@@ -39,12 +39,10 @@ namespace Studio2.Tests.Telemetry
 
         public JObject Single(string eventName) => Assert.Single(Events, e => (string)e["event_name"] == eventName);
 
-        /// <summary>Stops this server and starts another, to which the studio's requests then go.</summary>
-        public void Restart()
-        {
-            Server.Dispose();
-            Server = TestBackend.Start();
-        }
+        public void StopServer() => Server.Dispose();
+
+        /// <summary>Starts another server (after <see cref="StopServer"/>), to which the studio's requests then go.</summary>
+        public void StartServer() => Server = TestBackend.Start();
 
         public static void WaitUntil(Func<bool> condition)
         {

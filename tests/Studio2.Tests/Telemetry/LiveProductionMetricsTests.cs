@@ -178,13 +178,7 @@ namespace Studio2.Tests.Telemetry
         public async Task The_internet_connectivity_metric_counts_the_connection_drops()
         {
             using var backend = new TelemetryBackend();
-            using var http = new System.Net.Http.HttpClient();
-            var probeUrl = backend.Server.Url;
-            var connectivity = new InternetConnectivityManager(async () =>
-            {
-                try { using var answer = await http.GetAsync(probeUrl); return true; }
-                catch (System.Net.Http.HttpRequestException) { return false; }
-            });
+            var connectivity = (InternetConnectivityManager)StudioRuntimeUnity.internetConnectivityManager;
             var metric = LiveProductionMetricFactory.InitiateNewInternetConnectivityMetric(connectivity);
 
             Assert.True(await connectivity.CheckConnectivity());

@@ -20,6 +20,7 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
         // Each area's services, in the order they depend on each other (the areas add their lines here).
         StudioRuntimeUnity.persistentDataPath = persistentDataPath;
         await StartDeviceServices();
+        StartSceneServices();
     }
 
     private static readonly Lazy<QueueTaskScheduler> s_exportScheduler = new Lazy<QueueTaskScheduler>(

@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using Entities.Animation.Actions.LiveActions;
+using Entities.Animation;
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Components.LiveInput;
 
 namespace Entities.Persistence
@@ -20,6 +22,17 @@ namespace Entities.Persistence
             pairedNewton = liveAction?.pairedTarget?.GetComponent<NewtonComponent>();
             return pairedNewton != null && pairedNewton.GetPairedLiveActions().Contains(liveAction);
         }
+
+        /// <summary>The live action of a kind that feeds an entity (its device entity or the actor it is paired to).</summary>
+        public T FindLiveActionFor<T>(AnimatableComponent animatable) where T : BaseLiveAction =>
+            animation.sceneLiveActions.OfType<T>().FirstOrDefault(a => a.liveInputEntity == animatable.entity || a.pairedTarget == animatable.entity);
+
+        /// <summary>The live clips a recording would take: those of the given actors (all when null) with a live paired device.</summary>
+        public List<AnimationClip> GetRecordableClips(IEnumerable<NewtonComponent> actors) =>
+            (actors ?? GetActors())
+            .Where(n => n.GetPairedLiveActions().Any(a => a.IsDataReceiverLive()))
+            .Select(n => (AnimationClip)n.GetLiveClip())
+            .ToList();
 
         public List<NewtonComponent> GetActors() => RootEntities.Select(e => e.GetComponent<NewtonComponent>()).Where(n => n != null).ToList();
 

@@ -8,6 +8,7 @@ using Entities.Animation.AnimXCurves;
 using Entities.Animation.ClipPlayer;
 using Entities.Animation.Layers;
 using Entities.Components;
+using Entities.Components.LiveInput;
 using Entities.Helper;
 using Entities.Persistence;
 using Newtonsoft.Json;
@@ -96,6 +97,13 @@ namespace Entities.Animation
             entity = mainTarget.IsValid ? mainTarget.component.entity : null;
             return entity != null;
         }
+
+        public bool HasClipExposedEntities(ExposedEntityOptions options) =>
+            TryGetMainTargetEntity(out Entity target) && (options?.Includes(target) ?? true);
+
+        /// <summary>The devices the clip's layers were recorded from, each once.</summary>
+        public IEnumerable<BaseLiveInputComponent> GetUniqueLiveInputComponents() =>
+            _layers.Select(l => l.liveInput.component as BaseLiveInputComponent).Where(c => c != null).Distinct().ToList();
 
         public bool IsEntityWithGuidInClip(Guid entityGuid)
         {

@@ -34,6 +34,20 @@ namespace Entities.Persistence
             .Select(n => (AnimationClip)n.GetLiveClip())
             .ToList();
 
+        public IEnumerable<Entity> GetCurrentExposedEntities(ExposedEntityOptions options) =>
+            RootEntities.Where(e => options?.Includes(e) ?? true).ToList();
+
+        public IEnumerable<BaseLiveInputComponent> GetUniqueLiveInputComponents(ExposedEntityOptions options)
+        {
+            var exposed = GetCurrentExposedEntities(options).ToHashSet();
+            return animation.sceneLiveActions
+                .Where(a => a.pairedTarget != null && exposed.Contains(a.pairedTarget))
+                .Select(a => a.GetLiveInputComponent<BaseLiveInputComponent>())
+                .Where(c => c != null)
+                .Distinct()
+                .ToList();
+        }
+
         public List<NewtonComponent> GetActors() => RootEntities.Select(e => e.GetComponent<NewtonComponent>()).Where(n => n != null).ToList();
 
         /// <summary>A floor position for a new actor: the first point on a 1 m grid around the origin at least 1 m from every actor.</summary>

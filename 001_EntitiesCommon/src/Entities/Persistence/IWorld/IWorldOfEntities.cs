@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using Entities.Components;
+using Entities.Components.LiveInput;
 using Entities.Events;
 
 namespace Entities.Persistence.IWorld
@@ -12,5 +14,11 @@ namespace Entities.Persistence.IWorld
         int RegisterComponentPropertyValueChange(EntityComponent component, string propertyName);
 
         void UnRegisterComponentPropertyValueChange(int changeId);
+
+        /// <summary>The root entities the options take (all with null).</summary>
+        IEnumerable<Entity> GetCurrentExposedEntities(ExposedEntityOptions options);
+
+        /// <summary>The input devices driving the entities the options take, each once.</summary>
+        IEnumerable<BaseLiveInputComponent> GetUniqueLiveInputComponents(ExposedEntityOptions options);
     }
 }

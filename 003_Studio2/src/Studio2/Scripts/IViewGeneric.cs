@@ -10,7 +10,7 @@ public interface IViewGeneric
 
 namespace Jalvorix.Smartsuit.Studio
 {
-public abstract class DataViewEntry<T> : MonoBehaviour, IViewGeneric<T>, IViewGeneric where T : class
+public abstract class DataViewEntry<T> : MonoBehaviour, IViewGeneric<T>, global::IViewGeneric where T : class
 {
     T _value;
     public T value => _value;

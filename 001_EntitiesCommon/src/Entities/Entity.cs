@@ -24,8 +24,15 @@ namespace Entities
 
         public Entity(string name)
         {
-            this.name = name;
+            base.name = name;
             AddComponent(new TransformComponent());
+        }
+
+        /// <summary>The entity's name; setting it renames the entity.</summary>
+        public new string name
+        {
+            get => base.name;
+            set => Rename(value);
         }
 
         public Entity parent { get; private set; }
@@ -35,6 +42,10 @@ namespace Entities
         public Entity root => parent == null ? this : parent.root;
 
         public IReadOnlyList<Entity> children => _children;
+
+        public int childCount => _children.Count;
+
+        public Entity GetChild(int index) => _children[index];
 
         public TransformComponent transform => GetComponent<TransformComponent>();
 
@@ -72,7 +83,7 @@ namespace Entities
             if (name == newName)
                 return;
 
-            name = newName;
+            base.name = newName;
             onEntityRenamed?.Invoke(this, newName);
         }
 
@@ -145,9 +156,9 @@ namespace Entities
             return GetComponentsInChildren<T>().FirstOrDefault();
         }
 
-        public List<T> GetComponentsInChildren<T>() where T : class
+        public T[] GetComponentsInChildren<T>() where T : class
         {
-            return GetSelfAndDescendants().SelectMany(e => e.components.OfType<T>()).ToList();
+            return GetSelfAndDescendants().SelectMany(e => e.components.OfType<T>()).ToArray();
         }
 
         public override string ToString() => name;

@@ -46,6 +46,26 @@ namespace Entities.Helper
         public static bool IsCoilProAttached(IActorClip actorClip, out CoilProComponent coilPro) =>
             IsCoilProAttached((IClipPlayer)actorClip, out coilPro);
 
+        public static CoilSignalStatus GetCoilSignalStatus(SmartglovesComponent glove)
+        {
+            var sensor = glove.GetCoilProSensor();
+            if (sensor == null || sensor.isOffline)
+                return CoilSignalStatus.NoSignal;
+            if (sensor.IsEMFSaturated)
+                return CoilSignalStatus.Saturated;
+            return sensor.IsEmfFlipDecided ? CoilSignalStatus.Ok : CoilSignalStatus.Uninitialized;
+        }
+
+        /// <summary>Residual below 5 % is good, below 15 % fair, below 30 % poor, else bad.</summary>
+        public static CoilResidualQuality GetCoilSignalQuality(SmartglovesComponent glove)
+        {
+            var residual = glove.GetCoilProSensorEmfResidual();
+            return residual < 5f ? CoilResidualQuality.Good
+                : residual < 15f ? CoilResidualQuality.Fair
+                : residual < 30f ? CoilResidualQuality.Poor
+                : CoilResidualQuality.Bad;
+        }
+
         private delegate bool NewtonQuery(NewtonComponent newton, out CoilProComponent coilPro);
 
         private static bool TryFirst(IClipPlayer clipPlayer, NewtonQuery query, out CoilProComponent coilPro)

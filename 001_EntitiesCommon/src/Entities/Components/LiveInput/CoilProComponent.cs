@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
 using DeviceLibrary;
+using Entities.Helper;
 using Newtonsoft.Json;
 
 namespace Entities.Components.LiveInput
@@ -52,6 +55,12 @@ namespace Entities.Components.LiveInput
         }
 
         public bool IsUpsideDown() => _isUpsideDown;
+
+        /// <summary>The actors whose gloves track in this Coil Pro's field (only those it is live for, with <paramref name="connectedOnly"/>).</summary>
+        public List<NewtonComponent> GetCoilProAttachedActors(bool connectedOnly) =>
+            entity?.world?.GetActors()
+                .Where(n => (connectedOnly ? CoilProHelper.IsCoilProConnected(n, out var c) : CoilProHelper.IsCoilProAttached(n, out c)) && c == this)
+                .ToList() ?? new List<NewtonComponent>();
 
         public void SetUpsideDown(bool upsideDown) => SetValue(ref _isUpsideDown, upsideDown, nameof(IsUpsideDown));
 

@@ -44,6 +44,9 @@ namespace Entities.Components.LiveInput
 
         public bool isOffline { get => _isOffline; set => SetValue(ref _isOffline, value); }
 
+        /// <summary>Whether the sensor has settled which side of the Coil Pro's field it is on.</summary>
+        public bool IsEmfFlipDecided { get; set; }
+
         /// <summary>Takes a sensor's streamed state.</summary>
         public void SetSensorData(IMCUSensorData data)
         {

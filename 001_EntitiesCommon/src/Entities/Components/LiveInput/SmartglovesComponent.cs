@@ -1,5 +1,6 @@
 using DeviceLibrary;
 using DeviceLibrary.Interfaces;
+using Entities.JalvorixCaptureTools.SensorHub.Smartglove;
 using Newtonsoft.Json;
 
 namespace Entities.Components.LiveInput
@@ -39,5 +40,24 @@ namespace Entities.Components.LiveInput
         }
 
         public bool IsCoilProAvailable() => TryGetAssignedCoilPro(out _);
+
+        /// <summary>The glove's hand master sensor, the one that tracks in the Coil Pro's field.</summary>
+        public MCUSensorComponent GetCoilProSensor() => GetMCUComponentForSensorType((byte)SmartgloveMCUSensorName.HandMaster);
+
+        /// <summary>The sensor's field residual in percent (0 = the reading fits the field exactly).</summary>
+        public float GetCoilProSensorEmfResidual() => (GetCoilProSensor()?.RelativeEmfResidual ?? 1f) * 100f;
+
+        public bool IsCoilProSensorEmfFlipDecided() => GetCoilProSensor()?.IsEmfFlipDecided == true;
+
+        /// <summary>How far the tracked position can be trusted, 0 to 1.</summary>
+        public float GetCoilProSensorPositionTrust() => 1f - System.Math.Clamp(GetCoilProSensorEmfResidual() / 100f, 0f, 1f);
+
+        /// <summary>Whether the glove is nearer the Coil Pro than its minimum range, and how near.</summary>
+        public bool IsCoilProTooClose(out float distance)
+        {
+            var sensor = GetCoilProSensor();
+            distance = sensor?.position.Length() ?? float.MaxValue;
+            return TryGetAssignedCoilPro(out var coilPro) && sensor != null && distance < coilPro.MinimumRange;
+        }
     }
 }

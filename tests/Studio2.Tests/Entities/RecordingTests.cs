@@ -27,11 +27,13 @@ namespace Studio2.Tests.Entities
             var actorClip = Assert.IsType<ActorClip>(clip);
             Assert.Equal("Walk", clip.name);
             Assert.Same(actor, actorClip.mainTarget.component.entity);
+            Assert.Same(actor, actorClip.GetBodyLayer().GetAnimatableTarget(AnimationClip.TargetAnimatableKey).target.component.entity);
+            Assert.Contains(actorClip.GetBodyLayer().curveShortcuts, c => c.Label == "Left Foot");
             Assert.Contains(clip, world.animation.sceneAnimationClips);
             Assert.Same(clip, world.activeClip);
             Assert.Equal(1.0, clip.GetDuration().GetSeconds(), 3);
 
-            var positions = (Vector3Curve)actorClip.GetBodyLayer().action.baseFCurves.GetBaseCurve("Hips/localPosition");
+            var positions = (Vector3Curve)actorClip.GetBodyLayer().action.baseFCurves.GetBaseCurve(AnimationClip.GetCurvePath("Hips", AnimationClip.PositionProperty));
             Assert.Equal(new[] { 0.0, 0.5, 1.0 }, Enumerable.Range(0, positions.keyCount).Select(i => positions.GetKeyTime(i).GetSeconds()));
             Assert.Equal(new[] { 1.0f, 1.2f, 0.9f }, Enumerable.Range(0, positions.keyCount).Select(i => positions.GetKeyValue(i).Y));
 

@@ -52,7 +52,8 @@ namespace Studio2.Tests.Entities
 
                 var clip = (ActorClip)loaded.animation.sceneAnimationClips.Single();
                 Assert.Same(loadedActor, clip.mainTarget.component.entity);
-                Assert.Equal(2, clip.GetBodyLayer().action.baseFCurves.GetBaseCurve("Hips/localPosition").keyCount);
+                Assert.Same(loadedActor, clip.GetBodyLayer().GetAnimatableTarget(AnimationClip.TargetAnimatableKey).target.component.entity);
+                Assert.Equal(2, clip.GetBodyLayer().action.baseFCurves.GetBaseCurve(AnimationClip.GetCurvePath("Hips", AnimationClip.PositionProperty)).keyCount);
             }
             finally
             {

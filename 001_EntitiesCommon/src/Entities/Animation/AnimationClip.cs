@@ -4,6 +4,7 @@ using System.Linq;
 using System.Numerics;
 using EntityTypes;
 using Entities.Abstractions.Generics;
+using Entities.Animation.AnimatablePaths;
 using Entities.Animation.AnimXCurves;
 using Entities.Animation.ClipPlayer;
 using Entities.Animation.Layers;
@@ -21,6 +22,9 @@ namespace Entities.Animation
     {
         public const string PositionProperty = "localPosition";
         public const string RotationProperty = "localRotation";
+
+        /// <summary>The key of the animatable (the actor) that recorded curves are keyed to.</summary>
+        public const string TargetAnimatableKey = "Actor";
 
         private readonly EventList<BaseLayer> _layers = new EventList<BaseLayer>();
 
@@ -117,18 +121,15 @@ namespace Entities.Animation
         {
             foreach (var layer in _layers)
             {
-                var target = layer.target.component?.entity ?? mainTarget.component?.entity;
-                if (target == null)
-                    continue;
-
                 foreach (var path in layer.action.baseFCurves.paths)
                 {
                     var curve = layer.action.baseFCurves.GetBaseCurve(path);
                     if (curve.keyCount == 0)
                         continue;
 
-                    SplitPath(path, out var boneName, out var property);
-                    var bone = FindBone(target, boneName);
+                    SplitPath(path, out var key, out var boneName, out var property);
+                    var target = layer.GetAnimatableTarget(key)?.target.component?.entity ?? layer.target.component?.entity ?? mainTarget.component?.entity;
+                    var bone = target == null ? null : FindBone(target, boneName);
                     if (bone == null)
                         continue;
 
@@ -140,13 +141,17 @@ namespace Entities.Animation
             }
         }
 
-        public static string GetCurvePath(string boneName, string property) => $"{boneName}/{property}";
+        /// <summary>The path of a recorded curve: "&lt;animatable key&gt;|&lt;bone&gt;/&lt;property&gt;".</summary>
+        public static string GetCurvePath(string boneName, string property) =>
+            $"{TargetAnimatableKey}|{new AnimatablePath(boneName, property)}";
 
-        private static void SplitPath(string path, out string boneName, out string property)
+        private static void SplitPath(string path, out string key, out string boneName, out string property)
         {
-            var separator = path.LastIndexOf('/');
-            boneName = separator < 0 ? string.Empty : path.Substring(0, separator);
-            property = path.Substring(separator + 1);
+            var bar = path.IndexOf('|');
+            key = bar < 0 ? TargetAnimatableKey : path.Substring(0, bar);
+            var animatablePath = AnimatablePath.Parse(path.Substring(bar + 1));
+            boneName = animatablePath.boneName;
+            property = animatablePath.property;
         }
 
         private static Entity FindBone(Entity target, string boneName)
@@ -163,6 +168,7 @@ namespace Entities.Animation
             foreach (var layer in _layers)
             {
                 layer.target.Resolve(world);
+                layer.animatableTargets.ForEach(t => t.target.Resolve(world));
                 layer.liveInput.Resolve(world);
                 layer.action.ResolveReferences(world);
             }

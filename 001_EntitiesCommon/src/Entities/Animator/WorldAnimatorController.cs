@@ -302,7 +302,16 @@ namespace Entities.Animator
                     pair.Value.range = range;
                     pair.Value.target = new ComponentReference(target.transform);
                     if (target.GetComponent<AnimatableComponent>() is AnimatableComponent animatable)
+                    {
                         pair.Value.action.AddAnimatable(animatable);
+                        pair.Value.animatableTargets.Add(new AnimatableTarget(AnimationClip.TargetAnimatableKey, new ComponentReference<AnimatableComponent>(animatable)));
+                    }
+
+                    if (pair.Value.role == LayerRole.Suit)
+                    {
+                        foreach (var (label, foot) in new[] { ("Left Foot", BaseLayer.LeftFoot), ("Right Foot", BaseLayer.RightFoot) })
+                            pair.Value.curveShortcuts.Add(new CurveReference(label, AnimationClip.TargetAnimatableKey, $"{foot}/{AnimationClip.PositionProperty}"));
+                    }
                     if (pair.Value.action.GetFirstConstraintByType<FaceCaptureConstraint>() is FaceCaptureConstraint face)
                         face.faceCaptureSource = new DeviceSourceReference<FaceCaptureComponent>(pair.Key.DeviceID);
                     clip.AddLayer(pair.Value);

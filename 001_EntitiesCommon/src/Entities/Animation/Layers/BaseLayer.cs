@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Entities.Animation.Actions;
 using Entities.Animation.AnimXCurves;
@@ -32,7 +33,15 @@ namespace Entities.Animation.Layers
         [JsonProperty]
         public ComponentReference liveInput = new ComponentReference();
 
+        [JsonProperty]
+        public readonly List<AnimatableTarget> animatableTargets = new List<AnimatableTarget>();
+
+        [JsonProperty]
+        public readonly List<CurveReference> curveShortcuts = new List<CurveReference>();
+
         public event EventHandler<ChangeRequestEventArgs> onChangeRequested;
+
+        public AnimatableTarget GetAnimatableTarget(string key) => animatableTargets.FirstOrDefault(t => t.key == key);
 
         public Guid guid => _guid;
 

@@ -1,3 +1,4 @@
+using Entities.Animation.AnimatablePaths;
 using Entities.Helper.Enums;
 using Newtonsoft.Json;
 
@@ -26,5 +27,11 @@ namespace Entities.Components.Animation
         }
 
         public bool IsVisible => _entityVisibilityState != EntityVisibilityState.Hidden;
+
+        /// <summary>The path of a property of a component of this animatable's skeleton, for finding its curve.</summary>
+        public AnimatablePath GetPathForAnimationAttributeInComponentByPropertyName(EntityComponent component, string propertyName) =>
+            new AnimatablePath(component.entity == entity ? string.Empty : component.entity?.name, propertyName);
+
+        public AnimatablePath ResolvePath(string path) => AnimatablePath.Parse(path);
     }
 }

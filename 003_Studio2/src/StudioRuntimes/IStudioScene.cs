@@ -4,11 +4,14 @@ using System.Threading.Tasks;
 using Entities;
 using Entities.Abstractions.Generics;
 using Entities.Animation;
+using Entities.Animation.Actions;
+using Entities.Animation.AnimXCurves;
 using Entities.Animation.ClipPlayer;
 using Entities.Animation.Constraints;
 using Entities.Animation.Layers;
 using Entities.Animator;
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Connection;
 using Entities.Components.LiveInput;
 using Entities.Helper;
@@ -18,6 +21,7 @@ using EntitiesUserFunctions.Interfaces;
 using EntityTypes.CommandApiTypes;
 using EntityTypes.Enums;
 using EntityTypes.Folders;
+using GarmeDor.models.assets;
 using GarmeDor.models.ValueObjects;
 using Serilog;
 using StudioRuntimes.TransformHandles;
@@ -48,6 +52,9 @@ namespace StudioRuntimes
         bool Redo();
 
         Task CreateSceneElement(Entity entity);
+        /// <summary>Adds an element of a backend asset type (an actor, a character…) to the scene.</summary>
+        Task CreateSceneElement<T>(T element, RmpAssetType assetType) where T : ISceneElement;
+        void SetActorProfileData(Entity actor, ActorProfileData data);
         Task DeleteSceneElement(ISceneElement element);
         void RemoveComponent(EntityComponent component);
         void RenameEntity(Entity entity, string newName);
@@ -81,6 +88,8 @@ namespace StudioRuntimes
         void SetTreadmillConstraint(IActorClip clip, bool enable, ILogger logger);
         void SetToeBendConstraint(IActorClip clip, bool enable, ILogger logger);
         IFloatChangeHandle RequestHandleForStepHeightChange(IActorClip clip);
+        void EditBoolCurve(AnimationAction action, FloatCurve curve, List<EditCurveOperation> operations);
+        void RevertLocomotionFootLocks(BaseLayer layer);
         void ChangeFaceCaptureConfiguration(IActorClip clip, FaceCorrectionConfiguration configuration);
 
         void ChangeEntityVisibilityState(AnimatableComponent animatable, EntityVisibilityState state);

@@ -4,7 +4,11 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using DorvaTix;
+using Entities;
+using Entities.Components;
+using GarmeDor.models.ValueObjects;
 using Jalvorix.Configuration;
 using UnityEngine;
 using Xunit;
@@ -34,7 +38,8 @@ namespace Studio2.Tests.Start
         {
             string path = Path.Combine(_settingsFolder, $"settings.{enabled}.json");
             string value = enabled ? "true" : "false";
-            File.WriteAllText(path, $"{{ \"FeatureFlags\": {{ \"UseCrossSceneExports\": {value} }}, \"JalvorixProfiler\": {{ \"EnableStudioProfilerGUI\": {value} }} }}");
+            File.WriteAllText(path, $"{{ \"FeatureFlags\": {{ \"UseCrossSceneExports\": {value}, \"HierarchyVisualizer\": {value} }}, " +
+                $"\"JalvorixProfiler\": {{ \"EnableStudioProfilerGUI\": {value} }} }}");
             SettingsManager.AddFile(path, false);
         }
 
@@ -108,6 +113,33 @@ namespace Studio2.Tests.Start
             GUI.Click("Cancel");
 
             FrameUntilDrawn(t => t == "Random Task" && !GUI.DrawnTexts.Contains(task));
+        }
+
+        [Fact]
+        public async Task HierarchyTabShowsTheActiveScenesEntitiesAndUnfoldsTheirChildren()
+        {
+            await StudioRuntimeUnity.StartDeviceServices();
+            StudioRuntimeUnity.StartSceneServices();
+            var world = StudioRuntimeUnity.sceneManager.OpenScene(new SceneId("hierarchy-tab"), new ProjectId("developer"), "Hierarchy").world;
+            var actor = new Entity("Actor");
+            actor.AddComponent(new TransformComponent { localPosition = new System.Numerics.Vector3(1f, 2.5f, -3f) });
+            var hips = new Entity("Hips");
+            hips.AddComponent(new TransformComponent());
+            actor.AddChild(hips);
+            world.AddEntity(actor);
+            DeveloperWindow().AddComponent<HierarchyVisualizer>();
+
+            Open("Hierarchy");
+            bool hipsFolded = !GUI.DrawnTexts.Any(t => t.StartsWith("Hips"));
+            GUI.Click(">");
+            Frame();
+            Frame();
+
+            Assert.Contains("Actor - (1.000, 2.500, -3.000)", GUI.DrawnTexts);
+            Assert.True(hipsFolded);
+            Assert.Contains("Hips - (0.000, 0.000, 0.000)", GUI.DrawnTexts);
+            StudioRuntimeUnity.sceneManager.CloseActiveScene();
+            await StudioRuntimeUnity.StopDeviceServices();
         }
 
         [Fact]

@@ -118,6 +118,10 @@ namespace Studio2.Tests.Start
         [Fact]
         public async Task HierarchyTabShowsTheActiveScenesEntitiesAndUnfoldsTheirChildren()
         {
+            string devicePorts = Path.Combine(_settingsFolder, "devices.json");
+            File.WriteAllText(devicePorts, $"{{ \"Devices\": {{ \"Receiver\": {{ \"Port\": {Stubs.Servers.UpdateServer.GetFreePort()} }}, " +
+                $"\"RemoteApi\": {{ \"Port\": {Stubs.Servers.UpdateServer.GetFreePort()} }} }} }}");
+            SettingsManager.AddFile(devicePorts, false);
             await StudioRuntimeUnity.StartDeviceServices();
             StudioRuntimeUnity.StartSceneServices();
             var world = StudioRuntimeUnity.sceneManager.OpenScene(new SceneId("hierarchy-tab"), new ProjectId("developer"), "Hierarchy").world;

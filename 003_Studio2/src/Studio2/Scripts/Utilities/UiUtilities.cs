@@ -9,7 +9,7 @@ namespace Studio2.Scripts.Utilities
     /// <summary>
     /// Small helpers for texts, colours and units shown in the UI.
     /// </summary>
-    public static class UiUtilities
+    public static partial class UiUtilities
     {
         public enum MeasurementMetrics
         {
@@ -20,8 +20,6 @@ namespace Studio2.Scripts.Utilities
         private const float INTERACTABLE_ALPHA = 1f;
         private const float NOT_INTERACTABLE_ALPHA = 0.5f;
         private const float CENTIMETERS_PER_METER = 100f;
-        private const float CENTIMETERS_PER_INCH = 2.54f;
-        private const int INCHES_PER_FOOT = 12;
 
         /// <summary>"1 clip", "3 clips", "1.5 minutes".</summary>
         public static string SingularPluralCountText(float count, string singularNoun)

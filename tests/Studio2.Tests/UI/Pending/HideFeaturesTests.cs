@@ -14,10 +14,7 @@ namespace Studio2.Tests.UI
         public void GodModeTypedOnTheKeyboardShowsHiddenDevelopmentFeatures()
         {
             var wasGodMode = StudioRuntimeUnity.playerPrefs.isGodModeEnabled;
-            if (wasGodMode)
-            {
-                TypeGodModeSequence();
-            }
+            StudioRuntimeUnity.playerPrefs.isGodModeEnabled = false;
             var managerObject = new GameObject("HideFeaturesManager");
             managerObject.AddComponent<HideFeaturesManager>();
             var element = UnityHost.NewInactive("CharacterizeButton");
@@ -32,10 +29,7 @@ namespace Studio2.Tests.UI
 
             TypeGodModeSequence();
             Assert.False(element.activeSelf);
-            if (wasGodMode)
-            {
-                TypeGodModeSequence();
-            }
+            StudioRuntimeUnity.playerPrefs.isGodModeEnabled = wasGodMode;
             Object.DestroyImmediate(element);
             Object.DestroyImmediate(managerObject);
         }

@@ -21,7 +21,7 @@ namespace Studio2.Tests.UI
             UnityHost.SetField(panel, "shortcutKeysInstancer", keys);
 
             var toggleObject = UnityHost.NewInactive("HasTextToggle", root.transform);
-            var binding = toggleObject.AddComponent<UIPropertyBehaviourToggle>().WithSerializedEvents();
+            var binding = toggleObject.AddComponent<UIPropertyBehaviourToggle>();
             binding.path = nameof(TooltipPopupPanel.HasTextOrShortcut);
             toggleObject.SetActive(true);
             var toggle = toggleObject.GetComponent<Toggle>();

@@ -1,0 +1,109 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Views.UI.DashboardView.UI;
+using Studio2.Scripts.Managers.ShortcutsManager;
+using Studio2.Scripts.Views.DashboardView.UI.NewDashboard;
+using Studio2.Tests.Team;
+using Studio2.Tests.UI;
+using StudioRuntimes.Managers;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Studio2.Tests.Dashboard
+{
+    [Collection(TeamBackendCollection.NAME)]
+    public class DashboardTests
+    {
+        /// <summary>The dashboard canvas as the scene holds it: shortcuts, the create/rename popup and the dashboard panel.</summary>
+        private sealed class DashboardScene : IDisposable
+        {
+            public GameObject Root { get; } = UnityHost.NewInactive("DashboardCanvas");
+            public DashboardPanelManager Dashboard { get; }
+            public CreateUpdateDashboardAssetPanel AssetPanel { get; }
+            public TMP_InputField NameInput { get; }
+
+            public DashboardScene()
+            {
+                Root.AddComponent<ShortcutsManager>();
+                var panelObject = UnityHost.NewInactive("CreateUpdateDashboardAssetPanel", Root.transform);
+                NameInput = UnityHost.NewInactive("NameInput", panelObject.transform).AddComponent<TMP_InputField>();
+                NameInput.gameObject.SetActive(true);
+                AssetPanel = panelObject.AddComponent<CreateUpdateDashboardAssetPanel>();
+                UnityHost.SetField(AssetPanel, "nameInputField", NameInput);
+                panelObject.SetActive(true);
+                Dashboard = UnityHost.NewInactive("DashboardPanel", Root.transform).AddComponent<DashboardPanelManager>();
+                Dashboard.gameObject.SetActive(true);
+                Root.SetActive(true);
+            }
+
+            public void TypeNameAndSubmit(string name)
+            {
+                NameInput.text = name;
+                NameInput.OnSubmit(null);
+                NameInput.OnSubmit(null);
+                WaitUntil(() => !AssetPanel.IsSubmitting);
+            }
+
+            public void Dispose()
+            {
+                UnityEngine.Object.DestroyImmediate(Root);
+            }
+        }
+
+        private static void WaitUntil(Func<bool> condition)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "condition not reached in time");
+                Thread.Sleep(10);
+            }
+        }
+
+        // B5: tabs switch the UI context's panel; a new project and a scene in it are created through the popup; offline, the
+        // Motion Library tab is unavailable with its reason.
+        [Fact]
+        public async Task TabsSwitchThePanelAndProjectsAndScenesAreCreatedFromTheDashboard()
+        {
+            using var backend = new TeamBackendFixture();
+            using var scene = new DashboardScene();
+            var dashboard = scene.Dashboard;
+            await backend.SignIn();
+
+            Assert.EndsWith(", Ada", dashboard.GreetingsText);
+            Assert.True(dashboard.CanAddProjectAndScenes);
+            dashboard.SetSelectedPanel(DashboardPanelsEnum.Projects);
+            Assert.Equal(DashboardPanelsEnum.Projects, StudioUIManager.uiContextManager.selectedDashboardPanelView.Value);
+            Assert.True(dashboard.NewProjectButtonAvailable);
+
+            dashboard.OpenCreateNewProjectPanel();
+            Assert.True(scene.AssetPanel.IsVisible);
+            Assert.Equal("Create project", scene.AssetPanel.TitleText);
+            scene.TypeNameAndSubmit("Shoot");
+            var project = StudioRuntimeUnity.dashboardAPI.dashboardData.projects.Single(p => p.name == "Shoot");
+            Assert.False(scene.AssetPanel.IsVisible);
+
+            StudioUIManager.config.selectedProject.Value = project;
+            dashboard.SetSelectedPanel(DashboardPanelsEnum.SingleProject);
+            Assert.True(dashboard.NewSceneButtonAvailable);
+            dashboard.OpenCreateNewScenePanel();
+            scene.TypeNameAndSubmit("Take 1");
+            Assert.Equal(project.project_id, StudioRuntimeUnity.dashboardAPI.dashboardData.scenes.Single(s => s.name == "Take 1").project_id);
+
+            dashboard.GoToDashboardHome();
+            Assert.Null(StudioUIManager.config.selectedProject.Value);
+            backend.Server.Dispose();
+            await ((InternetConnectivityManager)StudioRuntimeUnity.internetConnectivityManager).CheckConnectivity();
+            dashboard.SetSelectedPanel(DashboardPanelsEnum.MotionLibrary);
+
+            Assert.True(dashboard.IsConnectionOffline);
+            Assert.False(dashboard.IsMotionLibraryTabAvailable);
+            Assert.True(dashboard.IsProjectTabAvailable);
+            Assert.Equal("Not available while offline", dashboard.PanelUnavailableText);
+        }
+    }
+}

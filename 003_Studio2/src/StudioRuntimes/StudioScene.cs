@@ -20,7 +20,6 @@ using EntitiesUserFunctions.Commands;
 using EntitiesUserFunctions.Interfaces;
 using EntityTypes.CommandApiTypes;
 using EntityTypes.Folders;
-using GarmeDor.models;
 using GarmeDor.models.assets;
 using GarmeDor.models.ValueObjects;
 using StudioRuntimes.TransformHandles;

@@ -7,6 +7,7 @@ using Entities.Animation.Actions.LiveActions;
 using Entities.Animation.ClipPlayer;
 using Entities.Animator;
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Exporters;
 using EntityTypes;
 using GarmeDor.models.ValueObjects;

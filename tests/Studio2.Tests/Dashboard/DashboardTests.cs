@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.UI.DashboardView.UI;
+using GarmeDor.models.ValueObjects;
+using Newtonsoft.Json.Linq;
 using Studio2.Scripts.Managers.ShortcutsManager;
 using Studio2.Scripts.Views.DashboardView.UI.NewDashboard;
 using Studio2.Tests.Team;
@@ -104,6 +106,32 @@ namespace Studio2.Tests.Dashboard
             Assert.False(dashboard.IsMotionLibraryTabAvailable);
             Assert.True(dashboard.IsProjectTabAvailable);
             Assert.Equal("Not available while offline", dashboard.PanelUnavailableText);
+        }
+            [Fact]
+        public async Task ACreatorMayCopyButNotRenameAnotherMembersScene()
+        {
+            using var backend = new TeamBackendFixture();
+            using var scene = new DashboardScene();
+            await backend.SignIn();
+            var team = backend.Teams.CreateTeam("Studio B");
+            backend.Teams.AddTeamMember(team.id, TeamBackendFixture.LOCAL_USER_ID, "creator");
+            backend.Teams.AddTeamMember(team.id, "user-grace", "owner", "grace@example.org", "Grace", "Hopper");
+            var project = backend.ExecuteAs("user-grace", "mutation($team_id: ID!, $name: String!) { createProject(team_id: $team_id, name: $name) { project_id } }",
+                new JObject { ["team_id"] = team.id, ["name"] = "Grace's project" });
+            backend.ExecuteAs("user-grace", "mutation($team_id: ID!, $project_id: ID!, $name: String!) { createScene(team_id: $team_id, project_id: $project_id, name: $name) { scene_id } }",
+                new JObject { ["team_id"] = team.id, ["project_id"] = (string)project["data"]["createProject"]["project_id"], ["name"] = "Dance" });
+            await StudioRuntimeUnity.RequestTeamChange(new TeamId(team.id));
+            var gracesScene = StudioRuntimeUnity.dashboardAPI.dashboardData.scenes.Single();
+
+            scene.AssetPanel.OpenCreateUpdateScenePanel(ActionType.EDIT, StudioRuntimeUnity.activeUser, gracesScene);
+            Assert.False(scene.AssetPanel.IsVisible);
+
+            scene.AssetPanel.OpenCreateUpdateScenePanel(ActionType.COPY, StudioRuntimeUnity.activeUser, gracesScene);
+            Assert.Equal("Dance (copy)", scene.NameInput.text);
+            scene.TypeNameAndSubmit(scene.NameInput.text);
+
+            Assert.Equal(new[] { "Dance", "Dance (copy)" }, StudioRuntimeUnity.dashboardAPI.dashboardData.scenes.Select(s => s.name).OrderBy(n => n));
+            Assert.Equal("Dance", gracesScene.name);
         }
     }
 }

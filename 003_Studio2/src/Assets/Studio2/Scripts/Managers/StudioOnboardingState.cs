@@ -26,7 +26,7 @@ namespace Studio2.Scripts.Managers
                 return false;
             }
 
-            if (section == OnboardingSection.None)
+            if (section == OnboardingSection.NONE)
             {
                 return false;
             }

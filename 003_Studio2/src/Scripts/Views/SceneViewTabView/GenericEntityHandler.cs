@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Assets.Studio2.Scripts.Views.SceneView.SceneOutliner.SceneOutlinerContextMenuBuilders;
+using Assets.Studio2.Scripts.Views.SceneView.SceneOutlinerContextMenuBuilders;
 using Entities;
 using Entities.Abstractions.Helper;
 using Serilog;

@@ -141,7 +141,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         }
 
         private void SgLiveAction_OnCoilProAvailableStateChanged(object sender,
-            Entities.Events.LiveInputEvents.SmartglovesCoilProAvailableEventArg e) =>
+            Entities.Animation.Actions.LiveActions.SmartglovesCoilProAvailableEventArg e) =>
             SetCoilProAvailableState(sender as SmartgloveLiveAction, e.IsCoilProAvailable);
 
         private void SetCoilProAvailableState(SmartgloveLiveAction liveAction, bool isCoilProAvailable)
@@ -169,8 +169,8 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
                 case SmartgloveLiveAction glovesLiveAction:
                     senderArgs.senderTypes = glovesLiveAction.IsRight
-                        ? DragAndDropObjectType.INPUT_DEVICE_RIGHT_GLOVE
-                        : DragAndDropObjectType.INPUT_DEVICE_LEFT_GLOVE;
+                        ? DragAndDropObjectType.INPUT_DEVICE_HAND_RIGHT
+                        : DragAndDropObjectType.INPUT_DEVICE_HAND_LEFT;
                     senderArgs.gloveLiveAction = glovesLiveAction;
                     break;
 
@@ -295,7 +295,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             }
 
             // Default case if no device is associated with the base live action
-            uiLiveInput.SetCanBeRenamed(false);
+            uiLiveInput.SetCanBeRenamed(false, null);
         }
 
         public List<UIActor> GetActorsWithPairedLiveInput()

@@ -290,7 +290,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutlinerContextMenuBuilder
                 calibrationOptions.Add(
                     new ContextMenuItem(
                         "Re-initialize Coil Pro",
-                        async () => { _ = await InputDeviceUtilities.ResetEMF(newtonComponent); },
+                        async () => { await InputDeviceUtilities.ResetEMF(newtonComponent); },
                         _uiActor.AttachedCoil.IsLive
                     )
                 );

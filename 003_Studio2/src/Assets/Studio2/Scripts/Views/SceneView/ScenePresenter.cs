@@ -1293,7 +1293,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
         private void ClipFolders_onItemAdded(object sender, StudioFolder folder)
         {
-            OnSceneOutlinerItemAdded(ClipFolderHandler.CreateUIClipFolderFromStudioFolder(folder, playAnimation: true));
+            OnSceneOutlinerItemAdded(ClipFolderHandler.CreateUIClipFolderFromStudioFolder(folder, shouldStartFolderInRenameState: true));
         }
 
         private void ClipFolders_onItemRemoved(object sender, StudioFolder folder)

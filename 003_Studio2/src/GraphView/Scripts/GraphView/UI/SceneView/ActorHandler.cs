@@ -1,7 +1,6 @@
 using Studio2.Scripts.Managers;
 using Assets.Studio2.Scripts.UI.DragAndDrop;
 using Assets.Studio2.Scripts.Utilities;
-using Assets.Studio2.Scripts.Utilities.Extensions;
 using Assets.Studio2.Scripts.Views.SceneView.SceneOutlinerContextMenuBuilders;
 using Entities;
 using Entities.Abstractions.Helper;

@@ -1,6 +1,5 @@
 using Assets.Studio2.Scripts.UI.DragAndDrop;
 using Assets.Studio2.Scripts.Utilities;
-using Assets.Studio2.Scripts.Utilities.Extensions;
 using Assets.Studio2.Scripts.Views.SceneView.SceneOutlinerContextMenuBuilders;
 using Entities;
 using Entities.Abstractions.Helper;

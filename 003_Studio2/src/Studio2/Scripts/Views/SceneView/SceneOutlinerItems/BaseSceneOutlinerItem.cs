@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Entities.Extensions;
 using EntityTypes.Enums;
 using Studio2.Scripts.Models.Sources.ContextMenu;
-using Studio2.Scripts.Views.SceneView.UI;
 using UnityEngine;
 
 namespace Assets.Studio2.Scripts.Views.SceneView

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using EntityTypes.Enums;
-using Studio2.Scripts.DataSources.Interfaces;
 using Studio2.Scripts.Models.Sources.ContextMenu;
-using Studio2.Scripts.Views.SceneView.UI;
 using UnityEngine;
 
 namespace Assets.Studio2.Scripts.Views.SceneView

@@ -8,7 +8,6 @@ using Entities.Helper;
 using Entities.Helper.Enums;
 using EntityTypes.Enums;
 using Studio2.Scripts.Utilities;
-using Studio2.Scripts.Views.SceneView.UI;
 
 namespace Assets.Studio2.Scripts.Views.SceneView
 {

@@ -2,7 +2,6 @@ using System;
 using Assets.Studio2.Scripts.UI.DragAndDrop;
 using EntityTypes.Enums;
 using Studio2.Scripts.Utilities;
-using Studio2.Scripts.Views.SceneView.UI;
 using UnityEngine;
 
 namespace Assets.Studio2.Scripts.Views.SceneView

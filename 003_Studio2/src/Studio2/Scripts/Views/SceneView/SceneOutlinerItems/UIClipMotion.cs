@@ -2,7 +2,6 @@ using System;
 using Entities.Helper;
 using EntityTypes;
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Views;
-using Studio2.Scripts.Views.SceneView.UI;
 
 namespace Assets.Studio2.Scripts.Views.SceneView
 {

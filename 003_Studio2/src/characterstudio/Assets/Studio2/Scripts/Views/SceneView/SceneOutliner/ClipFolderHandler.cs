@@ -6,7 +6,7 @@ using Studio2.Scripts.Exceptions;
 using Assets.Studio2.Scripts.UI.DragAndDrop;
 using Studio2.Scripts.UI.MessageBox;
 using GarmeDor.models.ValueObjects;
-using StudioRuntimeUnity;
+using static StudioRuntimeUnity;
 using StudioRuntimes;
 using StudioRuntimes.Utilities;
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Views;

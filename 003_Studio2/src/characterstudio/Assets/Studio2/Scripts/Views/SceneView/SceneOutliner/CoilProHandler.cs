@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Studio2.Scripts.Views.Entities3DView;
-using Assets.Studio2.Scripts.Views.SceneView.SceneOutliner.SceneOutlinerContextMenuBuilders;
+using Assets.Studio2.Scripts.Views.SceneView.SceneOutlinerContextMenuBuilders;
 using Entities;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Animation.ClipPlayer;

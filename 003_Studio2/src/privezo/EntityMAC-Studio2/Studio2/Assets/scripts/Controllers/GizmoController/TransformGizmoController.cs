@@ -3,6 +3,7 @@ using EntityTypes.Enums;
 using Entities.Components;
 using Studio2.Scripts;
 using Studio2.Scripts.Controllers.TransformGizmo;
+using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Events;
 using Studio2.Scripts.Utilities;
 using UnityEngine;
@@ -37,7 +38,7 @@ public class TransformGizmoController : InjectableMonoBehaviour
 
     private bool _showGizmos =>
         _currentTransformItem != null && _currentTransformComponent != null &&
-        !_forceHideGizmos && _transformControllerState != TransformControllerState.None;
+        !_forceHideGizmos && _transformControllerState != TransformControllerState.Select;
 
     #region Unity Methods
 

@@ -1,0 +1,139 @@
+using System.Collections.Generic;
+using System.Linq;
+using Entities;
+using Entities.Animation.ClipPlayer;
+using Entities.Components.LiveInput;
+using Entities.Helper;
+using EntityTypes.Enums;
+using StudioRuntimes;
+using UnityEngine;
+
+namespace Assets.Studio2.Scripts.Views.Entities3DView
+{
+    /// <summary>
+    /// Keeps a <see cref="VisualizedEntity"/> for every root entity of the loaded scene and sets what the 3D view shows of them:
+    /// selection, outlines, and which entities a mode (recording, clip isolation) hides.
+    /// </summary>
+    public class EntityVisualizer : MonoBehaviour
+    {
+        public static EntityVisualizer Instance { get; private set; }
+
+        private readonly Dictionary<Entity, VisualizedEntity> _visualizedEntities = new Dictionary<Entity, VisualizedEntity>();
+
+        public IStudioScene LoadedScene { get; private set; }
+        public Entity SelectedEntity { get; private set; }
+
+        private void Awake()
+        {
+            Instance = this;
+        }
+
+        public bool TryGetVisualizedEntity(Entity entity, out VisualizedEntity visualizedEntity) =>
+            _visualizedEntities.TryGetValue(entity.root, out visualizedEntity);
+
+        public void LoadScene(IStudioScene scene)
+        {
+            UnloadScene();
+            LoadedScene = scene;
+            foreach (Entity entity in scene.world.RootEntities)
+                OnEntityCreated(entity);
+        }
+
+        public void UnloadScene()
+        {
+            foreach (Entity entity in _visualizedEntities.Keys.ToList())
+                OnEntityRemoved(entity);
+            LoadedScene = null;
+            SelectedEntity = null;
+        }
+
+        public void OnEntityCreated(Entity entity)
+        {
+            if (_visualizedEntities.ContainsKey(entity))
+                return;
+            var go = new GameObject(entity.name);
+            go.transform.SetParent(transform);
+            var visualizedEntity = go.AddComponent<VisualizedEntity>();
+            visualizedEntity.Initialize(entity);
+            _visualizedEntities[entity] = visualizedEntity;
+        }
+
+        public void OnEntityRemoved(Entity entity)
+        {
+            if (!_visualizedEntities.Remove(entity, out var visualizedEntity))
+                return;
+            if (SelectedEntity == entity)
+                SelectedEntity = null;
+            Destroy(visualizedEntity.gameObject);
+        }
+
+        public void SelectEntity(Entity entity)
+        {
+            SelectedEntity = entity?.root;
+            foreach (var pair in _visualizedEntities)
+                pair.Value.SetSelected(pair.Key == SelectedEntity);
+        }
+
+        public void SetOutlineStateForEntity(Entity entity, bool isOutlined)
+        {
+            if (TryGetVisualizedEntity(entity, out var visualizedEntity))
+                visualizedEntity.SetOutlined(isOutlined);
+        }
+
+        public void DisableOutlineForEveryEntity()
+        {
+            foreach (var visualizedEntity in _visualizedEntities.Values)
+                visualizedEntity.SetOutlined(false);
+        }
+
+        /// <summary>Only entities that are visible may have their visibility state changed by the user.</summary>
+        public bool CanSetVisibilityState(Entity entity) =>
+            TryGetVisualizedEntity(entity, out var visualizedEntity) && !visualizedEntity.IsHiddenByMode;
+
+        /// <summary>While recording, only the recorded entities (and devices) stay shown.</summary>
+        public void SetRecordingVisibility(bool isRecording, IEnumerable<Entity> entitiesBeingRecorded)
+        {
+            var recorded = new HashSet<Entity>(entitiesBeingRecorded?.Select(x => x.root) ?? Enumerable.Empty<Entity>());
+            foreach (var pair in _visualizedEntities)
+                pair.Value.SetHiddenByMode(isRecording && IsAnimated(pair.Key) && !recorded.Contains(pair.Key));
+        }
+
+        /// <summary>In clip isolation only the entities the active clip animates stay shown.</summary>
+        public void SetIsolationModeVisibility(bool isInIsolationMode, IClipPlayer activeClip)
+        {
+            var targets = new HashSet<Entity>();
+            if (isInIsolationMode && activeClip != null)
+                foreach (Entity entity in _visualizedEntities.Keys)
+                    if (activeClip.IsEntityWithGuidInClip(entity.guid))
+                        targets.Add(entity);
+            foreach (var pair in _visualizedEntities)
+                pair.Value.SetHiddenByMode(isInIsolationMode && IsAnimated(pair.Key) && !targets.Contains(pair.Key));
+        }
+
+        public void SetCoilConnectionStatus(Entity coil, bool isConnected)
+        {
+            if (TryGetVisualizedEntity(coil, out var visualizedEntity))
+                visualizedEntity.SetConnected(isConnected);
+        }
+
+        public void SetAffectedTransformsForCoilDevice(Entity coil, List<SmartglovesComponent> smartgloves)
+        {
+            if (coil == null || !TryGetVisualizedEntity(coil, out var visualizedEntity))
+                return;
+            visualizedEntity.AffectedSmartgloves.Clear();
+            visualizedEntity.AffectedSmartgloves.AddRange(smartgloves);
+        }
+
+        /// <summary>Bounding boxes on the actors the coil tracks, none on the others.</summary>
+        public void ShowBoundingBoxForEntities(Entity coil, List<Entity> entities)
+        {
+            var shown = new HashSet<Entity>(entities.Select(x => x.root));
+            foreach (var pair in _visualizedEntities)
+                if (pair.Key != coil)
+                    pair.Value.SetShowsBoundingBox(shown.Contains(pair.Key));
+        }
+
+        private static bool IsAnimated(Entity entity) =>
+            EntityTypeHelper.GetEntityType(entity) is EntityType.Actor or EntityType.Character;
+    }
+}

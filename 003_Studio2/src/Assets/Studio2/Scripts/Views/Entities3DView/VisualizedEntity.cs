@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using Entities;
+using Entities.Components.LiveInput;
+using UnityEngine;
+
+namespace Assets.Studio2.Scripts.Views.Entities3DView
+{
+    /// <summary>
+    /// The 3D view's object for one root entity of the scene: what is shown of it and how.
+    /// </summary>
+    public class VisualizedEntity : MonoBehaviour
+    {
+        public Entity Entity { get; private set; }
+        public bool IsSelected { get; private set; }
+        public bool IsOutlined { get; private set; }
+        public bool IsHiddenByMode { get; private set; }
+        public bool IsConnected { get; private set; }
+        public bool ShowsBoundingBox { get; private set; }
+        public List<SmartglovesComponent> AffectedSmartgloves { get; } = new List<SmartglovesComponent>();
+
+        public void Initialize(Entity entity)
+        {
+            Entity = entity;
+            gameObject.name = entity.name;
+        }
+
+        public void SetSelected(bool isSelected) => IsSelected = isSelected;
+
+        public void SetOutlined(bool isOutlined) => IsOutlined = isOutlined;
+
+        /// <summary>Hidden while a mode (recording, clip isolation) shows other entities only.</summary>
+        public void SetHiddenByMode(bool isHidden)
+        {
+            IsHiddenByMode = isHidden;
+            gameObject.SetActive(!isHidden);
+        }
+
+        public void SetConnected(bool isConnected) => IsConnected = isConnected;
+
+        public void SetShowsBoundingBox(bool showsBoundingBox) => ShowsBoundingBox = showsBoundingBox;
+    }
+}

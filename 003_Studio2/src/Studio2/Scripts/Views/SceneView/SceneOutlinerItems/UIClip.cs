@@ -101,7 +101,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             string retString = "";
             if (IsActiveClip)
                 retString += "<b>Opened in Clip View</b>\n";
-            retString += $"Duration: <b>{Math.Round(Duration, 2).SingularPluralCountText("second")}</b>";
+            retString += $"Duration: <b>{UiUtilities.SingularPluralCountText((float)Math.Round(Duration, 2), "second")}</b>";
 
             if (IsRecordedUsingCoil)
                 retString += "\nRecorded with <b>Coil Pro</b>";

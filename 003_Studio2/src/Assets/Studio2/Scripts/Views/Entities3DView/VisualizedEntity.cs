@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Entities;
+using Entities.Components.Animation;
 using Entities.Components.LiveInput;
+using Entities.Helper.Enums;
 using UnityEngine;
 
 namespace Assets.Studio2.Scripts.Views.Entities3DView
@@ -22,6 +24,14 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
         {
             Entity = entity;
             gameObject.name = entity.name;
+        }
+
+        /// <summary>Hidden while a mode hides it, else the visibility the user set on it.</summary>
+        public EntityVisibilityState GetVisibilityState()
+        {
+            if (IsHiddenByMode)
+                return EntityVisibilityState.Hidden;
+            return Entity.TryGetComponent(out AnimatableComponent animatable) ? animatable.entityVisibilityState : EntityVisibilityState.Visible;
         }
 
         public void SetSelected(bool isSelected) => IsSelected = isSelected;

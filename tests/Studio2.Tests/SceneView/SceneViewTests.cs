@@ -1,0 +1,178 @@
+using System;
+using System.IO;
+using System.Linq;
+using Assets.Studio2.Scripts.UI.DragAndDrop;
+using Assets.Studio2.Scripts.Views.Entities3DView;
+using Entities;
+using Entities.Animation.Actions.LiveActions;
+using Entities.Components;
+using Entities.Components.Animation;
+using Entities.Components.LiveInput;
+using GarmeDor.models.ValueObjects;
+using Studio2.Scripts.Controllers.TransformGizmo;
+using Studio2.Scripts.Utilities;
+using EntityTypes.Enums;
+using StudioRuntimes;
+using StudioRuntimes.Managers;
+using UnityEngine;
+using Xunit;
+using AxisEnum = Studio2.Scripts.Controllers.TransformGizmo.TransformGizmoActionAxis.TransformGizmoActionAxisEnum;
+
+namespace Studio2.Tests.SceneView
+{
+    public class SceneViewTests
+    {
+        private sealed class SceneWithEverything
+        {
+            public IStudioScene Scene;
+            public Entity ActorA, ActorB, Character, Coil, Suit;
+            public BodyCaptureLiveAction SuitAction;
+        }
+
+        /// <summary>Opens a scene through the scene manager with two actors, a character, a Coil Pro and a live suit.</summary>
+        private static SceneWithEverything OpenScene()
+        {
+            var manager = new StudioSceneManager(Path.Combine(Path.GetTempPath(), "studio2-sceneview-" + Guid.NewGuid()));
+            var s = new SceneWithEverything { Scene = manager.OpenScene(new SceneId("scene-" + Guid.NewGuid()), new ProjectId("project-d"), "Scene view") };
+            s.ActorA = AddActor(s.Scene, "Actor A");
+            s.ActorB = AddActor(s.Scene, "Actor B");
+            s.Character = new Entity("Character");
+            s.Character.AddComponent(new HumanoidComponent());
+            s.Character.AddComponent(new AnimatableComponent());
+            s.Scene.world.AddEntity(s.Character);
+            s.Coil = new Entity("Coil Pro");
+            s.Coil.AddComponent(new CoilProComponent("CP-1"));
+            s.Scene.world.AddEntity(s.Coil);
+            s.Suit = new Entity("Suit");
+            s.Suit.AddComponent(new SmartsuitProComponent("SP-1"));
+            s.Scene.world.AddEntity(s.Suit);
+            s.SuitAction = new BodyCaptureLiveAction("Suit", "SP-1", s.Suit);
+            s.Scene.world.animation.sceneLiveActions.Add(s.SuitAction);
+            return s;
+        }
+
+        private static Entity AddActor(IStudioScene scene, string name)
+        {
+            var actor = new Entity(name);
+            actor.AddComponent(new NewtonComponent());
+            actor.AddComponent(new AnimatableComponent());
+            actor.AddChild(new Entity("Hips"));
+            scene.world.AddEntity(actor);
+            return actor;
+        }
+
+        [Fact]
+        public void D1_3DView_LoadsOpenedScene_SelectsRootOfPickedBone_AndRecordingShowsOnlyRecordedActors()
+        {
+            var s = OpenScene();
+            var visualizer = new GameObject("Entities3DView").AddComponent<EntityVisualizer>();
+            Assert.Same(visualizer, EntityVisualizer.Instance);
+
+            visualizer.LoadScene(s.Scene);
+            foreach (var entity in new[] { s.ActorA, s.ActorB, s.Character, s.Coil, s.Suit })
+                Assert.True(visualizer.TryGetVisualizedEntity(entity, out _), entity.name);
+
+            visualizer.SelectEntity(s.ActorB.children[0]);
+            Assert.Same(s.ActorB, visualizer.SelectedEntity);
+            visualizer.TryGetVisualizedEntity(s.ActorB, out var actorB);
+            Assert.True(actorB.IsSelected);
+
+            visualizer.SetRecordingVisibility(true, new[] { s.ActorA });
+            visualizer.TryGetVisualizedEntity(s.ActorA, out var actorA);
+            visualizer.TryGetVisualizedEntity(s.Character, out var character);
+            visualizer.TryGetVisualizedEntity(s.Coil, out var coil);
+            Assert.False(actorA.IsHiddenByMode);
+            Assert.True(actorB.IsHiddenByMode);
+            Assert.True(character.IsHiddenByMode);
+            Assert.False(coil.IsHiddenByMode);
+            Assert.False(visualizer.CanSetVisibilityState(s.ActorB));
+
+            visualizer.SetRecordingVisibility(false, null);
+            Assert.False(actorB.IsHiddenByMode);
+
+            var removed = s.ActorA;
+            s.Scene.world.RootEntities.Remove(removed);
+            visualizer.OnEntityRemoved(removed);
+            Assert.False(visualizer.TryGetVisualizedEntity(removed, out _));
+            visualizer.UnloadScene();
+            Assert.False(visualizer.TryGetVisualizedEntity(s.ActorB, out _));
+        }
+
+        [Fact]
+        public void D3_DroppingSuitOnActorIn3DView_PassesTheLiveAction_ClipIsRefused()
+        {
+            var s = OpenScene();
+            var receiver = new GameObject("Actor A").AddComponent<DragAndDropReceiver3D>();
+            receiver.SetReceiverValidTypes(DragAndDropObjectType.INPUT_DEVICE_BODY | DragAndDropObjectType.INPUT_DEVICE_HAND_LEFT |
+                                           DragAndDropObjectType.INPUT_DEVICE_HAND_RIGHT | DragAndDropObjectType.INPUT_DEVICE_FACE |
+                                           DragAndDropObjectType.CHARACTER);
+            DragAndDropOperationEventArgs received = null;
+            receiver.onDragAndDropOperationReceived += (_, e) => received = e;
+
+            var suitDrag = new DragAndDropSenderInitializationArgs(DragAndDropObjectType.INPUT_DEVICE_BODY, s.SuitAction);
+            Assert.False(receiver.ReceiveDrop(suitDrag));
+
+            receiver.Initialize();
+            Assert.False(receiver.ReceiveDrop(new DragAndDropSenderInitializationArgs(DragAndDropObjectType.CLIP)));
+            Assert.Null(received);
+
+            Assert.True(receiver.ReceiveDrop(suitDrag));
+            Assert.Equal(DragAndDropObjectType.INPUT_DEVICE_BODY, received.operationType);
+            Assert.Same(s.SuitAction, received.sender.BodyCaptureLiveActionToSend);
+        }
+
+        [Fact]
+        public void D6_GizmoDrag_RaisesAxisOffsets_OnlyForAMovablePosition_EndGivesWholeDrag()
+        {
+            var s = OpenScene();
+            var gizmo = new GameObject("Transform gizmo").AddComponent<TransformGizmoBehaviour>();
+            var moves = new System.Collections.Generic.List<(UnityEngine.Vector3, AxisEnum)>();
+            (UnityEngine.Vector3 offset, AxisEnum axis)? ended = null;
+            gizmo.gizmoTranslateEvent.AddListener((d, a) => moves.Add((d, a)));
+            gizmo.gizmoEndDragEvent.AddListener((d, a) => ended = (d, a));
+
+            gizmo.SetShowGizmos(true);
+            gizmo.SetAllowedTranslateAxes(new UIEntityTransform());
+            gizmo.Drag(AxisEnum.TRANSLATE_X, new UnityEngine.Vector3(1, 0, 0));
+            Assert.Empty(moves);
+
+            gizmo.SetAllowedTranslateAxes(new UIEntityTransform(TransformType.Position, s.ActorA, s.Scene));
+            gizmo.Drag(AxisEnum.TRANSLATE_X, new UnityEngine.Vector3(0.5f, 0, 0));
+            gizmo.Drag(AxisEnum.TRANSLATE_X, new UnityEngine.Vector3(0.25f, 0, 0));
+            gizmo.EndDrag(AxisEnum.TRANSLATE_X);
+
+            Assert.Equal(2, moves.Count);
+            Assert.Equal(AxisEnum.TRANSLATE_X, moves[0].Item2);
+            Assert.Equal(0.75f, ended.Value.offset.x, 3);
+
+            gizmo.SetShowGizmos(false);
+            gizmo.Drag(AxisEnum.TRANSLATE_X, new UnityEngine.Vector3(1, 0, 0));
+            Assert.Equal(2, moves.Count);
+        }
+
+        [Fact]
+        public void D6_CoilInnerSphere_HiddenWhenFar_FadesInNearLimit_SaturatedInsideMinimumRange()
+        {
+            float fade = -1f;
+            bool enabled = false, saturated = false;
+            var logic = new InnerCoilSphereLogic(0.3f, 0.5f, 0.1f, f => fade = f, e => enabled = e, x => saturated = x);
+
+            logic.ApplyMinimumDistanceToShader(float.MaxValue);
+            Assert.False(enabled);
+            Assert.Equal(0f, fade);
+
+            logic.ApplyMinimumDistanceToShader(0.45f);
+            Assert.True(enabled);
+            Assert.False(saturated);
+            Assert.Equal(0.5f, fade, 3);
+
+            logic.ApplyMinimumDistanceToShader(0.2f);
+            Assert.True(saturated);
+            Assert.Equal(1f, fade, 3);
+
+            logic.ForceHideInnerSphere();
+            Assert.False(enabled);
+            Assert.False(saturated);
+        }
+    }
+}

@@ -69,6 +69,7 @@ namespace Studio2.Tests.TaskManagement
             Assert.False(scheduler.IsProcessing);
             scheduler.Resume();
             Assert.True(done.Wait(WAIT));
+            WaitUntil(() => events.Count == 9);
 
             Assert.Equal(new[] { "a", "b", "c" }, order);
             Assert.Equal(new[] { "scheduled 1", "scheduled 2", "scheduled 3", "initiated 1", "completed 1", "initiated 2", "completed 2", "initiated 3", "completed 3" }, events);

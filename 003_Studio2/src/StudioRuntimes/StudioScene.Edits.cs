@@ -72,10 +72,11 @@ namespace StudioRuntimes
         public void RangeChangeCommand(AnimationClip clip, BaseLayer layer, TimeRangeLong range) =>
             SetUndoable(layer.range, range, value => SetLayerRange(layer, value));
 
-        /// <summary>Cuts a layer down to the part of it inside <paramref name="range"/>.</summary>
+        /// <summary>Sets a layer's range to the part of its recorded data inside <paramref name="range"/>.</summary>
         public void TrimLayerCommand(AnimationClip clip, BaseLayer layer, TimeRangeLong range)
         {
-            var trimmed = new TimeRangeLong(TimeLong.Max(layer.range.start, range.start), TimeLong.Min(layer.range.end, range.end));
+            var data = layer is BaseTimeActionLayer timeLayer ? timeLayer.untrimmedRange : layer.range;
+            var trimmed = new TimeRangeLong(TimeLong.Max(data.start, range.start), TimeLong.Min(data.end, range.end));
             if (trimmed.end < trimmed.start)
                 throw new ArgumentException("The trim range does not overlap the layer", nameof(range));
 

@@ -31,7 +31,7 @@ namespace Entities.Animation
         public BaseLayer GetLayer(LayerRole role) => GetLayers().FirstOrDefault(l => l.role == role);
 
         public BaseLayer GetBodyLayer() => GetLayer(LayerRole.Suit);
-        public BaseLayer GetSmartsuitProLayer() => GetBodyLayer();
+        public TimeActionInstanceLayer GetSmartsuitProLayer() => GetBodyLayer() as TimeActionInstanceLayer;
         public bool HasLeftHandLayer() => GetLeftHandLayer() != null;
         public BaseLayer GetLeftHandLayer() => GetLayer(LayerRole.GloveL);
         public bool HasRightHandLayer() => GetRightHandLayer() != null;

@@ -53,7 +53,7 @@ namespace Entities.Animation
 
         public virtual ClipType clipType => ClipType.Single;
 
-        [JsonProperty("layers", Order = 1, ObjectCreationHandling = ObjectCreationHandling.Replace)]
+        [JsonProperty("layers", Order = 1, ObjectCreationHandling = ObjectCreationHandling.Replace, ItemTypeNameHandling = TypeNameHandling.Auto)]
         private List<BaseLayer> SerializedLayers
         {
             get => _layers.ToList();

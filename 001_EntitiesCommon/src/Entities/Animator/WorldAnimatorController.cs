@@ -190,7 +190,7 @@ namespace Entities.Animator
                 _recordedLayers.Clear();
                 foreach (var action in actions)
                 {
-                    var layer = new BaseLayer { role = action.layerRole, liveInput = new ComponentReference(action.GetLiveInputComponent<BaseLiveInputComponent>()) };
+                    var layer = new TimeActionInstanceLayer { role = action.layerRole, liveInput = new ComponentReference(action.GetLiveInputComponent<BaseLiveInputComponent>()) };
                     layer.action.constraints.AddRange(BaseConstraint.CreateDefaults(action.layerRole));
                     _recordedLayers[action] = layer;
                     action.onFrameReceived += LiveAction_onFrameReceived;
@@ -300,6 +300,7 @@ namespace Entities.Animator
                 foreach (var pair in group.Where(p => p.Value.action.baseFCurves.Count > 0))
                 {
                     pair.Value.range = range;
+                    ((TimeActionInstanceLayer)pair.Value).untrimmedRange = range;
                     pair.Value.target = new ComponentReference(target.transform);
                     if (target.GetComponent<AnimatableComponent>() is AnimatableComponent animatable)
                     {

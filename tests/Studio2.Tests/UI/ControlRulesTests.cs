@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Studio2.Tests.UI
 {
-    [Collection("Unity")]
+    [Collection("UI")]
     public class ControlRulesTests
     {
         [Fact]

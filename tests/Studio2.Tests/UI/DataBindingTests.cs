@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Studio2.Tests.UI
 {
-    [Collection("Unity")]
+    [Collection("UI")]
     public class DataBindingTests
     {
         // C4: a Toggle bound by path to a panel's public member follows it after the panel raises OnValueChanged.

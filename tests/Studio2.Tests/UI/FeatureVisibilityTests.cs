@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Studio2.Tests.UI
 {
-    [Collection("Unity")]
+    [Collection("UI")]
     public class FeatureVisibilityTests
     {
         // A3: a UI element carrying a FeatureFlagBehaviour shows only when its named UI feature flag is on

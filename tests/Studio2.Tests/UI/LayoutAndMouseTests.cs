@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Studio2.Tests.UI
 {
-    [Collection("Unity")]
+    [Collection("UI")]
     public class LayoutAndMouseTests
     {
         // C6: dragging a panel's right resize handle widens the panel within its limits; hovering the handle shows

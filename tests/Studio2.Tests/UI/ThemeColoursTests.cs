@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Studio2.Tests.UI
 {
-    [Collection("Unity")]
+    [Collection("UI")]
     public class ThemeColoursTests
     {
         // A8: StudioColorManager gives the colour of a UI or studio tag from the scene's current theme.

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Studio2.Tests.UI
 {
-    [Collection("Unity")]
+    [Collection("UI")]
     public class TooltipTests
     {
         // C3: hovering an element shows its tooltip after the delay (wrapped text, shortcut keys, at the pointer);

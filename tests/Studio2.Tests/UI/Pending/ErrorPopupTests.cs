@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Studio2.Tests.UI
 {
-    [Collection("Unity")]
+    [Collection("UI")]
     public class ErrorPopupTests
     {
         // C1: ErrorPopupPanel.ShowMessage shows the error's title and code from the list of known errors with a

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Studio2.Tests.UI
 {
-    [Collection("Unity")]
+    [Collection("UI")]
     public class HideFeaturesTests
     {
         // A3: development features show by environment; typing IDDQD toggles the god mode, which shows them all,

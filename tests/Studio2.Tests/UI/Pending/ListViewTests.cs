@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Studio2.Tests.UI
 {
-    [Collection("Unity")]
+    [Collection("UI")]
     public class ListViewTests
     {
         // C5: an instancer makes one entry view per item of its list, in order, and follows the list as items

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Studio2.Tests.UI
 {
-    [Collection("Unity")]
+    [Collection("UI")]
     public class NotificationTests
     {
         // C2: each notification logged shows as a toast; a toast fades out after 5 s (1 s fade) unless persistent,

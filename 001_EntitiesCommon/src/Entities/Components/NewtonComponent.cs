@@ -146,14 +146,26 @@ namespace Entities.Components
             return state == CoilCalibrationState.Ready;
         }
 
-        public void SetCalibrationState(bool calibrated, BalancedNewtonPose pose)
+        /// <summary>Whether the actor is held in its calibration pose and place by a running calibration.</summary>
+        public bool isInCalibrationState { get; private set; }
+
+        /// <summary>Puts the actor into (true) or takes it out of (false) the calibration flow, holding the given pose.</summary>
+        public void SetCalibrationState(bool inCalibration, BalancedNewtonPose pose)
         {
             calibrationPose = pose;
-            SetValue(ref _isCalibrated, calibrated, nameof(isCalibrated));
+            isInCalibrationState = inCalibration;
         }
 
-        public void SetCalibrationState(bool calibrated, CommandAPICalibrationInput input) =>
-            SetCalibrationState(calibrated, input.useCustomPose ? BalancedNewtonPose.TPose : BalancedNewtonPose.Standing);
+        public void SetCalibrationState(bool inCalibration, CommandAPICalibrationInput input) =>
+            SetCalibrationState(inCalibration, input.useCustomPose ? BalancedNewtonPose.TPose : BalancedNewtonPose.Standing);
+
+        /// <summary>Takes the paired devices' present reading as the actor's <see cref="calibrationPose"/>.</summary>
+        public void Calibrate()
+        {
+            if (!IsCalibrationAllowed(out var reason))
+                throw new System.InvalidOperationException(reason);
+            SetValue(ref _isCalibrated, true, nameof(isCalibrated));
+        }
 
         /// <summary>The hips in world space, or the actor's root when it has no hips bone.</summary>
         public Vector3 GetCenterOfMass()

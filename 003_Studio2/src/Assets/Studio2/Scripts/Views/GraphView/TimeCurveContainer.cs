@@ -1,6 +1,5 @@
 using System;
 using Entities.Animation.AnimXCurves;
-using Entities.Interfaces;
 using UnityEngine;
 
 namespace Assets.Studio2.Scripts.Views.GraphView

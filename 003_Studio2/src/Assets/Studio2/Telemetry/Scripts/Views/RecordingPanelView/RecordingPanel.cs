@@ -43,7 +43,7 @@ namespace Studio2.Scripts.Views.RecordingPanelView
         [SerializeField]
         private FloatingPanelHookOnRequest calibrationPanelHook;
         [SerializeField]
-        private Assets.Studio2.Scripts.UI.LocalTimer recordingTimer;
+        private LocalTimer recordingTimer;
         [StudioInject(StudioInjectionKey.IMixPanelTrackingManager)]
         private readonly IStudioMixPanelTrackingManager _mixPanelTrackingManager;
         [StudioInject(StudioInjectionKey.DashboardAPI)]
@@ -355,7 +355,7 @@ namespace Studio2.Scripts.Views.RecordingPanelView
                     }
                     else
                     {
-                        ErrorPopupPanel.ShowMessage(ErrorCode.RECORDING_START_FAILED, transform: transform);
+                        ErrorPopupPanel.ShowMessage(ErrorCode.RECORDING_START_FAILED, null, obj: transform);
                     }
                 }
                 catch (Exception e)

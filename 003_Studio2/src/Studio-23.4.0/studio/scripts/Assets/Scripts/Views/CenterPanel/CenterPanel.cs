@@ -185,7 +185,7 @@ namespace Assets.Studio2.Scripts.Views.CenterPanelView
 
         private void Undo()
         {
-            if (StudioUIManager.uiContextManager.BlockActionInStates(recordingBlocks: false))
+            if (StudioUIManager.uiContextManager.BlockActionInStates(allowWhileRecording: false))
             {
                 return;
             }
@@ -195,7 +195,7 @@ namespace Assets.Studio2.Scripts.Views.CenterPanelView
 
         private void Redo()
         {
-            if (StudioUIManager.uiContextManager.BlockActionInStates(recordingBlocks: false))
+            if (StudioUIManager.uiContextManager.BlockActionInStates(allowWhileRecording: false))
             {
                 return;
             }

@@ -1,0 +1,72 @@
+using System.Collections.Generic;
+using Assets.Studio2.Scripts.Views.GraphView;
+using Entities.Animation.AnimXCurves;
+using EntityTypes;
+using Studio2.Scripts.Views.GraphView.UI;
+using Studio2.Tests.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Studio2.Tests.Capture
+{
+    [Collection("Unity")]
+    public class GraphKeyTests
+    {
+        private static FloatCurve Curve(int keys)
+        {
+            var curve = new FloatCurve();
+            for (int i = 0; i < keys; i++)
+            {
+                curve.AddKey(new TimeLong(i * 0.5), i);
+            }
+            return curve;
+        }
+
+        [Fact]
+        public void E5_deleting_the_selected_graph_keys_removes_them_from_the_curve()
+        {
+            var curve = Curve(4);
+            var entryObject = UnityHost.NewInactive("GraphInterfaceEntry");
+            var entry = entryObject.AddComponent<GraphInterfaceEntry>();
+            entryObject.SetActive(true);
+            ((IViewGeneric)entry).InitializeData(new TimeCurveContainer(curve, "Hips.y"));   // as the GraphElementsManager instancer does
+            var removed = new List<GraphKey>();
+            entry.onSelectedKeyRemoved += (_, key) => removed.Add(key);
+
+            entry.SelectKey(1, false);
+            entry.SelectKey(3, true);
+            entry.DeleteSelectedKeys();
+
+            Assert.Equal(2, curve.keyCount);
+            Assert.Equal(0.0, curve.GetKeyTime(0).GetSeconds(), 3);
+            Assert.Equal(1.0, curve.GetKeyTime(1).GetSeconds(), 3);
+            Assert.Equal(2, removed.Count);
+            Assert.Empty(entry.selectedKeys);
+            Object.DestroyImmediate(entryObject);
+        }
+
+        [Fact]
+        public void A_plain_click_replaces_the_selection_and_a_modifier_click_on_a_selected_key_deselects_it()
+        {
+            var curve = Curve(3);
+            var entryObject = UnityHost.NewInactive("GraphInterfaceEntry");
+            var entry = entryObject.AddComponent<GraphInterfaceEntry>();
+            entryObject.SetActive(true);
+            ((IViewGeneric)entry).InitializeData(new TimeCurveContainer(curve, "Hips.x"));
+            var singleSelections = 0;
+            entry.onSelectSingleKeyInThisEntry += (_, _) => singleSelections++;
+
+            entry.SelectKey(0, false);
+            entry.SelectKey(1, true);
+            entry.SelectKey(2, false);        // replaces both
+            Assert.Equal(new TimeLong(1.0), Assert.Single(entry.selectedKeys).time);
+            entry.SelectKey(2, true);         // toggles it off
+            Assert.Empty(entry.selectedKeys);
+            Assert.Equal(2, singleSelections);
+
+            entry.DeleteSelectedKeys();       // nothing selected: the curve keeps its keys
+            Assert.Equal(3, curve.keyCount);
+            Object.DestroyImmediate(entryObject);
+        }
+    }
+}

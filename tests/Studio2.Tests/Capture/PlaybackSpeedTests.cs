@@ -25,7 +25,7 @@ namespace Studio2.Tests.Capture
             shortcutsObject.AddComponent<ShortcutsManager>();
             var panelObject = UnityHost.NewInactive("PlaybackSpeedPanel");
             var panel = panelObject.AddComponent<PlaybackSpeedFloatingPanel>();
-            var slider = panelObject.AddComponent<Slider>().WithSerializedEvents();
+            var slider = panelObject.AddComponent<Slider>();
             slider.maxValue = 6;   // one step per allowed multiplier, as in the scene
             panelObject.SetActive(true);
             slider.onValueChanged.AddListener(panel.OnSliderValueChanged);   // the slider's binding in the scene

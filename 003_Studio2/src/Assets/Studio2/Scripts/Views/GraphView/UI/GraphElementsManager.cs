@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Studio2.Scripts.Models;
-using Studio2.Scripts.Views.CaptureOptionsView;
 using Studio2.Scripts.Views.GraphView;
 using Studio2.Scripts.Views.GraphView.UI;
 using UnityEngine;

@@ -33,6 +33,8 @@ namespace Studio2.Tests.Capture
             panel.onPlaybackSpeedChanged += (_, multiplier) => StudioRuntimeUnity.worldAnimator.Value.PlaybackSpeedMultiplier = multiplier;
             UnityPlayerLoop.RunFrame(0.02f);
 
+            var textRefreshes = 0;
+            panel.onValueChanged += (_, _) => textRefreshes++;
             panel.OpenFloatingPanel();
             slider.value = 4;
             Assert.Equal("2x", panel.PlaybackSpeedText);
@@ -40,6 +42,7 @@ namespace Studio2.Tests.Capture
             slider.value = 1;
             Assert.Equal("1/4x", panel.PlaybackSpeedText);
             Assert.Equal(0.25f, scene.worldAnimatorController.PlaybackSpeedMultiplier);
+            Assert.Equal(2, textRefreshes);   // the popup's text is read again while the slider is dragged
 
             Input.PressKey(KeyCode.Escape);
             UnityPlayerLoop.RunFrame(0.02f);

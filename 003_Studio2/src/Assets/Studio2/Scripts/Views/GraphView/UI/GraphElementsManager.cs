@@ -26,7 +26,7 @@ namespace Assets.Studio2.Scripts.Views.GraphView.UI
             entry.onKeyDragging += Entry_onKeyDragging;
             entry.onKeyEndDragging += Entry_onKeyEndDragging;
             
-            onGraphEntryAdded(this, entry);
+            onGraphEntryAdded?.Invoke(this, entry);
         }
 
         void UpdateBezierHandleVisibility()
@@ -58,7 +58,7 @@ namespace Assets.Studio2.Scripts.Views.GraphView.UI
             entry.onKeyDragging -= Entry_onKeyDragging;
             entry.onKeyEndDragging -= Entry_onKeyEndDragging;
             
-            onGraphEntryRemoved(this, entry);
+            onGraphEntryRemoved?.Invoke(this, entry);
         }
 
         public void DeleteSelectedKeys()

@@ -222,7 +222,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration {
         }
 
         private void EndCalibrationFlow(CalibrationRequestArgs args) {
-            StudioUIManager.FireOnNewtonCalibrated(args.ActorsToCalibrate[0]);
+            StudioUIManager.FireOnNewtonCalibrated(args.ActorsToCalibrate.FirstOrDefault());
             StudioUIManager.uiContextManager.SetIsInCalibrationMode(false);
             ClearAllActorsCalibrationState(args.ActorsToCalibrate);
             EntityVisualizer.Instance.SetCalibrationVisibility(false);

@@ -36,6 +36,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.FloatingPanels
         public void OnSliderValueChanged(float sliderValue)
         {
             SliderValue = sliderValue;
+            RaiseOnValueChanged();
             onPlaybackSpeedChanged?.Invoke(this, _playbackSpeedMultiplier);
         }
     }

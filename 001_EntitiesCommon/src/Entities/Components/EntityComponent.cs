@@ -20,6 +20,9 @@ namespace Entities.Components
 
         public virtual string FriendlyName => Name;
 
+        /// <summary>Another component of the same entity, as Unity's Component.GetComponent.</summary>
+        public T GetComponent<T>() where T : class => entity?.GetComponent<T>();
+
         protected void SetValue<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))

@@ -1,4 +1,4 @@
-using Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.LocomotionFilter;
+using Assets.Studio2.Scripts.Views.SceneView;
 
 public partial class StudioUIManagerConfig
 {

@@ -1,3 +1,4 @@
+using System;
 using Entities.Animation.Layers;
 using Entities.Helper;
 using EntityTypes;
@@ -15,5 +16,11 @@ namespace StudioRuntimes
 
         /// <summary>Told the playback time; pending changes are processed while playback is paused.</summary>
         void CurrentTimeChanged(TimeLong time, bool isPlaying);
+
+        /// <summary>Whether changed layer parts wait to be processed (until playback pauses).</summary>
+        bool HasPendingChanges { get; }
+
+        /// <summary>Raised when <see cref="HasPendingChanges"/> changes.</summary>
+        event EventHandler onPendingChanged;
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Entities.Animation.Layers;
@@ -13,6 +14,17 @@ namespace StudioRuntimes
         private readonly object _lock = new object();
         private readonly Dictionary<BaseLayer, TimeRangeLong> _pending = new Dictionary<BaseLayer, TimeRangeLong>();
 
+        public event EventHandler onPendingChanged;
+
+        public bool HasPendingChanges
+        {
+            get
+            {
+                lock (_lock)
+                    return _pending.Count > 0;
+            }
+        }
+
         public PostProcessController(World world)
         {
             _world = world;
@@ -23,11 +35,17 @@ namespace StudioRuntimes
             if (range.start == TimeLong.zero && range.end == TimeLong.zero)
                 range = layer.range;
 
+            bool wasPending;
             lock (_lock)
+            {
+                wasPending = _pending.Count > 0;
                 _pending[layer] = _pending.TryGetValue(layer, out var existing) ? existing.Union(range) : range;
+            }
 
             if (processNow)
                 ProcessPending();
+            else if (!wasPending)
+                onPendingChanged?.Invoke(this, EventArgs.Empty);
         }
 
         public void RestartAllLayers()
@@ -55,6 +73,9 @@ namespace StudioRuntimes
 
             foreach (var item in work)
                 item.Key.RequestChange(item.Value);
+
+            if (work.Count > 0)
+                onPendingChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

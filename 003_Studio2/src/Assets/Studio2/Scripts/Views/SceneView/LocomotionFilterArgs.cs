@@ -1,7 +1,7 @@
 using System;
 using Entities.Animation.Constraints;
 
-namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.LocomotionFilter
+namespace Assets.Studio2.Scripts.Views.SceneView
 {
     /// <summary>The locomotion (foot-lock) filter of the active clip: which one it has and whether it is on.</summary>
     public class LocomotionFilterArgs : EventArgs

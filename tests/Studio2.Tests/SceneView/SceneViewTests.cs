@@ -174,5 +174,14 @@ namespace Studio2.Tests.SceneView
             Assert.False(enabled);
             Assert.False(saturated);
         }
+        [Fact]
+        public void OutlinerSections_ClipsAndFoldersShareTheirSection_EachOtherKindHasItsOwn()
+        {
+            Assert.Equal(SceneElementType.Clip.GetCollapsibleSection(), SceneElementType.Folder.GetCollapsibleSection());
+            var kinds = new[] { SceneElementType.Actor, SceneElementType.Character, SceneElementType.Clip, SceneElementType.LiveInput,
+                                SceneElementType.CoilPro, SceneElementType.GenericEntity };
+            Assert.Equal(kinds.Length, kinds.Select(x => x.GetCollapsibleSection()).Distinct().Count());
+            Assert.Throws<ArgumentOutOfRangeException>(() => SceneElementType.NotDefined.GetCollapsibleSection());
+        }
     }
 }

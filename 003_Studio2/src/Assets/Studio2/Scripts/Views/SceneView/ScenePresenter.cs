@@ -930,7 +930,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             {
                 foreach (var clip in player.GetClips())
                 {
-                    totalDuration += clip.GetLayersDuration();
+                    totalDuration += (float)clip.GetLayersDuration().GetSeconds();
                 }
             }
 

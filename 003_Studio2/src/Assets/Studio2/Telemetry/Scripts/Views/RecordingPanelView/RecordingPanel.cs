@@ -4,14 +4,10 @@ using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Managers;
 using Assets.Studio2.Scripts.UI;
 using Assets.Studio2.Scripts.Views.SceneView;
-using DragObject;
 using EntityTypes;
 using EntityTypes.CommandApiTypes;
 using Newtonsoft.Json;
-using Studio.Scripts.Common.UI;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
-using Studio.Scripts.Telemetry.Actors.ActorView;
-using Studio.Scripts.Telemetry.Common.Session;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
@@ -19,7 +15,6 @@ using Entities.Abstractions.Helper;
 using Entities.Persistence.Notifications;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Managers.ShortcutsManager;
-using Studio2.Scripts.Managers.TrackingManager;
 using Studio2.Scripts.UI;
 using Studio2.Scripts.UI.ColorManagement;
 using Studio2.Scripts.UI.MessageBox;
@@ -43,7 +38,7 @@ namespace Studio2.Scripts.Views.RecordingPanelView
         [SerializeField]
         private FloatingPanelHookOnRequest calibrationPanelHook;
         [SerializeField]
-        private Assets.Studio2.Scripts.UI.LocalTimer recordingTimer;
+        private LocalTimer recordingTimer;
         [StudioInject(StudioInjectionKey.IMixPanelTrackingManager)]
         private readonly IStudioMixPanelTrackingManager _mixPanelTrackingManager;
         [StudioInject(StudioInjectionKey.DashboardAPI)]
@@ -355,7 +350,7 @@ namespace Studio2.Scripts.Views.RecordingPanelView
                     }
                     else
                     {
-                        ErrorPopupPanel.ShowMessage(ErrorCode.RECORDING_START_FAILED, transform: transform);
+                        ErrorPopupPanel.ShowMessage(ErrorCode.RECORDING_START_FAILED, null, obj: transform);
                     }
                 }
                 catch (Exception e)

@@ -24,11 +24,6 @@ namespace Studio2.Tests.Telemetry
     [Collection(TelemetryCollection.NAME)]
     public class LiveProductionMetricsTests
     {
-        private sealed class ClipsExport : IExportOptions
-        {
-            public Guid[] ClipGuidsToExport { get; init; }
-        }
-
         private static StudioSceneManager NewSceneManager()
         {
             var manager = new StudioSceneManager(Path.Combine(Path.GetTempPath(), "studio2-telemetry-" + Guid.NewGuid()));
@@ -67,7 +62,7 @@ namespace Studio2.Tests.Telemetry
             var context = Guid.NewGuid();
 
             var metric = LiveProductionMetricFactory.InitiateNewExportClipMetric(scene.sceneId, scene.world, context,
-                new ClipsExport { ClipGuidsToExport = new[] { clip.guid } });
+                new ExportOptions { ClipGuidsToExport = new[] { clip.guid } });
             metric.OnExportTaskInitiated();
             await metric.Succeeded();
             await metric.Failed(new IOException("disk full"));

@@ -1,6 +1,5 @@
 using Entities;
 using Studio2.Scripts.Models;
-using Studio2.Scripts.Models.CommandExport;
 
 namespace Assets.Studio2.Scripts.Views.ExporterView.UI
 {

@@ -1,0 +1,7 @@
+namespace Entities.Exporters
+{
+    public enum ExportSkeletonPose
+    {
+        [ExportOption("T-pose", false, "Arms straight out")] TPose
+    }
+}

@@ -1,0 +1,7 @@
+namespace Entities.Exporters
+{
+    public enum ExportSkeletonTarget
+    {
+        [ExportOption("Newton", false, "The Jalvorix Newton skeleton")] Newton
+    }
+}

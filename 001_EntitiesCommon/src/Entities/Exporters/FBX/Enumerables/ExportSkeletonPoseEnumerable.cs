@@ -1,0 +1,9 @@
+namespace Entities.Exporters.FBX.Enumerables
+{
+    public class ExportSkeletonPoseEnumerable : ExportOptionEnumerable<ExportSkeletonPose>
+    {
+        public ExportSkeletonPoseEnumerable(ExportFormats format) : base(format)
+        {
+        }
+    }
+}

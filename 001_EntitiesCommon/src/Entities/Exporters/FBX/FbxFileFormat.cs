@@ -1,0 +1,8 @@
+namespace Entities.Exporters.FBX
+{
+    public enum FbxFileFormat
+    {
+        Binary,
+        Ascii
+    }
+}

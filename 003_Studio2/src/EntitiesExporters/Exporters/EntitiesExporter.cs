@@ -20,7 +20,8 @@ namespace EntitiesExporters.Exporters
             ExportFormats.Fbx => new FbxClipExporter(),
             ExportFormats.Bvh => new BvhClipExporter(),
             ExportFormats.Csv => new CsvClipExporter(),
-            _ => throw new NotSupportedException($"No exporter for {format} in this build")
+            ExportFormats.Gltf => new GltfClipExporter(),
+            _ => throw new NotSupportedException($"Unknown export format {format}")
         };
 
         /// <summary>Samples the clips and writes the file; returns the path written.</summary>

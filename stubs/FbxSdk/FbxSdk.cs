@@ -197,7 +197,7 @@ namespace Autodesk.Fbx
 
         public static FbxExporter Create(FbxManager manager, string name) => new FbxExporter(name);
 
-        /// <summary>False when the file cannot be opened for writing.</summary>
+        /// <summary>False when the file cannot be opened for writing. This stand-in writes ASCII whichever writer is asked for.</summary>
         public bool Initialize(string fileName, bool ascii, int fileVersion)
         {
             try

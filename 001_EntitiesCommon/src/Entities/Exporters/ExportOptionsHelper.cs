@@ -20,12 +20,15 @@ namespace Entities.Exporters
         /// <summary>The time range an export of the clip covers: its play range.</summary>
         public static TimeRangeLong GetTimeRangeLong(IClipPlayer clip) => clip.GetPlayRange();
 
-        /// <summary>The bone name the file carries for a recorded bone.</summary>
+        /// <summary>The bone name the file carries for a recorded bone: the preset's naming set, or the chosen one for Custom.</summary>
         public static string GetExportedBoneName(IExportOptions options, string boneName)
         {
-            var namingSet = options.SkeletonPreset == ExportSkeletonPreset.Mixamo
-                ? ExportSkeletonNamingSet.Mixamo
-                : options.NamingSet;
+            var namingSet = options.SkeletonPreset switch
+            {
+                ExportSkeletonPreset.Mixamo => ExportSkeletonNamingSet.Mixamo,
+                ExportSkeletonPreset.Custom => options.NamingSet,
+                _ => ExportSkeletonNamingSet.Jalvorix
+            };
             return namingSet == ExportSkeletonNamingSet.Mixamo ? "mixamorig:" + boneName : boneName;
         }
     }

@@ -67,7 +67,7 @@ namespace Assets.Studio2.Scripts.Views.LiveStreamingView.UI
         {
             _liveStreamingItem = item;
             _connectionItems.LinkTo(item.liveStreamingConnectionItems);
-            liveStreamingConnectionsManager.SetIsCustomItem(item.target == LiveStreamingTarget.CUSTOM);
+            liveStreamingConnectionsManager.SetIsCustomItem(item.target == LiveStreamingTarget.Custom);
             RaiseOnValueChanged();
         }
 
@@ -83,7 +83,7 @@ namespace Assets.Studio2.Scripts.Views.LiveStreamingView.UI
             RaiseOnValueChanged();
         }
 
-        public Sprite EntryIcon => StudioIconManager.Config.liveStreamingIcons.livestreamingPlugins[_liveStreamingItem?.target ?? LiveStreamingTarget.NONE];
+        public Sprite EntryIcon => StudioIconManager.Config.liveStreamingIcons.livestreamingPlugins[_liveStreamingItem?.target ?? LiveStreamingTarget.Custom];
 
         public string PluginName => _liveStreamingItem?.name;
 

@@ -51,7 +51,7 @@ namespace Assets.Studio2.Scripts.Views.UI.LiveStreamingView
 
         private void DataFormatDropdownField_onDropdownOpenRequest(object sender, EventArgs e)
         {
-            dataFormatDropdownField.InitializeDropdown(_dataFormatDataSource, value.dataFormat.ToString());
+            dataFormatDropdownField.InitializeDropdown(_dataFormatDataSource, value.dataFormat.GetDescription());
         }
 
         public string Ip => value.ip;

@@ -1,0 +1,75 @@
+using System.Linq;
+using Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown;
+using Assets.Studio2.Scripts.Views.LiveStreamingView.UI;
+using Assets.Studio2.Scripts.Views.UI.LiveStreamingView;
+using Studio.LiveStreamFrames.Structs;
+using Studio2.Tests.Preferences;
+using Studio2.Tests.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Studio2.Tests.DeviceJobs
+{
+    [Collection("UnityPlayerLoop")]
+    public class LiveStreamTargetsTests
+    {
+        [Fact]
+        public void ConnectionEditedInItsEntryIsShownOnTheTargetCardAndKeptInThePrefsAcrossARestart()
+        {
+            using var folder = new PrefsFolder();
+            StudioRuntimeUnity.LoadPlayerPrefs();
+            LiveStreamingItem unreal = StudioRuntimeUnity.playerPrefs.liveForwardItems.Single(x => x.target == LiveStreamingTarget.UnrealLiveLink);
+            LiveStreamingConnectionItem connection = unreal.liveStreamingConnectionItems.Single();
+
+            GameObject card = UnityHost.NewInactive("UnrealCard");
+            var cardEntry = card.AddComponent<LiveStreamingCenterPanelEntry>();
+            card.SetActive(true);
+            cardEntry.InitializeData(unreal);
+            Assert.Equal("No connections", cardEntry.LiveForwardingTargets);
+
+            GameObject row = UnityHost.NewInactive("ConnectionRow");
+            var dropdown = row.AddComponent<GenericDropdownField>();
+            var entry = row.AddComponent<LiveStreamingConnectionEntry>();
+            UnityHost.SetField(entry, "dataFormatDropdownField", dropdown);
+            row.SetActive(true);
+            entry.InitializeData(connection);
+
+            entry.SetIp("192.168.1.20");
+            entry.SetPort("14050");
+            entry.ToggleIsIncluded();
+            dropdown.RequestOpenDropdown();
+            Assert.Equal("Jalvorix JSON v3.0 with LZ4 compression", dropdown.SelectedOption.Name);
+            dropdown.SelectOption(dropdown.Options.Single(x => x.Name == "VMC Protocol"));
+            StudioRuntimeUnity.playerPrefs.Save();
+
+            Assert.Equal("VMC Protocol", entry.DataFormat);
+            cardEntry.InitializeData(unreal);
+            Assert.Equal("192.168.1.20:14050", cardEntry.LiveForwardingTargets);
+
+            StudioRuntimeUnity.LoadPlayerPrefs();
+            LiveStreamingConnectionItem kept = StudioRuntimeUnity.playerPrefs.liveForwardItems
+                .Single(x => x.target == LiveStreamingTarget.UnrealLiveLink).liveStreamingConnectionItems.Single();
+            Assert.Equal("192.168.1.20", kept.ip);
+            Assert.Equal(14050, kept.port);
+            Assert.Equal(LiveStreamingDataFormat.VMCProtocol, kept.dataFormat);
+            Assert.True(kept.isIncluded);
+            Object.DestroyImmediate(card);
+            Object.DestroyImmediate(row);
+        }
+
+        [Fact]
+        public void BroadcasterTargetsStartWithTheJsonFourFormatAndOthersWithJsonThree()
+        {
+            using var folder = new PrefsFolder();
+            StudioRuntimeUnity.LoadPlayerPrefs();
+
+            LiveStreamingDataFormat FormatOf(LiveStreamingTarget target) =>
+                StudioRuntimeUnity.playerPrefs.liveForwardItems.Single(x => x.target == target).liveStreamingConnectionItems.Single().dataFormat;
+
+            Assert.Equal(LiveStreamingDataFormat.JalvorixJSON4WithLz4, FormatOf(LiveStreamingTarget.BVHSocketBroadcaster));
+            Assert.Equal(LiveStreamingDataFormat.JalvorixJSON4WithLz4, FormatOf(LiveStreamingTarget.DiGicoDigitalMixingConsoles));
+            Assert.Equal(LiveStreamingDataFormat.JalvorixJSON3WithLz4, FormatOf(LiveStreamingTarget.Blender));
+            Assert.Equal(1000, StudioRuntimeUnity.playerPrefs.liveForwardItems.Single(x => x.target == LiveStreamingTarget.Custom).SortOrder);
+        }
+    }
+}

@@ -106,7 +106,7 @@ namespace Entities.Animation
             TryGetMainTargetEntity(out Entity target) && (options?.Includes(target) ?? true);
 
         /// <summary>The devices the clip's layers were recorded from, each once.</summary>
-        public IEnumerable<BaseLiveInputComponent> GetUniqueLiveInputComponents() =>
+        public List<BaseLiveInputComponent> GetUniqueLiveInputComponents() =>
             _layers.Select(l => l.liveInput.component as BaseLiveInputComponent).Where(c => c != null).Distinct().ToList();
 
         public bool IsEntityWithGuidInClip(Guid entityGuid)

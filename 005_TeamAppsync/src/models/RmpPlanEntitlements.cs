@@ -1,6 +1,6 @@
 using System;
 using Newtonsoft.Json;
-using StudioRuntimes.Managers;
+using StudioRuntimes.FileAPI.Team;
 
 namespace GarmeDor.models
 {

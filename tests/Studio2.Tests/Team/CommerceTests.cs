@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using GarmeDor.models;
 using GarmeDor.models.ValueObjects;
 using StudioRuntimes.Managers;
+using StudioRuntimes.FileAPI.Team;
 using Stubs.Servers;
 using Xunit;
 

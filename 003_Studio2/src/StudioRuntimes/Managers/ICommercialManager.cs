@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using GarmeDor.models;
 using GarmeDor.models.ValueObjects;
+using StudioRuntimes.FileAPI.Team;
 
 namespace StudioRuntimes.Managers
 {

@@ -13,6 +13,7 @@ using Serilog;
 using StudioRuntimes;
 using StudioRuntimes.Login;
 using StudioRuntimes.Managers;
+using StudioRuntimes.FileAPI.Team;
 using StudioRuntimes.MotionLibrary.LocalFilesystem;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Views.LibraryView;

@@ -1,7 +1,7 @@
 using System;
 using GarmeDor.models;
 
-namespace StudioRuntimes.Managers
+namespace StudioRuntimes.FileAPI.Team
 {
     public interface IPlanEntitlements
     {

@@ -43,6 +43,16 @@ namespace Entities.Helper
             return TryFirst(clipPlayer, IsCoilProConnected, out coilPro);
         }
 
+        /// <summary>Whether a Coil Pro is attached to the given actor in one of the clip player's clips.</summary>
+        public static bool IsCoilProAttached(this IClipPlayer clipPlayer, out CoilProComponent coilPro, NewtonComponent newton)
+        {
+            return TryFirst(clipPlayer, (NewtonComponent n, out CoilProComponent c) =>
+            {
+                c = null;
+                return n == newton && IsCoilProAttached(n, out c);
+            }, out coilPro);
+        }
+
         public static bool IsCoilProAttached(IActorClip actorClip, out CoilProComponent coilPro) =>
             IsCoilProAttached((IClipPlayer)actorClip, out coilPro);
 

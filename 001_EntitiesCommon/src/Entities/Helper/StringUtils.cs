@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 
@@ -55,6 +56,14 @@ namespace Entities.Helper
                 words.Append(words.Length == 0 || newWord ? char.ToUpperInvariant(c) : c);
             }
             return words.ToString().Trim();
+        }
+
+        /// <summary>
+        /// Joins a list's elements into one comma-separated string: ["Walk", "Run"] becomes "Walk, Run".
+        /// </summary>
+        public static string StringBuildListElements(this IEnumerable<string> elements)
+        {
+            return elements == null ? string.Empty : string.Join(", ", elements);
         }
     }
 }

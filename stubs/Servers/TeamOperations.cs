@@ -1,5 +1,5 @@
 // Part of the backend stand-in (the Jalvorix AppSync GraphQL APIs): the RMP API of the signed-in user — teams, licences,
-// members, trials, projects, scenes and humanoid mappings — kept from what it is sent. The user is the one the access
+// members, trials, projects, scenes, humanoid mappings and actor presets — kept from what it is sent. The user is the one the access
 // token (from the sign-in stand-in) names. A user signing in for the first time gets a personal team on the free plan.
 // Licences are never upgraded by the stand-in itself: only a test's own call (SetTeamLicense, AddTeamMember, GrantTrials)
 // changes them.
@@ -23,6 +23,7 @@ namespace Stubs.Servers
         private readonly List<JObject> _projects = new List<JObject>();
         private readonly List<JObject> _scenes = new List<JObject>();
         private readonly List<JObject> _humanoidMaps = new List<JObject>();
+        private readonly List<JObject> _actorPresets = new List<JObject>();
 
         public class Team
         {
@@ -70,6 +71,10 @@ namespace Stubs.Servers
             server.Mutation("copyScene", Handler((args, userId) => CopyScene(CreatorTeam(args, userId), args, userId)));
             server.Query("listTeamHumanoidMaps", Handler((args, userId) => new JArray(_humanoidMaps.Where(m => m["team_id"].ToString() == MemberTeam(args, userId).id))));
             server.Mutation("createTeamHumanoidMap", Handler((args, userId) => AddHumanoidMap(CreatorTeam(args, userId), args)));
+            server.Query("listTeamActorPresets", Handler((args, userId) => new JArray(TeamActorPresets(MemberTeam(args, userId)))));
+            server.Mutation("createTeamActorPreset", Handler((args, userId) => AddActorPreset(CreatorTeam(args, userId), args)));
+            server.Mutation("updateTeamActorPreset", Handler((args, userId) => SetActorPresetProfile(ActorPreset(CreatorTeam(args, userId), args), args)));
+            server.Mutation("deleteTeamActorPreset", Handler((args, userId) => RemoveActorPreset(ActorPreset(CreatorTeam(args, userId), args))));
             server.Mutation("deleteScene", Handler((args, userId) => Delete(Modifiable(_scenes, "scene_id", args, userId, "300.004"))));
         }
 
@@ -295,6 +300,39 @@ namespace Stubs.Servers
             var map = new JObject { ["team_id"] = team.id, ["name"] = name, ["bone_map"] = args["bone_map"].ToString() };
             _humanoidMaps.Add(map);
             return map;
+        }
+
+        private IEnumerable<JObject> TeamActorPresets(Team team) => _actorPresets.Where(p => p["team_id"].ToString() == team.id);
+
+        /// <summary>Keeps a new actor preset, as many as the team's plan allows.</summary>
+        private JObject AddActorPreset(Team team, JObject args)
+        {
+            var limit = (int)team.entitlements["actor_presets_limit"];
+            if (TeamActorPresets(team).Count() >= limit)
+            {
+                throw new BackendException("Limit exceeded", $"The team's plan allows {limit} actor presets");
+            }
+            var preset = new JObject { ["team_id"] = team.id, ["preset_id"] = Guid.NewGuid().ToString(), ["profile"] = args["profile"].ToString() };
+            _actorPresets.Add(preset);
+            return preset;
+        }
+
+        private JObject ActorPreset(Team team, JObject args)
+        {
+            return TeamActorPresets(team).FirstOrDefault(p => p["preset_id"].ToString() == args["preset_id"]?.ToString())
+                   ?? throw new BackendException("300.007", $"Actor preset {args["preset_id"]} not found");
+        }
+
+        private static JObject SetActorPresetProfile(JObject preset, JObject args)
+        {
+            preset["profile"] = args["profile"].ToString();
+            return preset;
+        }
+
+        private JObject RemoveActorPreset(JObject preset)
+        {
+            _actorPresets.Remove(preset);
+            return preset;
         }
 
         private static JObject Rename(JObject item, JObject args)

@@ -44,6 +44,13 @@ namespace GarmeDor.schemas
                         bone_map
                     }}";
 
+            public static readonly string ListTeamActorPresets =
+                @"query($team_id: ID!) {
+                    listTeamActorPresets(team_id: $team_id) {
+                        preset_id
+                        profile
+                    }}";
+
             public static readonly string GetTeamAssetCount =
                 @"query($team_id: ID!) {
                     getTeamAssetCount(team_id: $team_id) {
@@ -83,6 +90,27 @@ namespace GarmeDor.schemas
                     createTeamHumanoidMap(team_id: $team_id, name: $name, bone_map: $bone_map) {
                         name
                         bone_map
+                    }}";
+
+            public static readonly string CreateTeamActorPreset =
+                @"mutation($team_id: ID!, $profile: AWSJSON!) {
+                    createTeamActorPreset(team_id: $team_id, profile: $profile) {
+                        preset_id
+                        profile
+                    }}";
+
+            public static readonly string UpdateTeamActorPreset =
+                @"mutation($team_id: ID!, $preset_id: ID!, $profile: AWSJSON!) {
+                    updateTeamActorPreset(team_id: $team_id, preset_id: $preset_id, profile: $profile) {
+                        preset_id
+                        profile
+                    }}";
+
+            public static readonly string DeleteTeamActorPreset =
+                @"mutation($team_id: ID!, $preset_id: ID!) {
+                    deleteTeamActorPreset(team_id: $team_id, preset_id: $preset_id) {
+                        preset_id
+                        profile
                     }}";
 
             public static readonly string DeleteScene =

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Entities.Character.Humanoid;
+using Entities.Components;
 using GarmeDor.models;
 using GarmeDor.models.ValueObjects;
 using GarmeDor.schemas;
@@ -113,6 +114,40 @@ namespace GarmeDor
         {
             return MutateField<HumanoidMapPreset>(FileApiSchema.Mutations.CreateTeamHumanoidMap, "createTeamHumanoidMap",
                 new { team_id = teamId, name, bone_map = JsonConvert.SerializeObject(map) });
+        }
+
+        public async Task<List<ActorProfilePreset>> ListTeamActorPresets(TeamId teamId)
+        {
+            var presets = await QueryField<List<ActorPresetRecord>>(FileApiSchema.Queries.ListTeamActorPresets, "listTeamActorPresets", new { team_id = teamId });
+            return presets.Select(p => p.ToPreset()).ToList();
+        }
+
+        /// <summary>Saves a new actor preset for the team; returns the id the backend gave it.</summary>
+        public async Task<string> CreateTeamActorPreset(TeamId teamId, ActorProfileData profile)
+        {
+            var created = await MutateField<ActorPresetRecord>(FileApiSchema.Mutations.CreateTeamActorPreset, "createTeamActorPreset",
+                new { team_id = teamId, profile = JsonConvert.SerializeObject(profile) });
+            return created.preset_id;
+        }
+
+        public Task UpdateTeamActorPreset(TeamId teamId, ActorProfilePreset preset)
+        {
+            return MutateField<ActorPresetRecord>(FileApiSchema.Mutations.UpdateTeamActorPreset, "updateTeamActorPreset",
+                new { team_id = teamId, preset_id = preset.Id, profile = JsonConvert.SerializeObject(preset.PresetData) });
+        }
+
+        public Task DeleteTeamActorPreset(TeamId teamId, ActorProfilePreset preset)
+        {
+            return MutateField<ActorPresetRecord>(FileApiSchema.Mutations.DeleteTeamActorPreset, "deleteTeamActorPreset",
+                new { team_id = teamId, preset_id = preset.Id });
+        }
+
+        private class ActorPresetRecord
+        {
+            public string preset_id { get; set; }
+            public string profile { get; set; }
+
+            public ActorProfilePreset ToPreset() => new ActorProfilePreset(preset_id, JsonConvert.DeserializeObject<ActorProfileData>(profile));
         }
 
         private class HumanoidMapPreset

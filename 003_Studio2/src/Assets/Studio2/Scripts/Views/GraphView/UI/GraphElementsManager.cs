@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Studio2.Scripts.Models;
-using Studio2.Scripts.Views.CaptureOptionsView;
 using Studio2.Scripts.Views.GraphView;
 using Studio2.Scripts.Views.GraphView.UI;
 using UnityEngine;
@@ -27,7 +26,7 @@ namespace Assets.Studio2.Scripts.Views.GraphView.UI
             entry.onKeyDragging += Entry_onKeyDragging;
             entry.onKeyEndDragging += Entry_onKeyEndDragging;
             
-            onGraphEntryAdded(this, entry);
+            onGraphEntryAdded?.Invoke(this, entry);
         }
 
         void UpdateBezierHandleVisibility()
@@ -59,7 +58,7 @@ namespace Assets.Studio2.Scripts.Views.GraphView.UI
             entry.onKeyDragging -= Entry_onKeyDragging;
             entry.onKeyEndDragging -= Entry_onKeyEndDragging;
             
-            onGraphEntryRemoved(this, entry);
+            onGraphEntryRemoved?.Invoke(this, entry);
         }
 
         public void DeleteSelectedKeys()

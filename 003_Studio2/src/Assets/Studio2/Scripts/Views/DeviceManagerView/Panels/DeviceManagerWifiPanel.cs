@@ -228,7 +228,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
             }
             else
             {
-                _wifiConnectionStatus = wifiSettingsApplied ? DeviceWifiConnectionStates.Settings_written : DeviceWifiConnectionStates.Not_written;
+                _wifiConnectionStatus = wifiSettingsApplied ? DeviceWifiConnectionStates.Connected_NotShowingInStudio : DeviceWifiConnectionStates.NotConnected;
             }
 
             RaiseOnValueChanged();

@@ -64,8 +64,8 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
             {
                 if (FirmwareUpdateAvailable)
                 {
-                    _deviceFirmwareStatus = SelectedUSBDevice == null ? DeviceFirmwareStatus.FirmwareUpdateAvailableMustBeViaUsb
-                        : DeviceFirmwareStatus.FirmwareUpdateAvailable;
+                    _deviceFirmwareStatus = SelectedUSBDevice == null ? DeviceFirmwareStatus.ConnectViaUSB
+                        : DeviceFirmwareStatus.InstallFirmware;
                 }
             }
             RaiseOnValueChanged();

@@ -14,6 +14,7 @@ using Entities.Exporters;
 using EntityTypes;
 using GarmeDor.models.ValueObjects;
 using Studio2.Tests.Entities;
+using Studio2.Tests.Telemetry;
 using StudioRuntimes;
 using StudioRuntimes.Exceptions;
 using StudioRuntimes.Managers;
@@ -96,6 +97,8 @@ namespace Studio2.Tests.Export
         [Fact]
         public async Task On_the_free_plan_a_locked_format_is_refused_and_reset_to_the_default()
         {
+            using var backend = new TelemetryBackend();
+            await StudioRuntimeUnity.SignInAndLoadTeamData(); // a first sign-in: a personal team on the free plan
             var walk = await Record("Walk", 0.3);
             var options = OptionsFor(walk, o => o.Format = ExportFormats.Csv);
 

@@ -4,6 +4,7 @@ using Entities.Exporters;
 using Entities.Persistence;
 using EntitiesExporters.Exporters;
 using StudioRuntimes.Exceptions;
+using StudioRuntimes.FileAPI.Team;
 using StudioRuntimes.Managers;
 using TaskManagement;
 

@@ -26,20 +26,32 @@ namespace DeviceLibrary.Helpers
 
         public static InputDeviceTypes GetInputDeviceType(this IInputDevice inputDevice)
         {
-            InputDevices family = inputDevice.GetInputDevice(false);
-            if (family.IsSmartglove())
+            InputDeviceTypes type = GetInputDeviceType(inputDevice.GetInputDevice(false));
+            return type == InputDeviceTypes.SmartgloveLeft && inputDevice is ISmartgloveInputDevice { IsRight: true }
+                ? InputDeviceTypes.SmartgloveRight
+                : type;
+        }
+
+        /// <summary>
+        /// The input a device model gives; the model does not tell a glove's hand, so a glove counts as left.
+        /// </summary>
+        public static InputDeviceTypes GetInputDeviceType(InputDevices inputDevice)
+        {
+            if (inputDevice.IsSmartglove())
             {
-                return inputDevice is ISmartgloveInputDevice { IsRight: true }
-                    ? InputDeviceTypes.SmartgloveRight
-                    : InputDeviceTypes.SmartgloveLeft;
+                return InputDeviceTypes.SmartgloveLeft;
             }
 
-            return family switch
+            if (inputDevice.IsSmartsuitPro())
             {
-                InputDevices.Suit => InputDeviceTypes.BodyCapture,
+                return InputDeviceTypes.BodyCapture;
+            }
+
+            return inputDevice switch
+            {
                 InputDevices.PERCEPTION_NEURON => InputDeviceTypes.BodyCapture,
                 InputDevices.FaceCapture => InputDeviceTypes.FaceCapture,
-                InputDevices.CoilPro => InputDeviceTypes.CoilPro,
+                InputDevices.CoilPro or InputDevices.CoilProUSB => InputDeviceTypes.CoilPro,
                 _ => InputDeviceTypes.Unknown
             };
         }
@@ -91,8 +103,12 @@ namespace DeviceLibrary.Helpers
         /// </summary>
         public static bool HasDeviceDiagnostics(IInputDevice inputDevice)
         {
-            InputDevices device = inputDevice.GetInputDevice(false);
-            return device.IsSmartsuitPro() || device is InputDevices.Smartgloves;
+            return HasDeviceDiagnostics(inputDevice.GetInputDevice(false));
+        }
+
+        public static bool HasDeviceDiagnostics(InputDevices device)
+        {
+            return device.IsSmartsuitPro() || (device.IsSmartglove() && device != InputDevices.GLOVECAP_WIFI);
         }
 
         /// <summary>

@@ -1,3 +1,5 @@
+using Entities.Helper;
+
 namespace Entities.Components
 {
     /// <summary>An actor profile saved on the team's backend: its id there and the profile (name, colour, measurements).</summary>
@@ -16,6 +18,12 @@ namespace Entities.Components
         public void UpdatePresetData(ActorProfileData presetData)
         {
             PresetData = presetData;
+        }
+
+        /// <summary>After the height changed: the measurements left to their defaults follow the new height.</summary>
+        public void AutoScaleDimensions()
+        {
+            ActorProfileHelper.AutoScaleDimensions(PresetData.Measurements);
         }
     }
 }

@@ -39,6 +39,20 @@ namespace Entities.Helper
             [Dimension.FootLength] = 0.152f
         };
 
+        /// <summary>The measurements the actor-profile panel offers, in the order it shows them.</summary>
+        public static readonly IReadOnlyList<ActorProfileMeasurement> s_UserConfigurableProfileDimensions = new[]
+        {
+            new ActorProfileMeasurement(Dimension.Height, "Height"),
+            new ActorProfileMeasurement(Dimension.ShoulderHeight, "Shoulder height"),
+            new ActorProfileMeasurement(Dimension.ShoulderWidth, "Shoulder width"),
+            new ActorProfileMeasurement(Dimension.ArmSpan, "Arm span"),
+            new ActorProfileMeasurement(Dimension.HipHeight, "Hip height"),
+            new ActorProfileMeasurement(Dimension.HipWidth, "Hip width"),
+            new ActorProfileMeasurement(Dimension.KneeHeight, "Knee height"),
+            new ActorProfileMeasurement(Dimension.AnkleHeight, "Ankle height"),
+            new ActorProfileMeasurement(Dimension.FootLength, "Foot length")
+        };
+
         public static bool IsRequired(Dimension dimension) => dimension == Dimension.Height;
 
         /// <summary>The default of a measurement for the default height; <paramref name="asAutoset"/> marks it as derived (negative).</summary>
@@ -68,6 +82,16 @@ namespace Entities.Helper
             isAutoset = true;
             var height = measurements.TryGetValue(Dimension.Height, out var h) && h > 0f ? h : DefaultHeight;
             return -DerivedFromHeight(dimension, height);
+        }
+
+        /// <summary>Makes the measurements the user did not set follow the current height again.</summary>
+        public static void AutoScaleDimensions(Dictionary<Dimension, float> measurements)
+        {
+            foreach (var dimension in new List<Dimension>(measurements.Keys))
+            {
+                if (measurements[dimension] <= 0f)
+                    measurements[dimension] = GetValue(measurements, dimension, out _);
+            }
         }
 
         public static Dictionary<Dimension, float> CreateDefaultMeasurements()

@@ -9,6 +9,7 @@ using Entities.Helper;
 using Jalvorix.Smartsuit;
 using Jalvorix.Smartsuit.Studio;
 using Serilog;
+using static StudioRuntimeUnity;
 using StudioRuntimes;
 using StudioRuntimes.TransformHandles;
 using StudioRuntimes.Utilities;

@@ -92,6 +92,7 @@ namespace Studio2.Scripts.Views.DetailsView.UI.HumanoidComponent
         {
             var panel = sender as HumanoidMappingStoringSaveFloatingPanel;
             panel.onPanelClose -= HumanoidMappingStoringSaveFloatingPanel_onPanelClose;
+            if (string.IsNullOrWhiteSpace(panel.SelectedPresetName)) return;
             var currentMap = humanoidComponent.CreateNewMapFromReferences();
             StudioRuntimeUnity.CreateHumanoidMapPreset(panel.SelectedPresetName, currentMap);
         }
@@ -116,6 +117,9 @@ namespace Studio2.Scripts.Views.DetailsView.UI.HumanoidComponent
                     return;
                 case ActiveMapSelection.HUMAN_IK:
                     humanoidComponent.AutoMapFromHumanIKConvention();
+                    return;
+                case ActiveMapSelection.USER_PRESET:
+                    humanoidComponent.ApplyBoneMap(panel.selectedBoneMap);
                     return;
             }
         }

@@ -87,7 +87,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.HumanoidMappingStoring
                 return;
             }
 
-            selectedBoneMap = e as HumanoidCharacterBoneMap;
+            selectedBoneMap = e.value as HumanoidCharacterBoneMap;
             selectedMapEnum = ActiveMapSelection.USER_PRESET;
             IsApplyButtonInteractable = true;
             RaiseOnValueChanged();

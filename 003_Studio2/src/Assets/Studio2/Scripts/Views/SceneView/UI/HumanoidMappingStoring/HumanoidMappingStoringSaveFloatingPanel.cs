@@ -20,11 +20,12 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.HumanoidMappingStoring
         {
             base.OnPanelClose();
             presetNameInput.text = "";
+            SelectedPresetName = null;
         }
 
         public void CreateNewMap()
         {
-            StudioRuntimeUnity.CreateHumanoidMapPreset(presetNameInput.text, humanoidComponent.CreateNewMapFromReferences());
+            SelectedPresetName = presetNameInput.text;
             SetPanelVisibility(false);
         }
 

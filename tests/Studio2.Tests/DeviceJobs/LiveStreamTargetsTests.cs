@@ -58,6 +58,44 @@ namespace Studio2.Tests.DeviceJobs
         }
 
         [Fact]
+        public void ConnectionsListShowsARowPerConnectionAndARowAskingForDeletionReportsItsConnection()
+        {
+            using var folder = new PrefsFolder();
+            StudioRuntimeUnity.LoadPlayerPrefs();
+            LiveStreamingItem custom = StudioRuntimeUnity.playerPrefs.liveForwardItems.Single(x => x.target == LiveStreamingTarget.Custom);
+
+            GameObject prefab = UnityHost.NewInactive("ConnectionRowPrefab");
+            var prefabDropdown = prefab.AddComponent<GenericDropdownField>();
+            UnityHost.SetField(prefab.AddComponent<LiveStreamingConnectionEntry>(), "dataFormatDropdownField", prefabDropdown);
+            prefab.SetActive(true);
+            GameObject list = UnityHost.NewInactive("Connections");
+            var manager = list.AddComponent<LiveStreamingConnectionsManager>();
+            UnityHost.SetField(manager, "prefabSource", prefab);
+            list.SetActive(true);
+            LiveStreamingConnectionItem deleted = null;
+            manager.onDeleteEntry += (_, item) => deleted = item;
+
+            manager.SetIsCustomItem(true);
+            manager.SetDataSource(custom.liveStreamingConnectionItems);
+            custom.liveStreamingConnectionItems.Add(new LiveStreamingConnectionItem("10.0.0.7", 15000));
+            UnityPlayerLoop.RunFrame(0.02f);
+
+            var rows = list.GetComponentsInChildren<LiveStreamingConnectionEntry>();
+            Assert.Equal(2, rows.Length);
+            Assert.All(rows, row => Assert.True(row.IsCustomItem));
+            LiveStreamingConnectionEntry added = rows.Single(x => x.Ip == "10.0.0.7");
+            Assert.Equal("15000", added.Port);
+            added.DeleteConnectionEntry();
+            Assert.Same(custom.liveStreamingConnectionItems[1], deleted);
+
+            custom.liveStreamingConnectionItems.Remove(deleted);
+            UnityPlayerLoop.RunFrame(0.02f);
+            Assert.Single(list.GetComponentsInChildren<LiveStreamingConnectionEntry>());
+            Object.DestroyImmediate(list);
+            Object.DestroyImmediate(prefab);
+        }
+
+        [Fact]
         public void BroadcasterTargetsStartWithTheJsonFourFormatAndOthersWithJsonThree()
         {
             using var folder = new PrefsFolder();

@@ -21,6 +21,7 @@ using Xunit;
 
 namespace Studio2.Tests.Export
 {
+    [Collection(Studio2.Tests.Team.TeamBackendCollection.NAME)]
     public class ExportTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "studio2-export-" + Guid.NewGuid());

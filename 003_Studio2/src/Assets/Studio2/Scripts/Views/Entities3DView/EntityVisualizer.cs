@@ -14,7 +14,7 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
     /// Keeps a <see cref="VisualizedEntity"/> for every root entity of the loaded scene and sets what the 3D view shows of them:
     /// selection, outlines, and which entities a mode (recording, clip isolation) hides.
     /// </summary>
-    public class EntityVisualizer : MonoBehaviour
+    public partial class EntityVisualizer : MonoBehaviour
     {
         public static EntityVisualizer Instance { get; private set; }
 
@@ -91,11 +91,14 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
             TryGetVisualizedEntity(entity, out var visualizedEntity) && !visualizedEntity.IsHiddenByMode;
 
         /// <summary>While recording, only the recorded entities (and devices) stay shown.</summary>
-        public void SetRecordingVisibility(bool isRecording, IEnumerable<Entity> entitiesBeingRecorded)
+        public void SetRecordingVisibility(bool isRecording, IEnumerable<Entity> entitiesBeingRecorded) =>
+            ShowOnlyTheseAnimatedEntities(isRecording, entitiesBeingRecorded);
+
+        private void ShowOnlyTheseAnimatedEntities(bool isActive, IEnumerable<Entity> entitiesShown)
         {
-            var recorded = new HashSet<Entity>(entitiesBeingRecorded?.Select(x => x.root) ?? Enumerable.Empty<Entity>());
+            var shown = new HashSet<Entity>(entitiesShown?.Select(x => x.root) ?? Enumerable.Empty<Entity>());
             foreach (var pair in _visualizedEntities)
-                pair.Value.SetHiddenByMode(isRecording && IsAnimated(pair.Key) && !recorded.Contains(pair.Key));
+                pair.Value.SetHiddenByMode(isActive && IsAnimated(pair.Key) && !shown.Contains(pair.Key));
         }
 
         /// <summary>In clip isolation only the entities the active clip animates stay shown.</summary>

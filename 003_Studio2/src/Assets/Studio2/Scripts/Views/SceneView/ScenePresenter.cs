@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
-using Assets.Studio2.Scripts.EntityScriptableStructures;
-using Assets.Studio2.Scripts.UI.Elements;
 using Assets.Studio2.Scripts.Views.Entities3DView;
 using Assets.Studio2.Scripts.Views.SceneView.UI.ActorProfile;
 using DeviceLibrary;
@@ -43,8 +41,6 @@ using Studio2.Scripts.Managers.ShortcutsManager.DataStructures;
 using Studio2.Scripts.Models.DataClasses;
 using Studio2.Scripts.URPUtility;
 using Studio2.Scripts.UI;
-using Studio2.Scripts.UI.ContextMenu.EntryTypes;
-using Studio2.Scripts.UI.ContextMenu.EntryTypes.Components;
 using Studio2.Scripts.UI.MessageBox;
 using Studio2.Scripts.Utilities;
 using StudioRuntimes;
@@ -1000,7 +996,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
         private void DeleteSelectedEntry()
         {
-            if (StudioUIManager.uiContextManager.BlockActionInStates(isRecording: false))
+            if (StudioUIManager.uiContextManager.BlockActionInStates(allowWhileRecording: false))
                 return;
 
             if (SelectedSceneItem == null)
@@ -1595,7 +1591,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
         public void CycleVisibilityState(ISceneOutlinerItem item)
         {
-            if (StudioUIManager.uiContextManager.BlockActionInStates(isRecording: false))
+            if (StudioUIManager.uiContextManager.BlockActionInStates(allowWhileRecording: false))
                 return;
 
             if (!TryGetEntityFromSceneItem(item, out var entity))

@@ -79,7 +79,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             var uiClip = new UIClip(clipPlayer.name,
                                     clipPlayer.guid,
                                     dragandDropObj,
-                                    clipPlayer.GetDuration(),
+                                    (float)clipPlayer.GetDuration().GetSeconds(),
                                     clipPlayer.clipType == ClipType.AniMate,
                                     CoilProHelper.IsCoilProAttached(clipPlayer, out _),
                                     _motionHandler.CreateUIClipMotions(clipPlayer, actorHandler));

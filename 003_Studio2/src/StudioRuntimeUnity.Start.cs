@@ -21,8 +21,12 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
         StudioRuntimeUnity.persistentDataPath = persistentDataPath;
         LoadPlayerPrefs();
         await StartDeviceServices();
+        StartUsageTracking(systemInfo);
         StartSceneServices();
     }
+
+    /// <summary>Usage tracking's start (StudioRuntimeUnity.Unblock.cs); nothing while its files are out of the build.</summary>
+    static partial void StartUsageTracking(Studio2.Scripts.Managers.SystemInfo systemInfo);
 
     private static readonly Lazy<QueueTaskScheduler> s_exportScheduler = new Lazy<QueueTaskScheduler>(
         () => new QueueTaskScheduler(Entities.Abstractions.Helper.Logger.GetLogger<QueueTaskScheduler>()));

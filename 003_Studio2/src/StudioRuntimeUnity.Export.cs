@@ -5,6 +5,7 @@ using Entities.Exporters;
 using GarmeDor.models;
 using StudioRuntimes;
 using StudioRuntimes.Export;
+using StudioRuntimes.FileAPI.Team;
 using StudioRuntimes.Managers;
 
 /// <summary>

@@ -19,6 +19,7 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
     {
         // Each area's services, in the order they depend on each other (the areas add their lines here).
         StudioRuntimeUnity.persistentDataPath = persistentDataPath;
+        LoadPlayerPrefs();
         await StartDeviceServices();
         StartSceneServices();
     }

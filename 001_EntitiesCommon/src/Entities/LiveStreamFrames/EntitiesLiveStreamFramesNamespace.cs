@@ -1,0 +1,4 @@
+// Namespace imported by MixpanelPropertiesBuilder; no type of it is used yet.
+namespace Entities.LiveStreamFrames
+{
+}

@@ -2,6 +2,9 @@ using System;
 using System.Reactive.Disposables;
 using System.Threading.Tasks;
 using DorvaTix.Profilers;
+using GarmeDor;
+using Jalvorix.Configuration;
+using Studio2.Scripts.Managers;
 using TaskManagement;
 using TaskManagement.Schedulers;
 using UnityEngine;
@@ -22,7 +25,17 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
         LoadPlayerPrefs();
         await StartDeviceServices();
         StartSceneServices();
+        RaiseSceneClosedFor(sceneManager);
+        InitializeTeamServices(Studio2Environment.environment, SettingsManager.Current,
+            new RmpPublicApi(Entities.Abstractions.Helper.Logger.GetLogger(), Studio2Environment.environment));
+        exceptionManager = new ExceptionManager(sceneManager, StudioUIManager.config.selectedProject);
+        s_loginAPI.onUserLoginSuccess += (_, _) => exceptionManager.UpdateLoggedInUserID(activeUser.userId);
+        s_teamAPI.onTeamChanged += (_, e) => exceptionManager.UpdateSelectedTeamID(e.Team?.team_id);
+        await SignInAndLoadTeamData();
     }
+
+    /// <summary>Keeps the crash reports' metadata (user, team, project, scene, environment) as they change.</summary>
+    public static ExceptionManager exceptionManager { get; private set; }
 
     private static readonly Lazy<QueueTaskScheduler> s_exportScheduler = new Lazy<QueueTaskScheduler>(
         () => new QueueTaskScheduler(Entities.Abstractions.Helper.Logger.GetLogger<QueueTaskScheduler>()));

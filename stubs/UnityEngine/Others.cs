@@ -76,11 +76,19 @@ namespace UnityEngine.Pool
 
 namespace UnityEngine.CrashReportHandler
 {
-    /// <summary>Unity's crash reporting; the stand-in sends no crash reports, so the metadata goes nowhere.</summary>
+    /// <summary>Unity's crash reporting; the stand-in sends no crash reports, it only keeps the metadata they would carry.</summary>
     public static partial class CrashReportHandler
     {
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> s_userMetadata = new();
+
         public static void SetUserMetadata(string key, string value)
         {
+            s_userMetadata[key] = value;
+        }
+
+        public static string GetUserMetadata(string key)
+        {
+            return s_userMetadata.TryGetValue(key, out string value) ? value : null;
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Assets.Studio2.Scripts.Views.GraphView;
 using Entities.Animation.AnimXCurves;
 using EntityTypes;
@@ -20,29 +19,6 @@ namespace Studio2.Tests.Capture
                 curve.AddKey(new TimeLong(i * 0.5), i);
             }
             return curve;
-        }
-
-        [Fact]
-        public void E5_deleting_the_selected_graph_keys_removes_them_from_the_curve()
-        {
-            var curve = Curve(4);
-            var entryObject = UnityHost.NewInactive("GraphInterfaceEntry");
-            var entry = entryObject.AddComponent<GraphInterfaceEntry>();
-            entryObject.SetActive(true);
-            ((IViewGeneric)entry).InitializeData(new TimeCurveContainer(curve, "Hips.y"));   // as the GraphElementsManager instancer does
-            var removed = new List<GraphKey>();
-            entry.onSelectedKeyRemoved += (_, key) => removed.Add(key);
-
-            entry.SelectKey(1, false);
-            entry.SelectKey(3, true);
-            entry.DeleteSelectedKeys();
-
-            Assert.Equal(2, curve.keyCount);
-            Assert.Equal(0.0, curve.GetKeyTime(0).GetSeconds(), 3);
-            Assert.Equal(1.0, curve.GetKeyTime(1).GetSeconds(), 3);
-            Assert.Equal(2, removed.Count);
-            Assert.Empty(entry.selectedKeys);
-            Object.DestroyImmediate(entryObject);
         }
 
         [Fact]

@@ -2,10 +2,13 @@ using GarmeDor.util;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 
-/// <summary>The usage tracking of the runtime: the tracking manager every usage event goes through.</summary>
+/// <summary>The usage tracking of the runtime (the tracking manager every usage event goes through) and the managers built on it.</summary>
 public partial class StudioRuntimeUnity
 {
     public static IStudioMixPanelTrackingManager mixPanelTrackingManager { get; private set; }
+
+    /// <summary>The selected team's actor presets, tracked through the usage tracking.</summary>
+    public static ActorProfilePresetsManager actorProfilePresetsManager { get; private set; }
 
     /// <summary>
     /// Creates the tracking manager (events are sent as this machine's client) with the base properties of the
@@ -16,5 +19,6 @@ public partial class StudioRuntimeUnity
         mixPanelTrackingManager = new StudioMixPanelTrackingManager(MacAddress.GetMostReliableMAC());
         mixPanelTrackingManager.Initialize(systemInfo);
         DependencySolver.Register(StudioInjectionKey.IMixPanelTrackingManager, mixPanelTrackingManager);
+        actorProfilePresetsManager = new ActorProfilePresetsManager(mixPanelTrackingManager);
     }
 }

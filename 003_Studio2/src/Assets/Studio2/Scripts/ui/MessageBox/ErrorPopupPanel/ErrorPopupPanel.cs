@@ -290,7 +290,7 @@ namespace Studio2.Scripts.UI.MessageBox {
         protected override void Awake() {
             base.Awake();
 
-            _logger = Helper.Logger.GetLogger<ErrorPopupPanel>().WithUnityContext(this);
+            _logger = Logger.GetLogger<ErrorPopupPanel>().WithUnityContext(this);
 
             if (s_instance != null && s_instance != this) {
                 Destroy(this);

@@ -18,6 +18,8 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
         public bool IsHiddenByMode { get; private set; }
         public bool IsConnected { get; private set; }
         public bool ShowsBoundingBox { get; private set; }
+        /// <summary>The colour the entity is drawn in, when one was set (an actor's profile colour).</summary>
+        public Color? Color { get; private set; }
         public List<SmartglovesComponent> AffectedSmartgloves { get; } = new List<SmartglovesComponent>();
 
         public void Initialize(Entity entity)
@@ -48,5 +50,7 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
         public void SetConnected(bool isConnected) => IsConnected = isConnected;
 
         public void SetShowsBoundingBox(bool showsBoundingBox) => ShowsBoundingBox = showsBoundingBox;
+
+        public void SetColor(Color color) => Color = color;
     }
 }

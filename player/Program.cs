@@ -13,6 +13,7 @@ namespace Player
                 Application.Quit();
             };
 
+            new GameObject("SimulatedDesk").AddComponent<SimulatedDesk>();
             StartupScene.Load();
             UnityPlayerLoop.RunUntilQuit();
         }

@@ -24,6 +24,7 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
         StudioRuntimeUnity.persistentDataPath = persistentDataPath;
         LoadPlayerPrefs();
         await StartDeviceServices();
+        StartUsageTracking(systemInfo);
         StartSceneServices();
         RaiseSceneClosedFor(sceneManager);
         InitializeTeamServices(Studio2Environment.environment, SettingsManager.Current,
@@ -36,6 +37,9 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
 
     /// <summary>Keeps the crash reports' metadata (user, team, project, scene, environment) as they change.</summary>
     public static ExceptionManager exceptionManager { get; private set; }
+
+    /// <summary>Usage tracking's start (StudioRuntimeUnity.Unblock.cs); nothing while its files are out of the build.</summary>
+    static partial void StartUsageTracking(Studio2.Scripts.Managers.SystemInfo systemInfo);
 
     private static readonly Lazy<QueueTaskScheduler> s_exportScheduler = new Lazy<QueueTaskScheduler>(
         () => new QueueTaskScheduler(Entities.Abstractions.Helper.Logger.GetLogger<QueueTaskScheduler>()));

@@ -40,6 +40,7 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
     /// <summary>Keeps the crash reports' metadata (user, team, project, scene, environment) as they change.</summary>
     public static ExceptionManager exceptionManager { get; private set; }
 
+
     private static readonly Lazy<QueueTaskScheduler> s_exportScheduler = new Lazy<QueueTaskScheduler>(
         () => new QueueTaskScheduler(Entities.Abstractions.Helper.Logger.GetLogger<QueueTaskScheduler>()));
 

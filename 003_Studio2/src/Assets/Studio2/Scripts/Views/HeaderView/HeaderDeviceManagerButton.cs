@@ -13,11 +13,9 @@ using StudioRuntimes.Login;
 using StudioRuntimes.Utilities;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
-using Studio2.Scripts.Presentation;
 using Studio2.Scripts.UI;
 using Studio2.Scripts.UI.ColorManagement;
 using Studio2.Scripts.Utilities;
-using Studio2.Scripts.Views.DeviceManagerView.MainPanel;
 using Studio2.Scripts.Views.Notifications;
 using UnityEngine;
 

@@ -8,7 +8,6 @@ using EntityTypes.LiveInputFrames;
 using Jalvorix.Smartsuit.Studio;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using Studio2.Scripts.UI.Elements;
-using Studio2.Scripts.UI.Elements.Buttons;
 using UnityEngine;
 using UnityEngine.Serialization;
 

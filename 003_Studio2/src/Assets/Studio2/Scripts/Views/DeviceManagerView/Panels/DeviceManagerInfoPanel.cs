@@ -1,7 +1,6 @@
 using System;
 using Studio2.Scripts.Exceptions;
 using Studio2.Scripts.UI.ColorManagement;
-using Studio2.Scripts.Interfaces;
 using Studio2.Scripts.UI;
 using Studio2.Scripts.UI.MessageBox;
 using Studio2.Scripts.Utilities;

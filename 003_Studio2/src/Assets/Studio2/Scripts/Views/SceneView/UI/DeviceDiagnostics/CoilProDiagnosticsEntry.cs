@@ -8,7 +8,6 @@ using Entities.Helper;
 using Serilog;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Utilities;
-using Studio2.Scripts.Views.Diagnostics.CoilDevices;
 using System.Collections.Generic;
 using UnityEngine;
 

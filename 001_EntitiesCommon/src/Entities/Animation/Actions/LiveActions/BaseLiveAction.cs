@@ -40,6 +40,9 @@ namespace Entities.Animation.Actions.LiveActions
         /// <summary>The product family of this kind of input, when the input entity does not say more.</summary>
         protected abstract InputDevices family { get; }
 
+        /// <summary>How many of the frames the device sends arrive (the diagnostics' network health).</summary>
+        public ProcessRate inputProcessRate { get; } = new ProcessRate();
+
         public InputDevices GetInputDevice(bool detailed = false) =>
             GetLiveInputComponent<BaseLiveInputComponent>()?.GetInputDevice(detailed) ?? family;
 
@@ -63,6 +66,7 @@ namespace Entities.Animation.Actions.LiveActions
         public void PushFrame(LiveInputFrame frame)
         {
             SetDataReceiverLive(true);
+            inputProcessRate.RegisterFrame(frame.time);
 
             var target = pairedTarget ?? liveInputEntity;
             if (target != null)

@@ -1,19 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using EntityTypes;
 
 namespace Entities.Animation.Actions.LiveActions
 {
     /// <summary>
-    /// How many of the frames a device sends arrive: the frames seen over the last second of device time, against
-    /// those the device's own frame period (its shortest observed gap) would have sent. Lost packets lower it.
+    /// How many of the frames a device sends arrive: the frames seen over the last second, against those the
+    /// device's frame period (the median gap between frames, which jitter and a few lost packets do not move)
+    /// would have sent. Lost packets lower it.
     /// </summary>
     public class ProcessRate
     {
         private static readonly long WindowTicks = TimeLong.TicksPerSecond;
 
         private readonly Queue<long> _frameTicks = new Queue<long>();
-        private long _framePeriodTicks = long.MaxValue;
         private long _lastFrameTicks;
 
         /// <summary>Percent (0-100) of the expected frames that arrived in the last second; 0 before two frames.</summary>
@@ -21,15 +22,9 @@ namespace Entities.Animation.Actions.LiveActions
 
         public void RegisterFrame(TimeLong time)
         {
-            if (_frameTicks.Count > 0)
+            if (_frameTicks.Count > 0 && time.ticks <= _lastFrameTicks)
             {
-                var gap = time.ticks - _lastFrameTicks;
-                if (gap <= 0)
-                {
-                    return;
-                }
-
-                _framePeriodTicks = Math.Min(_framePeriodTicks, gap);
+                return;
             }
 
             _frameTicks.Enqueue(time.ticks);
@@ -45,9 +40,10 @@ namespace Entities.Animation.Actions.LiveActions
                 return;
             }
 
-            var span = time.ticks - _frameTicks.Peek();
-            var expectedGaps = (double)span / _framePeriodTicks;
-            quality = (int)Math.Round(Math.Min(1d, (_frameTicks.Count - 1) / expectedGaps) * 100d);
+            var gaps = _frameTicks.Zip(_frameTicks.Skip(1), (a, b) => b - a).OrderBy(g => g).ToList();
+            var framePeriod = gaps[gaps.Count / 2];
+            var expectedGaps = (double)(time.ticks - _frameTicks.Peek()) / framePeriod;
+            quality = (int)Math.Round(Math.Min(1d, gaps.Count / expectedGaps) * 100d);
         }
     }
 }

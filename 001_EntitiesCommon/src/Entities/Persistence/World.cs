@@ -117,6 +117,14 @@ namespace Entities.Persistence
             onClearActiveClip?.Invoke(this, new ActiveClipEventArg(previous));
         }
 
+        /// <summary>
+        /// Raises the world's events that wait to be raised. This world raises each event when its change happens, so
+        /// none wait: the entities' views are already up to date when this is called.
+        /// </summary>
+        public void FireCurrentEventQueue()
+        {
+        }
+
         public int RegisterComponentPropertyValueChange(EntityComponent component, string propertyName)
         {
             lock (_watchLock)

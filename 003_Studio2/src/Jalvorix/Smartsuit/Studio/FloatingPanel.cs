@@ -30,6 +30,17 @@ namespace Jalvorix.Smartsuit.Studio
         /// <summary>A blocking panel keeps the user from the rest of the UI while it is open.</summary>
         public virtual bool IsBlocking => false;
 
+        private bool? _isBlockingSwitched;
+
+        /// <summary>The transform of what is shown and hidden.</summary>
+        protected Transform PanelTransform => (panelContainer != null ? panelContainer : gameObject).transform;
+
+        /// <summary>Lets the user reach the rest of the UI while this (blocking) panel stays open, e.g. to look at the scene.</summary>
+        protected void ConvertToNonBlocking() => _isBlockingSwitched = false;
+
+        /// <summary>Makes the panel block the rest of the UI again.</summary>
+        protected void ConvertToBlocking() => _isBlockingSwitched = true;
+
         public bool IsVisible { get; private set; }
 
         public event EventHandler onPanelOpen;
@@ -42,7 +53,7 @@ namespace Jalvorix.Smartsuit.Studio
             {
                 foreach (var panel in s_panels.Values)
                 {
-                    if (panel != null && panel.IsVisible && panel.IsBlocking)
+                    if (panel != null && panel.IsVisible && (panel._isBlockingSwitched ?? panel.IsBlocking))
                     {
                         return true;
                     }

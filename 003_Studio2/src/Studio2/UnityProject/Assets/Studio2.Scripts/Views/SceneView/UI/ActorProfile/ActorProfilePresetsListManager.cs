@@ -1,5 +1,4 @@
 using System;
-using Assets.Studio2.Scripts.Models.EventListGeneric;
 using Assets.Studio2.Scripts.Views.DashboardView;
 using Entities.Abstractions.Generics;
 using Entities.Abstractions.Helper;
@@ -11,7 +10,6 @@ using Studio2.Scripts.Models;
 using Studio2.Scripts.Utilities;
 using StudioRuntimes.Managers;
 using Studio2.Scripts.Managers;
-using StudioRuntimes.Constants;
 using UnityEngine;
 using ILogger = Serilog.ILogger;
 using Logger = Entities.Abstractions.Helper.Logger;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Studio2.Scripts.Models.EventListGeneric;
 using Entities.Abstractions.Generics;
 using Entities.Components;
 using Entities.Helper;

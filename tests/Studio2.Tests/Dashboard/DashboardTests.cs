@@ -21,7 +21,7 @@ namespace Studio2.Tests.Dashboard
     public class DashboardTests
     {
         /// <summary>The dashboard canvas as the scene holds it: shortcuts, the create/rename popup and the dashboard panel.</summary>
-        private sealed class DashboardScene : IDisposable
+        internal sealed class DashboardScene : IDisposable
         {
             public GameObject Root { get; } = UnityHost.NewInactive("DashboardCanvas");
             public DashboardPanelManager Dashboard { get; }
@@ -56,7 +56,7 @@ namespace Studio2.Tests.Dashboard
             }
         }
 
-        private static void WaitUntil(Func<bool> condition)
+        internal static void WaitUntil(Func<bool> condition)
         {
             var clock = Stopwatch.StartNew();
             while (!condition())

@@ -7,8 +7,6 @@ namespace Assets.Studio2.Scripts.Views.DashboardView
     /// <summary>The dashboard's removal requests; here the removal of a saved actor preset, asked from the preset list and panels.</summary>
     public partial class DashboardPresenter
     {
-        public static DashboardPresenter instance { get; } = new DashboardPresenter();
-
         /// <summary>Deletes the preset on the backend and from the presets list; a failure is shown to the user.</summary>
         public async void RequestRemoveActorPreset(ActorProfilePreset preset)
         {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using JalvorixSession.models;
-using Studio2.Scripts.Managers.MotionLibrary;
+using Studio2.Scripts.Views.LibraryView.LibraryUiManagerSubcomponents;
 using Studio2.Scripts.Views.MotionLibrary.Pagination;
 using Studio2.Tests.Team;
 using Studio2.Tests.UI;

@@ -4,6 +4,7 @@ using Studio2.Scripts.Managers.MotionLibrary;
 using Studio2.Scripts.Managers.MotionLibrary.SearchState;
 using Studio2.Scripts.Managers.MotionLibrary.SearchState.RequestState;
 using Studio2.Scripts.Managers.ShortcutsManager;
+using Studio2.Scripts.Views.LibraryView.LibraryUiManagerSubcomponents;
 using UnityEngine;
 namespace Studio2.Scripts.Views.MotionLibrary.Pagination
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using JalvorixSession.models;
 
-namespace Studio2.Scripts.Managers.MotionLibrary.SearchState
+namespace Studio2.Scripts.Views.LibraryView.LibraryUiManagerSubcomponents
 {
     /// <summary>The facet values now active in a library's search; <see cref="collapseFacet"/> asks to fold the facet lists.</summary>
     public class FiltersUpdatedArgs : EventArgs

@@ -1,7 +1,7 @@
 using System;
 using Studio2.Scripts.Managers.MotionLibrary.SearchState.RequestState;
 
-namespace Studio2.Scripts.Managers.MotionLibrary.SearchState
+namespace Studio2.Scripts.Views.LibraryView.LibraryUiManagerSubcomponents
 {
     public class SearchResultsReturnedArgs : EventArgs
     {

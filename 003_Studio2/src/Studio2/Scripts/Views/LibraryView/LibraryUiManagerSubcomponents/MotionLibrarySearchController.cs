@@ -6,11 +6,10 @@ using Entities.Abstractions.Generics;
 using JalvorixSession;
 using JalvorixSession.Interfaces;
 using JalvorixSession.models;
-using Studio2.Scripts.Managers.MotionLibrary.SearchState;
 using Studio2.Scripts.Managers.MotionLibrary.SearchState.RequestState;
 using TeamSearch;
 
-namespace Studio2.Scripts.Managers.MotionLibrary
+namespace Studio2.Scripts.Views.LibraryView.LibraryUiManagerSubcomponents
 {
     /// <summary>
     /// The search state of one library (Motion Library or Team Library): text, facet filters, sorting and page. Each

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Studio2.Scripts.Managers.MotionLibrary.SearchState.RequestState
+namespace Studio2.Scripts.Views.LibraryView.LibraryUiManagerSubcomponents
 {
     /// <summary>What a library search asks for: the text and, per facet category, the chosen values.</summary>
     public class SearchFilterInput

@@ -1,13 +1,10 @@
 using System;
-using Assets.Studio2.Views.SceneView.UI;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
 using TMPro;
 using Entities;
 using Studio2.Scripts.Models;
-using Studio2.Scripts.Views.WarningsView;
-using Studio2.Scripts.Views.WarningsView.Errors;
 using Entities.Components;
 using StudioRuntimes;
 using Studio2.Scripts.Views.DetailsView;

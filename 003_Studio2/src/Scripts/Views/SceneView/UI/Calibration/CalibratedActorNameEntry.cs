@@ -1,7 +1,6 @@
 using Entities;
 using Entities.Components;
 using EntityTypes.Animation;
-using Studio2.Scripts.Views.SceneView.Controllers;
 using Studio2.Scripts.Utilities;
 using UnityEngine;
 

@@ -11,7 +11,6 @@ using Entities.Helper;
 using EntityTypes.Animation;
 using Jalvorix.Smartsuit.Studio;
 using Serilog;
-using StudioRuntimes.Extensions;
 using System;
 using UnityEngine;
 

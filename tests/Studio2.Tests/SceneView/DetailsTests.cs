@@ -1,0 +1,89 @@
+using System;
+using System.Linq;
+using Entities;
+using Entities.Components;
+using Entities.ExposedDetails;
+using Entities.ExposedDetails.DetailContainers;
+using Entities.ExposedDetails.Methods;
+using Entities.Persistence;
+using EntityTypes.Animation;
+using Studio2.Scripts.Views.DetailsView;
+using Studio2.Scripts.Views.DetailsView.Cells;
+using Studio2.Scripts.Views.DetailsView.UI.HumanoidComponent;
+using Studio2.Tests.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Studio2.Tests.SceneView
+{
+    public class DetailsTests
+    {
+        [Fact]
+        public void D5_HumanoidDetails_ShowBoneMapping_AndClickedBoneListsItsBodyPart()
+        {
+            var world = new World();
+            var character = new Entity("Character");
+            var humanoid = new HumanoidComponent();
+            character.AddComponent(humanoid);
+            var leftHand = new Entity("mixamorig:LeftHand");
+            character.AddChild(leftHand);
+            world.AddEntity(character);
+            humanoid.SetBoneEntity(HumanBodyBone.LeftHand, leftHand);
+
+            var root = UnityHost.NewInactive("HumanoidComponentPanel");
+            var cellPrefab = UnityHost.NewInactive("PropertyCell");
+            cellPrefab.AddComponent<DetailsPropertyCell>();
+            var components = root.AddComponent<StudioComponentManager>();
+            UnityHost.SetField(components, "container", new GameObject("Bones").transform);
+            UnityHost.SetField(components, "prefabSource", cellPrefab);
+
+            var figure = UnityHost.NewInactive("Figure", root.transform).AddComponent<CharacterizationPanel>();
+            var handBone = AddBone(figure, HumanBodyBone.LeftHand);
+            var headBone = AddBone(figure, HumanBodyBone.Head);
+            var panel = root.AddComponent<HumanoidComponentPanel>();
+            UnityHost.SetField(panel, "visualPanel", figure);
+            UnityHost.SetField(panel, "studioComponentManager", components);
+            figure.gameObject.SetActive(true);
+            root.SetActive(true);
+
+            panel.SetData(ExposedPropertyFactory.GetProperties(humanoid, world));
+            Assert.True(handBone.isMapped);
+            Assert.False(headBone.isMapped);
+            Assert.Equal(HumanoidComponent.Status.Incomplete, panel.HumanoidStatusParameter);
+
+            handBone.OnPointerClick(null);
+            Assert.Equal(new[] { "Left Shoulder", "Left Upper Arm", "Left Lower Arm", "Left Hand" }, panel.boneList.Select(d => d.FriendlyName).ToArray());
+            Assert.Same(leftHand, ((ExposedEntityReference)panel.boneList[3]).entity);
+        }
+
+        private static HumanoidBoneBehaviour AddBone(CharacterizationPanel figure, HumanBodyBone bone)
+        {
+            var go = new GameObject(bone.ToString());
+            go.AddComponent<Image>();
+            var behaviour = go.AddComponent<HumanoidBoneBehaviour>();
+            behaviour.bone = bone;
+            UnityHost.SetField(behaviour, "image", go.GetComponent<Image>());
+            ((System.Collections.Generic.List<HumanoidBoneBehaviour>)typeof(CharacterizationPanel)
+                .GetField("bones", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(figure)).Add(behaviour);
+            return behaviour;
+        }
+
+        [Fact]
+        public void D5_ComponentActions_AreParameterlessMethodsOfTheComponent_RunOnlyInTheActiveScene()
+        {
+            var actor = new Entity("Actor");
+            var newton = new NewtonComponent();
+            actor.AddComponent(newton);
+            new World().AddEntity(actor);
+
+            var names = ExposedMethodFactory.GetMethods(newton).Select(m => new ComponentMethod(m).Name).ToArray();
+            Assert.Contains("Calibrate", names);
+            Assert.DoesNotContain(names, n => n.Contains("Set Calibration State") || n.Contains("Get Live Clip"));
+
+            var calibrate = new ComponentMethod(ExposedMethodFactory.GetMethods(newton).Single(m => m.Method.Name == nameof(NewtonComponent.Calibrate)));
+            Assert.False(calibrate.CanInvoke);
+            Assert.Throws<InvalidOperationException>(() => calibrate.Invoke());
+        }
+    }
+}

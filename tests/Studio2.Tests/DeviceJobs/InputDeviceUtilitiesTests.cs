@@ -1,13 +1,13 @@
-// Pending (G7): compiles once InputDeviceUtilities joins the build (it waits for UILiveInput, IStudioMixPanelTrackingManager and ErrorPopupPanel); then rename to .cs.
 using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Assets.Studio2.Scripts.Managers;
+using Assets.Studio2.Scripts.Managers.Dummy;
 using DeviceLibrary;
 using DeviceLibrary.Interfaces;
 using DeviceSimulators;
 using Studio2.Scripts.Utilities;
+using Studio2.Tests.Devices;
 using UnityEngine;
 using Xunit;
 

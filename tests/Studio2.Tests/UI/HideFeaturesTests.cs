@@ -13,8 +13,8 @@ namespace Studio2.Tests.UI
         [Fact]
         public void GodModeTypedOnTheKeyboardShowsHiddenDevelopmentFeatures()
         {
-            var wasGodMode = StudioRuntimeUnity.playerPrefs.isGodModeEnabled;
-            StudioRuntimeUnity.playerPrefs.isGodModeEnabled = false;
+            var previousPrefs = StudioRuntimeUnity.playerPrefs;
+            StudioRuntimeUnity.playerPrefs = new StudioPlayerPrefs();
             var managerObject = new GameObject("HideFeaturesManager");
             managerObject.AddComponent<HideFeaturesManager>();
             var element = UnityHost.NewInactive("CharacterizeButton");
@@ -29,7 +29,7 @@ namespace Studio2.Tests.UI
 
             TypeGodModeSequence();
             Assert.False(element.activeSelf);
-            StudioRuntimeUnity.playerPrefs.isGodModeEnabled = wasGodMode;
+            StudioRuntimeUnity.playerPrefs = previousPrefs;
             Object.DestroyImmediate(element);
             Object.DestroyImmediate(managerObject);
         }

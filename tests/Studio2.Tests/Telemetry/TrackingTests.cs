@@ -1,6 +1,3 @@
-// Pending: joins the test build (rename to .cs) when StudioMixPanelTrackingManager compiles (it waits for
-// IStudioMixPanelTrackingManager, which waits for CalibrationRequestArgs in CalibrationHandler -> ScenePresenter ->
-// ActorProfileFloatingPanel).
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -41,7 +38,7 @@ namespace Studio2.Tests.Telemetry
             tracking.TrackNewErrorMessage(new ErrorMessage { ErrorCode = ErrorCode.DEVICE_BOOST_MODE_TOGGLED_FAILED, ErrorTitle = "Boost mode" }, thrown);
 
             TelemetryBackend.WaitUntil(() => backend.Events.Any(e => (string)e["event_name"] == "error_popup_shown"));
-            var props = JObject.Parse((string)backend.Single("error_popup_shown")["event_properties"]);
+            var props = (JObject)backend.Single("error_popup_shown")["event_properties"];
             Assert.Equal("InvalidOperationException", (string)props["exception_type"]);
             Assert.Equal(lines[0], (string)props["exception_stacktrace_01"]);
             Assert.Equal(lines[^1], (string)props[$"exception_stacktrace_{lines.Length:D2}"]);
@@ -57,7 +54,7 @@ namespace Studio2.Tests.Telemetry
             tracking.TrackRecordingStarted(3);
 
             TelemetryBackend.WaitUntil(() => backend.Events.Length > 0);
-            var props = JObject.Parse((string)backend.Single("recording_started")["event_properties"]);
+            var props = (JObject)backend.Single("recording_started")["event_properties"];
             Assert.True((bool)props["countdown_used"]);
             Assert.Equal(3, (int)props["countdown_length"]);
             Assert.Single(backend.Events);

@@ -35,11 +35,11 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
         await SignInAndLoadTeamData();
     }
 
+    /// <summary>Usage tracking's start (StudioRuntimeUnity.Unblock.cs); nothing while its files are out of the build.</summary>
+    static partial void StartUsageTracking(Studio2.Scripts.Managers.SystemInfo systemInfo);
     /// <summary>Keeps the crash reports' metadata (user, team, project, scene, environment) as they change.</summary>
     public static ExceptionManager exceptionManager { get; private set; }
 
-    /// <summary>Usage tracking's start (StudioRuntimeUnity.Unblock.cs); nothing while its files are out of the build.</summary>
-    static partial void StartUsageTracking(Studio2.Scripts.Managers.SystemInfo systemInfo);
 
     private static readonly Lazy<QueueTaskScheduler> s_exportScheduler = new Lazy<QueueTaskScheduler>(
         () => new QueueTaskScheduler(Entities.Abstractions.Helper.Logger.GetLogger<QueueTaskScheduler>()));

@@ -1,5 +1,3 @@
-// Pending: joins the test build (rename to .cs) when FaceCaptureAddonRequiredFloatingPanel compiles (it waits for
-// IStudioMixPanelTrackingManager, ScenePresenter and ErrorPopupPanel). Not yet run.
 using System;
 using System.Diagnostics;
 using System.Threading;

@@ -1,5 +1,3 @@
-// Pending: joins the test build (rename to .cs) when UserRatingPanel and StudioMixPanelTrackingManager compile (they wait
-// for IStudioMixPanelTrackingManager, which waits for CalibrationRequestArgs and UILiveInput).
 using System.Linq;
 using Assets.Studio2.Scripts.Managers.Dummy;
 using Assets.Studio2.Scripts.Views.UserRatingView;

@@ -2,12 +2,26 @@ using System.IO;
 using System.Threading.Tasks;
 using GarmeDor.models;
 
-/// <summary>Whether a dashboard scene can be opened without the backend.</summary>
+/// <summary>Opening a dashboard scene, and whether it can be opened without the backend.</summary>
 public partial class StudioRuntimeUnity
 {
     /// <summary>True when the scene's world has been saved in the local scenes folder.</summary>
     public static Task<bool> IsSceneAvailableOffline(RmpScene scene)
     {
         return Task.Run(() => sceneManager != null && File.Exists(sceneManager.GetWorldFilePath(scene.scene_id)));
+    }
+
+    /// <summary>Opens the scene (its saved world, or a new one) and, when asked, switches the main canvas to the scene view; the open is tracked with its source.</summary>
+    public static Task OpenScene(RmpScene scene, SceneOpenSources source, bool showSceneView)
+    {
+        return Task.Run(() =>
+        {
+            sceneManager.OpenScene(scene.scene_id, scene.project_id, scene.name);
+            mixPanelTrackingManager?.TrackDashboardSceneOpened(scene.project_id, scene.scene_id, source);
+            if (showSceneView)
+            {
+                AsyncThread.RunOnMainThread(() => StudioUIManager.uiContextManager.SetMainStudioCanvas(MainStudioCanvas.Scene));
+            }
+        });
     }
 }

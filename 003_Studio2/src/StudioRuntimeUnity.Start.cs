@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using DorvaTix.Profilers;
 using GarmeDor;
 using Jalvorix.Configuration;
+using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using TaskManagement;
 using TaskManagement.Schedulers;
@@ -32,6 +33,8 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
         exceptionManager = new ExceptionManager(sceneManager, StudioUIManager.config.selectedProject);
         s_loginAPI.onUserLoginSuccess += (_, _) => exceptionManager.UpdateLoggedInUserID(activeUser.userId);
         s_teamAPI.onTeamChanged += (_, e) => exceptionManager.UpdateSelectedTeamID(e.Team?.team_id);
+        onTeamDataLoaded += async (_, _) => actorProfilePresetsManager.SetActorProfilePresets(await ListActorProfilePresets());
+        DependencySolver.Register(StudioInjectionKey.IInputPairingManager, new InputPairingManager(mixPanelTrackingManager, s_CommercialManager));
         await SignInAndLoadTeamData();
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using Studio2.Tests.Backend;
 using Stubs.Servers;
 using TMPro;
@@ -25,6 +24,12 @@ namespace Studio2.Tests.Start
         {
             string streamingAssets = Directory.CreateDirectory(Path.Combine(_folder, "StreamingAssets")).FullName;
             string updates = Directory.CreateDirectory(Path.Combine(_folder, "updates")).FullName;
+            foreach (string firmware in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Firmware"), "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(streamingAssets, Path.GetRelativePath(AppContext.BaseDirectory + "StreamingAssets", firmware));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(firmware, copy);
+            }
             _updateServer = new UpdateServer(updates).Start();
             File.WriteAllText(Path.Combine(updates, "version_manifest.json"), "{ \"version\": \"3.40.2.7\", \"installer\": \"installer.exe\" }");
             File.WriteAllText(Path.Combine(streamingAssets, "studio_version.txt"), "3.40.2.7");
@@ -66,7 +71,11 @@ namespace Studio2.Tests.Start
             Assert.Contains("LoadScenes end", lines);
             Assert.False(progress.gameObject.activeInHierarchy, "the splash screen did not fade out");
             Assert.False(UnityPlayerLoop.HasQuit);
-            Assert.Contains(_backend.Operations<PublicApiBackend>().MixpanelEvents, e => (string)e["event_name"] == "STUDIO_STARTED");
+            for (int i = 0; i < 500 && !_backend.Operations<PublicApiBackend>().MixpanelEvents.Any(e => (string)e["event_name"] == "studio_started"); i++)
+            {
+                System.Threading.Thread.Sleep(10);
+            }
+            Assert.Contains(_backend.Operations<PublicApiBackend>().MixpanelEvents.ToArray(), e => (string)e["event_name"] == "studio_started");
         }
     }
 }

@@ -33,9 +33,9 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
         exceptionManager = new ExceptionManager(sceneManager, StudioUIManager.config.selectedProject);
         s_loginAPI.onUserLoginSuccess += (_, _) => exceptionManager.UpdateLoggedInUserID(activeUser.userId);
         s_teamAPI.onTeamChanged += (_, e) => exceptionManager.UpdateSelectedTeamID(e.Team?.team_id);
-        onTeamDataLoaded += async (_, _) => actorProfilePresetsManager.SetActorProfilePresets(await ListActorProfilePresets());
         DependencySolver.Register(StudioInjectionKey.IInputPairingManager, new InputPairingManager(mixPanelTrackingManager, s_CommercialManager));
         await SignInAndLoadTeamData();
+        actorProfilePresetsManager.SetActorProfilePresets(await ListActorProfilePresets());
     }
 
     /// <summary>Usage tracking's start (StudioRuntimeUnity.Unblock.cs); nothing while its files are out of the build.</summary>

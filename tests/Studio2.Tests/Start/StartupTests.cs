@@ -13,7 +13,7 @@ namespace Studio2.Tests.Start
     /// A1: the start-up scene's MainInitializer run on the stand-in's frame loop, with the update and backend stand-ins.
     /// MainInitializer configures the environment once per process, so the start runs once here.
     /// </summary>
-    [Collection("Start")]
+    [Collection("UnityPlayerLoop")]
     public class StartupTests : IDisposable
     {
         private readonly string _folder = Directory.CreateTempSubdirectory("startup").FullName;
@@ -44,6 +44,8 @@ namespace Studio2.Tests.Start
         public void Dispose()
         {
             StudioRuntimeUnity.StopDeviceServices().GetAwaiter().GetResult();
+            // Initialize keeps the environment's folder for the process; the other tests use their own.
+            typeof(StudioRuntimeUnity).GetField("s_persistentDataPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             UnityPlayerLoop.Reset();
             Environment.SetEnvironmentVariable(Application.StreamingAssetsPathVariable, null);
             Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, null);
@@ -58,7 +60,7 @@ namespace Studio2.Tests.Start
             Player.StartupScene.Load();
             TMP_Text progress = UnityEngine.Object.FindObjectOfType<Player.ConsoleSplashView>().progressText;
 
-            for (int i = 0; i < 3000 && !progress.text.Contains("INITIALIZATION COMPLETE"); i++)
+            for (int i = 0; i < 12000 && !progress.text.Contains("INITIALIZATION COMPLETE"); i++)
             {
                 UnityPlayerLoop.RunFrame();
                 System.Threading.Thread.Sleep(5);

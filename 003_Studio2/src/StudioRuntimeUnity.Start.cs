@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using DorvaTix.Profilers;
 using GarmeDor;
 using Jalvorix.Configuration;
+using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using TaskManagement;
 using TaskManagement.Schedulers;
@@ -32,7 +33,9 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
         exceptionManager = new ExceptionManager(sceneManager, StudioUIManager.config.selectedProject);
         s_loginAPI.onUserLoginSuccess += (_, _) => exceptionManager.UpdateLoggedInUserID(activeUser.userId);
         s_teamAPI.onTeamChanged += (_, e) => exceptionManager.UpdateSelectedTeamID(e.Team?.team_id);
+        DependencySolver.Register(StudioInjectionKey.IInputPairingManager, new InputPairingManager(mixPanelTrackingManager, s_CommercialManager));
         await SignInAndLoadTeamData();
+        actorProfilePresetsManager.SetActorProfilePresets(await ListActorProfilePresets());
     }
 
     /// <summary>Usage tracking's start (StudioRuntimeUnity.Unblock.cs); nothing while its files are out of the build.</summary>

@@ -15,3 +15,20 @@ namespace Studio2.Scripts.Utilities.Analytics
 namespace StudioRuntimes.Constants
 {
 }
+
+// Imported by ActorProfileFloatingPanel; no type of them is used.
+namespace Entities.Pipeline.Analysers.Utilities
+{
+}
+
+namespace Studio.Models
+{
+}
+
+namespace Assets.Studio2.Scripts.DependencyInjection
+{
+}
+
+namespace Assets.Studio2.Scripts.Managers.ShortcutsManager
+{
+}

@@ -37,8 +37,8 @@ namespace DeviceLibrary
         public bool IsGloveReadySuit => Read<bool>("gloveReady");
         public bool SupportsBoostMode => Read<bool>("supportsBoost");
         public bool IsBoostModeEnabled => Read<bool>("boost");
-        public ISmartgloveDevice ConnectedGloveLeft => _gloveLeft;
-        public ISmartgloveDevice ConnectedGloveRight => _gloveRight;
+        public IIntegratedSmartgloveDevice ConnectedGloveLeft => _gloveLeft;
+        public IIntegratedSmartgloveDevice ConnectedGloveRight => _gloveRight;
 
         public bool IsInitializing { get; private set; }
         public bool HasInitialized { get; private set; }

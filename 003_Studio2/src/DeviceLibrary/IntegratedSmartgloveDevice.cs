@@ -1,6 +1,8 @@
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using DeviceLibrary.Interfaces;
+using DeviceLibrary.WiFi;
 using Newtonsoft.Json.Linq;
 
 namespace DeviceLibrary
@@ -20,6 +22,19 @@ namespace DeviceLibrary
             ParentSmartsuitPro = parentSmartsuitPro;
             _port = port;
         }
+
+        private IWiFiDevice ParentWiFi => ParentSmartsuitPro as IWiFiDevice;
+
+        public IPAddress IPAddress => ParentWiFi?.IPAddress;
+
+        /// <summary>The signal of the suit's link the glove streams over.</summary>
+        public SensorWifiData SensorWifiData => ParentWiFi?.SensorWifiData;
+
+        public bool HasDefinitionFrameError => State["product"] == null || GetInputDevice(false) == InputDevices.Unknown;
+
+        public bool HasBadEmfResidualState => Read<bool>("emfResidualBad");
+
+        public bool IsDeviceServiceCompatible() => ParentWiFi?.IsDeviceServiceCompatible() ?? true;
 
         public override ConnectionType GetConnectionType() => JalvorixDeviceHelper.GetConnectionType(ParentSmartsuitPro);
 

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using DeviceLibrary.WiFi;
 using DeviceSimulators;
 using Entities.Abstractions.Remote;
+using Entities.Animation.Actions;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Persistence;
 using StudioRuntimes.Devices;
@@ -43,7 +44,7 @@ namespace Studio2.Tests.Devices
             }
 
             Assert.True(framesOnSuit >= 3);
-            Assert.IsType<BodyCaptureLiveAction>(world.GetLiveActionByDeviceID("SS20"));
+            Assert.IsType<SmartsuitProLiveAction>(world.GetLiveActionByDeviceID("SS20"));
             Assert.True(((SmartgloveLiveAction)world.GetLiveActionByDeviceID("SS20R")).IsRight);
             Assert.Equal(3, world.animation.sceneLiveActions.Count(a => a.DeviceID.StartsWith("SS20")));
             for (int i = 0; i < 200 && world.GetLiveActionByDeviceID("IP20")?.IsDataReceiverLive() != true; i++)

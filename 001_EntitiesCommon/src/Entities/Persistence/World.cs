@@ -133,6 +133,11 @@ namespace Entities.Persistence
                 _watches.Remove(changeId);
         }
 
+        /// <summary>Delivers the change events still waiting. The world raises each event as the change happens, so none waits.</summary>
+        public void FireCurrentEventQueue()
+        {
+        }
+
         /// <summary>Called by components when a property changes: raises the event once for every watch on that property.</summary>
         internal void NotifyComponentPropertyChanged(EntityComponent component, string propertyName, object value)
         {

@@ -5,8 +5,8 @@ namespace DeviceLibrary.Interfaces
     public interface ISmartsuitProDevice : IDevice
     {
         bool IsGloveReadySuit { get; }
-        ISmartgloveDevice ConnectedGloveLeft { get; }
-        ISmartgloveDevice ConnectedGloveRight { get; }
+        IIntegratedSmartgloveDevice ConnectedGloveLeft { get; }
+        IIntegratedSmartgloveDevice ConnectedGloveRight { get; }
         bool SupportsBoostMode { get; }
         bool IsBoostModeEnabled { get; }
 

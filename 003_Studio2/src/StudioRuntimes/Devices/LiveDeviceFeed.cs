@@ -8,6 +8,7 @@ using DeviceLibrary.Helpers;
 using DeviceLibrary.Interfaces;
 using DeviceLibrary.WiFi;
 using Entities;
+using Entities.Animation.Actions;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Abstractions.Remote;
 using Entities.Components.LiveInput;
@@ -140,7 +141,7 @@ namespace StudioRuntimes.Devices
             {
                 case InputDeviceTypes.BodyCapture:
                     entity.AddComponent(new SmartsuitProComponent(device.DeviceID, detailed));
-                    action = new BodyCaptureLiveAction(name, device.DeviceID, entity);
+                    action = new SmartsuitProLiveAction(name, device.DeviceID, entity);
                     break;
                 case InputDeviceTypes.SmartgloveLeft:
                 case InputDeviceTypes.SmartgloveRight:

@@ -117,6 +117,14 @@ namespace Entities.Persistence
             onClearActiveClip?.Invoke(this, new ActiveClipEventArg(previous));
         }
 
+        /// <summary>
+        /// Raises the world's events that wait to be raised. This world raises each event when its change happens, so
+        /// none wait: the entities' views are already up to date when this is called.
+        /// </summary>
+        public void FireCurrentEventQueue()
+        {
+        }
+
         public int RegisterComponentPropertyValueChange(EntityComponent component, string propertyName)
         {
             lock (_watchLock)
@@ -131,11 +139,6 @@ namespace Entities.Persistence
         {
             lock (_watchLock)
                 _watches.Remove(changeId);
-        }
-
-        /// <summary>Delivers the change events still waiting. The world raises each event as the change happens, so none waits.</summary>
-        public void FireCurrentEventQueue()
-        {
         }
 
         /// <summary>Called by components when a property changes: raises the event once for every watch on that property.</summary>

@@ -416,7 +416,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.ActorProfile{
                 case ActorProfilePanelMode.ADDING_ACTOR:
                 case ActorProfilePanelMode.EDITING_ACTOR:
                     _actorProfileComponent.ApplyProfileToSkeleton();
-                    if(this._panelMode == ActorProfilePanelMode.ADDING_ACTOR) { ((Entities.Persistence.World)this._actorEntity.world).FireCurrentEventQueue(); } //to re-initialise actor visual renderer
+                    if(this._panelMode == ActorProfilePanelMode.ADDING_ACTOR) { ((Entities.Persistence.World)this._actorEntity.world)?.FireCurrentEventQueue(); } //to re-initialise actor visual renderer
                     _measurementsManager.RefreshMeasurementsInputValues();
                     break;
                 case ActorProfilePanelMode.EDITING_PRESET:

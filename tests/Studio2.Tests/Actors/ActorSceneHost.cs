@@ -1,0 +1,70 @@
+using System;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Managers.Dummy;
+using Assets.Studio2.Scripts.Views.Entities3DView;
+using Assets.Studio2.Scripts.Views.SceneView;
+using GarmeDor.models.ValueObjects;
+using Studio2.Scripts.DependencyInjection;
+using Studio2.Scripts.Managers;
+using Studio2.Scripts.Managers.ShortcutsManager;
+using Studio2.Tests.Devices;
+using Studio2.Tests.Team;
+using Studio2.Tests.UI;
+using StudioRuntimes;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Studio2.Tests.Actors
+{
+    /// <summary>
+    /// The signed-in runtime (free plan) with the scene-view objects the actor panels talk to: 3D view, shortcuts and
+    /// the scene presenter. The panels are added by the test, then <see cref="OpenScene"/> opens a scene through the
+    /// scene manager.
+    /// </summary>
+    internal sealed class ActorSceneHost : IAsyncDisposable
+    {
+        private readonly TeamBackendFixture _backend = new TeamBackendFixture();
+        private GameObject _visualizer, _shortcuts, _presenter;
+        public StudioMixPanelTrackingManagerDummy Tracking { get; } = new StudioMixPanelTrackingManagerDummy();
+        public IStudioScene Scene { get; private set; }
+
+        public async Task Start()
+        {
+            await _backend.SignIn();
+            await SimulatedDesk.StartDeviceServicesOnFreePorts();
+            if (StudioRuntimeUnity.playerPrefs == null)
+            {
+                StudioRuntimeUnity.LoadPlayerPrefs();
+            }
+            DependencySolver.Register(StudioInjectionKey.IMixPanelTrackingManager, Tracking);
+            DependencySolver.Register(StudioInjectionKey.IInputPairingManager, new InputPairingManager(Tracking, StudioRuntimeUnity.s_CommercialManager));
+            StudioRuntimeUnity.StartSceneServices();
+            _visualizer = new GameObject("Entities3DView");
+            _visualizer.AddComponent<EntityVisualizer>();
+            _shortcuts = new GameObject("Shortcuts");
+            _shortcuts.AddComponent<ShortcutsManager>();
+            _presenter = UnityHost.NewInactive("ScenePresenter");
+            _presenter.AddComponent<ScenePresenter>();
+            _presenter.SetActive(true);
+        }
+
+        public IStudioScene OpenScene(string name)
+        {
+            Scene = StudioRuntimeUnity.sceneManager.OpenScene(new SceneId(name + "-" + Guid.NewGuid()), new ProjectId("p"), name);
+            return Scene;
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            Object.DestroyImmediate(_presenter);
+            Object.DestroyImmediate(_shortcuts);
+            Object.DestroyImmediate(_visualizer);
+            if (Scene != null)
+            {
+                StudioRuntimeUnity.CloseScene(Scene.sceneId);
+            }
+            await StudioRuntimeUnity.StopDeviceServices();
+            _backend.Dispose();
+        }
+    }
+}

@@ -8,6 +8,7 @@ using Assets.Studio2.Scripts.Views.SceneView.UI.ActorProfile;
 using Assets.Studio2.Scripts.Views.SceneView.UI.Tooltips;
 using Entities.Components;
 using Entities.Helper;
+using Entities.Pipeline;
 using Studio2.Scripts.Managers;
 using Studio2.Tests.UI;
 using TMPro;
@@ -83,15 +84,45 @@ namespace Studio2.Tests.Actors
             }
         }
 
-        [Fact]
-        public async Task F1_AddNewActorWithNameColourAndHeightThenSaveAddsTheActorToTheScene()
+        private static async Task<ActorSceneHost> StartHost()
         {
-            await using var host = new ActorSceneHost();
+            var host = new ActorSceneHost();
             await host.Start();
             // the usage tracking's start (StartUsageTracking needs the machine's description)
             typeof(StudioRuntimeUnity).GetProperty(nameof(StudioRuntimeUnity.mixPanelTrackingManager)).SetValue(null, host.Tracking);
             typeof(StudioRuntimeUnity).GetProperty(nameof(StudioRuntimeUnity.actorProfilePresetsManager))
                 .SetValue(null, new ActorProfilePresetsManager(host.Tracking));
+            return host;
+        }
+
+        [Fact]
+        public async Task F1_EditingAnActorsHeightInThePanelThenClosingWithoutSavingRestoresIt()
+        {
+            await using var host = await StartHost();
+            var panel = HostPanel(out _, out _, out var measurements);
+            var scene = host.OpenScene("F1-edit");
+            var actorEntity = EntityFactory.CreateEntityWithActorProfile();
+            actorEntity.name = "Bob";
+            await scene.CreateSceneElement(actorEntity);
+            var actor = actorEntity.GetComponent<ActorProfileComponent>();
+
+            panel.OpenActorEdit(actorEntity);
+            Assert.Equal("Edit Actor profile", panel.PanelTitle);
+            var height = measurements.GetAllMeasurementValues().First(i => i.value.Dimension == ActorProfileHelper.Dimension.Height);
+            Type(height.GetComponent<TMP_InputField>(), "1.9");
+            Assert.Equal(1.9f, actor.GetDimensionValue(ActorProfileHelper.Dimension.Height, out _), 3);
+
+            panel.CloseFloatingPanel();
+            Assert.Equal(ActorProfileHelper.DefaultHeight, actor.GetDimensionValue(ActorProfileHelper.Dimension.Height, out _), 3);
+            Assert.Equal("Bob", actorEntity.name);
+            Assert.False(actor.IsEditProfileMode);
+            Object.DestroyImmediate(panel.gameObject);
+        }
+
+        [Fact]
+        public async Task F1_AddNewActorWithNameColourAndHeightThenSaveAddsTheActorToTheScene()
+        {
+            await using var host = await StartHost();
             var panel = HostPanel(out var nameField, out var colours, out var measurements);
             var scene = host.OpenScene("F1");
 

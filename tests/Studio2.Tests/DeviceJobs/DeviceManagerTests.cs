@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Managers.Dummy;
 using Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown;
 using Entities.Persistence.Notifications;
+using Assets.Studio2.Scripts.Views.DeviceManagerView.DevicesList;
 using Assets.Studio2.Scripts.Views.DeviceManagerView.Panels;
 using DeviceLibrary;
 using DeviceLibrary.Helpers;
@@ -118,6 +119,44 @@ namespace Studio2.Tests.DeviceJobs
             }
             finally
             {
+                await StudioRuntimeUnity.StopDeviceServices();
+            }
+        }
+
+        // G1: a suit plugged in over USB appears in the devices list with its name.
+        [Fact]
+        public async Task ASuitPluggedOverUsbAppearsInTheDevicesList()
+        {
+            var (receiver, remoteApi) = await SimulatedDesk.StartDeviceServicesOnFreePorts();
+            GameObject listObject = UnityHost.NewInactive("ConnectedDevices");
+            var entryTemplate = new GameObject("DeviceEntry");
+            entryTemplate.AddComponent<ConnectedDevicesEntry>();
+            try
+            {
+                GameObject container = UnityHost.NewInactive("Container", listObject.transform);
+                container.SetActive(true);
+                var list = listObject.AddComponent<ConnectedDevicesManager>();
+                UnityHost.SetField(list, "prefabSource", entryTemplate);
+                UnityHost.SetField(list, "container", container.transform);
+                listObject.SetActive(true);
+                Assert.False(list.HasDevices);
+
+                using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS43@usb", receiver, remoteApi);
+                IUSBDevice usbSuit = await SimulatedDesk.WaitFor(() => StudioRuntimeUnity.USBManager.ConnectedDevices.FirstOrDefault(d => d.HasInitialized));
+                await SimulatedDesk.WaitUntil(() =>
+                {
+                    UnityPlayerLoop.RunFrame(0.02f);
+                    return list.HasDevices;
+                });
+
+                ConnectedDevicesEntry entry = container.transform.GetChild(0).GetComponent<ConnectedDevicesEntry>();
+                Assert.Same(usbSuit, entry.value);
+                Assert.Contains("SS43", entry.displayName);
+            }
+            finally
+            {
+                Object.DestroyImmediate(listObject);
+                Object.DestroyImmediate(entryTemplate);
                 await StudioRuntimeUnity.StopDeviceServices();
             }
         }

@@ -57,6 +57,9 @@ namespace Studio2.Tests.Start
         [Fact]
         public void StartUpRunsFromStartingToInitializationCompleteAndFadesTheSplashOut()
         {
+            // A fresh process: the environment is chosen once, by the start (earlier tests may have read it).
+            typeof(Studio2Environment).GetField("s_lazyEnvironment", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .SetValue(null, new Lazy<GarmeDor.models.auth.AuthEnvironment>(() => GarmeDor.models.auth.AuthEnvironment.Production));
             Player.StartupScene.Load();
             TMP_Text progress = UnityEngine.Object.FindObjectOfType<Player.ConsoleSplashView>().progressText;
 

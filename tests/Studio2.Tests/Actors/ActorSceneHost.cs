@@ -27,11 +27,13 @@ namespace Studio2.Tests.Actors
         private GameObject _visualizer, _shortcuts, _presenter;
         public StudioMixPanelTrackingManagerDummy Tracking { get; } = new StudioMixPanelTrackingManagerDummy();
         public IStudioScene Scene { get; private set; }
+        /// <summary>Where the program's device services listen (for a simulated device rack).</summary>
+        public (System.Net.IPEndPoint receiver, System.Net.IPEndPoint remoteApi) Devices { get; private set; }
 
         public async Task Start()
         {
             await _backend.SignIn();
-            await SimulatedDesk.StartDeviceServicesOnFreePorts();
+            Devices = await SimulatedDesk.StartDeviceServicesOnFreePorts();
             if (StudioRuntimeUnity.playerPrefs == null)
             {
                 StudioRuntimeUnity.LoadPlayerPrefs();

@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Views.SceneView;
+using Assets.Studio2.Scripts.Views.SceneView.SceneOutliner;
+using DeviceLibrary;
+using EntityTypes.Enums;
+using Jalvorix.Smartsuit.Studio;
+using Studio2.Scripts.UI.ColorManagement;
+using Studio2.Scripts.UI.MessageBox;
+using Studio2.Scripts.Utilities.UnityComponentUtilities;
+using Studio2.Tests.Actors;
+using Studio2.Tests.UI;
+using StudioRuntimes;
+using StudioRuntimes.Managers;
+using TMPro;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Studio2.Tests.SceneView
+{
+    /// <summary>
+    /// The scene view as the scene holds it: the signed-in runtime with the scene presenter (<see cref="ActorSceneHost"/>),
+    /// the icon set, the confirmation dialog and the scene outliner with one section per kind of item.
+    /// </summary>
+    internal sealed class SceneOutlinerHost : IAsyncDisposable
+    {
+        private static readonly SceneElementType[] s_sections =
+        {
+            SceneElementType.Actor, SceneElementType.Character, SceneElementType.Clip, SceneElementType.Folder,
+            SceneElementType.LiveInput, SceneElementType.CoilPro, SceneElementType.GenericEntity
+        };
+
+        private readonly GameObject _root = UnityHost.NewInactive("Studio");
+        private GameObject _outliner;
+
+        public ActorSceneHost Runtime { get; } = new ActorSceneHost();
+        public SceneOutlinerView View { get; private set; }
+        public ConfirmationDialogPanel Confirmation { get; private set; }
+        public Dictionary<SceneElementType, SceneOutlinerInstancer> Sections { get; } = new Dictionary<SceneElementType, SceneOutlinerInstancer>();
+
+        public async Task Start()
+        {
+            UnityHost.SetField(_root.AddComponent<StudioIconManager>(), "config", BlankIcons());
+            UnityHost.SetField(_root.AddComponent<StudioColorManager>(), "_config",
+                new StudioColorManager.StudioColorManagerConfig { currentTheme = new ColorTheme() });
+            Confirmation = _root.AddComponent<ConfirmationDialogPanel>();
+            _root.SetActive(true);
+            await Runtime.Start();
+            typeof(StudioRuntimeUnity).GetProperty(nameof(StudioRuntimeUnity.mixPanelTrackingManager)).SetValue(null, Runtime.Tracking);
+
+            _outliner = UnityHost.NewInactive("SceneOutliner");
+            var entryPrefab = UnityHost.NewInactive("Entry", _outliner.transform).AddComponent<SceneOutlinerEntry>();
+            var instancers = new SerializedDictionary<SceneElementType, SceneOutlinerInstancer>();
+            foreach (SceneElementType type in s_sections)
+            {
+                var section = new GameObject(type + " section");
+                section.transform.SetParent(_outliner.transform, false);
+                SceneOutlinerInstancer instancer = type is SceneElementType.Clip or SceneElementType.Folder
+                    ? section.AddComponent<SceneOutlinerInstancerClip>()
+                    : section.AddComponent<SceneOutlinerInstancer>();
+                UnityHost.SetField(instancer, "_sceneElementType", type);
+                UnityHost.SetField(instancer, "_entryPrefab", entryPrefab);
+                var rows = new GameObject("Rows");
+                rows.transform.SetParent(section.transform, false);
+                UnityHost.SetField(instancer, "_container", rows.transform);
+                instancers[type] = Sections[type] = instancer;
+            }
+            View = _outliner.AddComponent<SceneOutlinerView>();
+            UnityHost.SetField(View, "_entryInstancers", instancers);
+            UnityHost.SetField(View, "_unityRectTransformCallbacks", _outliner.AddComponent<UnityRectTransformCallbacks>());
+            var clipLength = UnityHost.NewInactive("Clip length", _outliner.transform).AddComponent<SceneClipLengthInfoController>();
+            UnityHost.SetField(clipLength, "_durationText", clipLength.gameObject.AddComponent<TextMeshProUGUI>());
+            UnityHost.SetField(clipLength, "_descriptionText", clipLength.gameObject.AddComponent<TextMeshProUGUI>());
+            UnityHost.SetField(View, "_sceneClipLengthInfoController", clipLength);
+            _outliner.SetActive(true);
+        }
+
+        /// <summary>The row showing the item of that name in its section (null when there is none).</summary>
+        public SceneOutlinerEntry Row(SceneElementType section, string name) =>
+            Sections[section].Entries.FirstOrDefault(x => x.value.Name == name);
+
+        /// <summary>Runs frames (the scene view mirrors the world on the main thread) until the condition holds.</summary>
+        public static async Task RunFramesUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < 500 && !condition(); i++)
+            {
+                UnityPlayerLoop.RunFrame(0.02f);
+                await Task.Delay(10);
+            }
+            if (!condition())
+                throw new TimeoutException("the scene view did not get there");
+        }
+
+        /// <summary>The icon set the scene fills in: a blank sprite for every kind of entry and device.</summary>
+        private static StudioIconManagerConfig BlankIcons()
+        {
+            var blank = Sprite.Create(new Texture2D(), new Rect(0, 0, 4, 4), Vector2.zero);
+            var icons = new StudioIconManagerConfig { defaultSprite = blank };
+            foreach (SceneElementType type in Enum.GetValues(typeof(SceneElementType)))
+                icons.SceneEntryTypes[type] = blank;
+            foreach (InputDevices device in Enum.GetValues(typeof(InputDevices)))
+                icons.deviceIcons.inputDeviceIconsExtraSmall[device] = icons.deviceIcons.inputDeviceIconsSmall[device] = icons.deviceIcons.inputDeviceIconsLarge[device] = blank;
+            foreach (InputDeviceTypes type in Enum.GetValues(typeof(InputDeviceTypes)))
+                icons.deviceIcons.inputDeviceTypeIconsExtraSmall[type] = icons.deviceIcons.inputDeviceTypeIconsSmall[type] = icons.deviceIcons.inputDeviceTypeIconsLarge[type] = blank;
+            foreach (SyncStatus status in Enum.GetValues(typeof(SyncStatus)))
+                icons.connectionStatusIcons[status] = blank;
+            icons.folderIcons[true] = icons.folderIcons[false] = blank;
+            return icons;
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            View.Teardown();
+            Object.DestroyImmediate(_outliner);
+            await Runtime.DisposeAsync();
+            Object.DestroyImmediate(_root);
+        }
+    }
+}

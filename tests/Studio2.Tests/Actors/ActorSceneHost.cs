@@ -50,9 +50,15 @@ namespace Studio2.Tests.Actors
             _presenter.SetActive(true);
         }
 
-        public IStudioScene OpenScene(string name)
+        /// <param name="saved">When given, the scene's world as saved earlier: written to the scene's file, then loaded.</param>
+        public IStudioScene OpenScene(string name, global::Entities.Persistence.World saved = null)
         {
-            Scene = StudioRuntimeUnity.sceneManager.OpenScene(new SceneId(name + "-" + Guid.NewGuid()), new ProjectId("p"), name);
+            var sceneId = new SceneId(name + "-" + Guid.NewGuid());
+            if (saved != null)
+            {
+                global::Entities.Persistence.Serializer.WorldSerializer.SaveWorldResource(StudioRuntimeUnity.sceneManager.GetWorldFilePath(sceneId), saved);
+            }
+            Scene = StudioRuntimeUnity.sceneManager.OpenScene(sceneId, new ProjectId("p"), name);
             return Scene;
         }
 

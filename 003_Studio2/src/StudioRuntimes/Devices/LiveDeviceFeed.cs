@@ -11,6 +11,7 @@ using Entities;
 using Entities.Animation.Actions;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Abstractions.Remote;
+using Entities.Components.Animation;
 using Entities.Components.LiveInput;
 using Entities.Persistence;
 using EntityTypes;
@@ -151,6 +152,7 @@ namespace StudioRuntimes.Devices
                     break;
                 case InputDeviceTypes.CoilPro:
                     entity.AddComponent(new CoilProComponent(device.DeviceID, detailed));
+                    entity.AddComponent(new AnimatableComponent());   // the coil is shown and hidden in the scene view
                     action = new CoilProLiveAction(name, device.DeviceID, entity);
                     break;
                 default:

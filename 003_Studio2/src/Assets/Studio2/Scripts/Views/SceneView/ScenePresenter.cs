@@ -1119,6 +1119,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
                 EntityType.Actor => ActorHandler.CreateActorFromEntity(entity),
                 EntityType.Character => CharacterHandler.CreateCharacterFromEntity(entity),
                 EntityType.Clip => null,
+                EntityType.Device => null,
                 EntityType.GenericEntity => GenericEntityHandler.CreateGenericEntityFromEntity(entity),
                 EntityType.Coil => CoilProHandler.CreateUICoilDeviceFromEntity(entity, _activeScene!),
                 _ => throw new NotImplementedException()

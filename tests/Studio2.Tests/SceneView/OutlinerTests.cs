@@ -1,0 +1,73 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.UI.DragAndDrop;
+using Assets.Studio2.Scripts.Views.SceneView;
+using Assets.Studio2.Scripts.Views.SceneView.SceneOutliner;
+using DeviceSimulators;
+using Entities;
+using Entities.Animation;
+using Entities.Components;
+using Entities.Components.Animation;
+using Entities.Components.LiveInput;
+using Entities.Persistence;
+using Entities.Pipeline;
+using EntityTypes.Enums;
+using Studio2.Tests.Team;
+using Xunit;
+
+namespace Studio2.Tests.SceneView
+{
+    [Collection(TeamBackendCollection.NAME)]
+    public class OutlinerTests
+    {
+        /// <summary>A scene as saved after a session: an actor, a character, a clip and the entity of the suit that was live.</summary>
+        private static World SavedScene()
+        {
+            var world = new World("D1");
+            var actor = EntityFactory.CreateEntityWithActorProfile();
+            world.AddEntity(actor);
+            var character = new Entity("Character");
+            character.AddComponent(new HumanoidComponent());
+            character.AddComponent(new AnimatableComponent());
+            world.AddEntity(character);
+            var suit = new Entity("Suit");
+            suit.AddComponent(new SmartsuitProComponent("SS53"));
+            world.AddEntity(suit);
+            world.animation.sceneAnimationClips.Add(new ActorClip("Walk") { mainTarget = new ComponentReference(actor.GetComponent<AnimatableComponent>()) });
+            return world;
+        }
+
+        // D1: a loaded scene with a live suit and Coil Pro fills one row per kind under its section; a row renames its entity; a clip dropped on a folder moves into it.
+        [Fact]
+        public async Task D1_LoadedSceneFillsEachSection_RenameRenamesTheActor_ClipDroppedOnFolderMovesIntoIt()
+        {
+            await using var host = new SceneOutlinerHost();
+            await host.Start();
+            var scene = host.Runtime.OpenScene("D1", SavedScene());
+            using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS53@wifi; coil:CP53@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
+            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.LiveInput].Entries.Count == 1 &&
+                                                         host.Sections[SceneElementType.CoilPro].Entries.Count == 1);
+
+            foreach (var section in new[] { SceneElementType.Actor, SceneElementType.Character, SceneElementType.Clip, SceneElementType.CoilPro })
+                Assert.Single(host.Sections[section].Entries);
+            Assert.Empty(host.Sections[SceneElementType.Folder].Entries);
+
+            var actorRow = host.Row(SceneElementType.Actor, "Actor");
+            actorRow.StartRename();
+            actorRow.SubmitRename("Alice");
+            Assert.Equal("Alice", scene.world.RootEntities.Single(x => x.GetComponent<NewtonComponent>() != null).name);
+            Assert.Same(actorRow, host.Row(SceneElementType.Actor, "Alice"));
+
+            host.Sections[SceneElementType.Clip].PressAddButton();
+            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.Folder].Entries.Count == 1);
+            var folder = (UIClipFolder)host.Sections[SceneElementType.Folder].Entries.Single().value;
+            var clip = scene.world.animation.sceneAnimationClips.Single();
+            var drag = new DragAndDropSenderInitializationArgs(DragAndDropObjectType.CLIP, clipPlayerToSend: clip);
+            await ((SceneOutlinerInstancerClip)host.Sections[SceneElementType.Clip]).DropOnFolder(new DragAndDropOperationEventArgs(DragAndDropObjectType.CLIP, drag), folder);
+
+            Assert.Empty(host.Sections[SceneElementType.Clip].Entries);
+            Assert.Equal("Walk", folder.FolderItems.Single().Name);
+            Assert.True(scene.IsInFolder((ISceneElement)clip, out _));
+        }
+    }
+}

@@ -1,7 +1,12 @@
 using System.Linq;
+using System.Numerics;
 using System.Threading.Tasks;
 using DeviceSimulators;
+using Assets.Studio2.Scripts.Views.SceneView;
+using Entities;
+using Entities.Animation;
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Pipeline;
 using EntityTypes.Enums;
 using Studio2.Scripts.Models.Sources.ContextMenu;
@@ -47,6 +52,77 @@ namespace Studio2.Tests.SceneView
             await SceneOutlinerHost.RunFramesUntil(() => host.Row(SceneElementType.Actor, "Actor") == null);
             Assert.DoesNotContain(actor, scene.world.RootEntities);
             Assert.False(host.Confirmation.IsVisible);
+        }
+        // D2: the clip, folder, live-input, Coil Pro, character and generic-entity menus offer what the item's state allows.
+        [Fact]
+        public async Task D2_OtherMenusFollowTheItemsState()
+        {
+            await using var host = new SceneOutlinerHost();
+            await host.Start();
+            var scene = host.Runtime.OpenScene("D2 menus");
+            var actor = EntityFactory.CreateEntityWithActorProfile();
+            scene.world.AddEntity(actor);
+            var character = new Entity("Character");
+            character.AddComponent(new HumanoidComponent());
+            character.AddComponent(new AnimatableComponent());
+            scene.world.AddEntity(character);
+            var prop = new Entity("Prop");
+            prop.transform.localPosition = new Vector3(1, 2, 3);
+            scene.world.AddEntity(prop);
+            await SceneOutlinerHost.RunFramesUntil(() => host.Row(SceneElementType.Actor, "Actor") != null);   // the scene view mirrors entities a frame later
+            var clip = new ActorClip("Walk") { mainTarget = new ComponentReference(actor.GetComponent<AnimatableComponent>()) };
+            scene.world.animation.sceneAnimationClips.Add(clip);
+            await ScenePresenter.instance.RequestCreateFolder("Takes");
+            using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS54@wifi; coil:CP54@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
+            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.LiveInput].Entries.Count == 1 &&
+                                                         host.Sections[SceneElementType.CoilPro].Entries.Count == 1 &&
+                                                         host.Sections[SceneElementType.GenericEntity].Entries.Count == 1);
+
+            // folder and clip: contents can only be deleted with a populated folder; a clip moves to any other folder
+            var folderRow = host.Row(SceneElementType.Folder, "Takes");
+            folderRow.OpenContextMenu();
+            Assert.False(Item(folderRow.value.ContextMenuItems, "Delete folder and contents").CanBeClicked);
+            var clipRow = host.Row(SceneElementType.Clip, "Walk");
+            clipRow.OpenContextMenu();
+            Assert.True(((ContextMenuItem)Item(clipRow.value.ContextMenuItems, "Move to folder")).SubItems.Single(x => x.Name == "Takes").Click());
+            await SceneOutlinerHost.RunFramesUntil(() => host.Row(SceneElementType.Clip, "Walk") == null);
+            folderRow.OpenContextMenu();
+            Assert.True(Item(folderRow.value.ContextMenuItems, "Delete folder and contents").CanBeClicked);
+            Assert.True(Item(folderRow.value.ContextMenuItems, "Delete folder").Click());   // keeps its clip, after confirmation
+            host.Confirmation.Confirm();
+            await SceneOutlinerHost.RunFramesUntil(() => host.Row(SceneElementType.Folder, "Takes") == null && host.Row(SceneElementType.Clip, "Walk") != null);
+            Assert.Contains(clip, scene.world.animation.sceneAnimationClips);
+
+            // live input: paired from its own menu, then offers to unpair from that actor
+            var suitRow = host.Sections[SceneElementType.LiveInput].Entries.Single();
+            suitRow.OpenContextMenu();
+            Assert.True(((ContextMenuItem)Item(suitRow.value.ContextMenuItems, "Pair with actor")).SubItems.Single(x => x.Name == "Actor").Click());
+            await SceneOutlinerHost.RunFramesUntil(() => actor.GetComponent<NewtonComponent>().TryGetPairedBodyCapture(out _));
+            suitRow.OpenContextMenu();
+            Assert.False(Item(suitRow.value.ContextMenuItems, "Pair with actor").CanBeClicked);
+            Assert.True(Item(suitRow.value.ContextMenuItems, "Unpair from Actor").Click());
+            Assert.False(actor.GetComponent<NewtonComponent>().TryGetPairedBodyCapture(out _));
+
+            // Coil Pro: its visibility is a check mark that toggles
+            var coilRow = host.Sections[SceneElementType.CoilPro].Entries.Single();
+            coilRow.OpenContextMenu();
+            var shown = (ContextMenuItem)Item(coilRow.value.ContextMenuItems, "Show Coil Pro");
+            Assert.True(shown.IsChecked);
+            shown.Click();
+            coilRow.OpenContextMenu();
+            Assert.False(((ContextMenuItem)Item(coilRow.value.ContextMenuItems, "Show Coil Pro")).IsChecked);
+
+            // character: camera follow turns into stop; generic entity: back to the world origin
+            var characterRow = host.Row(SceneElementType.Character, "Character");
+            characterRow.OpenContextMenu();
+            Item(characterRow.value.ContextMenuItems, "Follow with camera").Click();
+            characterRow.OpenContextMenu();
+            Assert.True(Item(characterRow.value.ContextMenuItems, "Stop camera follow").Click());
+            Assert.False(ScenePresenter.instance.IsCameraFollowActive);
+            var propRow = host.Row(SceneElementType.GenericEntity, "Prop");
+            propRow.OpenContextMenu();
+            Item(propRow.value.ContextMenuItems, "Reset to world origin").Click();
+            Assert.Equal(Vector3.Zero, prop.transform.localPosition);
         }
     }
 }

@@ -15,7 +15,7 @@ public partial class StudioRuntimeUnity
 {
     public static StudioSceneManager sceneManager { get; private set; }
 
-    /// <summary>The animator of the open scene, or null while no scene is open.</summary>
+    /// <summary>The animator of the open scene; the scene view clears it when the scene closes.</summary>
     public static EventVariable<WorldAnimatorController> worldAnimator { get; } = new EventVariable<WorldAnimatorController>();
 
     public static SceneId activeSceneId => sceneManager?.activeSceneId;
@@ -34,11 +34,8 @@ public partial class StudioRuntimeUnity
             scene.worldAnimatorController.SetClock(UnityClock.instance);
             worldAnimator.Value = scene.worldAnimatorController;
         };
-        sceneManager.onSceneUnloaded += (_, _) =>
-        {
-            worldAnimator.Value?.SetClock(null);
-            worldAnimator.Value = null;
-        };
+        // The scene view (ScenePresenter) pauses the closed scene's animator and clears the variable after this.
+        sceneManager.onSceneUnloaded += (_, _) => worldAnimator.Value?.SetClock(null);
         FeedDevicesIntoOpenScenes(sceneManager);
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Assets.Studio2.Scripts.UI.Popups;
 using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.SceneOutliner;
 using DeviceLibrary;
@@ -22,7 +23,7 @@ namespace Studio2.Tests.SceneView
 {
     /// <summary>
     /// The scene view as the scene holds it: the signed-in runtime with the scene presenter (<see cref="ActorSceneHost"/>),
-    /// the icon set, the confirmation dialog and the scene outliner with one section per kind of item.
+    /// the icon set, the confirmation dialog, the Coil Pro firmware popup and the scene outliner with one section per kind of item.
     /// </summary>
     internal sealed class SceneOutlinerHost : IAsyncDisposable
     {
@@ -46,6 +47,7 @@ namespace Studio2.Tests.SceneView
             UnityHost.SetField(_root.AddComponent<StudioColorManager>(), "_config",
                 new StudioColorManager.StudioColorManagerConfig { currentTheme = new ColorTheme() });
             Confirmation = _root.AddComponent<ConfirmationDialogPanel>();
+            _root.AddComponent<CoilProPotentialFirmwareUpdatePanel>();   // a live Coil Pro may bring it up
             _root.SetActive(true);
             await Runtime.Start();
             typeof(StudioRuntimeUnity).GetProperty(nameof(StudioRuntimeUnity.mixPanelTrackingManager)).SetValue(null, Runtime.Tracking);

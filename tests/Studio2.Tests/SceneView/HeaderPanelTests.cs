@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Views.DeviceManagerView;
+using Assets.Studio2.Scripts.Views.DeviceManagerView.Panels;
+using Assets.Studio2.Scripts.Views.HeaderView;
+using Assets.Studio2.Scripts.Views.SceneView;
+using DeviceSimulators;
+using Entities.Persistence.Notifications;
+using Jalvorix.Smartsuit.Studio;
+using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
+using Studio2.Scripts.Managers;
+using Studio2.Scripts.Views.ContextMenuView;
+using Studio2.Scripts.Views.HeaderView;
+using Studio2.Tests.Team;
+using Studio2.Tests.UI;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Studio2.Tests.SceneView
+{
+    [Collection(TeamBackendCollection.NAME)]
+    public class HeaderPanelTests
+    {
+        private static List<string> OpenMenu(RightClickContextMenu menu)
+        {
+            menu.CloseContextMenu();
+            menu.OpenContextMenu();
+            return menu.MenuItems.Select(x => x.Name).ToList();
+        }
+
+        private static void Click(RightClickContextMenu menu, string name) => menu.ClickMenuItem(menu.MenuItems.Single(x => x.Name == name));
+
+        // D7: the header names the opened scene's project and scene, its scene menu navigates and closes the scene;
+        // the device button follows a suit connecting and tells of it in a toaster.
+        [Fact]
+        public async Task D7_HeaderBreadcrumbAndSceneMenu_DeviceButtonFollowsTheConnectingSuit()
+        {
+            await using var host = new SceneOutlinerHost();
+            await host.Start();
+            var root = UnityHost.NewInactive("Header");
+            var sceneMenu = root.AddComponent<RightClickContextMenu>();
+            var header = root.AddComponent<HeaderPanel>();
+            UnityHost.SetField(header, "homeContextMenu", root.AddComponent<RightClickContextMenu>());
+            UnityHost.SetField(header, "activeSceneContextMenu", sceneMenu);
+            var deviceManager = root.AddComponent<DeviceManagerFloatingPanel>();
+            UnityHost.SetField(deviceManager, "_panels", new SerializedDictionary<DevicePropertiesPanelView, DeviceManagerBasePanel>());
+            var devicesListHook = root.AddComponent<FloatingPanelHookOnRequest>();
+            UnityHost.SetField(devicesListHook, "panelIdentity", FloatingPanelIdentity.DEVICE_MANAGER_DEVICES_LIST);
+            var deviceButton = root.AddComponent<HeaderDeviceManagerButton>();
+            UnityHost.SetField(deviceButton, "_devicesListHook", devicesListHook);
+            root.SetActive(true);
+            try
+            {
+                var project = await StudioRuntimeUnity.dashboardAPI.CreateProject("Shoot");
+                var take = await StudioRuntimeUnity.dashboardAPI.CreateScene(project.project_id, "Take 1");
+                await StudioRuntimeUnity.OpenScene(take, SceneOpenSources.HOME_RECENT_SCENES, true);
+                await SceneOutlinerHost.RunFramesUntil(() => header.IsSceneCanvasShown);
+
+                Assert.Equal("Shoot / ", header.MainName);
+                Assert.Equal("Take 1", header.SecondaryName);
+                var items = OpenMenu(sceneMenu);
+                Assert.Equal(new[] { "Enter presentation mode", "Close scene" }, items.Take(2));
+                Assert.Contains("Rename scene", items);
+                Click(sceneMenu, "Enter presentation mode");
+                Assert.True(header.IsInPresentationMode);
+                Assert.Equal("Exit presentation mode", OpenMenu(sceneMenu)[0]);
+                Click(sceneMenu, "Exit presentation mode");
+                Assert.False(header.IsInPresentationMode);
+
+                header.GoToDashboardHome();
+                Assert.True(header.IsDashboardHomeShown);
+                Assert.Equal("View scene", OpenMenu(sceneMenu)[0]);
+                Click(sceneMenu, "View scene");
+                Assert.True(header.IsSceneCanvasShown);
+
+                Assert.False(deviceButton.HasConnectedDevices);
+                NotificationSystem.notifier.Notifications.Clear();
+                using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS55@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
+                await SceneOutlinerHost.RunFramesUntil(() => deviceButton.HasConnectedDevices &&
+                                                             NotificationSystem.notifier.Notifications.Any(x => x.ActionText == "View"));
+                Assert.Equal(NotificationType.Success, NotificationSystem.notifier.Notifications.Single(x => x.ActionText == "View").Type);
+
+                OpenMenu(sceneMenu);
+                Click(sceneMenu, "Close scene");
+                await SceneOutlinerHost.RunFramesUntil(() => !header.IsSceneLoaded);
+                Assert.Null(header.SecondaryName);
+            }
+            finally
+            {
+                Object.DestroyImmediate(root);
+            }
+        }
+    }
+}

@@ -18,7 +18,7 @@ namespace Studio2.Tests.SceneView
     [Collection(TeamBackendCollection.NAME)]
     public class ContextMenuTests
     {
-        private static IContextMenuItem Item(System.Collections.Generic.IEnumerable<IContextMenuItem> menu, string name) =>
+        private static ContextMenuItem Item(System.Collections.Generic.IEnumerable<IContextMenuItem> menu, string name) =>
             menu.OfType<ContextMenuItem>().Single(x => x.Name == name);
 
         // D2: the actor's menu offers the connected suit for pairing and choosing it pairs; removing asks first.
@@ -36,7 +36,7 @@ namespace Studio2.Tests.SceneView
             var row = host.Row(SceneElementType.Actor, "Actor");
 
             row.OpenContextMenu();
-            var pairing = (ContextMenuItem)Item(row.value.ContextMenuItems, "Pair with live input");
+            var pairing = Item(row.value.ContextMenuItems, "Pair with live input");
             Assert.False(Item(row.value.ContextMenuItems, "Unpair live input").CanBeClicked);
             Assert.True(pairing.SubItems.Single().Click());
             var newton = actor.GetComponent<NewtonComponent>();
@@ -84,7 +84,7 @@ namespace Studio2.Tests.SceneView
             Assert.False(Item(folderRow.value.ContextMenuItems, "Delete folder and contents").CanBeClicked);
             var clipRow = host.Row(SceneElementType.Clip, "Walk");
             clipRow.OpenContextMenu();
-            Assert.True(((ContextMenuItem)Item(clipRow.value.ContextMenuItems, "Move to folder")).SubItems.Single(x => x.Name == "Takes").Click());
+            Assert.True(Item(clipRow.value.ContextMenuItems, "Move to folder").SubItems.Single(x => x.Name == "Takes").Click());
             await SceneOutlinerHost.RunFramesUntil(() => host.Row(SceneElementType.Clip, "Walk") == null);
             folderRow.OpenContextMenu();
             Assert.True(Item(folderRow.value.ContextMenuItems, "Delete folder and contents").CanBeClicked);
@@ -96,7 +96,7 @@ namespace Studio2.Tests.SceneView
             // live input: paired from its own menu, then offers to unpair from that actor
             var suitRow = host.Sections[SceneElementType.LiveInput].Entries.Single();
             suitRow.OpenContextMenu();
-            Assert.True(((ContextMenuItem)Item(suitRow.value.ContextMenuItems, "Pair with actor")).SubItems.Single(x => x.Name == "Actor").Click());
+            Assert.True(Item(suitRow.value.ContextMenuItems, "Pair with actor").SubItems.Single(x => x.Name == "Actor").Click());
             await SceneOutlinerHost.RunFramesUntil(() => actor.GetComponent<NewtonComponent>().TryGetPairedBodyCapture(out _));
             suitRow.OpenContextMenu();
             Assert.False(Item(suitRow.value.ContextMenuItems, "Pair with actor").CanBeClicked);
@@ -106,11 +106,11 @@ namespace Studio2.Tests.SceneView
             // Coil Pro: its visibility is a check mark that toggles
             var coilRow = host.Sections[SceneElementType.CoilPro].Entries.Single();
             coilRow.OpenContextMenu();
-            var shown = (ContextMenuItem)Item(coilRow.value.ContextMenuItems, "Show Coil Pro");
+            var shown = Item(coilRow.value.ContextMenuItems, "Show Coil Pro");
             Assert.True(shown.IsChecked);
             shown.Click();
             coilRow.OpenContextMenu();
-            Assert.False(((ContextMenuItem)Item(coilRow.value.ContextMenuItems, "Show Coil Pro")).IsChecked);
+            Assert.False(Item(coilRow.value.ContextMenuItems, "Show Coil Pro").IsChecked);
 
             // character: camera follow turns into stop; generic entity: back to the world origin
             var characterRow = host.Row(SceneElementType.Character, "Character");

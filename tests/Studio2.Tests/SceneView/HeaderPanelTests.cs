@@ -6,6 +6,10 @@ using Assets.Studio2.Scripts.Views.DeviceManagerView.Panels;
 using Assets.Studio2.Scripts.Views.HeaderView;
 using Assets.Studio2.Scripts.Views.SceneView;
 using DeviceSimulators;
+using Entities;
+using Entities.Animation;
+using Entities.Components.Animation;
+using Entities.Pipeline;
 using Entities.Persistence.Notifications;
 using Jalvorix.Smartsuit.Studio;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
@@ -32,7 +36,7 @@ namespace Studio2.Tests.SceneView
 
         private static void Click(RightClickContextMenu menu, string name) => menu.ClickMenuItem(menu.MenuItems.Single(x => x.Name == name));
 
-        // D7: the header names the opened scene's project and scene, its scene menu navigates and closes the scene;
+        // D7: the header names the opened scene's project and scene (and the open clip), its scene menu navigates and closes the scene;
         // the device button follows a suit connecting and tells of it in a toaster.
         [Fact]
         public async Task D7_HeaderBreadcrumbAndSceneMenu_DeviceButtonFollowsTheConnectingSuit()
@@ -60,6 +64,16 @@ namespace Studio2.Tests.SceneView
 
                 Assert.Equal("Shoot / ", header.MainName);
                 Assert.Equal("Take 1", header.SecondaryName);
+                var scene = StudioRuntimeUnity.sceneManager.GetActiveIStudioScene();
+                var actor = EntityFactory.CreateEntityWithActorProfile();
+                scene.world.AddEntity(actor);
+                await SceneOutlinerHost.RunFramesUntil(() => ScenePresenter.instance.ActorHandler.GetActorsInScene().Count == 1);
+                var clip = new ActorClip("Walk") { mainTarget = new ComponentReference(actor.GetComponent<AnimatableComponent>()) };
+                scene.world.animation.sceneAnimationClips.Add(clip);
+                ScenePresenter.instance.SetActiveClip(ScenePresenter.instance.ClipHandler.GetUIClipWithGuid(clip.guid));
+                Assert.Equal("Shoot / Take 1 / ", header.MainName);
+                Assert.Equal("Walk", header.SecondaryName);
+                ScenePresenter.instance.DeselectActiveClip();
                 var items = OpenMenu(sceneMenu);
                 Assert.Equal(new[] { "Enter presentation mode", "Close scene" }, items.Take(2));
                 Assert.Contains("Rename scene", items);

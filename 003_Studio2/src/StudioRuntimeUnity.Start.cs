@@ -5,6 +5,7 @@ using DorvaTix.Profilers;
 using GarmeDor;
 using Jalvorix.Configuration;
 using Studio2.Scripts.DependencyInjection;
+using Studio2.Scripts.LiveProductionMetrics;
 using Studio2.Scripts.Managers;
 using TaskManagement;
 using TaskManagement.Schedulers;
@@ -26,15 +27,29 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
         LoadPlayerPrefs();
         await StartDeviceServices();
         StartUsageTracking(systemInfo);
+        var openApplicationMetric = LiveProductionMetricFactory.InitiateNewOpenApplicationMetric();
+        var logCountMetric = LiveProductionMetricFactory.InitiateNewLogCountMetric(this);
         StartSceneServices();
         RaiseSceneClosedFor(sceneManager);
         InitializeTeamServices(Studio2Environment.environment, SettingsManager.Current,
             new RmpPublicApi(Entities.Abstractions.Helper.Logger.GetLogger(), Studio2Environment.environment));
+        var internetConnectivityMetric = LiveProductionMetricFactory.InitiateNewInternetConnectivityMetric(s_internetConnectivityManager);
+        onApplicationExit += (_, _) => Task.WhenAll(logCountMetric.CompleteAndPost(), internetConnectivityMetric.FinishInternetConnectivityEvent());
         exceptionManager = new ExceptionManager(sceneManager, StudioUIManager.config.selectedProject);
         s_loginAPI.onUserLoginSuccess += (_, _) => exceptionManager.UpdateLoggedInUserID(activeUser.userId);
         s_teamAPI.onTeamChanged += (_, e) => exceptionManager.UpdateSelectedTeamID(e.Team?.team_id);
         DependencySolver.Register(StudioInjectionKey.IInputPairingManager, new InputPairingManager(mixPanelTrackingManager, s_CommercialManager));
-        await SignInAndLoadTeamData();
+        try
+        {
+            await SignInAndLoadTeamData();
+        }
+        catch (Exception exception)
+        {
+            await openApplicationMetric.Failed(exception);
+            throw;
+        }
+        _ = openApplicationMetric.Succeeded(s_teamAPI.rootData.teams.Count, s_teamAPI.selectedTeam.rmp_members.Count,
+            s_dashboardAPI.dashboardData.projects.Count, sceneManager.activeSceneId == null ? 0 : 1);
         actorProfilePresetsManager.SetActorProfilePresets(await ListActorProfilePresets());
     }
 

@@ -46,6 +46,8 @@ namespace Studio2.Tests.Start
             StudioRuntimeUnity.StopDeviceServices().GetAwaiter().GetResult();
             // Initialize keeps the environment's folder for the process; the other tests use their own.
             typeof(StudioRuntimeUnity).GetField("s_persistentDataPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            // and its session metrics wait for the application's exit, which ends the process.
+            typeof(StudioRuntimeUnity).GetField("onApplicationExit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             UnityPlayerLoop.Reset();
             Environment.SetEnvironmentVariable(Application.StreamingAssetsPathVariable, null);
             Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, null);
@@ -76,11 +78,12 @@ namespace Studio2.Tests.Start
             Assert.Contains("LoadScenes end", lines);
             Assert.False(progress.gameObject.activeInHierarchy, "the splash screen did not fade out");
             Assert.False(UnityPlayerLoop.HasQuit);
-            for (int i = 0; i < 500 && !_backend.Operations<PublicApiBackend>().MixpanelEvents.Any(e => (string)e["event_name"] == "studio_started"); i++)
+            for (int i = 0; i < 500 && _backend.Operations<PublicApiBackend>().MixpanelEvents.Count(e => (string)e["event_name"] is "studio_started" or "applicationopen_operation") < 2; i++)
             {
                 System.Threading.Thread.Sleep(10);
             }
             Assert.Contains(_backend.Operations<PublicApiBackend>().MixpanelEvents.ToArray(), e => (string)e["event_name"] == "studio_started");
+            Assert.Contains(_backend.Operations<PublicApiBackend>().MixpanelEvents.ToArray(), e => (string)e["event_name"] == "applicationopen_operation");
         }
     }
 }

@@ -41,7 +41,8 @@ namespace Studio2.Tests.Dashboard
             menu.ClickMenuItem(menu.MenuItems.Single(i => i.Name == menuItem));
         }
 
-        // B5: the tile of an own scene tells who updated it, and its menu renames, copies and deletes the scene on the backend.
+        // B5: the tile of an own scene tells who updated it, and its menu renames, copies and deletes the scene on the backend,
+        // the deletion once the user confirms it.
         [Fact]
         public async Task RenamingCopyingAndDeletingASceneFromItsTileChangesTheBackendsScenes()
         {
@@ -67,6 +68,10 @@ namespace Studio2.Tests.Dashboard
             Assert.Equal(new[] { "Take 2", "Take 2 (copy)" }, BackendSceneNames(backend));
 
             Click(tile, "Delete scene");
+            Assert.True(scene.Confirmation.IsVisible);
+            Assert.Equal("Are you sure you want to delete the scene <b>Take 2</b>?", scene.Confirmation.Message);
+            Assert.Equal(2, StudioRuntimeUnity.dashboardAPI.dashboardData.scenes.Count);
+            scene.Confirmation.Confirm();
             WaitUntil(() => StudioRuntimeUnity.dashboardAPI.dashboardData.scenes.Count == 1);
             Assert.Equal(new[] { "Take 2 (copy)" }, BackendSceneNames(backend));
         }

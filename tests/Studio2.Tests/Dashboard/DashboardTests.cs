@@ -7,6 +7,7 @@ using Assets.Studio2.Scripts.Views.UI.DashboardView.UI;
 using GarmeDor.models.ValueObjects;
 using Newtonsoft.Json.Linq;
 using Studio2.Scripts.Managers.ShortcutsManager;
+using Studio2.Scripts.UI.MessageBox;
 using Studio2.Scripts.Views.DashboardView.UI.NewDashboard;
 using Studio2.Tests.Team;
 using Studio2.Tests.UI;
@@ -27,6 +28,7 @@ namespace Studio2.Tests.Dashboard
             public DashboardPanelManager Dashboard { get; }
             public CreateUpdateDashboardAssetPanel AssetPanel { get; }
             public TMP_InputField NameInput { get; }
+            public ConfirmationDialogPanel Confirmation { get; }
 
             public DashboardScene()
             {
@@ -37,6 +39,8 @@ namespace Studio2.Tests.Dashboard
                 AssetPanel = panelObject.AddComponent<CreateUpdateDashboardAssetPanel>();
                 UnityHost.SetField(AssetPanel, "nameInputField", NameInput);
                 panelObject.SetActive(true);
+                Confirmation = UnityHost.NewInactive("ConfirmationDialogPanel", Root.transform).AddComponent<ConfirmationDialogPanel>();
+                Confirmation.gameObject.SetActive(true);
                 Dashboard = UnityHost.NewInactive("DashboardPanel", Root.transform).AddComponent<DashboardPanelManager>();
                 Dashboard.gameObject.SetActive(true);
                 Root.SetActive(true);

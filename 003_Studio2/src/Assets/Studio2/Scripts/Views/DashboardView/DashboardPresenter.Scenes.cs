@@ -1,6 +1,7 @@
-using System;
 using Entities.Persistence.Notifications;
 using GarmeDor.models;
+using Jalvorix.Smartsuit.Studio;
+using Studio2.Scripts.UI.MessageBox;
 using Logger = Entities.Abstractions.Helper.Logger;
 
 namespace Assets.Studio2.Scripts.Views.DashboardView
@@ -12,24 +13,27 @@ namespace Assets.Studio2.Scripts.Views.DashboardView
 
         public static DashboardPresenter instance { get; } = new DashboardPresenter();
 
-        /// <summary>Closes the scene if it is open, then deletes it on the backend; a failure is told to the user.</summary>
-        public async void RequestRemoveScene(RmpScene scene)
+        /// <summary>
+        /// Asks the user to confirm; confirmed, closes the scene if it is open, then deletes it on the backend. A failure
+        /// is shown in the error popup.
+        /// </summary>
+        public void RequestRemoveScene(RmpScene scene)
         {
-            try
-            {
-                if (StudioRuntimeUnity.activeSceneId == scene.scene_id)
+            FloatingPanel.Get<ConfirmationDialogPanel>(FloatingPanelIdentity.CONFIRMATION_DIALOG_PANEL).SetValuesAndOpen(
+                "Delete scene?",
+                $"Are you sure you want to delete the scene <b>{scene.name}</b>?",
+                async () =>
                 {
-                    StudioRuntimeUnity.CloseScene(scene.scene_id);
-                }
+                    if (StudioRuntimeUnity.activeSceneId == scene.scene_id)
+                    {
+                        StudioRuntimeUnity.CloseScene(scene.scene_id);
+                    }
 
-                await StudioRuntimeUnity.dashboardAPI.DeleteScene(scene);
-                NotificationSystem.Log($"Scene <b>{scene.name}</b> deleted");
-            }
-            catch (Exception err)
-            {
-                _logger.Error(err, "Could not delete scene {SceneId}", scene.scene_id);
-                NotificationSystem.Log($"Could not delete scene <b>{scene.name}</b>: {err.Message}", NotificationType.Error);
-            }
+                    await StudioRuntimeUnity.dashboardAPI.DeleteScene(scene);
+                    _logger.Information("Scene {SceneId} deleted", scene.scene_id);
+                    NotificationSystem.Log($"Scene <b>{scene.name}</b> deleted");
+                },
+                ErrorCode.DELETE_SCENE_FAILED);
         }
     }
 }

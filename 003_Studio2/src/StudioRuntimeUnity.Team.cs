@@ -14,7 +14,6 @@ using JalvorixSession;
 using JalvorixSession.Interfaces;
 using JalvorixSession.models;
 using Studio2.Scripts.DependencyInjection;
-using Studio2.Scripts.Managers.Standalone;
 using StudioRuntimes.Analytics;
 using StudioRuntimes.FileAPI.Dashboard;
 using StudioRuntimes.FileAPI.Team;
@@ -66,10 +65,11 @@ public partial class StudioRuntimeUnity
 
         s_loginAPI = new LoginAPI(identityProvider, rmpApi, motionLibraryApi);
         s_teamAPI = new TeamAPI(rmpApi, s_loginAPI);
+        s_teamAPI.onTeamChanged += (_, e) => StudioUIManager.config.selectedTeam.Value = e.Team;
         s_dashboardAPI = new DashboardAPI(rmpApi, s_teamAPI);
         s_commercialManager = new CommercialManager(rmpApi, s_teamAPI, s_dashboardAPI, environment == AuthEnvironment.DevRelease);
         s_internetConnectivityManager = new InternetConnectivityManager(rmpApi.IsReachable);
-        syncFrameworkManager = new SyncFrameworkManagerDummy();
+        syncFrameworkManager = new SyncFrameworkManager(s_internetConnectivityManager);
         motionLibraryManager = new MotionLibraryManager(motionLibraryApi,
             new MotionLibrarySearch(new SearchClient(new SearchConfig(settings.GetValue("MotionLibrary.SearchAppId", "studio"), settings.GetValue("MotionLibrary.SearchApiKey", "search-only")))));
         mixpanelEventPublisher = new MixpanelEventPublisher(publicApi);

@@ -70,6 +70,16 @@ namespace Studio2.Tests.Dashboard
             }
         }
 
+        /// <summary>Runs frames of the Unity stand-in (the list views create their entries in them) until the condition holds.</summary>
+        internal static void RunFramesUntil(Func<bool> condition)
+        {
+            WaitUntil(() =>
+            {
+                UnityPlayerLoop.RunFrame(0.02f);
+                return condition();
+            });
+        }
+
         // B5: tabs switch the UI context's panel; a new project and a scene in it are created through the popup; offline, the
         // Motion Library tab is unavailable with its reason.
         [Fact]

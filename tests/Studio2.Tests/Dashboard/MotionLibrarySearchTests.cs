@@ -2,14 +2,26 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Managers.Dummy;
+using Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown;
+using Assets.Studio2.Scripts.Views.LibraryView.CartView;
 using JalvorixSession.models;
+using Studio2.Scripts.DependencyInjection;
+using Studio2.Scripts.Managers;
+using Studio2.Scripts.Views.DashboardView.UI;
+using Studio2.Scripts.Views.LibraryView.Search;
+using Studio2.Scripts.Views.LibraryView.TileManagement;
+using Studio2.Scripts.Views.MotionLibrary.FacetedChecklistsFilter;
 using Studio2.Scripts.Views.LibraryView.LibraryUiManagerSubcomponents;
 using Studio2.Scripts.Views.MotionLibrary.Pagination;
 using Studio2.Tests.Team;
 using Studio2.Tests.UI;
 using TeamSearch;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
+using static Studio2.Tests.Dashboard.DashboardTests;
 
 namespace Studio2.Tests.Dashboard
 {
@@ -57,6 +69,81 @@ namespace Studio2.Tests.Dashboard
             Assert.True(pagination.HasPreviousPage);
 
             UnityEngine.Object.DestroyImmediate(paginationObject);
+        }
+
+        // B6: the results panel shows the tiles of the searched page, the search's title and "Showing results a-b of n";
+        // the pagination's next page replaces the tiles.
+        [Fact]
+        public async Task TheResultsPanelShowsTheTilesOfTheSearchedPage()
+        {
+            using var backend = await StartWithCatalogue();
+            StudioRuntimeUnity.playerPrefs = new StudioPlayerPrefs();
+            DependencySolver.Register(StudioInjectionKey.IMixPanelTrackingManager, new StudioMixPanelTrackingManagerDummy());
+            var panelObject = UnityHost.NewInactive("SearchResultsPanel");
+            T Part<T>(string name) where T : Component
+            {
+                var part = UnityHost.NewInactive(name, panelObject.transform).AddComponent<T>();
+                part.gameObject.SetActive(true);
+                return part;
+            }
+            // The first commit holds no search-tile view; the cart's asset entry shows the same asset (title, price).
+            var tilePrefab = new GameObject("AssetTile");
+            tilePrefab.AddComponent<CartItemEntry>();
+            var checklistElementPrefab = new GameObject("FacetElement");
+            checklistElementPrefab.AddComponent<FacetedFilterChecklistElement>();
+            var facetPrefab = new GameObject("Facet");
+            var facetElements = UnityHost.NewInactive("Elements", facetPrefab.transform);
+            var facetElementsManager = facetElements.AddComponent<FacetedFiltersCategoryElementsManager>();
+            UnityHost.SetField(facetElementsManager, "prefabSource", checklistElementPrefab);
+            facetElements.SetActive(true);
+            UnityHost.SetField(facetPrefab.AddComponent<FacetedFilterCategoryViewEntry>(), "elementsManager", facetElementsManager);
+
+            var tiles = UnityHost.NewInactive("Tiles", panelObject.transform).AddComponent<MotionLibraryTilesManager>();
+            UnityHost.SetField(tiles, "prefabSource", tilePrefab);
+            var facets = UnityHost.NewInactive("Facets", panelObject.transform).AddComponent<FacetedFiltersManager>();
+            UnityHost.SetField(facets, "prefabSource", facetPrefab);
+            var searchBar = UnityHost.NewInactive("SearchBar", panelObject.transform).AddComponent<MotionLibrarySearchBarUiController>();
+            UnityHost.SetField(searchBar, "inputField", Part<TMP_InputField>("SearchInput"));
+            var sorting = UnityHost.NewInactive("Sorting", panelObject.transform).AddComponent<SortingController>();
+            UnityHost.SetField(sorting, "_sortingTypeDropdown", Part<GenericDropdownField>("SortingDropdown"));
+            var pagination = Part<PaginationController>("Pagination");
+            var results = panelObject.AddComponent<LibraryUISearchResultsManager>();
+            UnityHost.SetField(results, "searchResultsTileManager", tiles);
+            UnityHost.SetField(results, "facetedFiltersManager", facets);
+            UnityHost.SetField(results, "searchBarController", searchBar);
+            UnityHost.SetField(results, "_sortingController", sorting);
+            UnityHost.SetField(results, "paginationController", pagination);
+            UnityHost.SetField(results, "resultsScrollRect", Part<ScrollRect>("Results"));
+            foreach (Transform part in panelObject.transform)
+            {
+                part.gameObject.SetActive(true);
+            }
+            panelObject.SetActive(true);
+            try
+            {
+                var search = new MotionLibrarySearchController(StudioRuntimeUnity.motionLibraryManager, LibraryType.MotionLibrary);
+                await results.Initialize(LibraryType.MotionLibrary, search);
+                await search.SearchForText("salsa");
+                string[] Tiles() => tiles.GetComponentsInChildren<CartItemEntry>().Select(tile => tile.Title).ToArray();
+                RunFramesUntil(() => Tiles().Length == 20);
+
+                Assert.Equal("\"salsa\"", results.SearchTerm);
+                Assert.Equal("22 assets", results.AvailableAssetsCount);
+                Assert.Equal("Showing results 1-20 of 22", pagination.PaginationText);
+                Assert.Equal(Enumerable.Range(2, 20).Reverse().Select(i => $"Salsa step {i:00}"), Tiles());
+
+                pagination.GoToNextPage();
+                RunFramesUntil(() => Tiles().Length == 2);
+                Assert.Equal(new[] { "Salsa step 01", "Salsa step 00" }, Tiles());
+                Assert.Equal("Showing results 21-22 of 22", pagination.PaginationText);
+            }
+            finally
+            {
+                foreach (var root in new[] { panelObject, tilePrefab, facetPrefab, checklistElementPrefab })
+                {
+                    UnityEngine.Object.DestroyImmediate(root);
+                }
+            }
         }
 
         [Fact]

@@ -43,15 +43,6 @@ namespace Studio2.Tests.Team
             return icon;
         }
 
-        private static void RunFramesUntil(Func<bool> condition)
-        {
-            WaitUntil(() =>
-            {
-                UnityPlayerLoop.RunFrame(0.02f);
-                return condition();
-            });
-        }
-
         // B4: the team list shows the signed-in user's other teams with their plans and a click switches the team; the sync
         // icon follows the sync state, and the first time Studio goes offline its popup opens, once.
         [Fact]

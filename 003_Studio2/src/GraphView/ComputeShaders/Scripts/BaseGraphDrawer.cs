@@ -1,8 +1,5 @@
-using Assets.Studio2.Scripts.UI.Logging;
 using Assets.Studio2.Scripts.Utilities;
-using Assets.Studio2.Scripts.Utilities.Extensions;
 using Studio.Scripts.Jalvorix.UI;
-using Studio.UI;
 using Studio2.Scripts.Models.Sources.Graph;
 using Studio2.Scripts.Models.Sources.Graph.GraphSettings;
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Views;

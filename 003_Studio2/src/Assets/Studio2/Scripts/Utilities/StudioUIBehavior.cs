@@ -39,6 +39,14 @@ namespace Assets.Studio2.Scripts.Utilities
             OnResizeMyTransform(previous, current);
         }
 
+        /// <summary>Where the mouse is across this element: 0 at its left edge, 1 at its right edge (screen-space canvas).</summary>
+        protected float GetMouseXPercentage()
+        {
+            var corners = new Vector3[4];
+            ((RectTransform)transform).GetWorldCorners(corners);
+            return Mathf.InverseLerp(corners[0].x, corners[2].x, Input.mousePosition.x);
+        }
+
         protected virtual void LateUpdate()
         {
             if (!_lateResizePending)

@@ -57,6 +57,18 @@ namespace Entities.Animation
             return constraint != null;
         }
 
+        public bool TryGetLocomotionLegacyConstraint(out LocomotionLegacyConstraint constraint)
+        {
+            constraint = GetBodyLayer()?.action.GetFirstConstraintByType<LocomotionLegacyConstraint>();
+            return constraint != null;
+        }
+
+        public bool TryGetFootKinematicConstraint(out FootKinematicConstraint constraint)
+        {
+            constraint = GetBodyLayer()?.action.GetFirstConstraintByType<FootKinematicConstraint>();
+            return constraint != null;
+        }
+
         public bool IsLocomotionActive() => TryGetLocomotionConstraint(out var locomotion) && locomotion.enabled;
 
         public bool HasBodyFilters() => GetBodyLayer() != null;

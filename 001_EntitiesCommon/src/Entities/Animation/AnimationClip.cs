@@ -82,7 +82,7 @@ namespace Entities.Animation
             onClipPlayerRenamed?.Invoke(this, newName);
         }
 
-        public IList<AnimationClip> GetClips() => new List<AnimationClip> { this };
+        public List<AnimationClip> GetClips() => new List<AnimationClip> { this };
 
         public AnimationClip GetFirstValidClip() => mainTarget.IsValid ? this : null;
 

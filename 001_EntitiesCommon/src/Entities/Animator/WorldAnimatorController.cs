@@ -139,7 +139,7 @@ namespace Entities.Animator
         }
 
         /// <summary>Moves the playback head, clamped to the play range; optionally starts playing from there.</summary>
-        public void GoTo(TimeLong time, bool play)
+        public void GoTo(TimeLong time, bool play = false)
         {
             if (isRecording)
                 return;

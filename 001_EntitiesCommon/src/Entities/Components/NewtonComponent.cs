@@ -10,6 +10,7 @@ using Entities.Animation.Actions.LiveActions;
 using Entities.Animation.Layers;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
+using Entities.Components.Locomotion;
 using Entities.Helper;
 using Newtonsoft.Json;
 using static Entities.Persistence.IWorld.WorldBase;
@@ -27,9 +28,13 @@ namespace Entities.Components
 
         private ActorClip _liveClip;
 
+        private LocomotionComponent _locomotionComponent;
+
         public AnimatableComponent animatableComponent => entity?.GetComponent<AnimatableComponent>();
 
         public bool isCalibrated => _isCalibrated;
+
+        public LocomotionComponent locomotionComponent => _locomotionComponent ??= new LocomotionComponent(this);
 
         public BalancedNewtonPose calibrationPose { get; private set; }
 

@@ -34,7 +34,7 @@ namespace Entities.Animation.ClipPlayer
 
         public ClipType clipType => _clipType;
 
-        public IList<AnimationClip> GetClips() => _clips;
+        public List<AnimationClip> GetClips() => _clips;
 
         public AnimationClip GetFirstValidClip() => _clips.FirstOrDefault(c => c.mainTarget.IsValid);
 

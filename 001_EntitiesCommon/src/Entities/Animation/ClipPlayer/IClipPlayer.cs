@@ -13,7 +13,7 @@ namespace Entities.Animation.ClipPlayer
 
         event EventHandler<string> onClipPlayerRenamed;
 
-        IList<AnimationClip> GetClips();
+        List<AnimationClip> GetClips();
 
         AnimationClip GetFirstValidClip();
 

@@ -4,6 +4,7 @@ using System.Linq;
 using Entities.Animation.Actions;
 using Entities.Animation.AnimXCurves;
 using Entities.Animation.Constraints;
+using Entities.Components;
 using Entities.Helper;
 using Newtonsoft.Json;
 
@@ -110,6 +111,35 @@ namespace Entities.Animation.Layers
             }
 
             return locks;
+        }
+
+        public bool IsLocomotionConstraintAvailable(out LocomotionConstraint constraint) => IsConstraintAvailable(out constraint);
+
+        public bool IsLocomotionLegacyConstraintAvailable(out LocomotionLegacyConstraint constraint) => IsConstraintAvailable(out constraint);
+
+        public bool IsFootKinematicConstraintAvailable(out FootKinematicConstraint constraint) => IsConstraintAvailable(out constraint);
+
+        private bool IsConstraintAvailable<T>(out T constraint) where T : BaseConstraint
+        {
+            constraint = action.GetFirstConstraintByType<T>();
+            return constraint != null;
+        }
+
+        /// <summary>Whether the layer has any of the filters that lock the feet (current, legacy or foot kinematic).</summary>
+        public bool IsLocomotionAvailable() =>
+            IsLocomotionConstraintAvailable(out _) || IsLocomotionLegacyConstraintAvailable(out _) || IsFootKinematicConstraintAvailable(out _);
+
+        /// <summary>Whether one of the layer's foot-locking filters is on.</summary>
+        public bool IsLocomotionActive() =>
+            (IsLocomotionConstraintAvailable(out var locomotion) && locomotion.enabled)
+            || (IsLocomotionLegacyConstraintAvailable(out var legacy) && legacy.enabled)
+            || (IsFootKinematicConstraintAvailable(out var footKinematic) && footKinematic.enabled);
+
+        /// <summary>The component <typeparamref name="T"/> of the entity the layer animates.</summary>
+        public bool TryGetMainTargetEntityComponent<T>(out T component) where T : EntityComponent
+        {
+            component = target.component?.entity?.GetComponent<T>();
+            return component != null;
         }
 
         public bool TryGetFirstLayerLiveInputComponent<T>(out T component) where T : class

@@ -367,26 +367,26 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.LACSTimeli
 		{
 			var clipLayerType = ActorClip.GetLayerRole(layer);
 
-			return clipLayerType.HasFlag(ActorClip.LayerRole.Suit) ||
-			       clipLayerType.HasFlag(ActorClip.LayerRole.GloveL) ||
-			       clipLayerType.HasFlag(ActorClip.LayerRole.GloveR) ||
-			       clipLayerType.HasFlag(ActorClip.LayerRole.FaceCapture);
+			return clipLayerType.HasFlag(LayerRole.Suit) ||
+			       clipLayerType.HasFlag(LayerRole.GloveL) ||
+			       clipLayerType.HasFlag(LayerRole.GloveR) ||
+			       clipLayerType.HasFlag(LayerRole.FaceCapture);
 		}
 
 		private StudioColorTags GetLayerColor(BaseLayer layer)
 		{
 			var clipLayerType = ActorClip.GetLayerRole(layer);
 
-			if (clipLayerType.HasFlag(ActorClip.LayerRole.Suit))
+			if (clipLayerType.HasFlag(LayerRole.Suit))
 				return StudioColorTags.Suit;
 
-			if (clipLayerType.HasFlag(ActorClip.LayerRole.GloveL))
+			if (clipLayerType.HasFlag(LayerRole.GloveL))
 				return StudioColorTags.GloveL;
 
-			if (clipLayerType.HasFlag(ActorClip.LayerRole.GloveR))
+			if (clipLayerType.HasFlag(LayerRole.GloveR))
 				return StudioColorTags.GloveR;
 
-			if (clipLayerType.HasFlag(ActorClip.LayerRole.FaceCapture))
+			if (clipLayerType.HasFlag(LayerRole.FaceCapture))
 				return StudioColorTags.FaceCapture;
 
 			return StudioColorTags.ColorNotFound;

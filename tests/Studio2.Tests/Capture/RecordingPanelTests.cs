@@ -43,7 +43,7 @@ namespace Studio2.Tests.Capture
     public class RecordingPanelTests
     {
         /// <summary>The scene outliner's list as the scene handlers fill it (the outliner's widgets are not part of this job).</summary>
-        private sealed class OutlinerList : ISceneOutlinerView
+        internal sealed class OutlinerList : ISceneOutlinerView
         {
             public readonly List<ISceneOutlinerItem> Items = new List<ISceneOutlinerItem>();
             public void AddOutlinerItem(ISceneOutlinerItem item) { if (!Items.Contains(item)) Items.Add(item); }

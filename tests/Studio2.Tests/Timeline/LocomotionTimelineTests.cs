@@ -14,6 +14,7 @@ using Entities.Animation.Layers;
 using Entities.Animator;
 using Entities.Components;
 using Entities.Components.LiveInput;
+using Entities.Helper;
 using Entities.Pipeline;
 using EntitiesUserFunctions.Commands.LiveInputPairing;
 using EntitiesUserFunctions.Interfaces;
@@ -26,6 +27,7 @@ using Assets.Studio2.Scripts.Views.SceneView;
 using Studio2.Tests.Actors;
 using Studio2.Tests.Capture;
 using Studio2.Tests.UI;
+using StudioCore;
 using StudioRuntimes;
 using UnityPlayerLoop = UnityEngine.UnityPlayerLoop;
 using Xunit;
@@ -42,11 +44,11 @@ namespace Studio2.Tests.Timeline
             var frame = new LiveInputFrame(new TimeLong(10.0 + i * 0.1));
             frame.bones["Hips"] = new BonePose(new Vector3(0f, 0.9f, 0f), Quaternion.Identity);
             frame.bones[BaseLayer.LeftFoot] = new BonePose(new Vector3(i <= 10 ? 0f : (i - 10) * 0.1f, -0.42f, 0f), Quaternion.Identity);
-            frame.bones[BaseLayer.RightFoot] = new BonePose(new Vector3(i <= 10 ? i * 0.1f : 1f, -0.42f, 0f), Quaternion.Identity);
+            frame.bones[BaseLayer.RightFoot] = new BonePose(new Vector3(i <= 10 ? i * 0.1f : 1f, -0.42f, 0.2f), Quaternion.Identity);
             return frame;
         }
 
-        private static async Task<(IStudioScene scene, ActorClip clip)> RecordWalk(ActorSceneHost host)
+        private static async Task<(IStudioScene scene, ActorClip clip, Entity actor)> RecordWalk(ActorSceneHost host)
         {
             var scene = host.OpenScene("E4");
             var actor = EntityFactory.CreateEntityWithActorProfile();
@@ -65,7 +67,7 @@ namespace Studio2.Tests.Timeline
                 suit.PushFrame(WalkFrame(i));
             var clip = (ActorClip)await scene.worldAnimatorController.StopRecording(TimeLong.zero, null, false, true);
             UnityPlayerLoop.RunFrame(0.02f);
-            return (scene, clip);
+            return (scene, clip, actor);
         }
 
         private static LacsTimelineView HostTimeline()
@@ -99,7 +101,7 @@ namespace Studio2.Tests.Timeline
             await using var host = new ActorSceneHost();
             await host.Start();
             var view = HostTimeline();
-            var (scene, clip) = await RecordWalk(host);
+            var (scene, clip, _) = await RecordWalk(host);
 
             var layer = Assert.Single(view.Layers);      // the body layer of the active recorded clip
             Assert.Equal(clip.GetBodyLayer().guid, layer.guid);
@@ -112,6 +114,30 @@ namespace Studio2.Tests.Timeline
             Assert.Equal(new[] { 0.0 }, FootLockStarts(clip.GetBodyLayer(), Foot.Left));
             Assert.True(scene.Undo());
             Assert.Equal(new[] { 1.0 }, FootLockStarts(clip.GetBodyLayer(), Foot.Right));
+
+            Object.DestroyImmediate(view.gameObject);
+        }
+   
+        [Fact]
+        public async Task D6_with_the_locomotion_filter_on_the_foot_lock_gizmos_mark_where_the_actors_feet_stand()
+        {
+            await using var host = new ActorSceneHost();
+            await host.Start();
+            var view = HostTimeline();
+            var (scene, clip, actor) = await RecordWalk(host);
+            StudioRuntimeUnity.playerPrefs.isFootLockGizmosShown.Value = true;
+
+            scene.RequestSetLocomotionFilter(clip, true);                                  // as the body filters' locomotion toggle does
+            scene.postProcessController.ChangeRequest(clip.GetBodyLayer(), new TimeRangeLong());
+            Assert.True(StudioUIManager.config.ClipLocomotionFilter.Value.State);
+            UnityPlayerLoop.RunFrame(0.02f);
+            UnityPlayerLoop.RunFrame(0.02f);                                                // the feet stood still between two frames
+
+            foreach (var footName in new[] { BaseLayer.LeftFoot, BaseLayer.RightFoot })
+            {
+                var foot = actor.GetSelfAndDescendants().First(e => e.name == footName).transform.position.ConvertToUnity();
+                Assert.Contains(GizmoDrawer.Lines.Values, line => line.From == foot && line.To.y > foot.y);
+            }
 
             Object.DestroyImmediate(view.gameObject);
         }

@@ -3,10 +3,14 @@ using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Managers.Dummy;
 using Assets.Studio2.Scripts.Views.Entities3DView;
 using Assets.Studio2.Scripts.Views.SceneView;
+using DeviceLibrary;
+using EntityTypes.Enums;
+using Jalvorix.Smartsuit.Studio;
 using GarmeDor.models.ValueObjects;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Managers.ShortcutsManager;
+using Studio2.Tests.Capture;
 using Studio2.Tests.Devices;
 using Studio2.Tests.Team;
 using Studio2.Tests.UI;
@@ -17,14 +21,15 @@ using Object = UnityEngine.Object;
 namespace Studio2.Tests.Actors
 {
     /// <summary>
-    /// The signed-in runtime (free plan) with the scene-view objects the actor panels talk to: 3D view, shortcuts and
-    /// the scene presenter. The panels are added by the test, then <see cref="OpenScene"/> opens a scene through the
+    /// The signed-in runtime (free plan) with the scene-view objects the actor and export panels talk to: icons, 3D view,
+    /// shortcuts and the scene presenter. The panels are added by the test, then <see cref="OpenScene"/> opens a scene through the
     /// scene manager.
     /// </summary>
     internal sealed class ActorSceneHost : IAsyncDisposable
     {
         private readonly TeamBackendFixture _backend = new TeamBackendFixture();
         private GameObject _visualizer, _shortcuts, _presenter;
+        private SceneOutlinerPresenter _outliner;
         public StudioMixPanelTrackingManagerDummy Tracking { get; } = new StudioMixPanelTrackingManagerDummy();
         public IStudioScene Scene { get; private set; }
 
@@ -39,13 +44,25 @@ namespace Studio2.Tests.Actors
             DependencySolver.Register(StudioInjectionKey.IMixPanelTrackingManager, Tracking);
             DependencySolver.Register(StudioInjectionKey.IInputPairingManager, new InputPairingManager(Tracking, StudioRuntimeUnity.s_CommercialManager));
             StudioRuntimeUnity.StartSceneServices();
-            _visualizer = new GameObject("Entities3DView");
+            var icons = new StudioIconManagerConfig();
+            foreach (SceneElementType type in Enum.GetValues(typeof(SceneElementType)))
+                icons.SceneEntryTypes[type] = null;
+            foreach (InputDevices device in Enum.GetValues(typeof(InputDevices)))
+            {
+                icons.deviceIcons.inputDeviceIconsExtraSmall[device] = null;
+                icons.deviceIcons.inputDeviceIconsSmall[device] = null;
+                icons.deviceIcons.inputDeviceIconsLarge[device] = null;
+            }
+            _visualizer = UnityHost.NewInactive("Entities3DView");
+            UnityHost.SetField(_visualizer.AddComponent<StudioIconManager>(), "config", icons);
+            _visualizer.SetActive(true);
             _visualizer.AddComponent<EntityVisualizer>();
             _shortcuts = new GameObject("Shortcuts");
             _shortcuts.AddComponent<ShortcutsManager>();
             _presenter = UnityHost.NewInactive("ScenePresenter");
             _presenter.AddComponent<ScenePresenter>();
             _presenter.SetActive(true);
+            _outliner = new SceneOutlinerPresenter(new OutlinerList());
         }
 
         public IStudioScene OpenScene(string name)
@@ -56,6 +73,7 @@ namespace Studio2.Tests.Actors
 
         public async ValueTask DisposeAsync()
         {
+            _outliner.TeardownPresenter();
             Object.DestroyImmediate(_presenter);
             Object.DestroyImmediate(_shortcuts);
             Object.DestroyImmediate(_visualizer);

@@ -42,27 +42,6 @@ namespace Studio2.Tests.Capture
     [Collection(TelemetryCollection.NAME)]
     public class RecordingPanelTests
     {
-        /// <summary>The scene outliner's list as the scene handlers fill it (the outliner's widgets are not part of this job).</summary>
-        private sealed class OutlinerList : ISceneOutlinerView
-        {
-            public readonly List<ISceneOutlinerItem> Items = new List<ISceneOutlinerItem>();
-            public void AddOutlinerItem(ISceneOutlinerItem item) { if (!Items.Contains(item)) Items.Add(item); }
-            public void RemoveOutlinerItem(ISceneOutlinerItem item) => Items.Remove(item);
-            public void SelectItem(ISceneOutlinerItem item) { }
-            public void DeselectItem(ISceneOutlinerItem item) { }
-            public void SecondarySelectSceneOutlinerItem(ISceneOutlinerItem item, Relationship relationship) { }
-            public void SecondaryDeselectAll() { }
-            public void SetUserCanCreate(bool userCanCreate) { }
-            public void SetIsExportPanelOpen(bool isExportPanelOpen) { }
-            public void SetActiveClip(UIClip activeClip) { }
-            public void SetShowPanel(bool showPanel) { }
-            public void UpdateOutlinerSections() { }
-            public void UnloadAndReset() => Items.Clear();
-            public void SetClipSectionDragAndDropReceiverCallback(Func<DragAndDropOperationEventArgs, UIClipFolder, Task> callback) { }
-            public void UpdateClipLengthLimitInfo(UpdateClipLengthLimitEventArgs args) { }
-            public void ItemFolderChanged(ItemFolderChangedEventArgs args) { }
-        }
-
         [Fact]
         public async Task E2_toggle_record_counts_down_records_the_streamed_frames_and_stops_into_a_new_clip()
         {

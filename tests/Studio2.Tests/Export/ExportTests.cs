@@ -34,26 +34,12 @@ namespace Studio2.Tests.Export
             Directory.CreateDirectory(_folder);
             var manager = new StudioSceneManager(Path.Combine(_folder, "scenes"));
             _scene = manager.OpenScene(new SceneId("scene-" + Guid.NewGuid()), new ProjectId("project-e6"), "E6 world");
-            var actor = new Entity("Actor");
-            actor.AddComponent(new AnimatableComponent());
-            actor.AddChild(new Entity("Hips"));
-            _scene.world.AddEntity(actor);
-            var suitEntity = new Entity("Suit");
-            _scene.world.AddEntity(suitEntity);
-            _suit = new BodyCaptureLiveAction("Suit", "SP-1", suitEntity) { pairedTarget = actor };
-            _scene.world.animation.sceneLiveActions.Add(_suit);
+            _suit = RecordedTakes.AddActorWithSuit(_scene, out _);
         }
 
         public void Dispose() => Directory.Delete(_folder, true);
 
-        /// <summary>Records a take of the given length (frames every 0.1 s) and returns its clip.</summary>
-        private async Task<IClipPlayer> Record(string name, double seconds)
-        {
-            await _scene.worldAnimatorController.Record(TimeLong.zero, name, new RecordingContext());
-            for (var t = 0d; t <= seconds + 1e-9; t += 0.1)
-                _suit.PushFrame(EntityTestWorlds.Frame(20 + t, 1f + (float)t));
-            return await _scene.worldAnimatorController.StopRecording(TimeLong.zero, null, false, false);
-        }
+        private Task<IClipPlayer> Record(string name, double seconds) => RecordedTakes.Record(_scene, _suit, name, seconds);
 
         private ExportOptions OptionsFor(IClipPlayer clip, Action<ExportOptions> choose = null)
         {
@@ -76,7 +62,7 @@ namespace Studio2.Tests.Export
             return failure;
         }
 
-        private static int FbxKeyCount(string path) =>
+        internal static int FbxKeyCount(string path) =>
             int.Parse(Regex.Match(File.ReadAllText(path), @"KeyTime: \*(\d+)").Groups[1].Value);
 
         [Fact]

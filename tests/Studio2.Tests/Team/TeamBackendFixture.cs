@@ -4,9 +4,11 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Amazon.CognitoIdentityProvider;
+using GarmeDor;
 using GarmeDor.models.auth;
 using Jalvorix.Configuration;
 using Newtonsoft.Json.Linq;
+using Serilog;
 using Stubs.Servers;
 using Xunit;
 
@@ -22,6 +24,8 @@ namespace Studio2.Tests.Team
     internal sealed class TeamBackendFixture : IDisposable
     {
         public const string LOCAL_USER_ID = "user-ada";
+
+        private readonly RmpPublicApi _publicApi = new RmpPublicApi(new LoggerConfiguration().CreateLogger(), AuthEnvironment.Production, new ResiliencePolicy());
 
         public BackendServer Server { get; }
         public TeamOperations Teams => Server.Operations<TeamOperations>();
@@ -42,7 +46,7 @@ namespace Studio2.Tests.Team
                 ["LocalUser.Email"] = "ada@example.org",
                 ["LocalUser.GivenName"] = "Ada",
                 ["LocalUser.FamilyName"] = "Lovelace"
-            }), null);
+            }), _publicApi);
         }
 
         public Task SignIn() => StudioRuntimeUnity.SignInAndLoadTeamData();
@@ -56,6 +60,7 @@ namespace Studio2.Tests.Team
 
         public void Dispose()
         {
+            _publicApi.Dispose();
             Server.Dispose();
         }
 

@@ -1,0 +1,154 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown;
+using Assets.Studio2.Scripts.Views.SceneView;
+using Assets.Studio2.Scripts.Views.SceneView.UI.CommercialFlows;
+using Assets.Studio2.Scripts.Views.SceneView.UI.LACS;
+using Assets.Studio2.Scripts.Views.UserRatingView;
+using Entities.Exporters;
+using SFB;
+using Studio2.Scripts.UI.MessageBox;
+using Studio2.Scripts.Views.ContextMenuView;
+using Studio2.Scripts.Views.ExporterView.UI;
+using Studio2.Tests.Actors;
+using Studio2.Tests.UI;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Studio2.Tests.Export
+{
+    [Collection(Studio2.Tests.Team.TeamBackendCollection.NAME)]
+    public class ExportPanelTests : IAsyncLifetime
+    {
+        private static readonly string[] s_dropdowns =
+        {
+            "exportFormatDropdownField", "skeletonPresetDropdownField", "skeletonTargetDropdownField",
+            "skeletonNamingDropdownField", "skeletonReferencePoseDropdownField", "skeletonRestPoseDropdownField",
+            "FbxFormatDropdownField", "fbxFileVersionDropdownField", "fpsDropdownField", "_rootNodeNamingDropdownField"
+        };
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "studio2-export-panel-" + Guid.NewGuid());
+        private readonly ActorSceneHost _host = new ActorSceneHost();
+        private GameObject _popups, _panelObject;
+        private ExportPanel _panel;
+
+        public async Task InitializeAsync()
+        {
+            Directory.CreateDirectory(_folder);
+            await _host.Start();                              // signed in: a personal team on the free plan
+            _popups = UnityHost.NewInactive("Popups");
+            _popups.AddComponent<UserRatingPanel>();
+            _popups.AddComponent<ErrorPopupPanel>();
+            _popups.AddComponent<GenericPaywallFloatingPanel>();
+            _popups.SetActive(true);
+
+            // the export panel as the scene holds it: its dropdowns, the options menu and the list of chosen clips
+            _panelObject = UnityHost.NewInactive("ExportPanel");
+            var entryTemplate = UnityHost.NewInactive("ExportClipEntry");
+            entryTemplate.AddComponent<ExportClipEntry>();
+            var clipsObject = UnityHost.NewInactive("Clips", _panelObject.transform);
+            UnityHost.SetField(clipsObject.AddComponent<ExportClipsManager>(), "prefabSource", entryTemplate);
+            clipsObject.SetActive(true);
+            _panel = _panelObject.AddComponent<ExportPanel>();
+            foreach (var name in s_dropdowns)
+                UnityHost.SetField(_panel, name, _panelObject.AddComponent<GenericDropdownField>());
+            UnityHost.SetField(_panel, "exportClipsManager", clipsObject.GetComponent<ExportClipsManager>());
+            UnityHost.SetField(_panel, "_exportOptionsContextMenu", _panelObject.AddComponent<LeftClickContextMenu>());
+            _panelObject.SetActive(true);
+            _host.OpenScene("E6");
+        }
+
+        public async Task DisposeAsync()
+        {
+            Object.DestroyImmediate(_panelObject);
+            Object.DestroyImmediate(_popups);
+            await _host.DisposeAsync();
+            Directory.Delete(_folder, true);
+        }
+
+        /// <summary>The user opens the dropdown and picks the option shown under that name.</summary>
+        private void Pick(string dropdown, string option)
+        {
+            var field = (GenericDropdownField)typeof(ExportPanel)
+                .GetField(dropdown, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .GetValue(_panel);
+            field.OnPointerClick(null);
+            field.SelectOption(field.Options.First(o => o.Name == option));
+        }
+
+        /// <summary>Records the takes and chooses them for export in the outliner.</summary>
+        private async Task ChooseRecordedClips(params (string name, double seconds)[] takes)
+        {
+            var suit = RecordedTakes.AddActorWithSuit(_host.Scene, out _);
+            UnityPlayerLoop.RunFrame(0.02f);                  // the outliner mirrors the new actor
+            foreach (var (name, seconds) in takes)
+            {
+                var clip = await RecordedTakes.Record(_host.Scene, suit, name, seconds);
+                UnityPlayerLoop.RunFrame(0.02f);              // the outliner mirrors the new clip
+                ScenePresenter.instance.ClipHandler.GetUIClipWithGuid(clip.guid).SetIsSelectedForExport(true);
+            }
+        }
+
+        private void ChooseFolder(string folder)
+        {
+            StandaloneFileBrowser.UserChoices.Enqueue(new[] { folder });
+            _panel.BrowseForFolder();
+        }
+
+        private void ExportAndWait()
+        {
+            _panel.Export();
+            var clock = Stopwatch.StartNew();
+            while (!_panel.ExportFinishedSuccess && !_panel.ExportFinishedError)
+            {
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "the export did not end");
+                UnityPlayerLoop.RunFrame(0.02f);
+            }
+        }
+
+        [Fact]
+        public async Task E6_two_clips_chosen_in_the_outliner_exported_as_ascii_fbx_at_24_fps_give_a_file_each_with_the_clip_length_in_frames()
+        {
+            await ChooseRecordedClips(("Walk", 1.0), ("Run", 0.5));
+            Assert.Equal("2", _panel.ExportListCount);
+
+            _panel.ResetOptionsToDefault();
+            Pick("exportFormatDropdownField", "Fbx");
+            Pick("FbxFormatDropdownField", "Ascii");
+            Pick("fpsDropdownField", "24");
+            ChooseFolder(_folder);
+            Assert.True(_panel.ExportAsSeparateFiles);
+            ExportAndWait();
+
+            Assert.True(_panel.ExportFinishedSuccess);
+            Assert.Equal(new[] { "Run.fbx", "Walk.fbx" }, Directory.GetFiles(_folder).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(25, ExportTests.FbxKeyCount(Path.Combine(_folder, "Walk.fbx")));
+            Assert.Equal(13, ExportTests.FbxKeyCount(Path.Combine(_folder, "Run.fbx")));
+        }
+
+        [Fact]
+        public async Task On_the_free_plan_a_locked_format_opens_the_paywall_and_a_folder_no_file_can_be_made_in_shows_the_export_error()
+        {
+            await ChooseRecordedClips(("Walk", 0.3));
+            _panel.ResetOptionsToDefault();
+
+            Pick("exportFormatDropdownField", "Csv");
+            Assert.True(_popups.GetComponent<GenericPaywallFloatingPanel>().IsVisible);
+            Assert.Equal(ExportFormats.Fbx.ToString(), _panel.ExportFormat);
+
+            ChooseFolder("/sys");                             // sysfs: a folder even root cannot create files in
+            ExportAndWait();
+
+            Assert.True(_panel.ExportFinishedError);
+            UnityPlayerLoop.RunFrame(0.02f);                  // the popup shows the queued error
+            var popup = _popups.GetComponent<ErrorPopupPanel>();
+            Assert.True(popup.IsVisible);
+            Assert.Equal(((int)ErrorCode.EXPORT_CLIPS_FAILED_IO_EXCEPTION).ToString(), popup.ErrorCode);
+            Assert.Equal("Failed to save file", popup.ErrorTitle);
+        }
+    }
+}

@@ -1,8 +1,17 @@
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.UIComponents.Elements;
+using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.RightPanel.SceneSelectionDetails;
 using Assets.Studio2.Scripts.Views.SceneView.UI.CommercialFlows;
+using Entities;
+using Entities.Animation;
+using Entities.Animation.Actions.LiveActions;
+using Entities.Animation.Constraints;
+using Entities.Components.LiveInput;
+using EntityTypes;
+using Studio2.Tests.Export;
 using Studio2.Tests.UI;
+using StudioRuntimes;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -13,6 +22,132 @@ namespace Studio2.Tests.Actors
     [Collection(Studio2.Tests.Team.TeamBackendCollection.NAME)]
     public class ActorFiltersTests
     {
+        /// <summary>A measurement field as the details panel holds it: a text field the user types metres into.</summary>
+        private static MeasurementInputField HostMeasurementField(GameObject owner)
+        {
+            var field = owner.AddComponent<MeasurementInputField>();
+            UnityHost.SetField(field, "_inputField", owner.AddComponent<TMP_InputField>());
+            return field;
+        }
+
+        /// <summary>The actor filters section of the details panel, with its face-capture entry and step-height field.</summary>
+        private static ActorFiltersSettingsView HostFiltersView(out FaceCaptureEntry faceCapture)
+        {
+            var viewObject = UnityHost.NewInactive("ActorFilters");
+            var stepHeight = HostMeasurementField(viewObject);
+            var view = viewObject.AddComponent<ActorFiltersSettingsView>();
+            faceCapture = viewObject.AddComponent<FaceCaptureEntry>();
+            UnityHost.SetField(view, "_faceCaptureEntry", faceCapture);
+            UnityHost.SetField(view, "_elevationTrackingStepHeightInputField", stepHeight);
+            viewObject.SetActive(true);
+            return view;
+        }
+
+        /// <summary>Records a take of the actor's inputs and opens it in the clip view with the actor selected; the actor's clip of it.</summary>
+        private static async Task<IActorClip> RecordAndSelect(IStudioScene scene, Entity actor, params BaseLiveAction[] inputs)
+        {
+            var clip = await RecordedTakes.Record(scene, "Walk", 0.5, inputs);
+            UnityPlayerLoop.RunFrame(0.02f);                  // the outliner mirrors the new clip
+            ScenePresenter.instance.SetActiveClip(ScenePresenter.instance.ClipHandler.GetUIClipWithGuid(clip.guid));
+            ScenePresenter.instance.SelectSceneItem(actor);
+            return (IActorClip)clip.GetClips()[0];
+        }
+
+        private static void Type(TMP_InputField field, string text)
+        {
+            field.OnSelect(null);
+            field.text = text;
+            field.OnDeselect(null);
+        }
+
+        [Fact]
+        public async Task F3_TurningLocomotionOnForTheSelectedActorsClipSetsItInTheClipAndAsksForAPostProcess()
+        {
+            await using var host = new ActorSceneHost();
+            await host.Start();
+            var view = HostFiltersView(out _);
+            var scene = host.OpenScene("F3-locomotion");
+            var suit = RecordedTakes.AddActorWithSuit(scene, out var actor);
+            UnityPlayerLoop.RunFrame(0.02f);                  // the outliner mirrors the new actor
+            var clip = await RecordAndSelect(scene, actor, suit);
+            view.UpdateContent();
+            Assert.True(view.IsLocomotionFilterAvailable);
+            Assert.False(view.IsLocomotionFilterEnabled);
+            Assert.False(scene.postProcessController.HasPendingChanges);
+
+            view.ToggleLocomotionFilter();
+
+            Assert.True(clip.GetLocomotionData().IsLocomotionEnabled);
+            Assert.True(scene.postProcessController.HasPendingChanges);
+            scene.postProcessController.CurrentTimeChanged(TimeLong.zero, false);  // paused: the clip is processed
+            Assert.False(scene.postProcessController.HasPendingChanges);
+            Assert.True(view.IsLocomotionFilterEnabled);
+            Assert.True(view.IsElevationTrackingAvailable);
+            Object.DestroyImmediate(view.gameObject);
+        }
+
+        [Fact]
+        public async Task F3_AFaceCaptureMultiplierSliderChangesTheClipsFaceConfigurationOnceFinalised_AndResetPutsTheDefaultsBack()
+        {
+            await using var host = new ActorSceneHost();
+            await host.Start();
+            var view = HostFiltersView(out var faceCapture);
+            var scene = host.OpenScene("F3-face");
+            var suit = RecordedTakes.AddActorWithSuit(scene, out var actor);
+            var phone = new Entity("Face phone");
+            phone.AddComponent(new FaceCaptureComponent("FC-1"));
+            scene.world.AddEntity(phone);
+            var face = new FaceCaptureLiveAction("Face", "FC-1", phone) { pairedTarget = actor };
+            scene.world.animation.sceneLiveActions.Add(face);
+            UnityPlayerLoop.RunFrame(0.02f);
+            var clip = await RecordAndSelect(scene, actor, suit, face);
+            view.UpdateContent();
+            Assert.True(faceCapture.ShowFaceCaptureModifiers);
+            Assert.True(faceCapture.FaceApplyCorrections);
+            var configuration = clip.GetFaceLayer().action.GetFirstConstraintByType<FaceCaptureConstraint>().Configuration;
+            var defaultJaw = FaceCorrectionConfiguration.DEFAULT.JawMult;
+
+            faceCapture.SetJawClicked(true);                  // the user drags the jaw slider and lets go
+            faceCapture.SetJawModifier(defaultJaw + 0.5f);
+            faceCapture.SetJawClicked(false);
+            faceCapture.FinalizeJawModifier();
+
+            Assert.Equal(defaultJaw + 0.5f, configuration.JawMult, 3);
+            Assert.True(faceCapture.ShowExpressionsResetButton);
+            faceCapture.ResetModifierValues();
+            Assert.Equal(defaultJaw, configuration.JawMult, 3);
+            Assert.False(faceCapture.ShowExpressionsResetButton);
+            Object.DestroyImmediate(view.gameObject);
+        }
+
+        [Fact]
+        public async Task F3_ACoilProsCustomHeightFieldChangesTheCoilEntitysHeight()
+        {
+            await using var host = new ActorSceneHost();
+            await host.Start();
+            var viewObject = UnityHost.NewInactive("CoilProOptions");
+            var heightField = HostMeasurementField(viewObject);
+            var view = viewObject.AddComponent<CoilProOptionsView>();
+            UnityHost.SetField(view, "_coilHeightInputField", heightField);
+            viewObject.SetActive(true);
+            var scene = host.OpenScene("F3-coil");
+            var coil = new Entity("Coil Pro");
+            var coilPro = coil.AddComponent(new CoilProComponent("CP-1"));
+            scene.world.AddEntity(coil);
+            UnityPlayerLoop.RunFrame(0.02f);
+            ScenePresenter.instance.SelectSceneItem(coil);
+            view.UpdateContent();
+            Assert.False(view.ShowCustomHeightInputField);
+
+            view.ToggleUsesCustomHeight();
+            Assert.True(view.ShowCustomHeightInputField);
+            Type(viewObject.GetComponent<TMP_InputField>(), "2.5");
+
+            Assert.True(coilPro.UseCustomHeight);
+            Assert.Equal(2.5f, coilPro.GetHeightFromFloor(), 3);
+            Object.DestroyImmediate(viewObject);
+        }
+
         [Fact]
         public async Task F3_ElevationTrackingOnTheFreePlanOpensTheSmartsuitPro2Paywall()
         {
@@ -24,13 +159,7 @@ namespace Studio2.Tests.Actors
             var paywall = paywallObject.AddComponent<SmartsuitPro2RequiredFloatingPanel>();
             paywallObject.SetActive(true);
 
-            var viewObject = UnityHost.NewInactive("ActorFilters");
-            var stepHeight = viewObject.AddComponent<MeasurementInputField>();
-            UnityHost.SetField(stepHeight, "_inputField", viewObject.AddComponent<TMP_InputField>());
-            var view = viewObject.AddComponent<ActorFiltersSettingsView>();
-            UnityHost.SetField(view, "_faceCaptureEntry", viewObject.AddComponent<FaceCaptureEntry>());
-            UnityHost.SetField(view, "_elevationTrackingStepHeightInputField", stepHeight);
-            viewObject.SetActive(true);
+            var view = HostFiltersView(out _);
             view.UpdateContent();
 
             Assert.False(paywall.IsVisible);
@@ -39,7 +168,7 @@ namespace Studio2.Tests.Actors
             Assert.False(view.IsElevationTrackingEnabled);
 
             paywall.CloseFloatingPanel();
-            Object.DestroyImmediate(viewObject);
+            Object.DestroyImmediate(view.gameObject);
             Object.DestroyImmediate(paywallObject);
         }
     }

@@ -87,7 +87,7 @@ namespace Studio2.Tests.Export
             UnityPlayerLoop.RunFrame(0.02f);                  // the outliner mirrors the new actor
             foreach (var (name, seconds) in takes)
             {
-                var clip = await RecordedTakes.Record(_host.Scene, suit, name, seconds);
+                var clip = await RecordedTakes.Record(_host.Scene, name, seconds, suit);
                 UnityPlayerLoop.RunFrame(0.02f);              // the outliner mirrors the new clip
                 ScenePresenter.instance.ClipHandler.GetUIClipWithGuid(clip.guid).SetIsSelectedForExport(true);
             }

@@ -39,7 +39,7 @@ namespace Studio2.Tests.Export
 
         public void Dispose() => Directory.Delete(_folder, true);
 
-        private Task<IClipPlayer> Record(string name, double seconds) => RecordedTakes.Record(_scene, _suit, name, seconds);
+        private Task<IClipPlayer> Record(string name, double seconds) => RecordedTakes.Record(_scene, name, seconds, _suit);
 
         private ExportOptions OptionsFor(IClipPlayer clip, Action<ExportOptions> choose = null)
         {

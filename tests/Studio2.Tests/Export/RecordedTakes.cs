@@ -31,12 +31,23 @@ namespace Studio2.Tests.Export
             return suit;
         }
 
-        /// <summary>Records a take of the given length (frames every 0.1 s) and returns its clip.</summary>
-        public static async Task<IClipPlayer> Record(IStudioScene scene, BodyCaptureLiveAction suit, string name, double seconds)
+        /// <summary>
+        /// Records a take of the given length from the inputs (frames every 0.1 s; a face input streams a jaw blendshape)
+        /// and returns its clip.
+        /// </summary>
+        public static async Task<IClipPlayer> Record(IStudioScene scene, string name, double seconds, params BaseLiveAction[] inputs)
         {
             await scene.worldAnimatorController.Record(TimeLong.zero, name, new RecordingContext());
             for (var t = 0d; t <= seconds + 1e-9; t += 0.1)
-                suit.PushFrame(EntityTestWorlds.Frame(20 + t, 1f + (float)t));
+            {
+                foreach (var input in inputs)
+                {
+                    var frame = EntityTestWorlds.Frame(20 + t, 1f + (float)t);
+                    if (input is FaceCaptureLiveAction)
+                        frame.blendshapes["jawOpen"] = (float)t;
+                    input.PushFrame(frame);
+                }
+            }
             return await scene.worldAnimatorController.StopRecording(TimeLong.zero, null, false, false);
         }
     }

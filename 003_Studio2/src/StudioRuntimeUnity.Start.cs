@@ -35,7 +35,6 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
         s_teamAPI.onTeamChanged += (_, e) => exceptionManager.UpdateSelectedTeamID(e.Team?.team_id);
         DependencySolver.Register(StudioInjectionKey.IInputPairingManager, new InputPairingManager(mixPanelTrackingManager, s_CommercialManager));
         await SignInAndLoadTeamData();
-        actorProfilePresetsManager.SetActorProfilePresets(await ListActorProfilePresets());
     }
 
     /// <summary>Usage tracking's start (StudioRuntimeUnity.Unblock.cs); nothing while its files are out of the build.</summary>

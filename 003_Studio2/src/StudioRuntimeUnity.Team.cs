@@ -91,7 +91,10 @@ public partial class StudioRuntimeUnity
         await RequestTeamChange(s_teamAPI.rootData.teams.First().team_id);
     }
 
-    /// <summary>Selects another of the user's teams (connection checked, teams and licences read anew) and loads its data.</summary>
+    /// <summary>
+    /// Selects another of the user's teams (connection checked, teams and licences read anew) and loads its data, its
+    /// actor presets included.
+    /// </summary>
     public static async Task RequestTeamChange(TeamId teamId)
     {
         await s_internetConnectivityManager.CheckConnectivity();
@@ -99,6 +102,7 @@ public partial class StudioRuntimeUnity
         await s_teamAPI.SelectTeam(teamId);
         await s_dashboardAPI.LoadDashboardData();
         await motionLibraryManager.InitializeAndLoad(teamId, null);
+        actorProfilePresetsManager?.SetActorProfilePresets(await ListActorProfilePresets());
         onTeamDataLoaded?.Invoke(null, EventArgs.Empty);
     }
 

@@ -5,7 +5,6 @@ using Assets.Studio2.Scripts.Views.Entities3DView;
 using Assets.Studio2.Scripts.Views.SceneView;
 using DeviceLibrary;
 using EntityTypes.Enums;
-using Jalvorix.Smartsuit.Studio;
 using GarmeDor.models.ValueObjects;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;

@@ -50,7 +50,6 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
         }
         _ = openApplicationMetric.Succeeded(s_teamAPI.rootData.teams.Count, s_teamAPI.selectedTeam.rmp_members.Count,
             s_dashboardAPI.dashboardData.projects.Count, sceneManager.activeSceneId == null ? 0 : 1);
-        actorProfilePresetsManager.SetActorProfilePresets(await ListActorProfilePresets());
     }
 
     /// <summary>Usage tracking's start (StudioRuntimeUnity.Unblock.cs); nothing while its files are out of the build.</summary>

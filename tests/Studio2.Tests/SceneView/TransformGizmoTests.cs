@@ -25,7 +25,7 @@ namespace Studio2.Tests.SceneView
             await host.Start();
             var icons = new GameObject("StudioIconManager").AddComponent<StudioIconManager>();
             StudioIconManager.Config.SceneEntryTypes[SceneElementType.Actor] = null;
-            var outliner = new RecordingPanelTests.OutlinerList();
+            var outliner = new OutlinerList();
             var outlinerPresenter = new SceneOutlinerPresenter(outliner);
             var camera = new GameObject("GizmoCamera");
             camera.AddComponent<GizmoCameraBehaviour>();

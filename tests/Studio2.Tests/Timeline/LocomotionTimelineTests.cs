@@ -80,7 +80,7 @@ namespace Studio2.Tests.Timeline
             foreach (InputDevices device in Enum.GetValues(typeof(InputDevices)))
                 icons.deviceIcons.inputDeviceIconsSmall[device] = null;
             UnityHost.SetField(timelineObject.AddComponent<StudioIconManager>(), "config", icons);
-            new SceneOutlinerPresenter(new RecordingPanelTests.OutlinerList());
+            new SceneOutlinerPresenter(new OutlinerList());
             var gizmos = timelineObject.AddComponent<LocomotionFootGizmosDrawerController>();
             var view = timelineObject.AddComponent<LacsTimelineView>();
             UnityHost.SetField(view, "footGizmosDrawerController", gizmos);

@@ -23,7 +23,7 @@ namespace Studio2.Tests.DeviceJobs
     [Collection("Devices")]
     public class DeviceManagerTests
     {
-        private static T HostPanel<T>(string name) where T : Component
+        internal static T HostPanel<T>(string name) where T : Component
         {
             DependencySolver.Register(StudioInjectionKey.IMixPanelTrackingManager, new StudioMixPanelTrackingManagerDummy());
             GameObject root = UnityHost.NewInactive(name);
@@ -46,7 +46,7 @@ namespace Studio2.Tests.DeviceJobs
         }
 
         /// <summary>The scene's icon and colour managers, with the device's type icons filled.</summary>
-        private static void HostIcons(IDevice device)
+        internal static void HostIcons(IDevice device)
         {
             GameObject root = UnityHost.NewInactive("StudioIconManager");
             var icons = new StudioIconManagerConfig();

@@ -1,0 +1,185 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Views.DeviceManagerView.Panels;
+using Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics;
+using DeviceLibrary.Interfaces;
+using DeviceSimulators;
+using Entities.JalvorixCaptureTools.SensorHub.Smartglove;
+using Entities.JalvorixCaptureTools.SensorHub.SmartsuitPro;
+using Jalvorix.Smartsuit.Studio;
+using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
+using Studio2.Scripts.UI.ColorManagement;
+using Studio2.Tests.Devices;
+using Studio2.Tests.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Studio2.Tests.DeviceJobs
+{
+    [Collection("Devices")]
+    public class DiagnosticsEntriesTests
+    {
+        private static readonly Color s_streaming = Color.green;
+        private static readonly Color s_hardwareFailure = Color.red;
+        private static readonly Color s_warning = Color.yellow;
+
+        /// <summary>The scene's colour manager with the signal colours of the theme.</summary>
+        private static GameObject HostSignalColours()
+        {
+            GameObject root = UnityHost.NewInactive("StudioColorManager");
+            var theme = new ColorTheme();
+            theme.uiColors[UIColorTags.SignalSuccessPrimary] = s_streaming;
+            theme.uiColors[UIColorTags.SignalErrorPrimary] = s_hardwareFailure;
+            theme.uiColors[UIColorTags.SignalWarningPrimary] = s_warning;
+            theme.uiColors[UIColorTags.PrimaryTextNormal] = Color.white;
+            theme.uiColors[UIColorTags.SignalNone] = Color.clear;
+            UnityHost.SetField(root.AddComponent<StudioColorManager>(), "_config", new StudioColorManager.StudioColorManagerConfig { currentTheme = theme });
+            root.SetActive(true);
+            return root;
+        }
+
+        private static FloatingPanelHookOnRequest Hook(Transform parent, FloatingPanelIdentity identity)
+        {
+            GameObject hookObject = UnityHost.NewInactive(identity + " hook", parent);
+            var hook = hookObject.AddComponent<FloatingPanelHookOnRequest>();
+            UnityHost.SetField(hook, "panelIdentity", identity);
+            hookObject.SetActive(true);
+            return hook;
+        }
+
+        private static SerializedDictionary<TSensor, DeviceSensorEntry> SensorEntries<TSensor>(Transform parent)
+        {
+            var entries = new SerializedDictionary<TSensor, DeviceSensorEntry>();
+            foreach (TSensor sensor in Enum.GetValues(typeof(TSensor)))
+            {
+                GameObject sensorObject = UnityHost.NewInactive(sensor.ToString(), parent);
+                sensorObject.AddComponent<RectTransform>();
+                var entry = sensorObject.AddComponent<DeviceSensorEntry>();
+                UnityHost.SetField(entry, "floatingPanelHookOnRequest", Hook(sensorObject.transform, FloatingPanelIdentity.DEVICE_SENSORS_DATA_PANEL));
+                sensorObject.SetActive(true);
+                entries[sensor] = entry;
+            }
+
+            return entries;
+        }
+
+        private static T DiagnosticsEntry<T>(Transform parent) where T : DeviceDiagnosticsEntry
+        {
+            GameObject entryObject = UnityHost.NewInactive(typeof(T).Name, parent);
+            var entry = entryObject.AddComponent<T>();
+            UnityHost.SetField(entry, "deviceNetworkHealthTooltipHook", Hook(entryObject.transform, FloatingPanelIdentity.DEVICE_LIVE_PERFORMANCE_PANEL));
+            if (entry is SmartsuitDiagnosticsEntry)
+            {
+                var sensors = SensorEntries<SmartsuitMCUSensorType>(entryObject.transform);
+                UnityHost.SetField(entry, "sensors", sensors);
+                UnityHost.SetField(entry, "leftHandSensor", sensors[SmartsuitMCUSensorType.LeftHand]);
+                UnityHost.SetField(entry, "rightHandSensor", sensors[SmartsuitMCUSensorType.RightHand]);
+                UnityHost.SetField(entry, "cpuSolverTooltipHook", Hook(entryObject.transform, FloatingPanelIdentity.DEVICE_LIVE_PERFORMANCE_PANEL));
+            }
+            else
+            {
+                UnityHost.SetField(entry, "sensors", SensorEntries<SmartgloveMCUSensorName>(entryObject.transform));
+                UnityHost.SetField(entry, "gloveContainer", UnityHost.NewInactive("Glove", entryObject.transform));
+            }
+
+            entryObject.SetActive(true);
+            return entry;
+        }
+
+        /// <summary>The device manager's Diagnostics tab with its suit and glove entries, and the floating panels they use.</summary>
+        private static DeviceManagerDiagnosticsPanel HostDiagnosticsTab(out DeviceSensorsDataPanel sensorPanel, out DeviceLivePerformanceTooltipPanel performancePanel)
+        {
+            GameObject floating = UnityHost.NewInactive("DeviceSensorsData");
+            floating.AddComponent<RectTransform>();
+            sensorPanel = floating.AddComponent<DeviceSensorsDataPanel>();
+            GameObject performanceObject = UnityHost.NewInactive("DeviceLivePerformance", floating.transform);
+            performancePanel = performanceObject.AddComponent<DeviceLivePerformanceTooltipPanel>();
+            performanceObject.SetActive(true);
+            floating.SetActive(true);
+
+            var tab = DeviceManagerTests.HostPanel<DeviceManagerDiagnosticsPanel>("DeviceManagerDiagnosticsPanel");
+            UnityHost.SetField(tab, "smartsuitDiagnosticsEntry", DiagnosticsEntry<SmartsuitDiagnosticsEntry>(tab.transform));
+            UnityHost.SetField(tab, "smartgloveDiagnosticsEntry", DiagnosticsEntry<SmartgloveDiagnosticsEntry>(tab.transform));
+            UnityHost.SetField(tab, "suitGloveReadyLeftDiagnosticsEntry", DiagnosticsEntry<SmartgloveDiagnosticsEntry>(tab.transform));
+            UnityHost.SetField(tab, "suitGloveReadyRightDiagnosticsEntry", DiagnosticsEntry<SmartgloveDiagnosticsEntry>(tab.transform));
+            return tab;
+        }
+
+        private static T Child<T>(Component parent, string name) where T : Component
+        {
+            for (int i = 0; i < parent.transform.childCount; i++)
+            {
+                Transform child = parent.transform.GetChild(i);
+                if (child.gameObject.name == name)
+                {
+                    return child.GetComponent<T>();
+                }
+            }
+
+            return null;
+        }
+
+        private static async Task RunFramesUntil(Func<bool> condition)
+        {
+            await SimulatedDesk.WaitUntil(() =>
+            {
+                UnityPlayerLoop.RunFrame(0.02f);
+                return condition();
+            });
+        }
+
+        // G4: the Diagnostics tab of a suit on Wi-Fi shows each sensor's streamed state; a sensor failing turns its entry
+        // red while the suit streams, and pointing at it shows its data, saturation included, in the sensor data panel.
+        [Fact]
+        public async Task StreamedSensorStatesOfASuitShowInItsDiagnosticsEntries()
+        {
+            var (receiver, remoteApi) = await SimulatedDesk.StartDeviceServicesOnFreePorts();
+            using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS46@wifi", receiver, remoteApi);
+            GameObject colours = null;
+            try
+            {
+                IWiFiDevice wifiSuit = await SimulatedDesk.WaitFor(() => StudioRuntimeUnity.WifiManager.ConnectedDevices.FirstOrDefault(d => d.HasInitialized));
+                DeviceManagerTests.HostIcons(wifiSuit);
+                colours = HostSignalColours();
+                var tab = HostDiagnosticsTab(out DeviceSensorsDataPanel sensorPanel, out _);
+                var suitEntry = Child<SmartsuitDiagnosticsEntry>(tab, nameof(SmartsuitDiagnosticsEntry));
+
+                tab.SetSelectedDevice(null, wifiSuit);
+
+                Assert.True(suitEntry.IsSmartsuitPro2);
+                Assert.Equal("Smartsuit Pro (SS46)", suitEntry.DeviceName);
+                Assert.True(suitEntry.HasDiagnosticsData());
+                DeviceSensorEntry chest = Child<DeviceSensorEntry>(suitEntry, "Chest");
+                Assert.Equal(s_streaming, chest.SensorColor);
+                Assert.Null(chest.SensorTooltipText);
+
+                SimulatedDevice simulated = rack.Devices.Single();
+                simulated.Sensors[(int)SmartsuitMCUSensorType.Chest].Status = 2;
+                await RunFramesUntil(() => chest.SensorColor == s_hardwareFailure);
+
+                chest.OnPointerEnter();
+
+                Assert.True(sensorPanel.IsVisible);
+                Assert.Equal("SS46-S02", sensorPanel.SensorId);
+                Assert.Equal("OK", sensorPanel.GyroscopeSaturatedValue);
+                simulated.Sensors[(int)SmartsuitMCUSensorType.Chest].GyroscopeSaturated = true;
+                await RunFramesUntil(() => sensorPanel.GyroscopeSaturatedValue == "Oversaturated");
+                Assert.Equal(s_warning, sensorPanel.GyroscopeSaturatedColor);
+
+                chest.OnPointerExit();
+
+                Assert.False(sensorPanel.IsVisible);
+                Assert.Null(sensorPanel.SensorId);
+                tab.ResetPanel();
+                UnityEngine.Object.DestroyImmediate(tab.gameObject);
+                UnityEngine.Object.DestroyImmediate(sensorPanel.gameObject);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(colours);
+                await StudioRuntimeUnity.StopDeviceServices();
+            }
+        }
+    }
+}

@@ -6,12 +6,15 @@ using Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics;
 using DeviceLibrary.Interfaces;
 using DeviceSimulators;
 using Entities.JalvorixCaptureTools.SensorHub.Smartglove;
+using Entities.Persistence;
 using Entities.JalvorixCaptureTools.SensorHub.SmartsuitPro;
 using Jalvorix.Smartsuit.Studio;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using Studio2.Scripts.UI.ColorManagement;
 using Studio2.Tests.Devices;
 using Studio2.Tests.UI;
+using StudioRuntimes.Devices;
+using Studio2.Scripts.Utilities;
 using UnityEngine;
 using Xunit;
 
@@ -180,6 +183,69 @@ namespace Studio2.Tests.DeviceJobs
                 UnityEngine.Object.DestroyImmediate(colours);
                 await StudioRuntimeUnity.StopDeviceServices();
             }
+        }
+
+        // G4: the suit entry of a live suit follows its live performance: the network health and CPU solver labels take
+        // the colour of their indicators, and their tooltips show the indicator's title and verdict.
+        [Fact]
+        public async Task LiveSuitEntryShowsItsNetworkAndSolverPerformanceInItsTooltips()
+        {
+            var (receiver, remoteApi) = await SimulatedDesk.StartDeviceServicesOnFreePorts();
+            using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS47@wifi", receiver, remoteApi);
+            var world = new World("Live");
+            using var feed = new LiveDeviceFeed(StudioRuntimeUnity.WifiManager, StudioRuntimeUnity.RemoteApiDeviceManager, world);
+            GameObject colours = null;
+            try
+            {
+                IWiFiDevice wifiSuit = await SimulatedDesk.WaitFor(() => StudioRuntimeUnity.WifiManager.ConnectedDevices.FirstOrDefault(d => d.HasInitialized));
+                DeviceManagerTests.HostIcons(wifiSuit);
+                colours = HostSignalColours();
+                var tab = HostDiagnosticsTab(out DeviceSensorsDataPanel sensorPanel, out DeviceLivePerformanceTooltipPanel performancePanel);
+                var suitEntry = Child<SmartsuitDiagnosticsEntry>(tab, nameof(SmartsuitDiagnosticsEntry));
+                await RunFramesUntil(() => world.GetLiveActionByDeviceID("SS47")?.IsDataReceiverLive() == true);
+
+                suitEntry.SetLiveDiagnosticsDevice(world.GetLiveActionByDeviceID("SS47"));
+                await RunFramesUntil(() => suitEntry.NetworkHealthPercentLabel != "0%" && suitEntry.CpuSolverHealthPercentLabel != "0%");
+
+                Assert.True(suitEntry.ShowLiveData);
+                suitEntry.OpenNetworkHealthTooltip();
+                Assert.True(performancePanel.IsVisible);
+                Assert.Equal("Packets (WiFi)", performancePanel.Title);
+                Assert.Equal(suitEntry.NetworkHealthLabelColor, performancePanel.ContentColor);
+                suitEntry.CloseNetworkHealthTooltip();
+                Assert.False(performancePanel.IsVisible);
+
+                suitEntry.OpenCpuSolverTooltip();
+                Assert.Equal("Solver (CPU)", performancePanel.Title);
+                Assert.Equal(suitEntry.CpuSolverHealthLabelColor, performancePanel.ContentColor);
+                suitEntry.CloseCpuSolverTooltip();
+
+                tab.ResetPanel();
+                UnityEngine.Object.DestroyImmediate(tab.gameObject);
+                UnityEngine.Object.DestroyImmediate(sensorPanel.gameObject);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(colours);
+                await StudioRuntimeUnity.StopDeviceServices();
+            }
+        }
+
+        // G4: a performance indicator is poor below half of the expected rate, can be improved below 99 % and good above.
+        [Theory]
+        [InlineData(49, "Poor performance - improve your network conditions.")]
+        [InlineData(50, "Network conditions can be improved.")]
+        [InlineData(99, "Everything's looking good.")]
+        public void NetworkHealthIndicatorJudgesThePercentOfFramesArriving(int percent, string verdict)
+        {
+            GameObject colours = HostSignalColours();
+            var indicator = new DevicePerformanceIndicator(DevicePerformanceTypes.NetworkHealth);
+
+            indicator.UpdateIndicatorPerformancePercent(percent);
+
+            Assert.Equal(verdict, indicator.content);
+            Assert.Equal(percent < 50 ? s_hardwareFailure : percent < 99 ? s_warning : s_streaming, indicator.contentColor);
+            UnityEngine.Object.DestroyImmediate(colours);
         }
     }
 }

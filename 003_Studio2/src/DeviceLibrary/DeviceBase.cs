@@ -166,6 +166,7 @@ namespace DeviceLibrary
                 glove = new IntegratedSmartgloveDevice((string)gloveState["deviceId"], (ISmartsuitProDevice)this, port);
             }
 
+            glove.SensorWifiData.Read(gloveState["sensors"] as JArray);
             glove.ApplyState(gloveState);
             return glove;
         }

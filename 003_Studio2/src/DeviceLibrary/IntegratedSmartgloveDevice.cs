@@ -27,8 +27,8 @@ namespace DeviceLibrary
 
         public IPAddress IPAddress => ParentWiFi?.IPAddress;
 
-        /// <summary>The signal of the suit's link the glove streams over.</summary>
-        public SensorWifiData SensorWifiData => ParentWiFi?.SensorWifiData;
+        /// <summary>The live state of the glove's own sensors, streamed with its suit's state.</summary>
+        public SensorWifiData SensorWifiData { get; } = new SensorWifiData();
 
         public bool HasDefinitionFrameError => State["product"] == null || GetInputDevice(false) == InputDevices.Unknown;
 

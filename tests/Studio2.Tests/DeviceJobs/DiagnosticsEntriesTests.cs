@@ -185,6 +185,46 @@ namespace Studio2.Tests.DeviceJobs
             }
         }
 
+        // G4: the Diagnostics tab of a glove-ready suit shows its integrated gloves in their own entries, with their
+        // sensors' states, and hides the suit's own hand sensors.
+        [Fact]
+        public async Task GloveReadySuitShowsItsIntegratedGlovesInTheGloveEntries()
+        {
+            var (receiver, remoteApi) = await SimulatedDesk.StartDeviceServicesOnFreePorts();
+            using var rack = SimulatedDeviceRack.FromSpecification("smartsuit-gloveready:SS48@wifi", receiver, remoteApi);
+            GameObject colours = null;
+            try
+            {
+                IWiFiDevice wifiSuit = await SimulatedDesk.WaitFor(() => StudioRuntimeUnity.WifiManager.ConnectedDevices.FirstOrDefault(d => d.HasInitialized));
+                DeviceManagerTests.HostIcons(wifiSuit);
+                colours = HostSignalColours();
+                var tab = HostDiagnosticsTab(out DeviceSensorsDataPanel sensorPanel, out _);
+                var suitEntry = Child<SmartsuitDiagnosticsEntry>(tab, nameof(SmartsuitDiagnosticsEntry));
+
+                tab.SetSelectedDevice(null, wifiSuit);
+                rack.Devices.Single().GloveRight.Sensors[(int)SmartgloveMCUSensorName.Index].Status = 1;
+
+                Assert.True(tab.IsGloveReadySuit);
+                Assert.False(tab.HasInvalidSmartglovesPair);
+                Assert.False(Child<DeviceSensorEntry>(suitEntry, nameof(SmartsuitMCUSensorType.LeftHand)).gameObject.activeSelf);
+                var gloveEntries = Enumerable.Range(0, tab.transform.childCount).Select(i => tab.transform.GetChild(i).GetComponent<SmartgloveDiagnosticsEntry>()).Where(e => e != null && e.HasConnectedDevice()).ToList();
+                Assert.Equal(2, gloveEntries.Count);
+                Assert.All(gloveEntries, e => Assert.True(e.IsSmartglove));
+                SmartgloveDiagnosticsEntry right = gloveEntries.Single(e => e.DeviceName.Contains("SS48R"));
+                Assert.Equal(s_streaming, Child<DeviceSensorEntry>(right, nameof(SmartgloveMCUSensorName.Wrist)).SensorColor);
+                await RunFramesUntil(() => Child<DeviceSensorEntry>(right, nameof(SmartgloveMCUSensorName.Index)).SensorColor == s_warning);
+
+                tab.ResetPanel();
+                UnityEngine.Object.DestroyImmediate(tab.gameObject);
+                UnityEngine.Object.DestroyImmediate(sensorPanel.gameObject);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(colours);
+                await StudioRuntimeUnity.StopDeviceServices();
+            }
+        }
+
         // G4: the suit entry of a live suit follows its live performance: the network health and CPU solver labels take
         // the colour of their indicators, and their tooltips show the indicator's title and verdict.
         [Fact]

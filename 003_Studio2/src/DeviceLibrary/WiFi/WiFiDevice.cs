@@ -50,15 +50,7 @@ namespace DeviceLibrary.WiFi
             MarkPacketReceived();
             ProtocolVersion = (int?)packet["protocol"] ?? DEVICE_SERVICE_PROTOCOL;
             var state = (JObject)packet["state"];
-            SensorWifiData.Sensors = (state["sensors"] as JArray ?? new JArray()).Select(s => new WifiSensorData
-            {
-                sensorType = (byte)s["type"],
-                status = (bool)s["bootloader"] ? (byte)1 : (byte)s["status"],
-                magnetometerDisabled = (bool)s["magDisabled"],
-                emfSaturated = (bool)s["emfSaturated"],
-                gyroscopeSaturated = (bool)s["gyroSaturated"],
-                accelerometerSaturated = (bool)s["accSaturated"]
-            }).ToArray();
+            SensorWifiData.Read(state["sensors"] as JArray);
             ApplyState(state);
         }
 

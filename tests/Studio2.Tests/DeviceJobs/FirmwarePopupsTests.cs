@@ -110,6 +110,46 @@ namespace Studio2.Tests.DeviceJobs
             }
         }
 
+        // G3: the notification dismissed for a suit on USB is not brought up again when the same suit is plugged back in.
+        [Fact]
+        public async Task DismissedNotificationIsNotShownAgainWhenTheSuitIsPluggedBackIn()
+        {
+            UseShippedStreamingAssets();
+            var (receiver, remoteApi) = await SimulatedDesk.StartDeviceServicesOnFreePorts();
+            var shortcuts = new GameObject("Shortcuts").AddComponent<ShortcutsManager>();
+            GameObject popupObject = UnityHost.NewInactive("FirmwareUpdateNotification");
+            try
+            {
+                var popup = popupObject.AddComponent<FirmwareUpdateNotificationPanel>();
+                popupObject.SetActive(true);
+                using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS49@usb", receiver, remoteApi);
+                IUSBDevice first = await SimulatedDesk.WaitFor(() => StudioRuntimeUnity.USBManager.ConnectedDevices.FirstOrDefault(d => d.HasInitialized));
+                DeviceManagerTests.HostIcons(first);
+                await RunFramesUntil(() => popup.IsVisible);
+                popup.CloseFloatingPanel();
+
+                SimulatedDevice simulated = rack.Devices.Single();
+                rack.Remove(simulated);
+                await SimulatedDesk.WaitUntil(() => StudioRuntimeUnity.UsbAndWifiDevices.Count == 0);
+                rack.Add(simulated, true, false);
+                IUSBDevice second = await SimulatedDesk.WaitFor(() => StudioRuntimeUnity.USBManager.ConnectedDevices.FirstOrDefault(d => d.HasInitialized));
+                for (int i = 0; i < 10; i++)
+                {
+                    UnityPlayerLoop.RunFrame(0.02f);
+                }
+
+                Assert.NotSame(first, second);
+                Assert.True(second.HasNewFirmware());
+                Assert.False(popup.IsVisible);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(popupObject);
+                UnityEngine.Object.DestroyImmediate(shortcuts.gameObject);
+                await StudioRuntimeUnity.StopDeviceServices();
+            }
+        }
+
         // G3: a Coil Pro going live brings up the potential-update popup once the shipped coil firmware is newer than the
         // latest the user has been told of; the first coil ever detected gets the onboarding instead, and once told of
         // the shipped version the popup stays away.

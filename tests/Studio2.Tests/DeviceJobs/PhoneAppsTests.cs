@@ -116,5 +116,25 @@ namespace Studio2.Tests.DeviceJobs
                 Assert.Equal("Click to send paring request", entry.StatusMessage);
             });
         }
+
+        // G5: a paired app that stops announcing itself leaves the list, and the user is told it disconnected.
+        [Fact]
+        public Task PairedAppGoingSilentLeavesTheListWithANotification()
+        {
+            return WithPhoneAppsList(async (list, container, rack) =>
+            {
+                SimulatedPhoneApp phone = rack.AddPhone("IP50", "iPhone of Alan");
+                await RunFramesUntil(() => list.HasPhones);
+                var entry = container.GetChild(0).GetComponent<ConnectedPhoneAppsEntry>();
+                entry.RequestPairing();
+                await RunFramesUntil(() => entry.IsDevicePaired);
+
+                phone.Dispose();
+
+                await RunFramesUntil(() => !list.HasPhones);
+                Assert.Equal(0, container.childCount);
+                Assert.True(Logged("Face Capture app disconnected - iPhone of Alan"));
+            });
+        }
     }
 }

@@ -14,6 +14,7 @@ using Studio2.Tests.Devices;
 using Studio2.Tests.Team;
 using Studio2.Tests.UI;
 using StudioRuntimes;
+using StudioRuntimes.Managers;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -45,17 +46,8 @@ namespace Studio2.Tests.Actors
             DependencySolver.Register(StudioInjectionKey.IMixPanelTrackingManager, Tracking);
             DependencySolver.Register(StudioInjectionKey.IInputPairingManager, new InputPairingManager(Tracking, StudioRuntimeUnity.s_CommercialManager));
             StudioRuntimeUnity.StartSceneServices();
-            var icons = new StudioIconManagerConfig();
-            foreach (SceneElementType type in Enum.GetValues(typeof(SceneElementType)))
-                icons.SceneEntryTypes[type] = null;
-            foreach (InputDevices device in Enum.GetValues(typeof(InputDevices)))
-            {
-                icons.deviceIcons.inputDeviceIconsExtraSmall[device] = null;
-                icons.deviceIcons.inputDeviceIconsSmall[device] = null;
-                icons.deviceIcons.inputDeviceIconsLarge[device] = null;
-            }
             _visualizer = UnityHost.NewInactive("Entities3DView");
-            UnityHost.SetField(_visualizer.AddComponent<StudioIconManager>(), "config", icons);
+            UnityHost.SetField(_visualizer.AddComponent<StudioIconManager>(), "config", BlankIcons());
             _visualizer.SetActive(true);
             _visualizer.AddComponent<EntityVisualizer>();
             _shortcuts = new GameObject("Shortcuts");
@@ -64,6 +56,23 @@ namespace Studio2.Tests.Actors
             _presenter.AddComponent<ScenePresenter>();
             _presenter.SetActive(true);
             _outliner = new SceneOutlinerPresenter(new OutlinerList());
+        }
+
+        /// <summary>The icon set the scene fills in: a blank sprite for every kind of entry, device, sync state and folder.</summary>
+        private static StudioIconManagerConfig BlankIcons()
+        {
+            var blank = Sprite.Create(new Texture2D(), new Rect(0, 0, 4, 4), Vector2.zero);
+            var icons = new StudioIconManagerConfig { defaultSprite = blank };
+            foreach (SceneElementType type in Enum.GetValues(typeof(SceneElementType)))
+                icons.SceneEntryTypes[type] = blank;
+            foreach (InputDevices device in Enum.GetValues(typeof(InputDevices)))
+                icons.deviceIcons.inputDeviceIconsExtraSmall[device] = icons.deviceIcons.inputDeviceIconsSmall[device] = icons.deviceIcons.inputDeviceIconsLarge[device] = blank;
+            foreach (InputDeviceTypes type in Enum.GetValues(typeof(InputDeviceTypes)))
+                icons.deviceIcons.inputDeviceTypeIconsExtraSmall[type] = icons.deviceIcons.inputDeviceTypeIconsSmall[type] = icons.deviceIcons.inputDeviceTypeIconsLarge[type] = blank;
+            foreach (SyncStatus status in Enum.GetValues(typeof(SyncStatus)))
+                icons.connectionStatusIcons[status] = blank;
+            icons.folderIcons[true] = icons.folderIcons[false] = blank;
+            return icons;
         }
 
         /// <param name="saved">When given, the scene's world as saved earlier: written to the scene's file, then loaded.</param>
@@ -80,6 +89,7 @@ namespace Studio2.Tests.Actors
 
         public async ValueTask DisposeAsync()
         {
+            ScenePresenter.instance.DeselectActiveClip();   // the clip view is left (clip isolation ends) before the scene view goes
             _outliner.TeardownPresenter();
             Object.DestroyImmediate(_presenter);
             Object.DestroyImmediate(_shortcuts);

@@ -120,9 +120,9 @@ namespace Studio2.Tests.Capture
             var clip = scene.world.animation.sceneAnimationClips.Last();
             Assert.Equal(1.0, clip.GetDuration().GetSeconds(), 3);
 
+            StudioRuntimeUnity.CloseScene(scene.sceneId);   // with the scene view there: the recorded clip's isolation ends
             Object.DestroyImmediate(panelObject);
             Object.DestroyImmediate(root);
-            StudioRuntimeUnity.CloseScene(scene.sceneId);
             await StudioRuntimeUnity.StopDeviceServices();
         }
     }

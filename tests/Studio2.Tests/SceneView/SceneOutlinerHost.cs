@@ -5,16 +5,13 @@ using System.Threading.Tasks;
 using Assets.Studio2.Scripts.UI.Popups;
 using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.SceneOutliner;
-using DeviceLibrary;
 using EntityTypes.Enums;
-using Jalvorix.Smartsuit.Studio;
 using Studio2.Scripts.UI.ColorManagement;
 using Studio2.Scripts.UI.MessageBox;
 using Studio2.Scripts.Utilities.UnityComponentUtilities;
 using Studio2.Tests.Actors;
 using Studio2.Tests.UI;
 using StudioRuntimes;
-using StudioRuntimes.Managers;
 using TMPro;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -22,8 +19,8 @@ using Object = UnityEngine.Object;
 namespace Studio2.Tests.SceneView
 {
     /// <summary>
-    /// The scene view as the scene holds it: the signed-in runtime with the scene presenter (<see cref="ActorSceneHost"/>),
-    /// the icon set, the confirmation dialog, the Coil Pro firmware popup and the scene outliner with one section per kind of item.
+    /// The scene view as the scene holds it: the signed-in runtime with the icon set and the scene presenter
+    /// (<see cref="ActorSceneHost"/>), the confirmation dialog, the Coil Pro firmware popup and the scene outliner with one section per kind of item.
     /// </summary>
     internal sealed class SceneOutlinerHost : IAsyncDisposable
     {
@@ -43,7 +40,6 @@ namespace Studio2.Tests.SceneView
 
         public async Task Start()
         {
-            UnityHost.SetField(_root.AddComponent<StudioIconManager>(), "config", BlankIcons());
             UnityHost.SetField(_root.AddComponent<StudioColorManager>(), "_config",
                 new StudioColorManager.StudioColorManagerConfig { currentTheme = new ColorTheme() });
             Confirmation = _root.AddComponent<ConfirmationDialogPanel>();
@@ -93,23 +89,6 @@ namespace Studio2.Tests.SceneView
             }
             if (!condition())
                 throw new TimeoutException("the scene view did not get there");
-        }
-
-        /// <summary>The icon set the scene fills in: a blank sprite for every kind of entry and device.</summary>
-        private static StudioIconManagerConfig BlankIcons()
-        {
-            var blank = Sprite.Create(new Texture2D(), new Rect(0, 0, 4, 4), Vector2.zero);
-            var icons = new StudioIconManagerConfig { defaultSprite = blank };
-            foreach (SceneElementType type in Enum.GetValues(typeof(SceneElementType)))
-                icons.SceneEntryTypes[type] = blank;
-            foreach (InputDevices device in Enum.GetValues(typeof(InputDevices)))
-                icons.deviceIcons.inputDeviceIconsExtraSmall[device] = icons.deviceIcons.inputDeviceIconsSmall[device] = icons.deviceIcons.inputDeviceIconsLarge[device] = blank;
-            foreach (InputDeviceTypes type in Enum.GetValues(typeof(InputDeviceTypes)))
-                icons.deviceIcons.inputDeviceTypeIconsExtraSmall[type] = icons.deviceIcons.inputDeviceTypeIconsSmall[type] = icons.deviceIcons.inputDeviceTypeIconsLarge[type] = blank;
-            foreach (SyncStatus status in Enum.GetValues(typeof(SyncStatus)))
-                icons.connectionStatusIcons[status] = blank;
-            icons.folderIcons[true] = icons.folderIcons[false] = blank;
-            return icons;
         }
 
         public async ValueTask DisposeAsync()

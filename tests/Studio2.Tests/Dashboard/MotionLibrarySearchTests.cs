@@ -42,7 +42,8 @@ namespace Studio2.Tests.Dashboard
             return backend;
         }
 
-        // B6: a word lists the matching assets page by page and the pagination text follows, as the results panel wires them.
+        // B6: a word lists the matching assets page by page and the pagination text follows, as the results panel wires
+        // them; a word nothing matches shows no range.
         [Fact]
         public async Task SearchingAWordPagesThroughTheMatchingAssets()
         {
@@ -67,6 +68,10 @@ namespace Studio2.Tests.Dashboard
             Assert.Equal(2, search.searchResults.Count);
             Assert.False(pagination.HasNextPage);
             Assert.True(pagination.HasPreviousPage);
+
+            await search.SearchForText("tango");
+            Assert.Equal("Showing results 0-0 of 0", pagination.PaginationText);
+            Assert.False(pagination.HasNextPage);
 
             UnityEngine.Object.DestroyImmediate(paginationObject);
         }

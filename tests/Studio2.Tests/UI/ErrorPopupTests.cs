@@ -12,7 +12,7 @@ namespace Studio2.Tests.UI
     {
         // C1: ErrorPopupPanel.ShowMessage shows the error's title and code from the list of known errors with a
         // copy of the log; the same code again while it is shown adds to its counter instead of a second popup,
-        // and closing it shows the next queued error.
+        // and closing it shows the next queued error; a code missing from the list keeps its number.
         [Fact]
         public void RepeatedErrorIsMergedIntoTheShownMessageWithACounter()
         {
@@ -37,6 +37,12 @@ namespace Studio2.Tests.UI
             Assert.True(panel.IsVisible);
             Assert.Equal("Failed to create scene", panel.ErrorTitle);
             Assert.Equal("", panel.MessageRepeatNumber);
+
+            // A code without texts of its own is shown as an unknown error, under its own code.
+            ErrorPopupPanel.ShowMessage(ErrorCode.CALIBRATION_UNEXPECTED_EXCEPTION_SINGLE, new InvalidOperationException("no actor"));
+            panel.CloseFloatingPanel();
+            Assert.Equal("Unknown error", panel.ErrorTitle);
+            Assert.Equal(((int)ErrorCode.CALIBRATION_UNEXPECTED_EXCEPTION_SINGLE).ToString(), panel.ErrorCode);
 
             UnityEngine.Object.DestroyImmediate(go);
         }

@@ -15,6 +15,7 @@ namespace Studio2.Scripts.UI
         protected override void Awake()
         {
             base.Awake();
+            propertyType = PropertyType.Color;
             text = GetComponent<TextMeshProUGUI>();
 
             OnReadValueAsColor.AddListener((color) =>

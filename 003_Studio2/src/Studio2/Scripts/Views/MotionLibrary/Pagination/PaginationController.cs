@@ -19,7 +19,7 @@ namespace Studio2.Scripts.Views.MotionLibrary.Pagination
         {
             currentPage = paginationState.currentPage;
             totalPages = (totalResults + paginationState.resultsPerPage - 1) / paginationState.resultsPerPage;
-            var start = (currentPage * paginationState.resultsPerPage) + 1;
+            var start = Math.Min((currentPage * paginationState.resultsPerPage) + 1, totalResults);
             var end = EntityMathematics.Mathf.Clamp(start + paginationState.resultsPerPage - 1, 0, totalResults);
             PaginationText = $"Showing results {start}-{end} of {totalResults}";
             RaiseOnValueChanged();

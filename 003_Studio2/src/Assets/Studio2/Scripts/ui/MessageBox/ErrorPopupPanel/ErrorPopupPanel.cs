@@ -369,7 +369,7 @@ namespace Studio2.Scripts.UI.MessageBox {
                 };
             }
 
-            return s_errorList.Find(x => x.ErrorCode == errorCode);
+            return s_errorList.Find(x => x.ErrorCode == errorCode) is { ErrorTitle: not null } known ? known : s_errorList[0] with { ErrorCode = errorCode };
         }
 
         private void EnqueueMessage(MessageData newMessage) {

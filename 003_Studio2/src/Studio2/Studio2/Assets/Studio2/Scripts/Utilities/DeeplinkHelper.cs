@@ -58,7 +58,7 @@ namespace Studio2.Scripts.Utilities
             //Cross reference each portion of the deeplink with the enum selection string to verify and tie it back to the enum
             foreach(HelpArticles enumValue in Enum.GetValues(typeof(HelpArticles)))
             {
-                if(string.Equals(enumValue.ToString(), path, StringComparison.OrdinalIgnoreCase))
+                if(string.Equals(enumValue.ToString().Replace('_', ' '), path.Replace('_', ' '), StringComparison.OrdinalIgnoreCase))
                 {
                     return enumValue;
                 }

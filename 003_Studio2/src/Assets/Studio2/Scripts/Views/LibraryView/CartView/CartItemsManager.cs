@@ -24,9 +24,13 @@ namespace Assets.Studio2.Scripts.Views.LibraryView.CartView
             return CartItems.Where(asset => !_motionLibraryManager.IsAssetPurchased(asset)).Sum(asset => asset.molibAssetMetaData.price_usd);
         }
 
+        /// <summary>Shows the team's cart; the cart list is one list that follows every load, so it is bound once.</summary>
         public void UpdateCartDatasource()
         {
-            SetDataSource(_motionLibraryManager.GetCartData());
+            if (DataSource == null)
+            {
+                SetDataSource(_motionLibraryManager.GetCartData());
+            }
         }
 
         public void UpdateCartItemsAssetStates()

@@ -1,0 +1,91 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Managers.Dummy;
+using Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard.MotionLibrary;
+using Assets.Studio2.Scripts.Views.LibraryView.CartView;
+using Studio2.Scripts.DependencyInjection;
+using Studio2.Scripts.UI;
+using Studio2.Scripts.UI.ColorManagement;
+using Studio2.Scripts.UI.MessageBox;
+using Studio2.Tests.Team;
+using Studio2.Tests.UI;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using static Studio2.Tests.Dashboard.DashboardTests;
+
+namespace Studio2.Tests.Dashboard
+{
+    [Collection(TeamBackendCollection.NAME)]
+    public class CartPanelTests
+    {
+        // B6: the cart panel, in the scene before sign-in, lists the cart with its total against the team's balance (the
+        // balance text in the error colour while it does not cover the total); buying asks for a second click, a short
+        // balance is refused with an error, and after the balance is topped up and the team loaded again the cart is bought.
+        [Fact]
+        public async Task TheCartPanelShowsTotalAgainstBalanceAndBuysOnTheSecondClick()
+        {
+            using var backend = new TeamBackendFixture();
+            backend.Library.AddOrganization("org-1", "Mocap House");
+            backend.Library.AddMotionAsset("salsa", "Salsa", "org-1", "Standard", 10, new DateTime(2024, 1, 1), new[] { "Dance" });
+            backend.Library.AddMotionAsset("tango", "Tango", "org-1", "Standard", 12, new DateTime(2024, 1, 2), new[] { "Dance" });
+            DependencySolver.Register(StudioInjectionKey.IMixPanelTrackingManager, new StudioMixPanelTrackingManagerDummy());
+            var theme = new ColorTheme();
+            theme.uiColors[UIColorTags.SignalErrorPrimary] = Color.red;
+            theme.uiColors[UIColorTags.SignalSuccessPrimary] = Color.green;
+            var root = UnityHost.NewInactive("DashboardCanvas");
+            UnityHost.SetField(root.AddComponent<StudioColorManager>(), "_config", new StudioColorManager.StudioColorManagerConfig { currentTheme = theme });
+            var errorPopup = UnityHost.NewInactive("ErrorPopup", root.transform).AddComponent<ErrorPopupPanel>();
+            errorPopup.gameObject.SetActive(true);
+            var entryPrefab = new GameObject("CartItemEntry");
+            entryPrefab.AddComponent<CartItemEntry>();
+            var cartObject = UnityHost.NewInactive("CartPanel", root.transform);
+            var items = UnityHost.NewInactive("Items", cartObject.transform).AddComponent<CartItemsManager>();
+            UnityHost.SetField(items, "prefabSource", entryPrefab);
+            items.gameObject.SetActive(true);
+            var cart = cartObject.AddComponent<CartViewFloatingPanel>();
+            UnityHost.SetField(cart, "cartItemsManager", items);
+            var balanceText = UnityHost.NewInactive("Balance", cartObject.transform);
+            var balanceColour = balanceText.AddComponent<TextMeshProUGUI>();
+            balanceText.AddComponent<UIPropertyBehaviourTextColor>().path = nameof(CartViewFloatingPanel.TeamBalanceColor);
+            balanceText.SetActive(true);
+            cartObject.SetActive(true);
+            root.SetActive(true);
+            try
+            {
+                await backend.SignIn();
+                var library = StudioRuntimeUnity.motionLibraryManager;
+                foreach (var asset in (await library.SearchMotionLibraryAsync("")).assets)
+                {
+                    await library.AddAssetToCartAsync(asset);
+                }
+                cart.OpenFloatingPanel();
+                RunFramesUntil(() => items.GetComponentsInChildren<CartItemEntry>().Length == 2 && balanceColour.color == Color.red);
+                Assert.Equal(new[] { "Salsa $10", "Tango $12" }, items.GetComponentsInChildren<CartItemEntry>().Select(e => $"{e.Title} {e.Price}"));
+                Assert.Equal("$22", cart.TotalPriceString);
+                Assert.Equal("$0", cart.TeamBalanceString);
+
+                cart.PurchaseItems();
+                Assert.Equal("Confirm purchase", cart.CartButtonText);
+                cart.PurchaseItems();
+                RunFramesUntil(() => errorPopup.IsVisible);
+                Assert.Equal(((int)ErrorCode.MOTION_LIBRARY_CHECKOUT_CART_FAILED).ToString(), errorPopup.ErrorCode);
+                Assert.False(cart.PurchaseCompleted);
+
+                backend.Library.SetTeamBalance(StudioRuntimeUnity.selectedTeamId.Value, 30);
+                await StudioRuntimeUnity.RequestTeamChange(StudioRuntimeUnity.selectedTeamId);
+                RunFramesUntil(() => cart.TeamBalanceString == "$30" && balanceColour.color == Color.green);
+                cart.PurchaseItems();
+                RunFramesUntil(() => cart.PurchaseCompleted && items.GetComponentsInChildren<CartItemEntry>().Length == 0);
+                Assert.Equal("2 assets successfully purchased", cart.ItemsPurchasedText);
+                Assert.Equal("$8", cart.TeamBalanceString);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(root);
+                UnityEngine.Object.DestroyImmediate(entryPrefab);
+            }
+        }
+    }
+}

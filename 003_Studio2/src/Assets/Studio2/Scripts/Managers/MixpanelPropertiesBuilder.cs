@@ -285,7 +285,7 @@ namespace Studio2.Scripts.Managers
 
         private static IEnumerable<T> Select<T>(this FloatCurve floatCurve, Func<FloatCurve, int, T> selector)
         {
-            for (int i = 1; i < floatCurve.keyCount; i++)
+            for (int i = 0; i < floatCurve.keyCount; i++)
             {
                 yield return selector(floatCurve, i);
             }

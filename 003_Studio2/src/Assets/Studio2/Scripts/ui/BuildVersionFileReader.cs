@@ -55,7 +55,7 @@ namespace Assets.Studio2.Scripts.UI
                 {
                     Environment.TryGetValue("branch", out string environment);
                     Environment.TryGetValue("commit_hash", out string hash);
-                    string commitHash = string.IsNullOrEmpty(hash) ? "" : " (" + hash.Substring(0, 7) + ")";
+                    string commitHash = string.IsNullOrEmpty(hash) ? "" : " (" + hash.Substring(0, Math.Min(7, hash.Length)) + ")";
                     string env = environment ?? Studio2Environment.environment.ToString().ToLower();
                     s_environmentVersion = $"{env}-{Version}{commitHash}";
                 }

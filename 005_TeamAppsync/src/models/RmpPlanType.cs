@@ -4,9 +4,9 @@ namespace GarmeDor.models
 {
     public enum RmpPlanType
     {
-        [Description("Free")] free,
-        [Description("Starter")] starter,
-        [Description("Pro")] pro,
-        [Description("Enterprise")] enterprise
+        [Description("Free plan")] free,
+        [Description("Starter plan")] starter,
+        [Description("Pro plan")] pro,
+        [Description("Enterprise plan")] enterprise
     }
 }

@@ -17,7 +17,7 @@ namespace Studio2.Tests.Paywall
     public class FaceCaptureAddonPanelTests
     {
         // B7: on the free plan the face-capture add-on panel offers the trial; the backend refuses it, the panel says so,
-        // face capture stays locked and the team stays on the free plan.
+        // face capture stays locked and the team stays on the free plan, whose name the generic paywall gives.
         [Fact]
         public async Task OnTheFreePlanThePanelOffersTheTrialAndTheRefusedTrialLeavesFaceCaptureLocked()
         {
@@ -52,6 +52,14 @@ namespace Studio2.Tests.Paywall
             panel.CloseFloatingPanel();
             Assert.True(panel.FaceCaptureTrialUsed);
             Assert.Equal("Face Capture add-on required", panel.TitleText);
+
+            // A locked feature's generic paywall names the feature and the team's plan.
+            var genericObject = UnityHost.NewInactive("GenericPaywallFloatingPanel");
+            var generic = genericObject.AddComponent<GenericPaywallFloatingPanel>();
+            genericObject.SetActive(true);
+            generic.SetPaywallTypeAndOpen(GenericPaywallTypes.EXPORT_FILE_FORMATS, "export_panel");
+            Assert.Equal("You don't have access to additional export file formats", generic.TitleText);
+            Assert.Equal("Additional export file formats are not available on the Free plan.", generic.DescriptionText);
         }
     }
 }

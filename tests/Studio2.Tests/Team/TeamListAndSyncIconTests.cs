@@ -74,7 +74,7 @@ namespace Studio2.Tests.Team
             {
                 GenericTeamEntry[] Shown() => teamList.GetComponentsInChildren<GenericTeamEntry>().Where(e => e.gameObject.activeSelf).ToArray();
                 RunFramesUntil(() => Shown().Length == 2 && Shown().All(e => e.TeamPlanName != null));
-                Assert.Equal(new[] { "Ada's team: Free", "Studio C: Free" }, Shown().Select(e => $"{e.displayName}: {e.TeamPlanName}"));
+                Assert.Equal(new[] { "Ada's team: Free plan", "Studio C: Free plan" }, Shown().Select(e => $"{e.displayName}: {e.TeamPlanName}"));
                 Assert.Equal("Up to date", icon.TooltipText);
 
                 var teamDataLoaded = false;
@@ -84,7 +84,7 @@ namespace Studio2.Tests.Team
                 RunFramesUntil(() => teamDataLoaded && Shown().Length == 2 && Shown().All(e => e.TeamPlanName != null));
                 StudioRuntimeUnity.onTeamDataLoaded -= onTeamDataLoaded;
                 Assert.Equal("Ada's team", StudioUIManager.config.selectedTeam.Value.name);
-                Assert.Equal(new[] { "Studio B: Pro", "Studio C: Free" }, Shown().Select(e => $"{e.displayName}: {e.TeamPlanName}"));
+                Assert.Equal(new[] { "Studio B: Pro plan", "Studio C: Free plan" }, Shown().Select(e => $"{e.displayName}: {e.TeamPlanName}"));
 
                 backend.Server.Dispose();
                 await ((InternetConnectivityManager)StudioRuntimeUnity.internetConnectivityManager).CheckConnectivity();

@@ -37,6 +37,8 @@ namespace Studio2.Tests.UI
             Assert.True(panel.IsVisible);
             Assert.Equal("Failed to create scene", panel.ErrorTitle);
             Assert.Equal("", panel.MessageRepeatNumber);
+            Assert.Equal(System.IO.Path.GetFileName(panel.ErrorLogFileName), panel.ErrorLogFileName);
+            Assert.True(System.IO.File.Exists(StudioRuntimeUnity.GetErrorLogFullPath(panel.ErrorLogFileName)));
 
             // A code without texts of its own is shown as an unknown error, under its own code.
             ErrorPopupPanel.ShowMessage(ErrorCode.CALIBRATION_UNEXPECTED_EXCEPTION_SINGLE, new InvalidOperationException("no actor"));

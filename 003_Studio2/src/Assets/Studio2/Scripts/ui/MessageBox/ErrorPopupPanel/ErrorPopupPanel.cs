@@ -510,7 +510,7 @@ namespace Studio2.Scripts.UI.MessageBox {
                 var newFilePath = StudioRuntimeUnity.GetErrorLogFullPath(newLogFileName ?? "");
 
                 if (IOHelper.FileExists(newFilePath))
-                    return newFilePath;
+                    return StudioRuntimeUnity.GetLogFileName(newFilePath);
 
                 try {
                     System.IO.File.Copy(originalFilePath, newFilePath);

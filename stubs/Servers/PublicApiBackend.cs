@@ -96,7 +96,8 @@ namespace Stubs.Servers
                 ["distinct_id"] = request.RequireString("distinct_id", input),
                 ["client_id"] = input["client_id"]?.DeepClone(),
                 ["event_name"] = request.RequireString("event_name", input),
-                ["event_properties"] = ParseProperties(input["event_properties"])
+                ["event_properties"] = ParseProperties(input["event_properties"]),
+                ["is_lpm"] = input["is_lpm"]?.DeepClone()
             };
             MixpanelEvents.Add(tracked);
             return true;

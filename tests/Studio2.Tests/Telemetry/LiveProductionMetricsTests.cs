@@ -70,6 +70,7 @@ namespace Studio2.Tests.Telemetry
 
             var properties = Properties(backend.Single("exportclip_operation"));
             Assert.Single(backend.Events);
+            Assert.True((bool)backend.Single("exportclip_operation")["is_lpm"]);
             Assert.Equal("success", (string)properties["result"]);
             Assert.Equal(2, (int)properties["event_version"]);
             Assert.Equal(context.ToString(), (string)properties["context_id"]);

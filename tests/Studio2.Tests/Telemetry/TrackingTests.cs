@@ -58,6 +58,7 @@ namespace Studio2.Tests.Telemetry
             Assert.True((bool)props["countdown_used"]);
             Assert.Equal(3, (int)props["countdown_length"]);
             Assert.Single(backend.Events);
+            Assert.False((bool)backend.Single("recording_started")["is_lpm"]);
         }
     }
 }

@@ -86,6 +86,7 @@ namespace GarmeDor
             q["input"]["client_id"] = input.client_id;
             q["input"]["event_name"] = input.event_name;
             q["input"]["event_properties"] = input.event_properties;
+            q["input"]["is_lpm"] = input.is_lpm;
 
             var data = await Mutation<TrackInMixpanelResponse>(
                     RmpSchema.Mutations.TrackInMixpanel, q);

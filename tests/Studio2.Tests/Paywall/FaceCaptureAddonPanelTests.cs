@@ -60,6 +60,7 @@ namespace Studio2.Tests.Paywall
             generic.SetPaywallTypeAndOpen(GenericPaywallTypes.EXPORT_FILE_FORMATS, "export_panel");
             Assert.Equal("You don't have access to additional export file formats", generic.TitleText);
             Assert.Equal("Additional export file formats are not available on the Free plan.", generic.DescriptionText);
+            UnityEngine.Object.DestroyImmediate(genericObject);
         }
     }
 }

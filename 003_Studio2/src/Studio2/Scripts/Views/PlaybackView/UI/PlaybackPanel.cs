@@ -135,7 +135,7 @@ namespace Studio2.Scripts.Views.PlaybackView.UI
 
         private void ScenePresenter_onActiveClipChanged(object sender, ActiveClipChangedEventArgs e)
         {
-            if (e.ActiveClipPlayer != null)
+            if (e.ActiveClipPlayer != null && _shortcutsSubscriptionTokens.Count == 0)
             {
                 _worldAnimatorController.onTimeUpdated += WorldAnimatorController_onTimeUpdated;
                 _worldAnimatorController.onTimeChange += WorldAnimatorController_onTimeChange;
@@ -151,7 +151,7 @@ namespace Studio2.Scripts.Views.PlaybackView.UI
                 _shortcutsSubscriptionTokens.Add(_shortcutsManager.SubscribeToKeyboardShortcut("increase-playback-speed", IncreasePlaybackSpeed));
                 _shortcutsSubscriptionTokens.Add(_shortcutsManager.SubscribeToKeyboardShortcut("decrease-playback-speed", DecreasePlaybackSpeed));
             }
-            else
+            else if (e.ActiveClipPlayer == null)
             {
                 Pause();
                 SetAnimationTime(0);

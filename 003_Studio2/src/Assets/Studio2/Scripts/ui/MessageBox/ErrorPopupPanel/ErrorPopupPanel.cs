@@ -110,13 +110,13 @@ namespace Studio2.Scripts.UI.MessageBox {
             },
             new ErrorMessage {
                 ErrorTitle = "Failed to calibrate Actor",
-                ErrorCode = Studio2.Scripts.UI.MessageBox.ErrorCode.CALIBRATION_FAILED,
+                ErrorCode = Studio2.Scripts.UI.MessageBox.ErrorCode.CALIBRATION_UNEXPECTED_EXCEPTION_SINGLE,
                 ErrorGuidelines = DEFAULT_ERROR_GUIDELINES_CALIBRATION,
                 HelpArticle = HelpArticles.CALIBRATION_GUIDE
             },
             new ErrorMessage {
                 ErrorTitle = "Failed to calibrate multiple Actors",
-                ErrorCode = Studio2.Scripts.UI.MessageBox.ErrorCode.MULTI_ACTOR_CALIBRATION_FAILED,
+                ErrorCode = Studio2.Scripts.UI.MessageBox.ErrorCode.CALIBRATION_UNEXPECTED_EXCEPTION_MANY,
                 ErrorGuidelines = DEFAULT_ERROR_GUIDELINES_CALIBRATION,
                 HelpArticle = HelpArticles.CALIBRATION_GUIDE
             },

@@ -199,7 +199,6 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration {
                     ErrorPopupPanel.ShowMessage(messageToShow, e, transform);
                 }
                 
-                throw;
             } finally {
                 EndCalibrationFlow(calibrationRequestArgs);
                 _mixPanelTrackingManager.TrackCalibrationPerformed(

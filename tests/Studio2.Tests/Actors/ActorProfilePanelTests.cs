@@ -96,7 +96,7 @@ namespace Studio2.Tests.Actors
         }
 
         [Fact]
-        public async Task F1_EditingAnActorsHeightInThePanelThenClosingWithoutSavingRestoresIt()
+        public async Task F1_EditingAnActorsOrAPresetsHeightInThePanelThenClosingWithoutSavingRestoresIt()
         {
             await using var host = await StartHost();
             var panel = HostPanel(out _, out _, out var measurements);
@@ -116,6 +116,15 @@ namespace Studio2.Tests.Actors
             Assert.Equal(ActorProfileHelper.DefaultHeight, actor.GetDimensionValue(ActorProfileHelper.Dimension.Height, out _), 3);
             Assert.Equal("Bob", actorEntity.name);
             Assert.False(actor.IsEditProfileMode);
+
+            // a preset's edit, closed without saving, leaves the preset as it was
+            await StudioRuntimeUnity.actorProfilePresetsManager.CreateActorProfilePreset(new ActorProfileData("Tall", actor.color, null));
+            var preset = StudioRuntimeUnity.actorProfilePresetsManager.actorProfilePresets.First();
+            panel.OpenPresetEdit(preset);
+            height = measurements.GetAllMeasurementValues().First(i => i.value.Dimension == ActorProfileHelper.Dimension.Height);
+            Type(height.GetComponent<TMP_InputField>(), "1.95");
+            panel.CloseFloatingPanel();
+            Assert.Equal(ActorProfileHelper.DefaultHeight, preset.PresetData.GetTotalHeight(), 3);
             Object.DestroyImmediate(panel.gameObject);
         }
 

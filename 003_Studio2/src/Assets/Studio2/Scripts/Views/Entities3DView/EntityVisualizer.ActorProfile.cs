@@ -34,7 +34,8 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
                 visualizedEntity.SetColor(color);
         }
 
+        /// <summary>A preset is edited without an actor (null): nothing is hidden for it.</summary>
         public void SetActorProfileEditVisibility(bool isEditing, Entity actorEntity) =>
-            ShowOnlyTheseAnimatedEntities(isEditing, new[] { actorEntity });
+            ShowOnlyTheseAnimatedEntities(isEditing, actorEntity == null ? null : new[] { actorEntity });
     }
 }

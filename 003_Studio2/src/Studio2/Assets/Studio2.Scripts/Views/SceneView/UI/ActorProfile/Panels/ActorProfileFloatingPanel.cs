@@ -171,6 +171,9 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.ActorProfile{
                     case ActorProfilePanelMode.ADDING_ACTOR:
                         EntityVisualizer.Instance.DeleteTempActor();//if the user had to click away instead of saving, just kill the temporary actor.
                         break;
+                    case ActorProfilePanelMode.EDITING_PRESET:
+                        _presetBeingEdited.UpdatePresetData(_initialProfileValues);
+                        break;
                 }
             }
 
@@ -323,7 +326,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.ActorProfile{
             _actorNameManager.SetActorName(preset.PresetData.Name);
             CurrentColor = EntityHelper.ConvertToUnity(preset.PresetData.Color);
             _measurementsManager.Initialize(preset.PresetData);
-            _initialProfileValues = preset.PresetData;
+            _initialProfileValues = new ActorProfileData(preset.PresetData.Name, preset.PresetData.Color, preset.PresetData.Measurements);
 
             SetupFloatingPanel();
             OpenFloatingPanel();

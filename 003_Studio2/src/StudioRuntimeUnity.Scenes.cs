@@ -34,11 +34,8 @@ public partial class StudioRuntimeUnity
             scene.worldAnimatorController.SetClock(UnityClock.instance);
             worldAnimator.Value = scene.worldAnimatorController;
         };
-        sceneManager.onSceneUnloaded += (_, _) =>
-        {
-            worldAnimator.Value?.SetClock(null);
-            worldAnimator.Value = null;
-        };
+        // the animator stays set while the scene view leaves the scene (ScenePresenter pauses and clears it last)
+        sceneManager.onSceneUnloaded += (_, _) => worldAnimator.Value?.SetClock(null);
         FeedDevicesIntoOpenScenes(sceneManager);
     }
 

@@ -27,6 +27,7 @@ using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Managers.ShortcutsManager;
 using Studio2.Scripts.UI.ColorManagement;
+using Studio2.Scripts.UI.MessageBox;
 using Studio2.Scripts.Views.RecordingPanelView;
 using Studio2.Tests.Devices;
 using Studio2.Tests.Entities;
@@ -43,7 +44,7 @@ namespace Studio2.Tests.Capture
     public class RecordingPanelTests
     {
         [Fact]
-        public async Task E2_toggle_record_counts_down_records_the_streamed_frames_and_stops_into_a_new_clip()
+        public async Task E2_toggle_record_counts_down_records_the_streamed_frames_and_stops_into_a_new_clip_and_an_empty_take_is_refused()
         {
             using var backend = new TelemetryBackend();
             await StudioRuntimeUnity.SignInAndLoadTeamData();
@@ -75,6 +76,7 @@ namespace Studio2.Tests.Capture
             root.AddComponent<CalibrationRecommendationPanel>();
             root.AddComponent<RecordedClipRatingPanel>();
             root.AddComponent<UserRatingPanel>();
+            var errors = root.AddComponent<ErrorPopupPanel>();
             var panelObject = UnityHost.NewInactive("RecordingPanel");
             var panel = panelObject.AddComponent<RecordingPanel>();
             var timer = panelObject.AddComponent<LocalTimer>();
@@ -119,6 +121,15 @@ namespace Studio2.Tests.Capture
 
             var clip = scene.world.animation.sceneAnimationClips.Last();
             Assert.Equal(1.0, clip.GetDuration().GetSeconds(), 3);
+
+            panel.ToggleRecord();                      // a take stopped before any frame arrived: nothing is kept, the popup says why
+            panel.ToggleRecord();                      // (past the calibration recommendation)
+            await SimulatedDesk.WaitUntil(() => ScenePresenter.instance.IsRecording);
+            panel.ToggleRecord();
+            await SimulatedDesk.WaitUntil(() => { UnityPlayerLoop.RunFrame(0.02f); return errors.IsVisible; });
+            Assert.StartsWith("Nothing was recorded", errors.ErrorDescription);
+            Assert.Equal(clipsBefore + 1, scene.world.animation.sceneAnimationClips.Count);
+            Assert.True(panel.ShowRecordStartButton);
 
             Object.DestroyImmediate(panelObject);
             Object.DestroyImmediate(root);

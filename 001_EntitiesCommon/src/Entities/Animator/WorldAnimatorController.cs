@@ -241,7 +241,7 @@ namespace Entities.Animator
         /// <summary>
         /// Stops recording and turns the recorded frames into a clip per recorded actor (a clip group when several),
         /// added to the world. Frames after <paramref name="stopTime"/> (a device timestamp; zero = now) are left out.
-        /// With <paramref name="discard"/> nothing is kept and null is returned.
+        /// With <paramref name="discard"/> nothing is kept and null is returned; a take in which no frame arrived fails.
         /// </summary>
         public Task<IClipPlayer> StopRecording(TimeLong stopTime, IProgress<float> progress, bool discard, bool setActiveClip)
         {
@@ -271,6 +271,8 @@ namespace Entities.Animator
 
             _world.RaiseRecordingStopped(result);
             progress?.Report(1f);
+            if (!discard && result == null)
+                return Task.FromException<IClipPlayer>(new InvalidOperationException("Nothing was recorded: no frames arrived from the paired devices."));
 
             if (result != null)
             {

@@ -5,9 +5,11 @@ using Assets.Studio2.Scripts.Views.GraphView.UI.GraphViewMainPanel;
 using Entities.Abstractions.Generics;
 using Entities.Animation.AnimXCurves;
 using EntityTypes;
+using Studio2.Scripts.Models;
 using Studio2.Scripts.Views.GraphView.UI;
 using Studio2.Tests.UI;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Studio2.Tests.Capture
@@ -62,6 +64,38 @@ namespace Studio2.Tests.Capture
             Assert.True(entries[1].bezierHandlesVisible);
             Object.DestroyImmediate(graphObject);
             Object.DestroyImmediate(entryPrefab);
+        }
+            [Fact]
+        public void E5_each_listed_curve_gets_its_value_row_and_hiding_the_curve_from_its_row_hides_it()
+        {
+            var rowTemplate = UnityHost.NewInactive("ValueRow");
+            UnityHost.SetField(rowTemplate.AddComponent<GraphPanelCurveSingleValueEntry>(), "layoutGroup", rowTemplate.AddComponent<HorizontalLayoutGroup>());
+            var curveTemplate = UnityHost.NewInactive("GraphViewCurveEntry");
+            var curveEntry = curveTemplate.AddComponent<GraphViewCurveEntry>();
+            var rowsObject = UnityHost.NewInactive("ValueRows", curveTemplate.transform);
+            var rows = rowsObject.AddComponent<CurveSingleValueEntryManager>();
+            UnityHost.SetField(rows, "prefabSource", rowTemplate);
+            UnityHost.SetField(rows, "curveEntry", curveEntry);
+            UnityHost.SetField(rows, "containerLayoutGroup", rowsObject.AddComponent<VerticalLayoutGroup>());
+            rowsObject.SetActive(true);
+            UnityHost.SetField(curveEntry, "entryManager", rows);
+            rowTemplate.SetActive(true);
+            curveTemplate.SetActive(true);
+            var listObject = UnityHost.NewInactive("Curves");
+            UnityHost.SetField(listObject.AddComponent<ObjectGenericInstancer>(), "prefabSource", curveTemplate);
+            listObject.SetActive(true);
+            var hipsY = new TimeCurveContainer(Curve(3), "Hips.y");
+            listObject.GetComponent<ObjectGenericInstancer>().SetDataSource(new EventList<TimeCurveContainer> { hipsY, new TimeCurveContainer(Curve(2), "Hips.x") });
+            UnityPlayerLoop.RunFrame(0.02f);
+
+            var valueRows = listObject.GetComponentsInChildren<GraphPanelCurveSingleValueEntry>();
+            Assert.Equal(new[] { "Hips.y", "Hips.x" }, valueRows.Select(r => r.Name));
+            listObject.GetComponentInChildren<GraphViewCurveEntry>().ToggleGraphVisiblity();
+            Assert.True(hipsY.visible.Value);
+            Assert.True(valueRows[0].VisibleGraph);
+            valueRows[0].ToggleGraphVisibility();
+            Assert.False(hipsY.visible.Value);
+            Object.DestroyImmediate(listObject);
         }
     }
 }

@@ -16,12 +16,17 @@ namespace Assets.Studio2.Scripts.Views.GraphView.UI
         [SerializeField]
         private UnityEngine.UI.VerticalLayoutGroup containerLayoutGroup;
 
+        protected override void Awake()
+        {
+            base.Awake();
+            SetDataSource(curveEntry.entries);
+        }
+
         protected override void OnEntryToBeCreated(GraphPanelCurveSingleValueEntry entry)
         {
             base.OnEntryToBeCreated(entry);
 
             entry.onSingleValueEntryVisibilityToggleClick += Entry_onSingleValueEntryVisibilityToggleClick;
-            SetDataSource(curveEntry.entries);
         }
 
         protected override void OnEntryToBeDestroyed(GraphPanelCurveSingleValueEntry entry)

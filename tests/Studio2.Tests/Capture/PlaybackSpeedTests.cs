@@ -29,7 +29,7 @@ namespace Studio2.Tests.Capture
             slider.maxValue = 6;   // one step per allowed multiplier, as in the scene
             panelObject.SetActive(true);
             slider.onValueChanged.AddListener(panel.OnSliderValueChanged);   // the slider's binding in the scene
-            // what PlaybackPanel (not in the build yet) does with the panel's event
+            // what PlaybackPanel does with the panel's event (PlaybackPanelTests host it)
             panel.onPlaybackSpeedChanged += (_, multiplier) => StudioRuntimeUnity.worldAnimator.Value.PlaybackSpeedMultiplier = multiplier;
             UnityPlayerLoop.RunFrame(0.02f);
 

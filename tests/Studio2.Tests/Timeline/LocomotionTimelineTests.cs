@@ -108,9 +108,10 @@ namespace Studio2.Tests.Timeline
             Assert.Equal(new[] { 1.0 }, view.GetSegments(layer, Foot.Right).Select(s => System.Math.Round(s.startKey.time.GetSeconds(), 3)));
 
             view.AddFootLockSegment(layer, Foot.Right, new TimeLong(0.3));
+            view.AddFootLockSegment(layer, Foot.Right, new TimeLong(5.0));   // past the clip's end: nothing added
 
             Assert.Equal(new[] { 0.3, 1.0 }, FootLockStarts(clip.GetBodyLayer(), Foot.Right));
-            Assert.Equal(2, view.GetSegments(layer, Foot.Right).Count);
+            Assert.Equal(new[] { 0.5, 2.0 }, view.GetSegments(layer, Foot.Right).Select(s => System.Math.Round(s.endKey.time.GetSeconds(), 3)));
             Assert.Equal(new[] { 0.0 }, FootLockStarts(clip.GetBodyLayer(), Foot.Left));
             Assert.True(scene.Undo());
             Assert.Equal(new[] { 1.0 }, FootLockStarts(clip.GetBodyLayer(), Foot.Right));

@@ -46,11 +46,16 @@ namespace Entities.Animation.AnimXCurves
             return segments;
         }
 
-        /// <summary>A segment of the default length starting at <paramref name="time"/>, cut short by the next segment.</summary>
+        /// <summary>
+        /// A segment of the default length starting at <paramref name="time"/>, cut short by the next segment and the layer's
+        /// end; none outside the layer's range or inside a segment.
+        /// </summary>
         public void AddSegment(out List<EditCurveOperation> operations, TimeLong time)
         {
             operations = new List<EditCurveOperation>();
-            var end = time + DefaultSegmentLength;
+            if (time < _layer.range.start || time >= _layer.range.end)
+                return;
+            var end = TimeLong.Min(time + DefaultSegmentLength, _layer.range.end);
             foreach (var segment in GenerateSegments())
             {
                 if (time >= segment.startKey.time && time <= segment.endKey.time)

@@ -41,10 +41,10 @@ namespace Studio2.Tests.UI
             Assert.True(System.IO.File.Exists(StudioRuntimeUnity.GetErrorLogFullPath(panel.ErrorLogFileName)));
 
             // A code without texts of its own is shown as an unknown error, under its own code.
-            ErrorPopupPanel.ShowMessage(ErrorCode.CALIBRATION_UNEXPECTED_EXCEPTION_SINGLE, new InvalidOperationException("no actor"));
+            ErrorPopupPanel.ShowMessage(ErrorCode.CALIBRATION_FAILED, new InvalidOperationException("no actor"));
             panel.CloseFloatingPanel();
             Assert.Equal("Unknown error", panel.ErrorTitle);
-            Assert.Equal(((int)ErrorCode.CALIBRATION_UNEXPECTED_EXCEPTION_SINGLE).ToString(), panel.ErrorCode);
+            Assert.Equal(((int)ErrorCode.CALIBRATION_FAILED).ToString(), panel.ErrorCode);
 
             UnityEngine.Object.DestroyImmediate(go);
         }

@@ -15,7 +15,7 @@ public partial class StudioRuntimeUnity
 {
     public static StudioSceneManager sceneManager { get; private set; }
 
-    /// <summary>The animator of the open scene; the scene view clears it when the scene closes.</summary>
+    /// <summary>The animator of the open scene, or null while no scene is open.</summary>
     public static EventVariable<WorldAnimatorController> worldAnimator { get; } = new EventVariable<WorldAnimatorController>();
 
     public static SceneId activeSceneId => sceneManager?.activeSceneId;
@@ -34,7 +34,7 @@ public partial class StudioRuntimeUnity
             scene.worldAnimatorController.SetClock(UnityClock.instance);
             worldAnimator.Value = scene.worldAnimatorController;
         };
-        // The scene view (ScenePresenter) pauses the closed scene's animator and clears the variable after this.
+        // the animator stays set while the scene view leaves the scene (ScenePresenter pauses and clears it last)
         sceneManager.onSceneUnloaded += (_, _) => worldAnimator.Value?.SetClock(null);
         FeedDevicesIntoOpenScenes(sceneManager);
     }

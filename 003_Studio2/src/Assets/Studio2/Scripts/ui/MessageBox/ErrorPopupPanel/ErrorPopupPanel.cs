@@ -110,13 +110,13 @@ namespace Studio2.Scripts.UI.MessageBox {
             },
             new ErrorMessage {
                 ErrorTitle = "Failed to calibrate Actor",
-                ErrorCode = Studio2.Scripts.UI.MessageBox.ErrorCode.CALIBRATION_FAILED,
+                ErrorCode = Studio2.Scripts.UI.MessageBox.ErrorCode.CALIBRATION_UNEXPECTED_EXCEPTION_SINGLE,
                 ErrorGuidelines = DEFAULT_ERROR_GUIDELINES_CALIBRATION,
                 HelpArticle = HelpArticles.CALIBRATION_GUIDE
             },
             new ErrorMessage {
                 ErrorTitle = "Failed to calibrate multiple Actors",
-                ErrorCode = Studio2.Scripts.UI.MessageBox.ErrorCode.MULTI_ACTOR_CALIBRATION_FAILED,
+                ErrorCode = Studio2.Scripts.UI.MessageBox.ErrorCode.CALIBRATION_UNEXPECTED_EXCEPTION_MANY,
                 ErrorGuidelines = DEFAULT_ERROR_GUIDELINES_CALIBRATION,
                 HelpArticle = HelpArticles.CALIBRATION_GUIDE
             },
@@ -369,7 +369,7 @@ namespace Studio2.Scripts.UI.MessageBox {
                 };
             }
 
-            return s_errorList.Find(x => x.ErrorCode == errorCode);
+            return s_errorList.Find(x => x.ErrorCode == errorCode) is { ErrorTitle: not null } known ? known : s_errorList[0] with { ErrorCode = errorCode };
         }
 
         private void EnqueueMessage(MessageData newMessage) {
@@ -510,7 +510,7 @@ namespace Studio2.Scripts.UI.MessageBox {
                 var newFilePath = StudioRuntimeUnity.GetErrorLogFullPath(newLogFileName ?? "");
 
                 if (IOHelper.FileExists(newFilePath))
-                    return newFilePath;
+                    return StudioRuntimeUnity.GetLogFileName(newFilePath);
 
                 try {
                     System.IO.File.Copy(originalFilePath, newFilePath);

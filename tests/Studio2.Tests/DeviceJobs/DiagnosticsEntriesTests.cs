@@ -186,7 +186,7 @@ namespace Studio2.Tests.DeviceJobs
         }
 
         // G4: the Diagnostics tab of a glove-ready suit shows its integrated gloves in their own entries, with their
-        // sensors' states, and hides the suit's own hand sensors.
+        // sensors' states, and hides the suit's own hand sensors; the next suit opened shows only its own gloves.
         [Fact]
         public async Task GloveReadySuitShowsItsIntegratedGlovesInTheGloveEntries()
         {
@@ -213,6 +213,14 @@ namespace Studio2.Tests.DeviceJobs
                 SmartgloveDiagnosticsEntry right = gloveEntries.Single(e => e.DeviceName.Contains("SS48R"));
                 Assert.Equal(s_streaming, Child<DeviceSensorEntry>(right, nameof(SmartgloveMCUSensorName.Wrist)).SensorColor);
                 await RunFramesUntil(() => Child<DeviceSensorEntry>(right, nameof(SmartgloveMCUSensorName.Index)).SensorColor == s_warning);
+
+                SimulatedDevice rightOnly = SimulatedDeviceRack.Create("smartsuit-gloveready", "SS51");
+                rightOnly.GloveLeft = null;
+                rack.Add(rightOnly, false, true);
+                IWiFiDevice secondSuit = await SimulatedDesk.WaitFor(() => StudioRuntimeUnity.WifiManager.ConnectedDevices.FirstOrDefault(d => d.DeviceID == "SS51" && d.HasInitialized));
+                tab.ResetPanel();
+                tab.SetSelectedDevice(null, secondSuit);
+                Assert.Equal(new[] { "Smartgloves (SS51R)" }, gloveEntries.Where(e => e.HasConnectedDevice()).Select(e => e.DeviceName));
 
                 tab.ResetPanel();
                 UnityEngine.Object.DestroyImmediate(tab.gameObject);

@@ -88,6 +88,8 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
 
             smartgloveDiagnosticsEntry.ResetDiagnosticDevice();
             smartsuitDiagnosticsEntry.ResetDiagnosticDevice();
+            suitGloveReadyLeftDiagnosticsEntry.ResetDiagnosticDevice();
+            suitGloveReadyRightDiagnosticsEntry.ResetDiagnosticDevice();
             IsGloveReadySuit = false;
             HasInvalidSmartglovesPair = false;
             UpdateDeviceError();            

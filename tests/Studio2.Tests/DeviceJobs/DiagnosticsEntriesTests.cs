@@ -10,6 +10,7 @@ using Entities.Persistence;
 using Entities.JalvorixCaptureTools.SensorHub.SmartsuitPro;
 using Jalvorix.Smartsuit.Studio;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
+using Studio2.Scripts.Managers;
 using Studio2.Scripts.UI.ColorManagement;
 using Studio2.Tests.Devices;
 using Studio2.Tests.UI;
@@ -133,7 +134,8 @@ namespace Studio2.Tests.DeviceJobs
         }
 
         // G4: the Diagnostics tab of a suit on Wi-Fi shows each sensor's streamed state; a sensor failing turns its entry
-        // red while the suit streams, and pointing at it shows its data, saturation included, in the sensor data panel.
+        // red while the suit streams, and pointing at it shows its data, saturation included, in the sensor data panel;
+        // once destroyed, the suit entry stops listening.
         [Fact]
         public async Task StreamedSensorStatesOfASuitShowInItsDiagnosticsEntries()
         {
@@ -175,7 +177,12 @@ namespace Studio2.Tests.DeviceJobs
                 Assert.False(sensorPanel.IsVisible);
                 Assert.Null(sensorPanel.SensorId);
                 tab.ResetPanel();
+                int refreshesOnceDestroyed = 0;
+                suitEntry.onValueChanged += (_, _) => refreshesOnceDestroyed++;
                 UnityEngine.Object.DestroyImmediate(tab.gameObject);
+                HideFeaturesManager.liveInputDebugInfo.isVisible.Value = !HideFeaturesManager.liveInputDebugInfo.isVisible.Value;
+                HideFeaturesManager.liveInputDebugInfo.isVisible.Value = !HideFeaturesManager.liveInputDebugInfo.isVisible.Value;
+                Assert.Equal(0, refreshesOnceDestroyed);
                 UnityEngine.Object.DestroyImmediate(sensorPanel.gameObject);
             }
             finally

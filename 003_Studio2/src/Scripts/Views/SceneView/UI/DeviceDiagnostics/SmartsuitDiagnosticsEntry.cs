@@ -41,8 +41,9 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics
             cpuSolverTooltipHook.onPanelClosed += CpuSolverTooltipHook_onPanelClosed;
         }
 
-        private void OnDestroy()
+        protected override void OnDestroy()
         {
+            base.OnDestroy();
             cpuSolverTooltipHook.onPanelOpened -= CpuSolverTooltipHook_onPanelOpened;
             cpuSolverTooltipHook.onPanelClosed -= CpuSolverTooltipHook_onPanelClosed;
         }

@@ -61,7 +61,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics
             }
         }
 
-        private void OnDestroy()
+        protected virtual void OnDestroy()
         {
             StudioUIManager.uiContextManager.IsInClipIsolationMode.onValueChanged -= IsInClipIsolationMode_onValueChanged;
             deviceNetworkHealthTooltipHook.onPanelOpened -= DeviceNetworkHealthTooltipHook_onPanelOpened;

@@ -1,8 +1,10 @@
 using System.Linq;
+using Assets.Studio2.Scripts.Managers.Dummy;
 using Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown;
 using Assets.Studio2.Scripts.Views.LiveStreamingView.UI;
 using Assets.Studio2.Scripts.Views.UI.LiveStreamingView;
 using Studio.LiveStreamFrames.Structs;
+using Studio2.Scripts.DependencyInjection;
 using Studio2.Tests.Preferences;
 using Studio2.Tests.UI;
 using UnityEngine;
@@ -92,6 +94,43 @@ namespace Studio2.Tests.DeviceJobs
             UnityPlayerLoop.RunFrame(0.02f);
             Assert.Single(list.GetComponentsInChildren<LiveStreamingConnectionEntry>());
             Object.DestroyImmediate(list);
+            Object.DestroyImmediate(prefab);
+        }
+
+        // G6: connections added and deleted in a target's connections popup show as its rows and are kept in the prefs.
+        [Fact]
+        public void ConnectionsPopupAddsAndDeletesConnectionsKeptInThePrefs()
+        {
+            using var folder = new PrefsFolder();
+            StudioRuntimeUnity.LoadPlayerPrefs();
+            DependencySolver.Register(StudioInjectionKey.IMixPanelTrackingManager, new StudioMixPanelTrackingManagerDummy());
+            LiveStreamingItem blender = StudioRuntimeUnity.playerPrefs.liveForwardItems.Single(x => x.target == LiveStreamingTarget.Blender);
+            GameObject prefab = UnityHost.NewInactive("ConnectionRowPrefab");
+            UnityHost.SetField(prefab.AddComponent<LiveStreamingConnectionEntry>(), "dataFormatDropdownField", prefab.AddComponent<GenericDropdownField>());
+            prefab.SetActive(true);
+            GameObject popupObject = UnityHost.NewInactive("ConnectionsPopup");
+            GameObject list = UnityHost.NewInactive("Connections", popupObject.transform);
+            var manager = list.AddComponent<LiveStreamingConnectionsManager>();
+            UnityHost.SetField(manager, "prefabSource", prefab);
+            list.SetActive(true);
+            var popup = popupObject.AddComponent<LiveStreamingTargetConnectionsPanel>();
+            UnityHost.SetField(popup, "liveStreamingConnectionsManager", manager);
+            popupObject.SetActive(true);
+            popup.SetEntryData(blender);
+            popup.OpenFloatingPanel();
+
+            popup.CreateConnectionEntry();
+            popup.CreateConnectionEntry();
+            UnityPlayerLoop.RunFrame(0.02f);
+            Assert.Equal(3, list.GetComponentsInChildren<LiveStreamingConnectionEntry>().Length);
+
+            popup.DeleteConnectionEntry(blender.liveStreamingConnectionItems[0]);
+            UnityPlayerLoop.RunFrame(0.02f);
+
+            Assert.Equal(2, list.GetComponentsInChildren<LiveStreamingConnectionEntry>().Length);
+            StudioRuntimeUnity.LoadPlayerPrefs();
+            Assert.Equal(2, StudioRuntimeUnity.playerPrefs.liveForwardItems.Single(x => x.target == LiveStreamingTarget.Blender).liveStreamingConnectionItems.Count);
+            Object.DestroyImmediate(popupObject);
             Object.DestroyImmediate(prefab);
         }
 

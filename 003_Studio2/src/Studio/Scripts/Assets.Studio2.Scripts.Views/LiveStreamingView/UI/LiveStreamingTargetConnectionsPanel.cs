@@ -2,6 +2,7 @@ using Studio2.Scripts.Models;
 using Assets.Studio2.Scripts.Views.UI.LiveStreamingView;
 using Jalvorix.Smartsuit.Studio;
 using Studio.LiveStreamFrames.Structs;
+using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using UnityEngine;
 
@@ -16,6 +17,7 @@ namespace Assets.Studio2.Scripts.Views.LiveStreamingView.UI
 
         private  global::Assets.Studio2.Scripts.Views.UI.LiveStreamingView.LiveStreamingItem _liveStreamingItem;
         
+        [StudioInject(StudioInjectionKey.IMixPanelTrackingManager)]
         private IStudioMixPanelTrackingManager _mixPanelTrackingManager;
 
         public override FloatingPanelIdentity Identity => FloatingPanelIdentity.LIVE_STREAM_POPUP_SETTINGS_PANEL;

@@ -248,7 +248,8 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
             ErrorType = errorType;
             ErrorDescription = _deviceErrorDescriptions.TryGetValue(errorType, out string description) ? description : "Please unplug the device from the battery, wait 10 seconds, and try again. If you continue to have errors, please contact support.";
             ShowActionButton = _deviceErrorHelpArticle.TryGetValue(errorType, out HelpArticles helpArticle);
-            HelpArticle = helpArticle;
+            if (ShowActionButton)
+                HelpArticle = helpArticle;
             ActionButtonText = (helpArticle == HelpArticles.HELP_CENTER_NEW_REQUEST) ? "Contact support" : "Find out more";
         }
     }

@@ -5,6 +5,11 @@ using Assets.Studio2.Scripts.Views.DeviceManagerView.Panels;
 using Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics;
 using DeviceLibrary.Interfaces;
 using DeviceSimulators;
+using Entities;
+using Entities.Animation;
+using Entities.Animation.Actions.LiveActions;
+using Entities.Components;
+using Entities.Components.LiveInput;
 using Entities.JalvorixCaptureTools.SensorHub.Smartglove;
 using Entities.Persistence;
 using Entities.JalvorixCaptureTools.SensorHub.SmartsuitPro;
@@ -284,6 +289,67 @@ namespace Studio2.Tests.DeviceJobs
                 UnityEngine.Object.DestroyImmediate(colours);
                 await StudioRuntimeUnity.StopDeviceServices();
             }
+        }
+
+        private static T ListOf<T>(Transform parent, string name, GameObject rowPrefab) where T : Component
+        {
+            GameObject listObject = UnityHost.NewInactive(name, parent);
+            var list = listObject.AddComponent<T>();
+            UnityHost.SetField(list, "prefabSource", rowPrefab);
+            listObject.SetActive(true);
+            return list;
+        }
+
+        // G4: a Coil Pro's diagnostics tell whether it is live from the gloves in its field, and list the paired ones with
+        // their signal, on their own and under the actor they are paired to.
+        [Fact]
+        public void CoilProDiagnosticsListThePairedGlovesInItsFieldWithTheirSignal()
+        {
+            var world = new World("Coil");
+            var coil = new CoilProComponent("CP-1");
+            var actor = new NewtonComponent();
+            foreach (var (name, component) in new (string, EntityComponent)[] { ("Coil Pro", coil), ("Actor", actor) })
+            {
+                var entity = new Entity(name);
+                entity.AddComponent(component);
+                world.AddEntity(entity);
+            }
+            GameObject gloveRow = UnityHost.NewInactive("GloveRow");
+            gloveRow.AddComponent<CoilProDiagnosticsPairedDeviceEntry>();
+            gloveRow.SetActive(true);
+            GameObject actorRow = UnityHost.NewInactive("ActorRow");
+            var actorRowGloves = ListOf<CoilProDiagnosticsPairedDevicesInstancer>(actorRow.transform, "Gloves", gloveRow);
+            UnityHost.SetField(actorRow.AddComponent<CoilProDiagnosticsPairedActorEntry>(), "_pairedDevicesInstancer", actorRowGloves);
+            actorRow.SetActive(true);
+            GameObject root = UnityHost.NewInactive("CoilProDiagnostics");
+            var entry = root.AddComponent<CoilProDiagnosticsEntry>();
+            UnityHost.SetField(entry, "_connectedSmartglovesInstancer", ListOf<CoilProDiagnosticsPairedDevicesInstancer>(root.transform, "Gloves", gloveRow));
+            UnityHost.SetField(entry, "_pairedActorsInstancer", ListOf<CoilProDiagnosticsPairedActorsInstancer>(root.transform, "Actors", actorRow));
+            root.SetActive(true);
+
+            entry.SetCoilAndInitialize(coil);
+
+            Assert.Equal("No Coil Pro detected", entry.ConnectionStatus);
+            foreach (var (id, isRight) in new[] { ("SG-L", false), ("SG-R", true) })
+            {
+                var gloveEntity = new Entity(id);
+                var glove = new SmartglovesComponent(id, isRight);
+                gloveEntity.AddComponent(glove);
+                world.AddEntity(gloveEntity);
+                glove.AssignCoilPro(coil);
+                world.animation.sceneLiveActions.Add(new SmartgloveLiveAction(id, id, gloveEntity, isRight));
+            }
+            world.SetPairing(actor, LayerRole.GloveL, world.GetLiveActionByDeviceID("SG-L"));
+            entry.SetCoilAndInitialize(coil);
+            UnityPlayerLoop.RunFrame(0.02f);
+
+            Assert.Equal("Connected", entry.ConnectionStatus);
+            var rows = root.GetComponentsInChildren<CoilProDiagnosticsPairedDeviceEntry>();
+            Assert.Equal(2, rows.Length);
+            Assert.All(rows, row => Assert.Equal(("Smartgloves (SG-L)", "No signal"), (row.displayName, row.StatusText)));
+            UnityEngine.Object.DestroyImmediate(root);
+            UnityEngine.Object.DestroyImmediate(actorRow);
+            UnityEngine.Object.DestroyImmediate(gloveRow);
         }
 
         // G4: a performance indicator is poor below half of the expected rate, can be improved below 99 % and good above.

@@ -99,6 +99,7 @@ namespace Studio2.Tests.DeviceJobs
         /// <summary>The device manager's Diagnostics tab with its suit and glove entries, and the floating panels they use.</summary>
         private static DeviceManagerDiagnosticsPanel HostDiagnosticsTab(out DeviceSensorsDataPanel sensorPanel, out DeviceLivePerformanceTooltipPanel performancePanel)
         {
+            StudioUIManager.uiContextManager.SetIsInClipIsolationMode(false);   // live, not a clip another test left active
             GameObject floating = UnityHost.NewInactive("DeviceSensorsData");
             floating.AddComponent<RectTransform>();
             sensorPanel = floating.AddComponent<DeviceSensorsDataPanel>();

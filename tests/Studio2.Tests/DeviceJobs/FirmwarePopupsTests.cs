@@ -170,6 +170,7 @@ namespace Studio2.Tests.DeviceJobs
                 var coil = new UICoilDevice("Coil Pro", Guid.NewGuid());
                 coil.SetIsLive(true);
                 var checker = new SceneDeviceChecker(new StudioMixPanelTrackingManagerDummy());
+                StudioUIManager.uiContextManager.SetIsInClipIsolationMode(false);   // live, not a clip another test left active
 
                 checker.OnCoilProConnectionStateChanged(coil);
 

@@ -5,11 +5,17 @@ using Assets.Studio2.Scripts.Views.DeviceManagerView.Panels;
 using Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics;
 using DeviceLibrary.Interfaces;
 using DeviceSimulators;
+using Entities;
+using Entities.Animation;
+using Entities.Animation.Actions.LiveActions;
+using Entities.Components;
+using Entities.Components.LiveInput;
 using Entities.JalvorixCaptureTools.SensorHub.Smartglove;
 using Entities.Persistence;
 using Entities.JalvorixCaptureTools.SensorHub.SmartsuitPro;
 using Jalvorix.Smartsuit.Studio;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
+using Studio2.Scripts.Managers;
 using Studio2.Scripts.UI.ColorManagement;
 using Studio2.Tests.Devices;
 using Studio2.Tests.UI;
@@ -93,6 +99,7 @@ namespace Studio2.Tests.DeviceJobs
         /// <summary>The device manager's Diagnostics tab with its suit and glove entries, and the floating panels they use.</summary>
         private static DeviceManagerDiagnosticsPanel HostDiagnosticsTab(out DeviceSensorsDataPanel sensorPanel, out DeviceLivePerformanceTooltipPanel performancePanel)
         {
+            StudioUIManager.uiContextManager.SetIsInClipIsolationMode(false);   // live, not a clip another test left active
             GameObject floating = UnityHost.NewInactive("DeviceSensorsData");
             floating.AddComponent<RectTransform>();
             sensorPanel = floating.AddComponent<DeviceSensorsDataPanel>();
@@ -133,7 +140,8 @@ namespace Studio2.Tests.DeviceJobs
         }
 
         // G4: the Diagnostics tab of a suit on Wi-Fi shows each sensor's streamed state; a sensor failing turns its entry
-        // red while the suit streams, and pointing at it shows its data, saturation included, in the sensor data panel.
+        // red while the suit streams, and pointing at it shows its data, saturation included, in the sensor data panel;
+        // once destroyed, the suit entry stops listening.
         [Fact]
         public async Task StreamedSensorStatesOfASuitShowInItsDiagnosticsEntries()
         {
@@ -175,7 +183,12 @@ namespace Studio2.Tests.DeviceJobs
                 Assert.False(sensorPanel.IsVisible);
                 Assert.Null(sensorPanel.SensorId);
                 tab.ResetPanel();
+                int refreshesOnceDestroyed = 0;
+                suitEntry.onValueChanged += (_, _) => refreshesOnceDestroyed++;
                 UnityEngine.Object.DestroyImmediate(tab.gameObject);
+                HideFeaturesManager.liveInputDebugInfo.isVisible.Value = !HideFeaturesManager.liveInputDebugInfo.isVisible.Value;
+                HideFeaturesManager.liveInputDebugInfo.isVisible.Value = !HideFeaturesManager.liveInputDebugInfo.isVisible.Value;
+                Assert.Equal(0, refreshesOnceDestroyed);
                 UnityEngine.Object.DestroyImmediate(sensorPanel.gameObject);
             }
             finally
@@ -186,7 +199,7 @@ namespace Studio2.Tests.DeviceJobs
         }
 
         // G4: the Diagnostics tab of a glove-ready suit shows its integrated gloves in their own entries, with their
-        // sensors' states, and hides the suit's own hand sensors.
+        // sensors' states, and hides the suit's own hand sensors; the next suit opened shows only its own gloves.
         [Fact]
         public async Task GloveReadySuitShowsItsIntegratedGlovesInTheGloveEntries()
         {
@@ -213,6 +226,14 @@ namespace Studio2.Tests.DeviceJobs
                 SmartgloveDiagnosticsEntry right = gloveEntries.Single(e => e.DeviceName.Contains("SS48R"));
                 Assert.Equal(s_streaming, Child<DeviceSensorEntry>(right, nameof(SmartgloveMCUSensorName.Wrist)).SensorColor);
                 await RunFramesUntil(() => Child<DeviceSensorEntry>(right, nameof(SmartgloveMCUSensorName.Index)).SensorColor == s_warning);
+
+                SimulatedDevice rightOnly = SimulatedDeviceRack.Create("smartsuit-gloveready", "SS51");
+                rightOnly.GloveLeft = null;
+                rack.Add(rightOnly, false, true);
+                IWiFiDevice secondSuit = await SimulatedDesk.WaitFor(() => StudioRuntimeUnity.WifiManager.ConnectedDevices.FirstOrDefault(d => d.DeviceID == "SS51" && d.HasInitialized));
+                tab.ResetPanel();
+                tab.SetSelectedDevice(null, secondSuit);
+                Assert.Equal(new[] { "Smartgloves (SS51R)" }, gloveEntries.Where(e => e.HasConnectedDevice()).Select(e => e.DeviceName));
 
                 tab.ResetPanel();
                 UnityEngine.Object.DestroyImmediate(tab.gameObject);
@@ -269,6 +290,67 @@ namespace Studio2.Tests.DeviceJobs
                 UnityEngine.Object.DestroyImmediate(colours);
                 await StudioRuntimeUnity.StopDeviceServices();
             }
+        }
+
+        private static T ListOf<T>(Transform parent, string name, GameObject rowPrefab) where T : Component
+        {
+            GameObject listObject = UnityHost.NewInactive(name, parent);
+            var list = listObject.AddComponent<T>();
+            UnityHost.SetField(list, "prefabSource", rowPrefab);
+            listObject.SetActive(true);
+            return list;
+        }
+
+        // G4: a Coil Pro's diagnostics tell whether it is live from the gloves in its field, and list the paired ones with
+        // their signal, on their own and under the actor they are paired to.
+        [Fact]
+        public void CoilProDiagnosticsListThePairedGlovesInItsFieldWithTheirSignal()
+        {
+            var world = new World("Coil");
+            var coil = new CoilProComponent("CP-1");
+            var actor = new NewtonComponent();
+            foreach (var (name, component) in new (string, EntityComponent)[] { ("Coil Pro", coil), ("Actor", actor) })
+            {
+                var entity = new Entity(name);
+                entity.AddComponent(component);
+                world.AddEntity(entity);
+            }
+            GameObject gloveRow = UnityHost.NewInactive("GloveRow");
+            gloveRow.AddComponent<CoilProDiagnosticsPairedDeviceEntry>();
+            gloveRow.SetActive(true);
+            GameObject actorRow = UnityHost.NewInactive("ActorRow");
+            var actorRowGloves = ListOf<CoilProDiagnosticsPairedDevicesInstancer>(actorRow.transform, "Gloves", gloveRow);
+            UnityHost.SetField(actorRow.AddComponent<CoilProDiagnosticsPairedActorEntry>(), "_pairedDevicesInstancer", actorRowGloves);
+            actorRow.SetActive(true);
+            GameObject root = UnityHost.NewInactive("CoilProDiagnostics");
+            var entry = root.AddComponent<CoilProDiagnosticsEntry>();
+            UnityHost.SetField(entry, "_connectedSmartglovesInstancer", ListOf<CoilProDiagnosticsPairedDevicesInstancer>(root.transform, "Gloves", gloveRow));
+            UnityHost.SetField(entry, "_pairedActorsInstancer", ListOf<CoilProDiagnosticsPairedActorsInstancer>(root.transform, "Actors", actorRow));
+            root.SetActive(true);
+
+            entry.SetCoilAndInitialize(coil);
+
+            Assert.Equal("No Coil Pro detected", entry.ConnectionStatus);
+            foreach (var (id, isRight) in new[] { ("SG-L", false), ("SG-R", true) })
+            {
+                var gloveEntity = new Entity(id);
+                var glove = new SmartglovesComponent(id, isRight);
+                gloveEntity.AddComponent(glove);
+                world.AddEntity(gloveEntity);
+                glove.AssignCoilPro(coil);
+                world.animation.sceneLiveActions.Add(new SmartgloveLiveAction(id, id, gloveEntity, isRight));
+            }
+            world.SetPairing(actor, LayerRole.GloveL, world.GetLiveActionByDeviceID("SG-L"));
+            entry.SetCoilAndInitialize(coil);
+            UnityPlayerLoop.RunFrame(0.02f);
+
+            Assert.Equal("Connected", entry.ConnectionStatus);
+            var rows = root.GetComponentsInChildren<CoilProDiagnosticsPairedDeviceEntry>();
+            Assert.Equal(2, rows.Length);
+            Assert.All(rows, row => Assert.Equal(("Smartgloves (SG-L)", "No signal"), (row.displayName, row.StatusText)));
+            UnityEngine.Object.DestroyImmediate(root);
+            UnityEngine.Object.DestroyImmediate(actorRow);
+            UnityEngine.Object.DestroyImmediate(gloveRow);
         }
 
         // G4: a performance indicator is poor below half of the expected rate, can be improved below 99 % and good above.

@@ -20,7 +20,7 @@ namespace Studio2.Tests.SceneView
     [Collection(TeamBackendCollection.NAME)]
     public class OutlinerTests
     {
-        /// <summary>A scene as saved after a session: an actor, a character, a clip and the entity of the suit that was live.</summary>
+        /// <summary>A scene as saved after a session: an actor, a character, a clip and the entities of the suit and Coil Pro that were live.</summary>
         private static World SavedScene()
         {
             var world = new World("D1");
@@ -33,11 +33,15 @@ namespace Studio2.Tests.SceneView
             var suit = new Entity("Suit");
             suit.AddComponent(new SmartsuitProComponent("SS53"));
             world.AddEntity(suit);
+            var coil = new Entity("Coil");
+            coil.AddComponent(new CoilProComponent("CP53"));
+            coil.AddComponent(new AnimatableComponent());
+            world.AddEntity(coil);
             world.animation.sceneAnimationClips.Add(new ActorClip("Walk") { mainTarget = new ComponentReference(actor.GetComponent<AnimatableComponent>()) });
             return world;
         }
 
-        // D1: a loaded scene with a live suit and Coil Pro fills one row per kind under its section; a row renames its entity; a clip dropped on a folder moves into it.
+        // D1: a loaded scene fills one row per kind under its section, its saved suit and Coil Pro going live when they connect; a row renames its entity; a clip dropped on a folder moves into it.
         [Fact]
         public async Task D1_LoadedSceneFillsEachSection_RenameRenamesTheActor_ClipDroppedOnFolderMovesIntoIt()
         {
@@ -45,11 +49,13 @@ namespace Studio2.Tests.SceneView
             await host.Start();
             var scene = host.Runtime.OpenScene("D1", SavedScene());
             using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS53@wifi; coil:CP53@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
-            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.LiveInput].Entries.Count == 1 &&
-                                                         host.Sections[SceneElementType.CoilPro].Entries.Count == 1);
+            await SceneOutlinerHost.RunFramesUntil(() => scene.world.GetLiveActionByDeviceID("SS53")?.IsDataReceiverLive() == true &&
+                                                         scene.world.GetLiveActionByDeviceID("CP53")?.IsDataReceiverLive() == true);
 
-            foreach (var section in new[] { SceneElementType.Actor, SceneElementType.Character, SceneElementType.Clip, SceneElementType.CoilPro })
+            foreach (var section in new[] { SceneElementType.Actor, SceneElementType.Character, SceneElementType.Clip, SceneElementType.LiveInput, SceneElementType.CoilPro })
                 Assert.Single(host.Sections[section].Entries);
+            Assert.Equal(2, scene.world.RootEntities.Count(x => x.GetComponent<BaseLiveInputComponent>() != null));
+            Assert.True(((UICoilDevice)host.Sections[SceneElementType.CoilPro].Entries.Single().value).IsLive);
             Assert.Empty(host.Sections[SceneElementType.Folder].Entries);
 
             var actorRow = host.Row(SceneElementType.Actor, "Actor");

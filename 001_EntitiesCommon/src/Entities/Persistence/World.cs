@@ -6,6 +6,7 @@ using Entities.Abstractions.Generics;
 using Entities.Animation.ClipPlayer;
 using Entities.Components;
 using Entities.Components.Animation;
+using Entities.Components.LiveInput;
 using Entities.Events;
 using Entities.Persistence.IWorld;
 using Newtonsoft.Json;
@@ -92,6 +93,10 @@ namespace Entities.Persistence
 
             foreach (var retarget in entities.Select(e => e.GetComponent<RetargetedSkinSourceComponent>()).Where(r => r != null))
                 retarget.target.Resolve(this);
+
+            // live actions are not saved: each saved device entity gets its own back, offline until its device connects
+            foreach (var device in RootEntities.Select(e => e.GetComponent<BaseLiveInputComponent>()).Where(d => d != null))
+                animation.sceneLiveActions.Add(device.CreateLiveAction());
         }
 
         public Entity GetEntityByGuid(Guid guid) => entities.FirstOrDefault(e => e.guid == guid);

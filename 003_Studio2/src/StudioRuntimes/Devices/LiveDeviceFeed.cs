@@ -97,7 +97,7 @@ namespace StudioRuntimes.Devices
                 {
                     var entity = new Entity(app.deviceName);
                     entity.AddComponent(new FaceCaptureComponent(app.deviceId));
-                    AddLiveAction(entity, new FaceCaptureLiveAction(app.deviceName, app.deviceId, entity));
+                    AddLiveAction(entity);
                 }
 
                 _world.GetLiveActionByDeviceID(app.deviceId).PushFrame(liveFrame);
@@ -134,38 +134,32 @@ namespace StudioRuntimes.Devices
                 return;
             }
 
-            string name = DeviceLibraryHelper.GetDeviceDisplayName(device, true);
-            var entity = new Entity(name);
+            var entity = new Entity(DeviceLibraryHelper.GetDeviceDisplayName(device, true));
             InputDevices detailed = device.GetInputDevice(true);
-            BaseLiveAction action;
             switch (device.GetInputDeviceType())
             {
                 case InputDeviceTypes.BodyCapture:
                     entity.AddComponent(new SmartsuitProComponent(device.DeviceID, detailed));
-                    action = new SmartsuitProLiveAction(name, device.DeviceID, entity);
                     break;
                 case InputDeviceTypes.SmartgloveLeft:
                 case InputDeviceTypes.SmartgloveRight:
-                    bool isRight = device.GetInputDeviceType() == InputDeviceTypes.SmartgloveRight;
-                    entity.AddComponent(new SmartglovesComponent(device.DeviceID, isRight, detailed));
-                    action = new SmartgloveLiveAction(name, device.DeviceID, entity, isRight);
+                    entity.AddComponent(new SmartglovesComponent(device.DeviceID, device.GetInputDeviceType() == InputDeviceTypes.SmartgloveRight, detailed));
                     break;
                 case InputDeviceTypes.CoilPro:
                     entity.AddComponent(new CoilProComponent(device.DeviceID, detailed));
                     entity.AddComponent(new AnimatableComponent());   // the coil is shown and hidden in the scene view
-                    action = new CoilProLiveAction(name, device.DeviceID, entity);
                     break;
                 default:
                     return;
             }
 
-            AddLiveAction(entity, action);
+            AddLiveAction(entity);
         }
 
-        private void AddLiveAction(Entity entity, BaseLiveAction action)
+        private void AddLiveAction(Entity entity)
         {
             _world.AddEntity(entity);
-            _world.animation.sceneLiveActions.Add(action);
+            _world.animation.sceneLiveActions.Add(entity.GetComponent<BaseLiveInputComponent>().CreateLiveAction());
         }
 
         public void Dispose()

@@ -1,6 +1,7 @@
 using DeviceLibrary;
 using DeviceLibrary.Helpers;
 using DeviceLibrary.Interfaces;
+using Entities.Animation.Actions.LiveActions;
 using Entities.Extensions;
 using Newtonsoft.Json;
 
@@ -35,5 +36,8 @@ namespace Entities.Components.LiveInput
         public string GetInputDeviceTypeDisplayName() => GetInputDeviceType().GetDescription();
 
         public string GetInputDeviceDisplayName(bool detailed = true) => DeviceLibraryHelper.GetInputDeviceDisplayName(this, detailed);
+
+        /// <summary>A new live action of this device's kind feeding this component's entity (not live until frames arrive).</summary>
+        public abstract BaseLiveAction CreateLiveAction();
     }
 }

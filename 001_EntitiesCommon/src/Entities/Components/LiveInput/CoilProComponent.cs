@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using DeviceLibrary;
+using Entities.Animation.Actions.LiveActions;
 using Entities.Helper;
 using Newtonsoft.Json;
 
@@ -35,6 +36,8 @@ namespace Entities.Components.LiveInput
         public float MaximumRange => 3f;
 
         protected override InputDevices family => InputDevices.CoilPro;
+
+        public override BaseLiveAction CreateLiveAction() => new CoilProLiveAction(entity.name, DeviceID, entity);
 
         public bool UseCustomHeight
         {

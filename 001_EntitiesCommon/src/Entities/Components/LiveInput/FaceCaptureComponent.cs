@@ -1,4 +1,5 @@
 using DeviceLibrary;
+using Entities.Animation.Actions.LiveActions;
 using Newtonsoft.Json;
 
 namespace Entities.Components.LiveInput
@@ -18,5 +19,7 @@ namespace Entities.Components.LiveInput
         public bool SupportsAutoCorrections { get; private set; }
 
         protected override InputDevices family => InputDevices.FaceCapture;
+
+        public override BaseLiveAction CreateLiveAction() => new FaceCaptureLiveAction(entity.name, DeviceID, entity);
     }
 }

@@ -1,5 +1,6 @@
 using DeviceLibrary;
 using DeviceLibrary.Interfaces;
+using Entities.Animation.Actions.LiveActions;
 using Entities.JalvorixCaptureTools.SensorHub.Smartglove;
 using Newtonsoft.Json;
 
@@ -21,6 +22,8 @@ namespace Entities.Components.LiveInput
         public bool IsRight => _isRight;
 
         protected override InputDevices family => InputDevices.Smartgloves;
+
+        public override BaseLiveAction CreateLiveAction() => new SmartgloveLiveAction(entity.name, DeviceID, entity, _isRight);
 
         /// <summary>The Coil Pro whose field this glove tracks in, or null.</summary>
         public CoilProComponent assignedCoilPro { get; private set; }

@@ -1,4 +1,6 @@
 using DeviceLibrary;
+using Entities.Animation.Actions;
+using Entities.Animation.Actions.LiveActions;
 using Newtonsoft.Json;
 
 namespace Entities.Components.LiveInput
@@ -13,5 +15,7 @@ namespace Entities.Components.LiveInput
         }
 
         protected override InputDevices family => InputDevices.Suit;
+
+        public override BaseLiveAction CreateLiveAction() => new SmartsuitProLiveAction(entity.name, DeviceID, entity);
     }
 }

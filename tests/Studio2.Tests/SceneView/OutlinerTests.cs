@@ -20,12 +20,15 @@ namespace Studio2.Tests.SceneView
     [Collection(TeamBackendCollection.NAME)]
     public class OutlinerTests
     {
-        /// <summary>A scene as saved after a session: an actor, a character, a clip and the entities of the suit and Coil Pro that were live.</summary>
+        /// <summary>A scene as saved after a session: two actors (one not in the clip), a character, a clip and the entities of the suit and Coil Pro that were live.</summary>
         private static World SavedScene()
         {
             var world = new World("D1");
             var actor = EntityFactory.CreateEntityWithActorProfile();
             world.AddEntity(actor);
+            var bob = EntityFactory.CreateEntityWithActorProfile();
+            bob.name = "Bob";
+            world.AddEntity(bob);
             var character = new Entity("Character");
             character.AddComponent(new HumanoidComponent());
             character.AddComponent(new AnimatableComponent());
@@ -52,7 +55,8 @@ namespace Studio2.Tests.SceneView
             await SceneOutlinerHost.RunFramesUntil(() => scene.world.GetLiveActionByDeviceID("SS53")?.IsDataReceiverLive() == true &&
                                                          scene.world.GetLiveActionByDeviceID("CP53")?.IsDataReceiverLive() == true);
 
-            foreach (var section in new[] { SceneElementType.Actor, SceneElementType.Character, SceneElementType.Clip, SceneElementType.LiveInput, SceneElementType.CoilPro })
+            Assert.Equal(2, host.Sections[SceneElementType.Actor].Entries.Count);
+            foreach (var section in new[] { SceneElementType.Character, SceneElementType.Clip, SceneElementType.LiveInput, SceneElementType.CoilPro })
                 Assert.Single(host.Sections[section].Entries);
             Assert.Equal(2, scene.world.RootEntities.Count(x => x.GetComponent<BaseLiveInputComponent>() != null));
             Assert.True(((UICoilDevice)host.Sections[SceneElementType.CoilPro].Entries.Single().value).IsLive);
@@ -61,8 +65,14 @@ namespace Studio2.Tests.SceneView
             var actorRow = host.Row(SceneElementType.Actor, "Actor");
             actorRow.StartRename();
             actorRow.SubmitRename("Alice");
-            Assert.Equal("Alice", scene.world.RootEntities.Single(x => x.GetComponent<NewtonComponent>() != null).name);
+            Assert.Equal("Alice", scene.world.RootEntities.First(x => x.GetComponent<NewtonComponent>() != null).name);
             Assert.Same(actorRow, host.Row(SceneElementType.Actor, "Alice"));
+
+            host.Sections[SceneElementType.Clip].Entries.Single().DoubleClick();   // the clip view lists only the clip's actor
+            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.Actor].Entries.Count == 1);
+            Assert.Same(actorRow, host.Sections[SceneElementType.Actor].Entries.Single());
+            ScenePresenter.instance.DeselectActiveClip();
+            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.Actor].Entries.Count == 2);
 
             host.Sections[SceneElementType.Clip].PressAddButton();
             await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.Folder].Entries.Count == 1);

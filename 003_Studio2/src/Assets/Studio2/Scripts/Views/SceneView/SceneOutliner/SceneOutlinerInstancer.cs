@@ -40,8 +40,10 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutliner
         public void Initialize(EventList<ISceneOutlinerItem> dataSource)
         {
             _dataSource = dataSource;
-            _dataSource.onItemAdded += DataSource_onItemChanged;
-            _dataSource.onItemRemoved += DataSource_onItemChanged;
+            _dataSource.onItemAdded += DataSource_onItemAdded;
+            _dataSource.onItemRemoved += DataSource_onItemRemoved;
+            foreach (ISceneOutlinerItem item in _dataSource)
+                item.onValueUpdated += Item_onValueUpdated;
             FilterDataSource();
         }
 
@@ -49,11 +51,26 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutliner
         {
             if (_dataSource == null)
                 return;
-            _dataSource.onItemAdded -= DataSource_onItemChanged;
-            _dataSource.onItemRemoved -= DataSource_onItemChanged;
+            _dataSource.onItemAdded -= DataSource_onItemAdded;
+            _dataSource.onItemRemoved -= DataSource_onItemRemoved;
+            foreach (ISceneOutlinerItem item in _dataSource)
+                item.onValueUpdated -= Item_onValueUpdated;
         }
 
-        private void DataSource_onItemChanged(object sender, ISceneOutlinerItem e)
+        private void DataSource_onItemAdded(object sender, ISceneOutlinerItem item)
+        {
+            item.onValueUpdated += Item_onValueUpdated;
+            FilterDataSource();
+        }
+
+        private void DataSource_onItemRemoved(object sender, ISceneOutlinerItem item)
+        {
+            item.onValueUpdated -= Item_onValueUpdated;
+            FilterDataSource();
+        }
+
+        /// <summary>An item changed (its name, or whether it is interactable, e.g. an actor outside the clip being viewed): rows follow.</summary>
+        private void Item_onValueUpdated(object sender, EventArgs e)
         {
             FilterDataSource();
         }

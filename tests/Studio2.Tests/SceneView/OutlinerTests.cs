@@ -9,6 +9,7 @@ using Entities.Animation;
 using Entities.Components;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
+using Entities.Helper.Enums;
 using Entities.Persistence;
 using Entities.Pipeline;
 using EntityTypes.Enums;
@@ -36,12 +37,17 @@ namespace Studio2.Tests.SceneView
             var suit = new Entity("Suit");
             suit.AddComponent(new SmartsuitProComponent("SS53"));
             world.AddEntity(suit);
+            world.AddEntity(SavedCoil());
+            world.animation.sceneAnimationClips.Add(new ActorClip("Walk") { mainTarget = new ComponentReference(actor.GetComponent<AnimatableComponent>()) });
+            return world;
+        }
+
+        private static Entity SavedCoil()
+        {
             var coil = new Entity("Coil");
             coil.AddComponent(new CoilProComponent("CP53"));
             coil.AddComponent(new AnimatableComponent());
-            world.AddEntity(coil);
-            world.animation.sceneAnimationClips.Add(new ActorClip("Walk") { mainTarget = new ComponentReference(actor.GetComponent<AnimatableComponent>()) });
-            return world;
+            return coil;
         }
 
         // D1: a loaded scene fills one row per kind under its section, its saved suit and Coil Pro going live when they connect; a row renames its entity; a clip dropped on a folder moves into it.
@@ -50,6 +56,11 @@ namespace Studio2.Tests.SceneView
         {
             await using var host = new SceneOutlinerHost();
             await host.Start();
+            var earlier = new World("Coil only");
+            earlier.AddEntity(SavedCoil());
+            var earlierId = host.Runtime.OpenScene("Earlier", earlier).sceneId;   // a Coil Pro watched in an earlier scene of the session
+            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.CoilPro].Entries.Count == 1);
+            StudioRuntimeUnity.CloseScene(earlierId);
             var scene = host.Runtime.OpenScene("D1", SavedScene());
             using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS53@wifi; coil:CP53@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
             await SceneOutlinerHost.RunFramesUntil(() => scene.world.GetLiveActionByDeviceID("SS53")?.IsDataReceiverLive() == true &&
@@ -67,6 +78,9 @@ namespace Studio2.Tests.SceneView
             actorRow.SubmitRename("Alice");
             Assert.Equal("Alice", scene.world.RootEntities.First(x => x.GetComponent<NewtonComponent>() != null).name);
             Assert.Same(actorRow, host.Row(SceneElementType.Actor, "Alice"));
+            ScenePresenter.instance.CycleVisibilityState(actorRow.value);   // the earlier scene's coil watches do not catch the actor's change: it can be undone
+            Assert.True(scene.Undo());
+            Assert.Equal(EntityVisibilityState.Visible, scene.world.RootEntities.First().GetComponent<AnimatableComponent>().entityVisibilityState);
 
             host.Sections[SceneElementType.Clip].Entries.Single().DoubleClick();   // the clip view lists only the clip's actor
             await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.Actor].Entries.Count == 1);

@@ -45,6 +45,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         {
             _guidToUILiveInputDict.Clear();
             _guidToEntityDict.Clear();
+            _changeIds.Clear();
         }
 
         public UICoilDevice CreateUICoilDeviceFromEntity(Entity entity, IStudioScene activeScene)

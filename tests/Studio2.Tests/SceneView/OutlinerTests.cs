@@ -21,7 +21,7 @@ namespace Studio2.Tests.SceneView
     [Collection(TeamBackendCollection.NAME)]
     public class OutlinerTests
     {
-        /// <summary>A scene as saved after a session: two actors (one not in the clip), a character, a clip and the entities of the suit and Coil Pro that were live.</summary>
+        /// <summary>A scene as saved after a session: two actors (one not in the clip), a character, a clip and the entities of the suit (paired with the first actor) and Coil Pro that were live.</summary>
         private static World SavedScene()
         {
             var world = new World("D1");
@@ -37,6 +37,7 @@ namespace Studio2.Tests.SceneView
             var suit = new Entity("Suit");
             suit.AddComponent(new SmartsuitProComponent("SS53"));
             world.AddEntity(suit);
+            world.SetPairing(actor.GetComponent<NewtonComponent>(), LayerRole.Suit, suit.GetComponent<SmartsuitProComponent>().CreateLiveAction());
             world.AddEntity(SavedCoil());
             world.animation.sceneAnimationClips.Add(new ActorClip("Walk") { mainTarget = new ComponentReference(actor.GetComponent<AnimatableComponent>()) });
             return world;
@@ -50,7 +51,7 @@ namespace Studio2.Tests.SceneView
             return coil;
         }
 
-        // D1: a loaded scene fills one row per kind under its section, its saved suit and Coil Pro going live when they connect; a row renames its entity; a clip dropped on a folder moves into it.
+        // D1: a loaded scene fills one row per kind under its section, its saved suit (still paired) and Coil Pro going live when they connect; a row renames its entity; a clip dropped on a folder moves into it.
         [Fact]
         public async Task D1_LoadedSceneFillsEachSection_RenameRenamesTheActor_ClipDroppedOnFolderMovesIntoIt()
         {
@@ -71,6 +72,7 @@ namespace Studio2.Tests.SceneView
                 Assert.Single(host.Sections[section].Entries);
             Assert.Equal(2, scene.world.RootEntities.Count(x => x.GetComponent<BaseLiveInputComponent>() != null));
             Assert.True(((UICoilDevice)host.Sections[SceneElementType.CoilPro].Entries.Single().value).IsLive);
+            Assert.Same(host.Row(SceneElementType.Actor, "Actor").value, ((UILiveInput)host.Sections[SceneElementType.LiveInput].Entries.Single().value).PairedActor);
             Assert.Empty(host.Sections[SceneElementType.Folder].Entries);
 
             var actorRow = host.Row(SceneElementType.Actor, "Actor");

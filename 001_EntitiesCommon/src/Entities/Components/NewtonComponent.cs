@@ -26,6 +26,16 @@ namespace Entities.Components
         [JsonProperty("isCalibrated")]
         private bool _isCalibrated;
 
+        private Dictionary<LayerRole, string> _savedPairings;
+
+        /// <summary>The devices paired in each role, saved by device id (live actions are not saved).</summary>
+        [JsonProperty("pairedDevices", ObjectCreationHandling = ObjectCreationHandling.Replace)]
+        private Dictionary<LayerRole, string> SerializedPairings
+        {
+            get => _pairings.ToDictionary(p => p.Key, p => p.Value.DeviceID);
+            set => _savedPairings = value;
+        }
+
         private ActorClip _liveClip;
 
         private LocomotionComponent _locomotionComponent;
@@ -67,6 +77,21 @@ namespace Entities.Components
 
             if (role == LayerRole.Suit)
                 SetValue(ref _isCalibrated, false, nameof(isCalibrated));
+        }
+
+        /// <summary>After loading: pairs again the live actions of the devices this actor was saved with, keeping its calibration.</summary>
+        internal void RestorePairings(Persistence.World world)
+        {
+            foreach (var saved in _savedPairings ?? new Dictionary<LayerRole, string>())
+            {
+                var liveAction = world.GetLiveActionByDeviceID(saved.Value);
+                if (liveAction == null)
+                    continue;
+                _pairings[saved.Key] = liveAction;
+                liveAction.pairedTarget = entity;
+            }
+
+            _savedPairings = null;
         }
 
         public BaseLiveAction GetPairedLiveAction(LayerRole role) => _pairings.TryGetValue(role, out var action) ? action : null;

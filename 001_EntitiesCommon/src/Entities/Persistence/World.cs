@@ -97,6 +97,8 @@ namespace Entities.Persistence
             // live actions are not saved: each saved device entity gets its own back, offline until its device connects
             foreach (var device in RootEntities.Select(e => e.GetComponent<BaseLiveInputComponent>()).Where(d => d != null))
                 animation.sceneLiveActions.Add(device.CreateLiveAction());
+            foreach (var actor in GetActors())
+                actor.RestorePairings(this);
         }
 
         public Entity GetEntityByGuid(Guid guid) => entities.FirstOrDefault(e => e.guid == guid);

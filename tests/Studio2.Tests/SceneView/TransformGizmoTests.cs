@@ -16,7 +16,7 @@ namespace Studio2.Tests.SceneView
     [Collection(Studio2.Tests.Team.TeamBackendCollection.NAME)]
     public class TransformGizmoTests
     {
-        // D6: with the move tool chosen, dragging the gizmo's X handle moves the selected actor along X only; the gizmo
+        // D6: with the move tool chosen, selecting an actor shows the gizmo (and deselecting hides it); dragging the gizmo's X handle moves the selected actor along X only; the gizmo
         // follows the actor, and the drag's end is one undoable step.
         [Fact]
         public async Task D6_DraggingTheMoveGizmoMovesTheSelectedActorAlongTheHandlesAxis()
@@ -41,8 +41,8 @@ namespace Studio2.Tests.SceneView
             var actor = EntityFactory.CreateEntityWithActorProfile();
             await scene.CreateSceneElement(actor);
             UnityPlayerLoop.RunFrame(0.02f);
-            outlinerPresenter.SelectSceneOutlinerItem(Assert.Single(outliner.Items));
             StudioUIManager.config.transformControllerState.Value = TransformControllerState.Position;
+            outlinerPresenter.SelectSceneOutlinerItem(Assert.Single(outliner.Items));   // the move tool was chosen before
             try
             {
                 Assert.True(gizmoObject.activeSelf);
@@ -55,6 +55,8 @@ namespace Studio2.Tests.SceneView
                 Assert.Equal(0.75f, gizmo.transform.position.x, 3);
                 Assert.True(scene.Undo());
                 Assert.Equal(System.Numerics.Vector3.Zero, actor.transform.position);
+                ScenePresenter.instance.ClearSceneItemSelection();
+                Assert.False(gizmoObject.activeSelf);
             }
             finally
             {

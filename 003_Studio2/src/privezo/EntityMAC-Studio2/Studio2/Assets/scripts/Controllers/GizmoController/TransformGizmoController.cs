@@ -105,7 +105,7 @@ public class TransformGizmoController : InjectableMonoBehaviour
             _currentTransformItem.Transform.onTransformValuesUpdated += TransformHandles_onTransformValuesUpdated;
         }
         
-        UpdateGizmos();
+        SetGizmos();
     }
 
     private void TransformHandles_onTransformHandleSet(object sender, TransformType e)

@@ -9,7 +9,10 @@ using Entities.Persistence;
 using EntityTypes.Animation;
 using Studio2.Scripts.Views.DetailsView;
 using Studio2.Scripts.Views.DetailsView.Cells;
+using Studio2.Scripts.Views.DetailsView.UI;
 using Studio2.Scripts.Views.DetailsView.UI.HumanoidComponent;
+using Studio2.Scripts.DetailsView.UI;
+using Entities.Pipeline;
 using Studio2.Tests.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -84,6 +87,52 @@ namespace Studio2.Tests.SceneView
             var calibrate = new ComponentMethod(ExposedMethodFactory.GetMethods(newton).Single(m => m.Method.Name == nameof(NewtonComponent.Calibrate)));
             Assert.False(calibrate.CanInvoke);
             Assert.Throws<InvalidOperationException>(() => calibrate.Invoke());
+        }
+    }
+    [Collection(Studio2.Tests.Team.TeamBackendCollection.NAME)]
+    public class EntityDetailsTests
+    {
+        // D5: the details panel names the selected actor and lists its components, whose actions run in the opened scene.
+        [Fact]
+        public async System.Threading.Tasks.Task D5_EntityDetails_ListTheSelectedActorsComponents_WhoseActionsRunInTheScene()
+        {
+            await using var host = new Studio2.Tests.Actors.ActorSceneHost();
+            await host.Start();
+            var root = UnityHost.NewInactive("EntityDetails");
+            var cellPrefab = UnityHost.NewInactive("PropertyCell");
+            cellPrefab.AddComponent<DetailsPropertyCell>();
+            var entryPrefab = UnityHost.NewInactive("ComponentEntry");
+            var cells = entryPrefab.AddComponent<StudioComponentManager>();
+            UnityHost.SetField(cells, "prefabSource", cellPrefab);
+            UnityHost.SetField(entryPrefab.AddComponent<DetailsEntityComponentViewEntry>(), "studioComponentManager", cells);
+            var list = root.AddComponent<SceneRightDetailsPanelManager>();
+            UnityHost.SetField(list, "prefabSource", entryPrefab);
+            UnityHost.SetField(root.AddComponent<EntityDetailsPanel>(), "sceneRightDetailsPanelManager", list);
+            root.SetActive(true);
+            try
+            {
+                var scene = host.OpenScene("D5 details");
+                var actor = EntityFactory.CreateEntityWithActorProfile();
+                await scene.CreateSceneElement(actor);
+                UnityPlayerLoop.RunFrame(0.02f);
+
+                Assets.Studio2.Scripts.Views.SceneView.ScenePresenter.instance.SelectSceneItem(actor);
+                UnityPlayerLoop.RunFrame(0.02f);   // the rows follow on the main thread
+                var panel = root.GetComponent<EntityDetailsPanel>();
+                var entries = root.GetComponentsInChildren<DetailsEntityComponentViewEntry>(true);
+                Assert.Equal("Actor", panel.Name);
+                Assert.Equal(actor.components.Count, entries.Length);
+                Assert.True(entries.Single(e => e.value is NewtonComponent).ComponentMethods.Single(m => m.Name == "Calibrate").CanInvoke);
+
+                Assets.Studio2.Scripts.Views.SceneView.ScenePresenter.instance.ClearSceneItemSelection();
+                UnityPlayerLoop.RunFrame(0.02f);
+                Assert.Equal("No entity selected", panel.Name);
+                Assert.Empty(root.GetComponentsInChildren<DetailsEntityComponentViewEntry>(true));
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(root);
+            }
         }
     }
 }

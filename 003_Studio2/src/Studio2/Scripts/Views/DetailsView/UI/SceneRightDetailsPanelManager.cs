@@ -4,13 +4,15 @@ using Studio2.Scripts.Models;
 namespace Studio2.Scripts.Views.DetailsView.UI
 {
     /// <summary>
-    /// The right details panel's list of the selected entity's components, one expandable row each; expanding a row folds the others.
+    /// The right details panel's list of the selected entity's components, one expandable row each, working in the active scene;
+    /// expanding a row folds the others.
     /// </summary>
     public class SceneRightDetailsPanelManager : EntryGenericInstancer<DetailsEntityComponentViewEntry>
     {
         protected override void OnEntryToBeCreated(DetailsEntityComponentViewEntry entry)
         {
             entry.onComponentSelected += Entry_onComponentSelected;
+            entry.UpdateActiveScene(StudioRuntimeUnity.sceneManager?.GetActiveIStudioScene());   // the selected entity's scene: its actions and edits go there
         }
 
         protected override void OnEntryToBeDestroyed(DetailsEntityComponentViewEntry entry)

@@ -109,7 +109,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
                 bool isInFolder = _activeScene.IsInFolder(draggedItem, out _);
                 await _activeScene.UpdateAssetToFolder(draggedItem, folder);
 
-                StudioRuntimeUnity.mixPanelTrackingManager.TrackClipFolderMoved(isInFolder, true);
+                StudioRuntimeUnity.mixPanelTrackingManager.TrackClipFolderMoved(isInFolder, folder != null);
             }
             catch (Exception e)
             {

@@ -79,16 +79,14 @@ namespace Entities.Components
                 SetValue(ref _isCalibrated, false, nameof(isCalibrated));
         }
 
-        /// <summary>After loading: pairs again the live actions of the devices this actor was saved with, keeping its calibration.</summary>
+        /// <summary>After loading: pairs again the live actions of the devices this actor was saved with (its calibration pose is not saved, so a suit asks for calibration again).</summary>
         internal void RestorePairings(Persistence.World world)
         {
             foreach (var saved in _savedPairings ?? new Dictionary<LayerRole, string>())
             {
                 var liveAction = world.GetLiveActionByDeviceID(saved.Value);
-                if (liveAction == null)
-                    continue;
-                _pairings[saved.Key] = liveAction;
-                liveAction.pairedTarget = entity;
+                if (liveAction != null)
+                    SetPairing(saved.Key, liveAction);
             }
 
             _savedPairings = null;

@@ -9,6 +9,7 @@ using Entities.Animation;
 using Entities.Components;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
+using Entities.Helper.Enums;
 using Entities.Persistence;
 using Entities.Pipeline;
 using EntityTypes.Enums;
@@ -20,12 +21,15 @@ namespace Studio2.Tests.SceneView
     [Collection(TeamBackendCollection.NAME)]
     public class OutlinerTests
     {
-        /// <summary>A scene as saved after a session: an actor, a character, a clip and the entity of the suit that was live.</summary>
+        /// <summary>A scene as saved after a session: two actors (one not in the clip), a character, a clip and the entities of the suit (paired with the first actor) and Coil Pro that were live.</summary>
         private static World SavedScene()
         {
             var world = new World("D1");
             var actor = EntityFactory.CreateEntityWithActorProfile();
             world.AddEntity(actor);
+            var bob = EntityFactory.CreateEntityWithActorProfile();
+            bob.name = "Bob";
+            world.AddEntity(bob);
             var character = new Entity("Character");
             character.AddComponent(new HumanoidComponent());
             character.AddComponent(new AnimatableComponent());
@@ -33,30 +37,58 @@ namespace Studio2.Tests.SceneView
             var suit = new Entity("Suit");
             suit.AddComponent(new SmartsuitProComponent("SS53"));
             world.AddEntity(suit);
+            world.SetPairing(actor.GetComponent<NewtonComponent>(), LayerRole.Suit, suit.GetComponent<SmartsuitProComponent>().CreateLiveAction());
+            world.AddEntity(SavedCoil());
             world.animation.sceneAnimationClips.Add(new ActorClip("Walk") { mainTarget = new ComponentReference(actor.GetComponent<AnimatableComponent>()) });
             return world;
         }
 
-        // D1: a loaded scene with a live suit and Coil Pro fills one row per kind under its section; a row renames its entity; a clip dropped on a folder moves into it.
+        private static Entity SavedCoil()
+        {
+            var coil = new Entity("Coil");
+            coil.AddComponent(new CoilProComponent("CP53"));
+            coil.AddComponent(new AnimatableComponent());
+            return coil;
+        }
+
+        // D1: a loaded scene fills one row per kind under its section, its saved suit (still paired) and Coil Pro going live when they connect; a row renames its entity; a clip dropped on a folder moves into it.
         [Fact]
         public async Task D1_LoadedSceneFillsEachSection_RenameRenamesTheActor_ClipDroppedOnFolderMovesIntoIt()
         {
             await using var host = new SceneOutlinerHost();
             await host.Start();
+            var earlier = new World("Coil only");
+            earlier.AddEntity(SavedCoil());
+            var earlierId = host.Runtime.OpenScene("Earlier", earlier).sceneId;   // a Coil Pro watched in an earlier scene of the session
+            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.CoilPro].Entries.Count == 1);
+            StudioRuntimeUnity.CloseScene(earlierId);
             var scene = host.Runtime.OpenScene("D1", SavedScene());
             using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS53@wifi; coil:CP53@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
-            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.LiveInput].Entries.Count == 1 &&
-                                                         host.Sections[SceneElementType.CoilPro].Entries.Count == 1);
+            await SceneOutlinerHost.RunFramesUntil(() => scene.world.GetLiveActionByDeviceID("SS53")?.IsDataReceiverLive() == true &&
+                                                         scene.world.GetLiveActionByDeviceID("CP53")?.IsDataReceiverLive() == true);
 
-            foreach (var section in new[] { SceneElementType.Actor, SceneElementType.Character, SceneElementType.Clip, SceneElementType.CoilPro })
+            Assert.Equal(2, host.Sections[SceneElementType.Actor].Entries.Count);
+            foreach (var section in new[] { SceneElementType.Character, SceneElementType.Clip, SceneElementType.LiveInput, SceneElementType.CoilPro })
                 Assert.Single(host.Sections[section].Entries);
+            Assert.Equal(2, scene.world.RootEntities.Count(x => x.GetComponent<BaseLiveInputComponent>() != null));
+            Assert.True(((UICoilDevice)host.Sections[SceneElementType.CoilPro].Entries.Single().value).IsLive);
+            Assert.Same(host.Row(SceneElementType.Actor, "Actor").value, ((UILiveInput)host.Sections[SceneElementType.LiveInput].Entries.Single().value).PairedActor);
             Assert.Empty(host.Sections[SceneElementType.Folder].Entries);
 
             var actorRow = host.Row(SceneElementType.Actor, "Actor");
             actorRow.StartRename();
             actorRow.SubmitRename("Alice");
-            Assert.Equal("Alice", scene.world.RootEntities.Single(x => x.GetComponent<NewtonComponent>() != null).name);
+            Assert.Equal("Alice", scene.world.RootEntities.First(x => x.GetComponent<NewtonComponent>() != null).name);
             Assert.Same(actorRow, host.Row(SceneElementType.Actor, "Alice"));
+            ScenePresenter.instance.CycleVisibilityState(actorRow.value);   // the earlier scene's coil watches do not catch the actor's change: it can be undone
+            Assert.True(scene.Undo());
+            Assert.Equal(EntityVisibilityState.Visible, scene.world.RootEntities.First().GetComponent<AnimatableComponent>().entityVisibilityState);
+
+            host.Sections[SceneElementType.Clip].Entries.Single().DoubleClick();   // the clip view lists only the clip's actor
+            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.Actor].Entries.Count == 1);
+            Assert.Same(actorRow, host.Sections[SceneElementType.Actor].Entries.Single());
+            ScenePresenter.instance.DeselectActiveClip();
+            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.Actor].Entries.Count == 2);
 
             host.Sections[SceneElementType.Clip].PressAddButton();
             await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.Folder].Entries.Count == 1);

@@ -66,7 +66,8 @@ namespace Studio2.Tests.Devices
         public static async Task<(IPEndPoint receiver, IPEndPoint remoteApi)> StartDeviceServicesOnFreePorts()
         {
             int receiverPort = FreeUdpPort();
-            int remotePort = FreeUdpPort();
+            int remotePort;
+            do remotePort = FreeUdpPort(); while (remotePort == receiverPort);
             string settingsFile = Path.Combine(Path.GetTempPath(), $"devices-settings-{receiverPort}.json");
             File.WriteAllText(settingsFile, $"{{ \"Devices\": {{ \"Receiver\": {{ \"Host\": \"127.0.0.1\", \"Port\": {receiverPort} }}, \"RemoteApi\": {{ \"Port\": {remotePort} }} }} }}");
             SettingsManager.AddFile(settingsFile, false);

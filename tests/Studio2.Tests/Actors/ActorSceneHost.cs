@@ -32,6 +32,7 @@ namespace Studio2.Tests.Actors
         private SceneOutlinerPresenter _outliner;
         public StudioMixPanelTrackingManagerDummy Tracking { get; } = new StudioMixPanelTrackingManagerDummy();
         public IStudioScene Scene { get; private set; }
+        public TeamBackendFixture Backend => _backend;
         /// <summary>Where the program's device services listen (for a simulated device rack).</summary>
         public (System.Net.IPEndPoint receiver, System.Net.IPEndPoint remoteApi) Devices { get; private set; }
 

@@ -27,7 +27,7 @@ namespace Studio2.Tests.Dashboard
             return tile;
         }
 
-        private static string[] BackendSceneNames(TeamBackendFixture backend)
+        internal static string[] BackendSceneNames(TeamBackendFixture backend)
         {
             var answer = backend.ExecuteAs(TeamBackendFixture.LOCAL_USER_ID, "query($team_id: ID!) { listTeamScenes(team_id: $team_id) { name } }",
                 new JObject { ["team_id"] = StudioRuntimeUnity.selectedTeamId.Value });

@@ -12,12 +12,15 @@ using Entities.Components.Animation;
 using Entities.Pipeline;
 using Entities.Persistence.Notifications;
 using Jalvorix.Smartsuit.Studio;
+using Assets.Studio2.Scripts.Views.UI.DashboardView.UI;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Views.ContextMenuView;
 using Studio2.Scripts.Views.HeaderView;
+using Studio2.Tests.Dashboard;
 using Studio2.Tests.Team;
 using Studio2.Tests.UI;
+using TMPro;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -36,7 +39,8 @@ namespace Studio2.Tests.SceneView
 
         private static void Click(RightClickContextMenu menu, string name) => menu.ClickMenuItem(menu.MenuItems.Single(x => x.Name == name));
 
-        // D7: the header names the opened scene's project and scene (and the open clip), its scene menu navigates and closes the scene;
+        // D7: the header names the opened scene's project and scene (and the open clip), its scene menu navigates, renames the scene
+        // on the backend (the breadcrumb follows) and closes the scene;
         // the device button follows a suit connecting and tells of it in a toaster.
         [Fact]
         public async Task D7_HeaderBreadcrumbAndSceneMenu_DeviceButtonFollowsTheConnectingSuit()
@@ -54,6 +58,10 @@ namespace Studio2.Tests.SceneView
             UnityHost.SetField(devicesListHook, "panelIdentity", FloatingPanelIdentity.DEVICE_MANAGER_DEVICES_LIST);
             var deviceButton = root.AddComponent<HeaderDeviceManagerButton>();
             UnityHost.SetField(deviceButton, "_devicesListHook", devicesListHook);
+            var nameInput = UnityHost.NewInactive("NameInput", root.transform).AddComponent<TMP_InputField>();
+            nameInput.gameObject.SetActive(true);
+            var assetPanel = root.AddComponent<CreateUpdateDashboardAssetPanel>();
+            UnityHost.SetField(assetPanel, "nameInputField", nameInput);
             root.SetActive(true);
             try
             {
@@ -76,12 +84,28 @@ namespace Studio2.Tests.SceneView
                 ScenePresenter.instance.DeselectActiveClip();
                 var items = OpenMenu(sceneMenu);
                 Assert.Equal(new[] { "Enter presentation mode", "Close scene" }, items.Take(2));
-                Assert.Contains("Rename scene", items);
                 Click(sceneMenu, "Enter presentation mode");
                 Assert.True(header.IsInPresentationMode);
                 Assert.Equal("Exit presentation mode", OpenMenu(sceneMenu)[0]);
                 Click(sceneMenu, "Exit presentation mode");
                 Assert.False(header.IsInPresentationMode);
+
+                OpenMenu(sceneMenu);
+                Click(sceneMenu, "Rename scene");
+                Assert.Equal("Take 1", nameInput.text);
+                void TypeAndSubmit(string name)
+                {
+                    nameInput.text = name;
+                    nameInput.OnSubmit(null);
+                    nameInput.OnSubmit(null);
+                    DashboardTests.WaitUntil(() => !assetPanel.IsSubmitting);
+                }
+                TypeAndSubmit(" ");
+                Assert.True(assetPanel.IsVisible);   // a blank name is not sent
+                TypeAndSubmit("Take 2");
+                Assert.False(assetPanel.IsVisible);
+                Assert.Equal(new[] { "Take 2" }, DashboardSceneTileTests.BackendSceneNames(host.Runtime.Backend));
+                Assert.Equal("Take 2", header.SecondaryName);
 
                 header.GoToDashboardHome();
                 Assert.True(header.IsDashboardHomeShown);

@@ -77,7 +77,7 @@ namespace Studio2.Tests.Dashboard
                 await StudioRuntimeUnity.RequestTeamChange(StudioRuntimeUnity.selectedTeamId);
                 RunFramesUntil(() => cart.TeamBalanceString == "$30" && balanceColour.color == Color.green);
                 cart.PurchaseItems();
-                RunFramesUntil(() => cart.PurchaseCompleted && items.GetComponentsInChildren<CartItemEntry>().Length == 0);
+                RunFramesUntil(() => cart.PurchaseCompleted && items.GetComponentsInChildren<CartItemEntry>().Length == 0 && cart.TeamBalanceString == "$8");
                 Assert.Equal("2 assets successfully purchased", cart.ItemsPurchasedText);
                 Assert.Equal("$8", cart.TeamBalanceString);
             }

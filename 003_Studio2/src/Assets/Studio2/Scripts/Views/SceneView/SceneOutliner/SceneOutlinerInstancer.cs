@@ -75,20 +75,26 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutliner
             FilterDataSource();
         }
 
-        /// <summary>Brings the rows in line with the list: rows for new items, none for gone ones, in sorted order.</summary>
+        /// <summary>
+        /// Brings the rows in line with the list: rows for new items, none for gone ones, in sorted order. Items change on
+        /// the device threads too (a live input going live), so one pass runs at a time.
+        /// </summary>
         public void FilterDataSource()
         {
-            List<ISceneOutlinerItem> shown = rule.SortList(rule.FilterList(_dataSource)).ToList();
-
-            foreach (SceneOutlinerEntry entry in _entries.Where(x => !shown.Contains(x.value)).ToList())
-                DestroyEntry(entry);
-
-            for (int i = 0; i < shown.Count; i++)
+            lock (_entries)
             {
-                SceneOutlinerEntry entry = GetEntry(shown[i]) ?? CreateEntry(shown[i]);
-                entry.transform.SetSiblingIndex(i);
+                List<ISceneOutlinerItem> shown = rule.SortList(rule.FilterList(_dataSource)).ToList();
+
+                foreach (SceneOutlinerEntry entry in _entries.Where(x => !shown.Contains(x.value)).ToList())
+                    DestroyEntry(entry);
+
+                for (int i = 0; i < shown.Count; i++)
+                {
+                    SceneOutlinerEntry entry = GetEntry(shown[i]) ?? CreateEntry(shown[i]);
+                    entry.transform.SetSiblingIndex(i);
+                }
+                _entries.Sort((a, b) => shown.IndexOf(a.value).CompareTo(shown.IndexOf(b.value)));
             }
-            _entries.Sort((a, b) => shown.IndexOf(a.value).CompareTo(shown.IndexOf(b.value)));
         }
 
         private SceneOutlinerEntry CreateEntry(ISceneOutlinerItem item)

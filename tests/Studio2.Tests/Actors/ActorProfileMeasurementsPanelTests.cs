@@ -14,7 +14,7 @@ namespace Studio2.Tests.Actors
     [Collection("UnityPlayerLoop")]
     public class ActorProfileMeasurementsPanelTests
     {
-        private static ActorProfileMeasurementsInstancer HostInstancer(string name, GameObject entryTemplate)
+        internal static ActorProfileMeasurementsInstancer HostInstancer(string name, GameObject entryTemplate)
         {
             var go = UnityHost.NewInactive(name);
             var instancer = go.AddComponent<ActorProfileMeasurementsInstancer>();

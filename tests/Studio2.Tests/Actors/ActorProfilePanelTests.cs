@@ -21,15 +21,6 @@ namespace Studio2.Tests.Actors
     [Collection(Studio2.Tests.Team.TeamBackendCollection.NAME)]
     public class ActorProfilePanelTests
     {
-        private static ActorProfileMeasurementsInstancer HostInstancer(string name, GameObject entryTemplate)
-        {
-            var go = UnityHost.NewInactive(name);
-            var instancer = go.AddComponent<ActorProfileMeasurementsInstancer>();
-            UnityHost.SetField(instancer, "prefabSource", entryTemplate);
-            go.SetActive(true);
-            return instancer;
-        }
-
         /// <summary>The actor-profile panel as the scene holds it: name field, colour swatches and the measurements section.</summary>
         private static ActorProfileFloatingPanel HostPanel(out TMP_InputField nameField, out ActorProfileColorStageManager colours, out ActorProfileMeasurementsManager measurements)
         {
@@ -56,8 +47,8 @@ namespace Studio2.Tests.Actors
             colours = root.AddComponent<ActorProfileColorStageManager>();
             var measurementsObject = UnityHost.NewInactive("Measurements", root.transform);
             measurements = measurementsObject.AddComponent<ActorProfileMeasurementsManager>();
-            UnityHost.SetField(measurements, "_requiredMeasurementsInstancer", HostInstancer("Required", template));
-            UnityHost.SetField(measurements, "_optionalMeasurementsInstancer", HostInstancer("Optional", template));
+            UnityHost.SetField(measurements, "_requiredMeasurementsInstancer", ActorProfileMeasurementsPanelTests.HostInstancer("Required", template));
+            UnityHost.SetField(measurements, "_optionalMeasurementsInstancer", ActorProfileMeasurementsPanelTests.HostInstancer("Optional", template));
             measurementsObject.SetActive(true);
             var panel = root.AddComponent<ActorProfileFloatingPanel>();
             UnityHost.SetField(panel, "_actorNameManager", nameManager);

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Entities;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Components;
-using Entities.Components.LiveInput;
 using Entities.Persistence;
-using Entities.Pipeline;
 using EntitiesUserFunctions.Commands.LiveInputPairing;
 using EntitiesUserFunctions.Interfaces;
 using EntityTypes.Animation;
@@ -23,15 +20,8 @@ namespace Studio2.Tests.Capture
         [Fact]
         public async Task An_actor_calibrates_only_once_its_suit_is_live_and_leaving_the_calibration_pose_keeps_it_calibrated()
         {
-            var world = new World("Calibration");
-            var scene = new StudioScene(new SceneId("s"), new ProjectId("p"), world);
-            var actor = EntityFactory.CreateEntityWithActorProfile();
-            world.AddEntity(actor);
-            var suitEntity = new Entity("Suit");
-            var suitComponent = suitEntity.AddComponent(new SmartsuitProComponent("SP-9"));
-            world.AddEntity(suitEntity);
-            var suit = new BodyCaptureLiveAction("Suit", "SP-9", suitEntity);
-            world.animation.sceneLiveActions.Add(suit);
+            var scene = EntityTestWorlds.CreateSceneWithActorAndSuit("SP-9", out var actor, out var suitComponent, out var suit);
+            var world = scene.world;
             var newton = actor.GetComponent<NewtonComponent>();
             scene.NewtonPairingBundledCommands(new List<ICommand> { new PairNewtonWithBodyCaptureCommand(world, newton, suitComponent) }, newton);
             var input = new CommandAPICalibrationInput { useCustomPose = true };

@@ -11,20 +11,10 @@ namespace Studio2.Tests.Capture
     [Collection("Unity")]
     public class GraphKeyTests
     {
-        private static FloatCurve Curve(int keys)
-        {
-            var curve = new FloatCurve();
-            for (int i = 0; i < keys; i++)
-            {
-                curve.AddKey(new TimeLong(i * 0.5), i);
-            }
-            return curve;
-        }
-
         [Fact]
         public void A_plain_click_replaces_the_selection_and_a_modifier_click_on_a_selected_key_deselects_it()
         {
-            var curve = Curve(3);
+            var curve = GraphViewTests.Curve(3);
             var entryObject = UnityHost.NewInactive("GraphInterfaceEntry");
             var entry = entryObject.AddComponent<GraphInterfaceEntry>();
             entryObject.SetActive(true);

@@ -17,7 +17,7 @@ namespace Studio2.Tests.Capture
     [Collection("UI")]
     public class GraphViewTests
     {
-        private static FloatCurve Curve(int keys)
+        internal static FloatCurve Curve(int keys)
         {
             var curve = new FloatCurve();
             for (int i = 0; i < keys; i++)

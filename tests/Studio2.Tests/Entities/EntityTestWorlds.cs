@@ -3,9 +3,13 @@ using Entities;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Components;
 using Entities.Components.Animation;
+using Entities.Components.LiveInput;
 using Entities.Persistence;
+using Entities.Pipeline;
 using EntityTypes;
 using EntityTypes.LiveInputFrames;
+using GarmeDor.models.ValueObjects;
+using StudioRuntimes;
 
 namespace Studio2.Tests.Entities
 {
@@ -26,6 +30,21 @@ namespace Studio2.Tests.Entities
             suit = new BodyCaptureLiveAction("Suit", "SP-1", suitEntity) { pairedTarget = actor };
             world.animation.sceneLiveActions.Add(suit);
             return world;
+        }
+
+        /// <summary>A scene with an actor (with its profile) and a suit entity <paramref name="deviceId"/> whose live action is in the scene, not paired.</summary>
+        public static StudioScene CreateSceneWithActorAndSuit(string deviceId, out Entity actor, out SmartsuitProComponent suitComponent, out BodyCaptureLiveAction suit)
+        {
+            var world = new World("Scene");
+            var scene = new StudioScene(new SceneId("s"), new ProjectId("p"), world);
+            actor = EntityFactory.CreateEntityWithActorProfile();
+            world.AddEntity(actor);
+            var suitEntity = new Entity("Suit");
+            suitComponent = suitEntity.AddComponent(new SmartsuitProComponent(deviceId));
+            world.AddEntity(suitEntity);
+            suit = new BodyCaptureLiveAction("Suit", deviceId, suitEntity);
+            world.animation.sceneLiveActions.Add(suit);
+            return scene;
         }
 
         public static LiveInputFrame Frame(double seconds, float hipsHeight)

@@ -6,11 +6,9 @@ using Entities.Animation.Actions.LiveActions;
 using Entities.Animation.AnimXCurves;
 using Entities.Animation.Layers;
 using Entities.Components;
-using Entities.Components.LiveInput;
 using Entities.Events.LiveInputEvents;
 using Entities.Helper;
 using Entities.Persistence;
-using Entities.Pipeline;
 using EntitiesUserFunctions.Commands.LiveInputPairing;
 using EntitiesUserFunctions.Interfaces;
 using EntityTypes;
@@ -25,15 +23,8 @@ namespace Studio2.Tests.Entities
         [Fact]
         public void Pairing_a_suit_is_one_undoable_step_that_drives_the_actor_and_reports_its_live_clip()
         {
-            var world = new World("Pairing");
-            var scene = new StudioScene(new SceneId("s"), new ProjectId("p"), world);
-            var actor = EntityFactory.CreateEntityWithActorProfile();
-            world.AddEntity(actor);
-            var suitEntity = new Entity("Suit");
-            var suitComponent = suitEntity.AddComponent(new SmartsuitProComponent("SP-7"));
-            world.AddEntity(suitEntity);
-            var suit = new BodyCaptureLiveAction("Suit", "SP-7", suitEntity);
-            world.animation.sceneLiveActions.Add(suit);
+            var scene = EntityTestWorlds.CreateSceneWithActorAndSuit("SP-7", out var actor, out var suitComponent, out var suit);
+            var world = scene.world;
             var events = new List<PairStatusEventArg>();
             world.onPairStatusUpdated += (_, e) => events.Add(e);
             var newton = actor.GetComponent<NewtonComponent>();

@@ -5,12 +5,9 @@ using DeviceLibrary;
 using Entities;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Components;
-using Entities.Components.LiveInput;
-using Entities.Persistence;
-using Entities.Pipeline;
-using GarmeDor.models.ValueObjects;
 using Studio2.Scripts.Managers;
 using StudioRuntimes;
+using Studio2.Tests.Entities;
 using Xunit;
 
 namespace Studio2.Tests.SceneView
@@ -21,15 +18,8 @@ namespace Studio2.Tests.SceneView
         public async Task D3_the_live_suit_is_offered_for_an_actor_and_pairing_pairs_it()
         {
             StudioRuntimeUnity.playerPrefs ??= new StudioPlayerPrefs();
-            var world = new World("Pairing");
-            var scene = new StudioScene(new SceneId("s"), new ProjectId("p"), world);
-            var actor = EntityFactory.CreateEntityWithActorProfile();
-            world.AddEntity(actor);
-            var suitEntity = new Entity("Suit");
-            var suitComponent = suitEntity.AddComponent(new SmartsuitProComponent("SP-7"));
-            world.AddEntity(suitEntity);
-            var suit = new BodyCaptureLiveAction("Suit", "SP-7", suitEntity);
-            world.animation.sceneLiveActions.Add(suit);
+            var scene = EntityTestWorlds.CreateSceneWithActorAndSuit("SP-7", out var actor, out var suitComponent, out var suit);
+            var world = scene.world;
             suit.SetDataReceiverLive(true);
             var newton = actor.GetComponent<NewtonComponent>();
             var pairing = new InputPairingManager(new StudioMixPanelTrackingManagerDummy(), null);

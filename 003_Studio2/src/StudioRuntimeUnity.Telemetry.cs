@@ -61,6 +61,7 @@ public partial class StudioRuntimeUnity
 
     private void OnApplicationQuit()
     {
-        RaiseApplicationExit().Wait(s_applicationExitTimeout);
+        // off the main thread: the handlers' awaits would otherwise wait for frames that the quit ends
+        Task.Run(RaiseApplicationExit).Wait(s_applicationExitTimeout);
     }
 }

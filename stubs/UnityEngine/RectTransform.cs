@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.RectTransform (UnityEngine.CoreModule): anchors, pivot, size and the rect they give.
+// Stand-in for Unity's UnityEngine.RectTransform (UnityEngine.CoreModule): anchors, pivot, size and the rect they give; a
+// change of size sends OnRectTransformDimensionsChange to the components of its GameObject and of the children whose size follows.
 namespace UnityEngine
 {
     public sealed partial class RectTransform : Transform
@@ -18,13 +19,13 @@ namespace UnityEngine
         [SerializeField]
         private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
-        public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
+        public Vector2 anchorMin { get => m_AnchorMin; set => ChangeDimensions(() => m_AnchorMin = value); }
 
-        public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
+        public Vector2 anchorMax { get => m_AnchorMax; set => ChangeDimensions(() => m_AnchorMax = value); }
 
         public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
 
-        public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
+        public Vector2 sizeDelta { get => m_SizeDelta; set => ChangeDimensions(() => m_SizeDelta = value); }
 
         public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
 
@@ -45,7 +46,7 @@ namespace UnityEngine
             set
             {
                 Vector2 offset = value - offsetMin;
-                m_SizeDelta -= offset;
+                ChangeDimensions(() => m_SizeDelta -= offset);
                 m_AnchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
             }
         }
@@ -56,8 +57,36 @@ namespace UnityEngine
             set
             {
                 Vector2 offset = value - offsetMax;
-                m_SizeDelta += offset;
+                ChangeDimensions(() => m_SizeDelta += offset);
                 m_AnchoredPosition += Vector2.Scale(offset, m_Pivot);
+            }
+        }
+
+        private void ChangeDimensions(System.Action change)
+        {
+            Vector2 before = rect.size;
+            change();
+            Vector2 delta = rect.size - before;
+            if (delta != Vector2.zero)
+            {
+                DimensionsChanged(delta);
+            }
+        }
+
+        /// <summary>Sends the message here, then to each child whose anchors are apart in an axis that changed.</summary>
+        private void DimensionsChanged(Vector2 delta)
+        {
+            UnityPlayerLoop.SendToGameObject(gameObject, "OnRectTransformDimensionsChange");
+            foreach (Transform child in children.ToArray())
+            {
+                if (child is RectTransform rectChild)
+                {
+                    Vector2 childDelta = Vector2.Scale(delta, rectChild.m_AnchorMax - rectChild.m_AnchorMin);
+                    if (childDelta != Vector2.zero)
+                    {
+                        rectChild.DimensionsChanged(childDelta);
+                    }
+                }
             }
         }
 

@@ -25,6 +25,7 @@ namespace UnityEngine
         private static readonly SyncList<(Object target, float time)> pendingDestroys = new SyncList<(Object, float)>();
         private static readonly SyncList<AsyncOperation> pendingOperations = new SyncList<AsyncOperation>();
         private static readonly ConcurrentDictionary<(Type, string), MethodInfo> messages = new ConcurrentDictionary<(Type, string), MethodInfo>();
+        private static readonly UnitySynchronizationContext mainThreadContext = new UnitySynchronizationContext();
         private static float lastFrameRealtime = -1f;
         private static bool quitRequested;
 
@@ -40,8 +41,26 @@ namespace UnityEngine
             RunFrame(delta);
         }
 
-        /// <summary>Runs one frame that advances the clock by <paramref name="deltaTime"/> seconds.</summary>
+        /// <summary>
+        /// Runs one frame that advances the clock by <paramref name="deltaTime"/> seconds. While it runs, the calling thread is
+        /// Unity's main thread: its synchronization context is the main thread's, so an await begun in the frame resumes in
+        /// a later frame (after Update and the coroutines), as in Unity.
+        /// </summary>
         public static void RunFrame(float deltaTime)
+        {
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(mainThreadContext);
+            try
+            {
+                RunFrameOnMainThread(deltaTime);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        private static void RunFrameOnMainThread(float deltaTime)
         {
             double frameStart = Time.realtimeSinceStartupAsDouble;
             Time.frameCount++;
@@ -66,6 +85,7 @@ namespace UnityEngine
             }
             SendToStarted("Update");
             StepCoroutines(false);
+            mainThreadContext.ExecuteTasks();
             SendToStarted("LateUpdate");
             UI.LayoutRebuilder.RebuildDirty();
             SendToStarted("OnGUI");
@@ -172,6 +192,18 @@ namespace UnityEngine
             catch (Exception e)
             {
                 Debug.LogException(e);
+            }
+        }
+
+        /// <summary>Sends a message to the active and enabled behaviours of a GameObject (as a RectTransform's size change does).</summary>
+        internal static void SendToGameObject(GameObject go, string message)
+        {
+            foreach (MonoBehaviour mb in go.components.OfType<MonoBehaviour>().ToArray())
+            {
+                if (!mb.destroyed && mb.isActiveAndEnabled)
+                {
+                    Send(mb, message);
+                }
             }
         }
 

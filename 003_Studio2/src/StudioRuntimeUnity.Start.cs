@@ -31,6 +31,7 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
         var logCountMetric = LiveProductionMetricFactory.InitiateNewLogCountMetric(this);
         StartSceneServices();
         RaiseSceneClosedFor(sceneManager);
+        StartCommandApi();
         InitializeTeamServices(Studio2Environment.environment, SettingsManager.Current,
             new RmpPublicApi(Entities.Abstractions.Helper.Logger.GetLogger(), Studio2Environment.environment));
         var internetConnectivityMetric = LiveProductionMetricFactory.InitiateNewInternetConnectivityMetric(s_internetConnectivityManager);

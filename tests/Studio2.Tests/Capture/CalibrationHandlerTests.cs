@@ -26,7 +26,7 @@ namespace Studio2.Tests.Capture
     [Collection(Studio2.Tests.Team.TeamBackendCollection.NAME)]
     public class CalibrationHandlerTests
     {
-        private static NewtonComponent AddActor(IStudioScene scene, string suitSerial)
+        internal static NewtonComponent AddActor(IStudioScene scene, string suitSerial)
         {
             var actor = EntityFactory.CreateEntityWithActorProfile();
             scene.world.AddEntity(actor);
@@ -45,7 +45,7 @@ namespace Studio2.Tests.Capture
             return newton;
         }
 
-        private static void RunFramesUntil(Func<bool> done)
+        internal static void RunFramesUntil(Func<bool> done)
         {
             var clock = Stopwatch.StartNew();
             while (!done())

@@ -44,6 +44,7 @@ namespace Studio2.Tests.Start
         public void Dispose()
         {
             StudioRuntimeUnity.StopDeviceServices().GetAwaiter().GetResult();
+            StudioRuntimeUnity.StopCommandApi();
             // Initialize keeps the environment's folder for the process; the other tests use their own.
             typeof(StudioRuntimeUnity).GetField("s_persistentDataPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             // and its session metrics wait for the application's exit, which ends the process.

@@ -12,6 +12,7 @@ using Assets.Studio2.Scripts.Views.UserRatingView;
 using DeviceLibrary;
 using Entities;
 using Jalvorix.Smartsuit.Studio;
+using Entities.Animation;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Components;
 using Entities.Components.Animation;
@@ -96,6 +97,11 @@ namespace Studio2.Tests.Capture
             scene.world.AddEntity(suitEntity);
             var suit = new BodyCaptureLiveAction("Suit", "SP-1", suitEntity);
             scene.world.animation.sceneLiveActions.Add(suit);
+            var otherEntity = new Entity("Suit 2");     // a second suit connected, not paired: not recorded
+            otherEntity.AddComponent(new SmartsuitProComponent("SP-2"));
+            scene.world.AddEntity(otherEntity);
+            var other = new BodyCaptureLiveAction("Suit 2", "SP-2", otherEntity);
+            scene.world.animation.sceneLiveActions.Add(other);
             UnityPlayerLoop.RunFrame(0.02f);   // the scene view mirrors new entities on the main thread
             var newton = actor.GetComponent<NewtonComponent>();
             scene.NewtonPairingBundledCommands(new List<ICommand> { new PairNewtonWithBodyCaptureCommand(scene.world, newton, suitComponent) }, newton);
@@ -114,13 +120,18 @@ namespace Studio2.Tests.Capture
             await SimulatedDesk.WaitUntil(() => ScenePresenter.instance.IsRecording);
             Assert.Null(panel.CountdownText);
             for (var i = 0; i <= 10; i++)
+            {
                 suit.PushFrame(EntityTestWorlds.Frame(2.0 + i * 0.1, 1f));
+                other.PushFrame(EntityTestWorlds.Frame(2.0 + i * 0.1, 1f));
+            }
             var clipsBefore = scene.world.animation.sceneAnimationClips.Count;
             panel.ToggleRecord();
             await SimulatedDesk.WaitUntil(() => !ScenePresenter.instance.IsRecording && scene.world.animation.sceneAnimationClips.Count > clipsBefore);
 
-            var clip = scene.world.animation.sceneAnimationClips.Last();
+            var clip = Assert.IsType<ActorClip>(scene.world.animation.sceneAnimationClips.Last());
             Assert.Equal(1.0, clip.GetDuration().GetSeconds(), 3);
+            Assert.Same(actor, clip.mainTarget.component.entity);
+            Assert.NotNull(ScenePresenter.instance.ClipHandler.GetUIClipWithGuid(clip.guid));
 
             panel.ToggleRecord();                      // a take stopped before any frame arrived: nothing is kept, the popup says why
             panel.ToggleRecord();                      // (past the calibration recommendation)

@@ -80,14 +80,14 @@ namespace Studio2.Tests.Export
             field.SelectOption(field.Options.First(o => o.Name == option));
         }
 
-        /// <summary>Records the takes and chooses them for export in the outliner.</summary>
-        private async Task ChooseRecordedClips(params (string name, double seconds)[] takes)
+        /// <summary>Records the takes of that many actors, each in their suit, and chooses them for export in the outliner.</summary>
+        private async Task ChooseRecordedClips(int actors, params (string name, double seconds)[] takes)
         {
-            var suit = RecordedTakes.AddActorWithSuit(_host.Scene, out _);
-            UnityPlayerLoop.RunFrame(0.02f);                  // the outliner mirrors the new actor
+            var suits = Enumerable.Range(0, actors).Select(i => RecordedTakes.AddActorWithSuit(_host.Scene, out _)).ToArray();
+            UnityPlayerLoop.RunFrame(0.02f);                  // the outliner mirrors the new actors
             foreach (var (name, seconds) in takes)
             {
-                var clip = await RecordedTakes.Record(_host.Scene, name, seconds, suit);
+                var clip = await RecordedTakes.Record(_host.Scene, name, seconds, suits);
                 UnityPlayerLoop.RunFrame(0.02f);              // the outliner mirrors the new clip
                 ScenePresenter.instance.ClipHandler.GetUIClipWithGuid(clip.guid).SetIsSelectedForExport(true);
             }
@@ -111,9 +111,9 @@ namespace Studio2.Tests.Export
         }
 
         [Fact]
-        public async Task E6_two_clips_chosen_in_the_outliner_exported_as_ascii_fbx_at_24_fps_give_a_file_each_with_the_clip_length_in_frames()
+        public async Task E6_two_takes_of_two_actors_chosen_in_the_outliner_exported_as_ascii_fbx_at_24_fps_give_a_file_per_actor_with_the_clip_length_in_frames()
         {
-            await ChooseRecordedClips(("Walk", 1.0), ("Run", 0.5));
+            await ChooseRecordedClips(2, ("Walk", 1.0), ("Run", 0.5));
             Assert.Equal("2", _panel.ExportListCount);
 
             _panel.ResetOptionsToDefault();
@@ -125,15 +125,16 @@ namespace Studio2.Tests.Export
             ExportAndWait();
 
             Assert.True(_panel.ExportFinishedSuccess);
-            Assert.Equal(new[] { "Run.fbx", "Walk.fbx" }, Directory.GetFiles(_folder).Select(Path.GetFileName).OrderBy(n => n));
-            Assert.Equal(25, ExportTests.FbxKeyCount(Path.Combine(_folder, "Walk.fbx")));
-            Assert.Equal(13, ExportTests.FbxKeyCount(Path.Combine(_folder, "Run.fbx")));
+            Assert.Equal(new[] { "Run_motion_1.fbx", "Run_motion_2.fbx", "Walk_motion_1.fbx", "Walk_motion_2.fbx" },
+                Directory.GetFiles(_folder).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(25, ExportTests.FbxKeyCount(Path.Combine(_folder, "Walk_motion_2.fbx")));
+            Assert.Equal(13, ExportTests.FbxKeyCount(Path.Combine(_folder, "Run_motion_1.fbx")));
         }
 
         [Fact]
         public async Task On_the_free_plan_a_locked_format_opens_the_paywall_and_a_folder_no_file_can_be_made_in_shows_the_export_error()
         {
-            await ChooseRecordedClips(("Walk", 0.3));
+            await ChooseRecordedClips(1, ("Walk", 0.3));
             _panel.ResetOptionsToDefault();
 
             Pick("exportFormatDropdownField", "Csv");

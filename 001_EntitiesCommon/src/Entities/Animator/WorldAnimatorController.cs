@@ -172,8 +172,8 @@ namespace Entities.Animator
         }
 
         /// <summary>
-        /// Starts recording every live action of the world. <paramref name="time"/> is the device timestamp to start at;
-        /// zero starts at the next incoming frame.
+        /// Starts recording the live actions paired to an actor (devices connected but not paired are left out).
+        /// <paramref name="time"/> is the device timestamp to start at; zero starts at the next incoming frame.
         /// </summary>
         public Task<bool> Record(TimeLong time, string clipName, RecordingContext context)
         {
@@ -182,7 +182,7 @@ namespace Entities.Animator
                 if (isRecording)
                     return Task.FromResult(false);
 
-                var actions = _world.animation.sceneLiveActions.Where(a => a.layerRole != LayerRole.None).ToList();
+                var actions = _world.animation.sceneLiveActions.Where(a => a.layerRole != LayerRole.None && a.pairedTarget != null).ToList();
                 if (actions.Count == 0)
                     return Task.FromResult(false);
 
@@ -204,7 +204,7 @@ namespace Entities.Animator
                 currentTime = TimeLong.zero;
             }
 
-            _world.RaiseRecordingStarted(_recordedLayers.Keys.Select(a => a.pairedTarget ?? a.liveInputEntity).Distinct().ToList());
+            _world.RaiseRecordingStarted(_recordedLayers.Keys.Select(a => a.pairedTarget).Distinct().ToList());
             return Task.FromResult(true);
         }
 
@@ -289,7 +289,7 @@ namespace Entities.Animator
         {
             var name = string.IsNullOrWhiteSpace(context.CustomClipName) ? $"Take {++_takeCount:000}" : context.CustomClipName;
             var range = new TimeRangeLong(TimeLong.zero, length);
-            var byTarget = recorded.GroupBy(r => r.Key.pairedTarget ?? r.Key.liveInputEntity).ToList();
+            var byTarget = recorded.GroupBy(r => r.Key.pairedTarget).ToList();
             var clips = new List<AnimationClip>();
             var done = 0;
 

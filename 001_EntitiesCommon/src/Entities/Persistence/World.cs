@@ -103,7 +103,10 @@ namespace Entities.Persistence
 
         public Entity GetEntityByGuid(Guid guid) => entities.FirstOrDefault(e => e.guid == guid);
 
-        public IClipPlayer GetClipPlayerByID(Guid guid) => animation.sceneAnimationClips.FirstOrDefault(c => c.guid == guid);
+        /// <summary>A clip of the world by guid: a top-level clip, or a clip inside one of the world's clip groups.</summary>
+        public IClipPlayer GetClipPlayerByID(Guid guid) =>
+            animation.sceneAnimationClips.FirstOrDefault(c => c.guid == guid) ??
+            animation.sceneAnimationClips.SelectMany(c => c.GetClips()).FirstOrDefault(c => c.guid == guid);
 
         public void SetActiveClip(IClipPlayer clip)
         {

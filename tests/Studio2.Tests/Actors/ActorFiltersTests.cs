@@ -7,6 +7,7 @@ using Entities;
 using Entities.Animation;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Animation.Constraints;
+using Entities.Components;
 using Entities.Components.LiveInput;
 using EntityTypes;
 using Studio2.Tests.Export;
@@ -87,7 +88,7 @@ namespace Studio2.Tests.Actors
         }
 
         [Fact]
-        public async Task F3_AFaceCaptureMultiplierSliderChangesTheClipsFaceConfigurationOnceFinalised_AndResetPutsTheDefaultsBack()
+        public async Task F3_TheLiveViewGivesTheActorsHandsSmoothingAndFaceModifiers_AFaceCaptureMultiplierSliderChangesTheClipsFaceConfigurationOnceFinalised_AndResetPutsTheDefaultsBack()
         {
             await using var host = new ActorSceneHost();
             await host.Start();
@@ -97,9 +98,25 @@ namespace Studio2.Tests.Actors
             var phone = new Entity("Face phone");
             phone.AddComponent(new FaceCaptureComponent("FC-1"));
             scene.world.AddEntity(phone);
-            var face = new FaceCaptureLiveAction("Face", "FC-1", phone) { pairedTarget = actor };
+            var face = new FaceCaptureLiveAction("Face", "FC-1", phone);
             scene.world.animation.sceneLiveActions.Add(face);
+            var gloveEntity = new Entity("Glove");
+            scene.world.AddEntity(gloveEntity);
+            var glove = gloveEntity.AddComponent(new SmartglovesComponent("SG-1", false)).CreateLiveAction();
+            scene.world.animation.sceneLiveActions.Add(glove);
             UnityPlayerLoop.RunFrame(0.02f);
+            var newton = actor.GetComponent<NewtonComponent>();
+            scene.world.SetPairing(newton, LayerRole.FaceCapture, face);
+            scene.world.SetPairing(newton, LayerRole.GloveL, glove);
+            ScenePresenter.instance.SelectSceneItem(actor);   // the live view: the actor's live input gives the filters
+            view.UpdateContent();
+            Assert.True(faceCapture.ShowFaceCaptureModifiers);
+            Assert.True(view.IsHandsSmoothingFilterAvailable);
+            var smoothing = view.IsHandsSmoothingFilterEnabled;
+            view.ToggleHandsSmoothingFilter();
+            Assert.NotEqual(smoothing, view.IsHandsSmoothingFilterEnabled);
+            view.ToggleHandsSmoothingFilter();
+
             var clip = await RecordAndSelect(scene, actor, suit, face);
             view.UpdateContent();
             Assert.True(faceCapture.ShowFaceCaptureModifiers);

@@ -7,10 +7,12 @@ using EntityTypes.Animation;
 using EntityTypes.CommandApiTypes;
 using Entities.Animation;
 using Entities.Animation.Actions.LiveActions;
+using Entities.Animation.Constraints;
 using Entities.Animation.Layers;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
 using Entities.Components.Locomotion;
+using Entities.Devices;
 using Entities.Helper;
 using Newtonsoft.Json;
 using static Entities.Persistence.IWorld.WorldBase;
@@ -48,14 +50,25 @@ namespace Entities.Components
 
         public BalancedNewtonPose calibrationPose { get; private set; }
 
-        /// <summary>The clip showing this actor's live input: one layer per paired device.</summary>
+        /// <summary>
+        /// The clip showing this actor's live input: one layer per paired device, with the device as its live input and
+        /// the role's filters (as a recording of it would have).
+        /// </summary>
         public ActorClip GetLiveClip()
         {
             _liveClip ??= new ActorClip($"{entity?.name} live") { isLiveClip = true, mainTarget = new ComponentReference(animatableComponent ?? (EntityComponent)entity.transform) };
-            foreach (var layer in _liveClip.GetLayers().Where(l => !_pairings.ContainsKey(l.role)).ToList())
+            foreach (var layer in _liveClip.GetLayers().Where(l => !_pairings.TryGetValue(l.role, out var action) || l.liveInput.component != action.GetLiveInputComponent<BaseLiveInputComponent>()).ToList())
                 _liveClip.GetLayers().Remove(layer);
-            foreach (var role in _pairings.Keys.Where(r => _liveClip.GetLayer(r) == null))
-                _liveClip.AddLayer(new BaseLayer { role = role, target = new ComponentReference(entity.transform) });
+            foreach (var pairing in _pairings.Where(p => _liveClip.GetLayer(p.Key) == null))
+            {
+                var layer = new BaseLayer { role = pairing.Key, target = new ComponentReference(entity.transform), liveInput = new ComponentReference(pairing.Value.GetLiveInputComponent<BaseLiveInputComponent>()) };
+                layer.action.constraints.AddRange(BaseConstraint.CreateDefaults(pairing.Key));
+                if (animatableComponent != null)
+                    layer.action.AddAnimatable(animatableComponent);
+                if (layer.action.GetFirstConstraintByType<FaceCaptureConstraint>() is FaceCaptureConstraint face)
+                    face.faceCaptureSource = new DeviceSourceReference<FaceCaptureComponent>(pairing.Value.DeviceID);
+                _liveClip.AddLayer(layer);
+            }
             return _liveClip;
         }
 

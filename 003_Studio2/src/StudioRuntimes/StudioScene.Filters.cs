@@ -27,13 +27,13 @@ namespace StudioRuntimes
         public void SetActiveSnapSpacing(IActorClip clip, bool enable)
         {
             var locomotion = GetLocomotion(clip);
-            SetUndoable(locomotion.snapSpacing, enable, value => locomotion.snapSpacing = value);
+            SetFilterUndoable(clip, locomotion.snapSpacing, enable, value => locomotion.snapSpacing = value);
         }
 
         public void SetKneePopFilterState(IActorClip clip, bool enable)
         {
             var locomotion = GetLocomotion(clip);
-            SetUndoable(locomotion.kneePopFilter, enable, value => locomotion.kneePopFilter = value);
+            SetFilterUndoable(clip, locomotion.kneePopFilter, enable, value => locomotion.kneePopFilter = value);
         }
 
         public void SetTreadmillConstraint(IActorClip clip, bool enable, ILogger logger) => SetBodyConstraint<TreadmillConstraint>(clip, enable, logger);
@@ -49,7 +49,18 @@ namespace StudioRuntimes
                 return;
             }
 
-            SetUndoable(constraint.enabled, enable, value => constraint.enabled = value);
+            SetFilterUndoable(clip, constraint.enabled, enable, value => constraint.enabled = value);
+        }
+
+        /// <summary>Sets a body filter as an undoable step; do and undo raise the body layer's change, so views of the clip refresh.</summary>
+        private void SetFilterUndoable(IActorClip clip, bool oldValue, bool newValue, Action<bool> set)
+        {
+            var body = clip.GetBodyLayer();
+            SetUndoable(oldValue, newValue, value =>
+            {
+                set(value);
+                body.RequestChange(body.range);
+            });
         }
 
         public IFloatChangeHandle RequestHandleForStepHeightChange(IActorClip clip)

@@ -62,7 +62,7 @@ namespace Studio2.Tests.Actors
         }
 
         [Fact]
-        public async Task F3_TurningLocomotionOnForTheSelectedActorsClipSetsItInTheClipAndAsksForAPostProcess()
+        public async Task F3_TurningLocomotionOnForTheSelectedActorsClipSetsItInTheClipAndAsksForAPostProcess_FilterTogglesAndTheirUndoShowAtOnce()
         {
             await using var host = new ActorSceneHost();
             await host.Start();
@@ -84,6 +84,12 @@ namespace Studio2.Tests.Actors
             Assert.False(scene.postProcessController.HasPendingChanges);
             Assert.True(view.IsLocomotionFilterEnabled);
             Assert.True(view.IsElevationTrackingAvailable);
+
+            view.ToggleKneePopFilter();                       // a filter toggle shows at once, and so does its undo
+            view.ToggleToeBendFilter();
+            Assert.True(view.IsKneePopFilterEnabled && view.IsToeBendFilterEnabled);
+            Assert.True(scene.Undo());
+            Assert.False(view.IsToeBendFilterEnabled);
             Object.DestroyImmediate(view.gameObject);
         }
 

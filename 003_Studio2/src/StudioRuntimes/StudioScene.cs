@@ -82,11 +82,15 @@ namespace StudioRuntimes
                 ? CreateSceneElement(entity)
                 : throw new ArgumentException($"A {assetType} asset is added as an entity", nameof(element));
 
-        /// <summary>Applies a profile (name, colour, measurements) to an actor as one undoable step.</summary>
+        /// <summary>
+        /// Applies a profile (name, colour, measurements) to an actor as one undoable step; its undo goes back to the
+        /// profile as it was when the profile panel's edit began.
+        /// </summary>
         public void SetActorProfileData(Entity actor, ActorProfileData data)
         {
             var profile = actor.GetComponent<ActorProfileComponent>() ?? throw new ArgumentException($"{actor.name} has no actor profile", nameof(actor));
-            var before = new ActorProfileData(profile);
+            var before = profile.profileBeforeEdit ?? new ActorProfileData(profile);
+            profile.profileBeforeEdit = null;
             var after = new ActorProfileData(data.Name, data.Color, data.Measurements);
             _history.Execute(new DelegateCommand(() => profile.SetFromActorProfileData(after), () => profile.SetFromActorProfileData(before)));
         }

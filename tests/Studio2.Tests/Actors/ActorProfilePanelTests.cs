@@ -87,10 +87,10 @@ namespace Studio2.Tests.Actors
         }
 
         [Fact]
-        public async Task F1_EditingAnActorsOrAPresetsHeightInThePanelThenClosingWithoutSavingRestoresIt()
+        public async Task F1_EditingAnActorsOrAPresetsHeightInThePanelThenClosingWithoutSavingRestoresIt_AndASavedEditIsUndone()
         {
             await using var host = await StartHost();
-            var panel = HostPanel(out _, out _, out var measurements);
+            var panel = HostPanel(out var nameField, out _, out var measurements);
             var scene = host.OpenScene("F1-edit");
             var actorEntity = EntityFactory.CreateEntityWithActorProfile();
             actorEntity.name = "Bob";
@@ -107,6 +107,16 @@ namespace Studio2.Tests.Actors
             Assert.Equal(ActorProfileHelper.DefaultHeight, actor.GetDimensionValue(ActorProfileHelper.Dimension.Height, out _), 3);
             Assert.Equal("Bob", actorEntity.name);
             Assert.False(actor.IsEditProfileMode);
+
+            panel.OpenActorEdit(actorEntity);                 // a saved edit is undone as a whole
+            Type(nameField, "Rob");
+            Type(measurements.GetAllMeasurementValues().First(i => i.value.Dimension == ActorProfileHelper.Dimension.Height).GetComponent<TMP_InputField>(), "1.9");
+            panel.SaveActorProfile();
+            WaitFor(() => !panel.IsVisible);
+            Assert.Equal("Rob", actorEntity.name);
+            Assert.True(scene.Undo());
+            Assert.Equal("Bob", actorEntity.name);
+            Assert.Equal(ActorProfileHelper.DefaultHeight, actor.GetDimensionValue(ActorProfileHelper.Dimension.Height, out _), 3);
 
             // a preset's edit, closed without saving, leaves the preset as it was
             await StudioRuntimeUnity.actorProfilePresetsManager.CreateActorProfilePreset(new ActorProfileData("Tall", actor.color, null));

@@ -15,8 +15,22 @@ namespace Entities.Components
         [JsonProperty("measurements")]
         private Dictionary<ActorProfileHelper.Dimension, float> _measurements = ActorProfileHelper.CreateDefaultMeasurements();
 
-        /// <summary>True while the profile panel edits this actor.</summary>
-        public bool IsEditProfileMode { get; set; }
+        private bool _isEditProfileMode;
+
+        /// <summary>True while the profile panel edits this actor; turning it on keeps the profile as it was in <see cref="profileBeforeEdit"/>.</summary>
+        public bool IsEditProfileMode
+        {
+            get => _isEditProfileMode;
+            set
+            {
+                if (value && !_isEditProfileMode)
+                    profileBeforeEdit = new ActorProfileData(this);
+                _isEditProfileMode = value;
+            }
+        }
+
+        /// <summary>The profile as it was when the last edit began (the panel applies its edits live), until a saved edit takes it.</summary>
+        public ActorProfileData profileBeforeEdit { get; set; }
 
         public EntityTypes.Color.Color color
         {

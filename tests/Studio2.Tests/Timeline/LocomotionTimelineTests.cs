@@ -116,6 +116,17 @@ namespace Studio2.Tests.Timeline
             Assert.True(scene.Undo());
             Assert.Equal(new[] { 1.0 }, FootLockStarts(clip.GetBodyLayer(), Foot.Right));
 
+            // the whole segment dragged, then dragged and resized past the clip's ends: it stays inside the clip
+            string Right() => string.Join(" ", view.GetSegments(layer, Foot.Right).Select(s => $"{s.startKey.time.GetSeconds():0.0}-{s.endKey.time.GetSeconds():0.0}"));
+            void Drag(float offset, ResizeHandlerSide side) =>
+                view.EditFootLockSegment(layer, new SegmentEditRequestEventArgs(EditAction.Move, Foot.Right, view.GetSegments(layer, Foot.Right)[0], offset, side));
+            Drag(-0.3f, ResizeHandlerSide.Both);
+            Assert.Equal("0.7-1.7", Right());
+            Drag(1f, ResizeHandlerSide.Both);
+            Assert.Equal("1.0-2.0", Right());
+            Drag(-5f, ResizeHandlerSide.Left);
+            Assert.Equal("0.0-2.0", Right());
+
             Object.DestroyImmediate(view.gameObject);
         }
    

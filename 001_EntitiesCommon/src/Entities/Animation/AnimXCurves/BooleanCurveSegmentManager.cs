@@ -68,22 +68,30 @@ namespace Entities.Animation.AnimXCurves
             operations.Add(new EditCurveOperation(EditCurveOperation.OperationType.SetKey, end, 0f));
         }
 
-        /// <summary>Moves one end of a segment by an offset, keeping the segment at least one tick long.</summary>
+        /// <summary>
+        /// Moves one end of a segment, or the whole segment for <see cref="ResizeHandlerSide.Both"/>, by an offset, keeping
+        /// the segment inside the layer's range and at least one tick long.
+        /// </summary>
         public void MoveSegment(out List<EditCurveOperation> operations, BoolCurveSegment segment, TimeLong offset, ResizeHandlerSide side)
         {
             var start = segment.startKey.time;
             var end = segment.endKey.time;
             var one = new TimeLong(1L);
-            var moved = side == ResizeHandlerSide.Left
-                ? TimeLong.Min(start + offset, end - one)
-                : TimeLong.Max(end + offset, start + one);
-            var old = side == ResizeHandlerSide.Left ? start : end;
-
             operations = new List<EditCurveOperation>
             {
-                new EditCurveOperation(EditCurveOperation.OperationType.RemoveKey, old),
-                new EditCurveOperation(EditCurveOperation.OperationType.SetKey, moved, side == ResizeHandlerSide.Left ? 1f : 0f)
+                new EditCurveOperation(EditCurveOperation.OperationType.RemoveKey, side == ResizeHandlerSide.Right ? end : start)
             };
+            if (side == ResizeHandlerSide.Both)
+            {
+                offset = TimeLong.Max(TimeLong.Min(offset, _layer.range.end - end), _layer.range.start - start);
+                operations.Add(new EditCurveOperation(EditCurveOperation.OperationType.RemoveKey, end));
+                operations.Add(new EditCurveOperation(EditCurveOperation.OperationType.SetKey, start + offset, 1f));
+                operations.Add(new EditCurveOperation(EditCurveOperation.OperationType.SetKey, end + offset, 0f));
+            }
+            else if (side == ResizeHandlerSide.Left)
+                operations.Add(new EditCurveOperation(EditCurveOperation.OperationType.SetKey, TimeLong.Min(TimeLong.Max(start + offset, _layer.range.start), end - one), 1f));
+            else
+                operations.Add(new EditCurveOperation(EditCurveOperation.OperationType.SetKey, TimeLong.Max(TimeLong.Min(end + offset, _layer.range.end), start + one), 0f));
         }
 
         public List<EditCurveOperation> RemoveSegment(BoolCurveSegment segment) => new List<EditCurveOperation>

@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using Entities;
 using Entities.Components;
+using Entities.Components.LiveInput;
+using Entities.Animation.Actions.LiveActions;
 using Entities.ExposedDetails;
 using Entities.ExposedDetails.DetailContainers;
 using Entities.ExposedDetails.Methods;
@@ -12,6 +14,7 @@ using Studio2.Scripts.Views.DetailsView.Cells;
 using Studio2.Scripts.Views.DetailsView.UI;
 using Studio2.Scripts.Views.DetailsView.UI.HumanoidComponent;
 using Studio2.Scripts.DetailsView.UI;
+using Studio2.Scripts.Views.DetailsView.UI.ActionDetailsPanel;
 using Entities.Pipeline;
 using Studio2.Tests.UI;
 using UnityEngine;
@@ -108,6 +111,10 @@ namespace Studio2.Tests.SceneView
             var list = root.AddComponent<SceneRightDetailsPanelManager>();
             UnityHost.SetField(list, "prefabSource", entryPrefab);
             UnityHost.SetField(root.AddComponent<EntityDetailsPanel>(), "sceneRightDetailsPanelManager", list);
+            var action = UnityHost.NewInactive("ActionDetails", root.transform);
+            UnityHost.SetField(action.AddComponent<StudioComponentManager>(), "prefabSource", cellPrefab);
+            UnityHost.SetField(action.AddComponent<ActionDetailsPanel>(), "studioComponentManager", action.GetComponent<StudioComponentManager>());
+            action.SetActive(true);
             root.SetActive(true);
             try
             {
@@ -128,6 +135,17 @@ namespace Studio2.Tests.SceneView
                 UnityPlayerLoop.RunFrame(0.02f);
                 Assert.Equal("No entity selected", panel.Name);
                 Assert.Empty(root.GetComponentsInChildren<DetailsEntityComponentViewEntry>(true));
+
+                // a live input selected in the outliner: the action details list its live action's properties
+                var suit = new Entity("Suit");
+                suit.AddComponent(new SmartsuitProComponent("SP-5"));
+                scene.world.AddEntity(suit);
+                scene.world.animation.sceneLiveActions.Add(new BodyCaptureLiveAction("Suit", "SP-5", suit));
+                var presenter = Assets.Studio2.Scripts.Views.SceneView.ScenePresenter.instance;
+                await SceneOutlinerHost.RunFramesUntil(() => presenter.LiveInputHandler.GetUILiveInputsInScene().Count == 1);
+                presenter.SelectSceneItem(presenter.LiveInputHandler.GetUILiveInputsInScene()[0]);
+                UnityPlayerLoop.RunFrame(0.02f);
+                Assert.Contains("Device ID", action.GetComponentsInChildren<DetailsPropertyCell>(true).Select(c => c.Name));
             }
             finally
             {

@@ -15,13 +15,15 @@ namespace EntityTypes.Enums
         Clip,
         [Description("Folder")]
         Folder,
+        /// <summary>A live input (a device's live action); the action details read its action.</summary>
         [Description("Live input")]
-        LiveInput,
+        ANIMATION_ACTION,
         [Description("Coil Pro")]
         CoilPro,
         [Description("Entity")]
         GenericEntity,
-        [Description("Action")]
-        ANIMATION_ACTION
+        /// <summary>The outliner's name for <see cref="ANIMATION_ACTION"/>.</summary>
+        [Description("Live input")]
+        LiveInput = ANIMATION_ACTION
     }
 }

@@ -9,6 +9,7 @@ using GarmeDor.models.ValueObjects;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Managers.ShortcutsManager;
+using Studio2.Scripts.UI.ColorManagement;
 using Studio2.Tests.Capture;
 using Studio2.Tests.Devices;
 using Studio2.Tests.Team;
@@ -21,7 +22,7 @@ using Object = UnityEngine.Object;
 namespace Studio2.Tests.Actors
 {
     /// <summary>
-    /// The signed-in runtime (free plan) with the scene-view objects the actor and export panels talk to: icons, 3D view,
+    /// The signed-in runtime (free plan) with the scene-view objects the actor and export panels talk to: icons, colours, 3D view (with the Coil Pro's prefabs),
     /// shortcuts and the scene presenter. The panels are added by the test, then <see cref="OpenScene"/> opens a scene through the
     /// scene manager.
     /// </summary>
@@ -49,14 +50,27 @@ namespace Studio2.Tests.Actors
             StudioRuntimeUnity.StartSceneServices();
             _visualizer = UnityHost.NewInactive("Entities3DView");
             UnityHost.SetField(_visualizer.AddComponent<StudioIconManager>(), "config", BlankIcons());
+            UnityHost.SetField(_visualizer.AddComponent<StudioColorManager>(), "_config", new StudioColorManager.StudioColorManagerConfig { currentTheme = new ColorTheme() });
+            WithCoilPrefabs(_visualizer.AddComponent<EntityVisualizer>());
             _visualizer.SetActive(true);
-            _visualizer.AddComponent<EntityVisualizer>();
             _shortcuts = new GameObject("Shortcuts");
             _shortcuts.AddComponent<ShortcutsManager>();
             _presenter = UnityHost.NewInactive("ScenePresenter");
             _presenter.AddComponent<ScenePresenter>();
             _presenter.SetActive(true);
             _outliner = new SceneOutlinerPresenter(new OutlinerList());
+        }
+
+        /// <summary>The Coil Pro's prefabs the scene gives the 3D view: a floor gradient and an inner radius sphere, each drawn with its material.</summary>
+        internal static EntityVisualizer WithCoilPrefabs(EntityVisualizer visualizer)
+        {
+            foreach (var field in new[] { "coilFloorGradientPrefab", "coilInnerRadiusPrefab" })
+            {
+                var prefab = UnityHost.NewInactive(field, visualizer.transform);
+                prefab.AddComponent<MeshRenderer>().material = new Material();
+                UnityHost.SetField(visualizer, field, prefab);
+            }
+            return visualizer;
         }
 
         /// <summary>The icon set the scene fills in: a blank sprite for every kind of entry, device, sync state and folder.</summary>

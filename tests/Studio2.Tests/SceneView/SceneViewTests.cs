@@ -11,6 +11,8 @@ using Entities.Components.LiveInput;
 using GarmeDor.models.ValueObjects;
 using Studio2.Scripts.Controllers.TransformGizmo;
 using Studio2.Scripts.Utilities;
+using Studio2.Scripts.UI.ColorManagement;
+using StudioCore;
 using EntityTypes.Enums;
 using StudioRuntimes;
 using StudioRuntimes.Managers;
@@ -65,7 +67,12 @@ namespace Studio2.Tests.SceneView
         public void D1_3DView_LoadsOpenedScene_SelectsRootOfPickedBone_AndRecordingShowsOnlyRecordedActors()
         {
             var s = OpenScene();
-            var visualizer = new GameObject("Entities3DView").AddComponent<EntityVisualizer>();
+            var root = Studio2.Tests.UI.UnityHost.NewInactive("Entities3DView");
+            var theme = new ColorTheme();
+            theme.uiColors[UIColorTags.SignalSuccessPrimary] = Color.green;
+            Studio2.Tests.UI.UnityHost.SetField(root.AddComponent<StudioColorManager>(), "_config", new StudioColorManager.StudioColorManagerConfig { currentTheme = theme });
+            var visualizer = Studio2.Tests.Actors.ActorSceneHost.WithCoilPrefabs(root.AddComponent<EntityVisualizer>());
+            root.SetActive(true);
             Assert.Same(visualizer, EntityVisualizer.Instance);
 
             visualizer.LoadScene(s.Scene);
@@ -85,6 +92,16 @@ namespace Studio2.Tests.SceneView
             Assert.True(actorB.IsHiddenByMode);
             Assert.True(character.IsHiddenByMode);
             Assert.False(coil.IsHiddenByMode);
+
+            // the coil's visual holds its visualization: the floor disc under the coil, the height line down to it, coloured when connected
+            s.Coil.transform.localPosition = new System.Numerics.Vector3(1f, 2f, 3f);
+            visualizer.SetCoilConnectionStatus(s.Coil, true);
+            UnityPlayerLoop.RunFrame(0.02f);
+            Assert.NotNull(coil.GetComponent<CoilProVisualization>());
+            var disc = root.transform.Cast<Transform>().Single(t => t.name == "coilFloorGradientPrefab(Clone)");
+            Assert.Equal(new Vector3(1f, 0f, 3f), disc.position);
+            Assert.Equal(new Vector3(1f, 2f, 3f), GizmoDrawer.Lines["coil_height_indicator_line"].From);
+            Assert.Equal(Color.green, disc.GetComponent<MeshRenderer>().material.GetColor("_Color"));
             Assert.False(visualizer.CanSetVisibilityState(s.ActorB));
 
             visualizer.SetRecordingVisibility(false, null);
@@ -96,6 +113,7 @@ namespace Studio2.Tests.SceneView
             Assert.False(visualizer.TryGetVisualizedEntity(removed, out _));
             visualizer.UnloadScene();
             Assert.False(visualizer.TryGetVisualizedEntity(s.ActorB, out _));
+            UnityEngine.Object.DestroyImmediate(root);
         }
 
         [Fact]

@@ -12,13 +12,17 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
 {
     /// <summary>
     /// Keeps a <see cref="VisualizedEntity"/> for every root entity of the loaded scene and sets what the 3D view shows of them:
-    /// selection, outlines, and which entities a mode (recording, clip isolation) hides.
+    /// selection, outlines, and which entities a mode (recording, clip isolation) hides. A Coil Pro's visual holds its
+    /// <see cref="CoilProVisualization"/>, built from the coil's floor gradient and inner radius prefabs.
     /// </summary>
     public partial class EntityVisualizer : MonoBehaviour
     {
         public static EntityVisualizer Instance { get; private set; }
 
         private readonly Dictionary<Entity, VisualizedEntity> _visualizedEntities = new Dictionary<Entity, VisualizedEntity>();
+
+        [SerializeField] private GameObject coilFloorGradientPrefab;
+        [SerializeField] private GameObject coilInnerRadiusPrefab;
 
         public IStudioScene LoadedScene { get; private set; }
         public Entity SelectedEntity { get; private set; }
@@ -55,6 +59,8 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
             go.transform.SetParent(transform);
             var visualizedEntity = go.AddComponent<VisualizedEntity>();
             visualizedEntity.Initialize(entity);
+            if (entity.TryGetComponent<CoilProComponent>(out _))
+                go.AddComponent<CoilProVisualization>().Initialize(visualizedEntity, coilFloorGradientPrefab, coilInnerRadiusPrefab);
             _visualizedEntities[entity] = visualizedEntity;
         }
 
@@ -125,6 +131,7 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
                 return;
             visualizedEntity.AffectedSmartgloves.Clear();
             visualizedEntity.AffectedSmartgloves.AddRange(smartgloves);
+            visualizedEntity.GetComponent<CoilProVisualization>()?.SetAffectedTransformComponents(smartgloves);
         }
 
         /// <summary>Bounding boxes on the actors the coil tracks, none on the others.</summary>

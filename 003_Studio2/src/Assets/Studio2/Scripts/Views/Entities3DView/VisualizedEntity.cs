@@ -1,8 +1,11 @@
 using System.Collections.Generic;
 using Entities;
+using Entities.Components;
 using Entities.Components.Animation;
+using Entities.Events;
 using Entities.Components.LiveInput;
 using Entities.Helper.Enums;
+using Entities.Persistence;
 using UnityEngine;
 
 namespace Assets.Studio2.Scripts.Views.Entities3DView
@@ -22,10 +25,34 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
         public Color? Color { get; private set; }
         public List<SmartglovesComponent> AffectedSmartgloves { get; } = new List<SmartglovesComponent>();
 
+        private World _world;
+        private int _positionChangeId;
+
+        /// <summary>Takes the entity's name and position, and follows its position.</summary>
         public void Initialize(Entity entity)
         {
             Entity = entity;
             gameObject.name = entity.name;
+            transform.position = entity.transform.position.ConvertToUnity();
+            _world = entity.world;
+            if (_world == null)   // an actor being made in the profile panel, not yet in the scene
+                return;
+            _positionChangeId = _world.RegisterComponentPropertyValueChange(entity.transform, nameof(TransformComponent.localPosition));
+            _world.OnComponentPropertyValueChanged += World_OnComponentPropertyValueChanged;
+        }
+
+        private void OnDestroy()
+        {
+            if (_world == null)
+                return;
+            _world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
+            _world.UnRegisterComponentPropertyValueChange(_positionChangeId);
+        }
+
+        private void World_OnComponentPropertyValueChanged(object sender, ComponentPropertyChangedEvent e)
+        {
+            if (e.Key == _positionChangeId)
+                transform.position = Entity.transform.position.ConvertToUnity();
         }
 
         /// <summary>Hidden while a mode hides it, else the visibility the user set on it.</summary>
@@ -47,7 +74,11 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
             gameObject.SetActive(!isHidden);
         }
 
-        public void SetConnected(bool isConnected) => IsConnected = isConnected;
+        public void SetConnected(bool isConnected)
+        {
+            IsConnected = isConnected;
+            GetComponent<CoilProVisualization>()?.SetCoilConnectionStatus(isConnected);
+        }
 
         public void SetShowsBoundingBox(bool showsBoundingBox) => ShowsBoundingBox = showsBoundingBox;
 

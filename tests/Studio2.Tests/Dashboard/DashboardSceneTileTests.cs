@@ -1,13 +1,14 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard;
-using Assets.Studio2.Scripts.Views.UI.DashboardView.UI;
-using GarmeDor.models;
+using GarmeDor.models.ValueObjects;
 using Newtonsoft.Json.Linq;
-using Assets.Studio2.Scripts.UI.MultiImageButton;
+using Studio2.Scripts.Managers;
 using Studio2.Scripts.Views.ContextMenuView;
 using Studio2.Tests.Team;
 using Studio2.Tests.UI;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Studio2.Tests.Dashboard.DashboardTests;
 
@@ -16,17 +17,6 @@ namespace Studio2.Tests.Dashboard
     [Collection(TeamBackendCollection.NAME)]
     public class DashboardSceneTileTests
     {
-        private static DashboardSceneEntry NewTile(DashboardScene scene, RmpScene rmpScene)
-        {
-            var tileObject = UnityHost.NewInactive("SceneTile", scene.Root.transform);
-            tileObject.AddComponent<MultiImageButton>();
-            tileObject.AddComponent<RightClickContextMenu>();
-            var tile = tileObject.AddComponent<DashboardSceneEntry>();
-            tileObject.SetActive(true);
-            tile.InitializeData(rmpScene);
-            return tile;
-        }
-
         internal static string[] BackendSceneNames(TeamBackendFixture backend)
         {
             var answer = backend.ExecuteAs(TeamBackendFixture.LOCAL_USER_ID, "query($team_id: ID!) { listTeamScenes(team_id: $team_id) { name } }",
@@ -41,39 +31,69 @@ namespace Studio2.Tests.Dashboard
             menu.ClickMenuItem(menu.MenuItems.Single(i => i.Name == menuItem));
         }
 
-        // B5: the tile of an own scene tells who updated it, and its menu renames, copies and deletes the scene on the backend,
-        // the deletion once the user confirms it.
+        // B5: the dashboard's view of the selected team (instantiated anew after a team switch) lists the team's scenes as
+        // tiles the program sets up; a tile tells who updated its scene, and its menu renames, copies and deletes the scene
+        // on the backend (the deletion once the user confirms it), the tiles following.
         [Fact]
-        public async Task RenamingCopyingAndDeletingASceneFromItsTileChangesTheBackendsScenes()
+        public async Task TheSelectedTeamsScenesAreTilesWhoseMenusRenameCopyAndDeleteThem()
         {
             using var backend = new TeamBackendFixture();
             using var scene = new DashboardScene();
+            StudioRuntimeUnity.playerPrefs = new StudioPlayerPrefs();
             await backend.SignIn();
             var project = await StudioRuntimeUnity.dashboardAPI.CreateProject("Shoot");
-            var take = await StudioRuntimeUnity.dashboardAPI.CreateScene(project.project_id, "Take 1");
-            var tile = NewTile(scene, take);
-            await tile.UpdateStudioData(Serilog.Log.Logger, StudioRuntimeUnity.dashboardAPI, StudioRuntimeUnity.teamAPI, StudioRuntimeUnity.activeUser);
+            await StudioRuntimeUnity.dashboardAPI.CreateScene(project.project_id, "Take 1");
+            var tilePrefab = new GameObject("SceneTile");
+            tilePrefab.AddComponent<DashboardSceneEntry>();
+            tilePrefab.AddComponent<LayoutElement>();
+            var teamPrefab = new GameObject("TeamView");
+            teamPrefab.AddComponent<GenericTeamEntry>();
+            var scenesObject = UnityHost.NewInactive("Scenes", teamPrefab.transform);
+            scenesObject.AddComponent<RectTransform>();
+            scenesObject.AddComponent<HorizontalLayoutGroup>();
+            UnityHost.SetField(scenesObject.AddComponent<DashboardSceneManager>(), "prefabSource", tilePrefab);
+            scenesObject.SetActive(true);
+            var teamView = UnityHost.NewInactive("SelectedTeam", scene.Root.transform).AddComponent<DashboardSelectedTeamInstancer>();
+            UnityHost.SetField(teamView, "prefabSource", teamPrefab);
+            teamView.gameObject.SetActive(true);
+            try
+            {
+                DashboardSceneEntry[] Tiles() => teamView.GetComponentsInChildren<DashboardSceneEntry>();
+                DashboardSceneEntry Tile(string name) => Tiles().Single(t => t.SceneName == name);
+                string[] TileNames() => Tiles().Select(t => t.SceneName).OrderBy(n => n).ToArray();
+                RunFramesUntil(() => Tiles().Length == 1 && Tile("Take 1").DescriptionText != null);
+                Assert.Equal("Updated just now by Ada Lovelace</b>", Tile("Take 1").DescriptionText);
+                Assert.Equal("Shoot", Tile("Take 1").ProjectName);
 
-            Assert.Equal("Updated just now by Ada Lovelace</b>", tile.DescriptionText);
-            Assert.Equal("Shoot", tile.ProjectName);
-            Assert.True(tile.IsAvailableToOpen);
+                Click(Tile("Take 1"), "Rename scene");
+                Assert.Equal("Take 1", scene.NameInput.text);
+                scene.TypeNameAndSubmit("Take 2");
+                Assert.Equal(new[] { "Take 2" }, BackendSceneNames(backend));
 
-            Click(tile, "Rename scene");
-            Assert.Equal("Take 1", scene.NameInput.text);
-            scene.TypeNameAndSubmit("Take 2");
-            Assert.Equal(new[] { "Take 2" }, BackendSceneNames(backend));
+                Click(Tile("Take 2"), "Copy scene");
+                scene.TypeNameAndSubmit("Take 2 (copy)");
+                RunFramesUntil(() => Tiles().Length == 2);
+                Assert.Equal(new[] { "Take 2", "Take 2 (copy)" }, BackendSceneNames(backend));
+                Assert.Equal(BackendSceneNames(backend), TileNames());
 
-            Click(tile, "Copy scene");
-            scene.TypeNameAndSubmit("Take 2 (copy)");
-            Assert.Equal(new[] { "Take 2", "Take 2 (copy)" }, BackendSceneNames(backend));
+                Click(Tile("Take 2"), "Delete scene");
+                Assert.Equal("Are you sure you want to delete the scene <b>Take 2</b>?", scene.Confirmation.Message);
+                scene.Confirmation.Confirm();
+                RunFramesUntil(() => Tiles().Length == 1);
+                Assert.Equal(new[] { "Take 2 (copy)" }, BackendSceneNames(backend));
+                Assert.Equal(BackendSceneNames(backend), TileNames());
 
-            Click(tile, "Delete scene");
-            Assert.True(scene.Confirmation.IsVisible);
-            Assert.Equal("Are you sure you want to delete the scene <b>Take 2</b>?", scene.Confirmation.Message);
-            Assert.Equal(2, StudioRuntimeUnity.dashboardAPI.dashboardData.scenes.Count);
-            scene.Confirmation.Confirm();
-            WaitUntil(() => StudioRuntimeUnity.dashboardAPI.dashboardData.scenes.Count == 1);
-            Assert.Equal(new[] { "Take 2 (copy)" }, BackendSceneNames(backend));
+                var team = backend.Teams.CreateTeam("Studio B");
+                backend.Teams.AddTeamMember(team.id, TeamBackendFixture.LOCAL_USER_ID, "owner");
+                await StudioRuntimeUnity.RequestTeamChange(new TeamId(team.id));
+                await StudioRuntimeUnity.dashboardAPI.CreateScene((await StudioRuntimeUnity.dashboardAPI.CreateProject("Dance")).project_id, "Salsa");
+                RunFramesUntil(() => TileNames().SequenceEqual(new[] { "Salsa" }) && teamView.GetComponentsInChildren<DashboardSceneManager>().Length == 1);
+            }
+            finally
+            {
+                Object.DestroyImmediate(tilePrefab);
+                Object.DestroyImmediate(teamPrefab);
+            }
         }
     }
 }

@@ -1,11 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
+using Jalvorix.Smartsuit.Studio;
 
 namespace Studio2.Scripts.Models
 {
     /// <summary>
     /// An instancer whose entry views are of type <typeparamref name="T"/>: keeps them in <see cref="entries"/>
-    /// (in creation order) and offers typed hooks for their creation and destruction.
+    /// (in creation order) and offers typed hooks for their creation and destruction. The <see cref="IAmInstantiated"/>
+    /// components of an entry view are told when it has been instantiated (or taken from a pool) and when it is destroyed
+    /// (or returned to it).
     /// </summary>
     public class EntryGenericInstancer<T> : ObjectGenericInstancer where T : class
     {
@@ -17,6 +20,10 @@ namespace Studio2.Scripts.Models
         {
             var typedEntry = entry as T;
             _entries.Add(typedEntry);
+            foreach (var instantiated in entry.gameObject.GetComponentsInChildren<IAmInstantiated>(true))
+            {
+                instantiated.OnInstantiate();
+            }
             OnEntryToBeCreated(typedEntry);
         }
 
@@ -25,6 +32,10 @@ namespace Studio2.Scripts.Models
             var typedEntry = entry as T;
             _entries.Remove(typedEntry);
             OnEntryToBeDestroyed(typedEntry);
+            foreach (var instantiated in entry.gameObject.GetComponentsInChildren<IAmInstantiated>(true))
+            {
+                instantiated.OnDestroyed();
+            }
         }
 
         protected virtual void OnEntryToBeCreated(T entry) { }

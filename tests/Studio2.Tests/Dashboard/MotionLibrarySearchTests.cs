@@ -9,11 +9,14 @@ using JalvorixSession.models;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Views.DashboardView.UI;
+using Studio2.Scripts.Views.LibraryView;
 using Studio2.Scripts.Views.LibraryView.Search;
 using Studio2.Scripts.Views.LibraryView.TileManagement;
 using Studio2.Scripts.Views.MotionLibrary.FacetedChecklistsFilter;
 using Studio2.Scripts.Views.LibraryView.LibraryUiManagerSubcomponents;
 using Studio2.Scripts.Views.MotionLibrary.Pagination;
+using Studio2.Scripts.Views.MotionLibrary.SuggestedSearchTags;
+using Studio2.Scripts.UI.Tags;
 using Studio2.Tests.Team;
 using Studio2.Tests.UI;
 using TeamSearch;
@@ -76,15 +79,17 @@ namespace Studio2.Tests.Dashboard
             UnityEngine.Object.DestroyImmediate(paginationObject);
         }
 
-        // B6: the results panel shows the tiles of the searched page, the search's title and "Showing results a-b of n";
-        // the pagination's next page replaces the tiles.
+        // B6: the motion library's screen, hosted once the team is loaded, sets its results panel up: the first page of the
+        // catalogue with its facets, paged by the pagination; the catalogue's categories are suggested tags. Typed text
+        // (Enter) and a clicked tag are searched, each showing its results, title and range.
         [Fact]
-        public async Task TheResultsPanelShowsTheTilesOfTheSearchedPage()
+        public async Task TypedTextAndASuggestedTagAreSearchedAndShownInTheResultsPanel()
         {
             using var backend = await StartWithCatalogue();
+            backend.Library.AddMotionAsset("walk-1", "Walk cycle", "org-1", "Free", 0, new DateTime(2024, 4, 1), new[] { "Locomotion" });
             StudioRuntimeUnity.playerPrefs = new StudioPlayerPrefs();
             DependencySolver.Register(StudioInjectionKey.IMixPanelTrackingManager, new StudioMixPanelTrackingManagerDummy());
-            var panelObject = UnityHost.NewInactive("SearchResultsPanel");
+            var panelObject = UnityHost.NewInactive("MotionLibrary");
             T Part<T>(string name) where T : Component
             {
                 var part = UnityHost.NewInactive(name, panelObject.transform).AddComponent<T>();
@@ -94,6 +99,8 @@ namespace Studio2.Tests.Dashboard
             // The first commit holds no search-tile view; the cart's asset entry shows the same asset (title, price).
             var tilePrefab = new GameObject("AssetTile");
             tilePrefab.AddComponent<CartItemEntry>();
+            var tagPrefab = new GameObject("Tag");
+            tagPrefab.AddComponent<GenericTagEntry>();
             var checklistElementPrefab = new GameObject("FacetElement");
             checklistElementPrefab.AddComponent<FacetedFilterChecklistElement>();
             var facetPrefab = new GameObject("Facet");
@@ -107,18 +114,25 @@ namespace Studio2.Tests.Dashboard
             UnityHost.SetField(tiles, "prefabSource", tilePrefab);
             var facets = UnityHost.NewInactive("Facets", panelObject.transform).AddComponent<FacetedFiltersManager>();
             UnityHost.SetField(facets, "prefabSource", facetPrefab);
+            var tags = UnityHost.NewInactive("SuggestedTags", panelObject.transform).AddComponent<MotionLibrarySuggestedSearchTagsManager>();
+            UnityHost.SetField(tags, "prefabSource", tagPrefab);
             var searchBar = UnityHost.NewInactive("SearchBar", panelObject.transform).AddComponent<MotionLibrarySearchBarUiController>();
-            UnityHost.SetField(searchBar, "inputField", Part<TMP_InputField>("SearchInput"));
+            var input = Part<TMP_InputField>("SearchInput");
+            input.onValueChanged.AddListener(searchBar.SetQuery);
+            UnityHost.SetField(searchBar, "inputField", input);
             var sorting = UnityHost.NewInactive("Sorting", panelObject.transform).AddComponent<SortingController>();
             UnityHost.SetField(sorting, "_sortingTypeDropdown", Part<GenericDropdownField>("SortingDropdown"));
             var pagination = Part<PaginationController>("Pagination");
-            var results = panelObject.AddComponent<LibraryUISearchResultsManager>();
+            var results = UnityHost.NewInactive("SearchResults", panelObject.transform).AddComponent<LibraryUISearchResultsManager>();
             UnityHost.SetField(results, "searchResultsTileManager", tiles);
             UnityHost.SetField(results, "facetedFiltersManager", facets);
             UnityHost.SetField(results, "searchBarController", searchBar);
             UnityHost.SetField(results, "_sortingController", sorting);
             UnityHost.SetField(results, "paginationController", pagination);
             UnityHost.SetField(results, "resultsScrollRect", Part<ScrollRect>("Results"));
+            var library = panelObject.AddComponent<LibraryUiManager>();
+            UnityHost.SetField(library, "suggestedSearchTags", tags);
+            UnityHost.SetField(library, "searchResultsManager", results);
             foreach (Transform part in panelObject.transform)
             {
                 part.gameObject.SetActive(true);
@@ -126,25 +140,35 @@ namespace Studio2.Tests.Dashboard
             panelObject.SetActive(true);
             try
             {
-                var search = new MotionLibrarySearchController(StudioRuntimeUnity.motionLibraryManager, LibraryType.MotionLibrary);
-                await results.Initialize(LibraryType.MotionLibrary, search);
-                await search.SearchForText("salsa");
                 string[] Tiles() => tiles.GetComponentsInChildren<CartItemEntry>().Select(tile => tile.Title).ToArray();
-                RunFramesUntil(() => Tiles().Length == 20);
-
-                Assert.Equal("\"salsa\"", results.SearchTerm);
-                Assert.Equal("22 assets", results.AvailableAssetsCount);
-                Assert.Equal("Showing results 1-20 of 22", pagination.PaginationText);
-                Assert.Equal(Enumerable.Range(2, 20).Reverse().Select(i => $"Salsa step {i:00}"), Tiles());
-
+                GenericTagEntry[] Tags() => tags.GetComponentsInChildren<GenericTagEntry>();
+                RunFramesUntil(() => Tags().Length == 3 && Tiles().Length == 20);
+                Assert.Equal("Showing results 1-20 of 24", pagination.PaginationText);
+                Assert.Equal(new[] { "Dance", "Party", "Sports" }, Tags().Select(tag => tag.Tag).OrderBy(tag => tag));
+                Assert.NotEmpty(facets.GetComponentsInChildren<FacetedFilterCategoryViewEntry>());
                 pagination.GoToNextPage();
-                RunFramesUntil(() => Tiles().Length == 2);
-                Assert.Equal(new[] { "Salsa step 01", "Salsa step 00" }, Tiles());
-                Assert.Equal("Showing results 21-22 of 22", pagination.PaginationText);
+                RunFramesUntil(() => Tiles().Length == 4);
+                Assert.Equal("Showing results 21-24 of 24", pagination.PaginationText);
+
+                input.text = "walk";
+                input.OnSubmit(null);
+                input.OnSubmit(null);
+                RunFramesUntil(() => Tiles().Length == 1 && !results.IsSearchOngoing);
+                Assert.Equal(new[] { "Walk cycle" }, Tiles());
+                Assert.Equal("\"walk\"", results.SearchTerm);
+                Assert.Equal("Showing results 1-1 of 1", pagination.PaginationText);
+                Assert.Equal(LibraryUiManager.LibraryViews.SearchResults, StudioUIManager.uiContextManager.selectedMotionLibraryScreen.Value);
+
+                Tags().Single(tag => tag.Tag == "Dance").OnClick();
+                RunFramesUntil(() => Tiles().Length == 11 && !results.IsSearchOngoing);
+                Assert.All(Tiles(), title => Assert.StartsWith("Salsa step", title));
+                Assert.Equal("\"Dance\"", results.SearchTerm);
+                Assert.Equal("Showing results 1-11 of 11", pagination.PaginationText);
+                Assert.Equal("Dance", input.text);
             }
             finally
             {
-                foreach (var root in new[] { panelObject, tilePrefab, facetPrefab, checklistElementPrefab })
+                foreach (var root in new[] { panelObject, tilePrefab, tagPrefab, facetPrefab, checklistElementPrefab })
                 {
                     UnityEngine.Object.DestroyImmediate(root);
                 }

@@ -4,12 +4,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using Algolia.Search.Clients;
 using Amazon.CognitoIdentityProvider;
+using Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard.MotionLibrary;
 using Entities.Character.Humanoid;
 using GarmeDor;
 using GarmeDor.models;
 using GarmeDor.models.auth;
 using GarmeDor.models.ValueObjects;
 using Jalvorix.Configuration;
+using Jalvorix.Smartsuit.Studio;
 using JalvorixSession;
 using JalvorixSession.Interfaces;
 using JalvorixSession.models;
@@ -66,6 +68,7 @@ public partial class StudioRuntimeUnity
         s_loginAPI = new LoginAPI(identityProvider, rmpApi, motionLibraryApi);
         s_teamAPI = new TeamAPI(rmpApi, s_loginAPI);
         s_teamAPI.onTeamChanged += (_, e) => StudioUIManager.config.selectedTeam.Value = e.Team;
+        s_teamAPI.onTeamChanged += (_, _) => SetCartUserRoleData();
         s_dashboardAPI = new DashboardAPI(rmpApi, s_teamAPI);
         s_commercialManager = new CommercialManager(rmpApi, s_teamAPI, s_dashboardAPI, environment == AuthEnvironment.DevRelease);
         s_internetConnectivityManager = new InternetConnectivityManager(rmpApi.IsReachable);
@@ -110,6 +113,13 @@ public partial class StudioRuntimeUnity
     public static string GetCurrentTeamSettingsUrl()
     {
         return new JalvorixUrls(s_environment).GetTeamUrl(s_teamAPI.rootData.teams.IndexOf(s_teamAPI.selectedTeam));
+    }
+
+    /// <summary>Tells the cart the user's role in the selected team and whether that role may top up and spend the team's balance.</summary>
+    private static void SetCartUserRoleData()
+    {
+        FloatingPanel.Get<CartViewFloatingPanel>(FloatingPanelIdentity.LIBRARIES_MOTION_LIBRARY_CART_PANEL)?.SetUserRoleData(
+            activeUser.role.ToString(), activeUser.canAddToTeamBalance, activeUser.canUseTeamBalance);
     }
 
     /// <summary>The id Mixpanel knows the user by: the signed-in user's id (the public API falls back to the machine's).</summary>

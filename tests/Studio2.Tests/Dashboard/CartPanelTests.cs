@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Managers.Dummy;
 using Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard.MotionLibrary;
 using Assets.Studio2.Scripts.Views.LibraryView.CartView;
+using GarmeDor.models.ValueObjects;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.UI;
 using Studio2.Scripts.UI.ColorManagement;
@@ -12,6 +13,7 @@ using Studio2.Tests.Team;
 using Studio2.Tests.UI;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Studio2.Tests.Dashboard.DashboardTests;
 
@@ -21,10 +23,11 @@ namespace Studio2.Tests.Dashboard
     public class CartPanelTests
     {
         // B6: the cart panel, in the scene before sign-in, lists the cart with its total against the team's balance (the
-        // balance text in the error colour while it does not cover the total); buying asks for a second click, a short
-        // balance is refused with an error, and after the balance is topped up and the team loaded again the cart is bought.
+        // balance text in the error colour while it does not cover the total, the purchase button off); the owner's role lets
+        // the button buy on the second click, a purchase the backend refuses (the balance spent meanwhile) is shown as an
+        // error. In a team where the user is a member, the button stays off and its tooltip names the role.
         [Fact]
-        public async Task TheCartPanelShowsTotalAgainstBalanceAndBuysOnTheSecondClick()
+        public async Task TheCartShowsTotalAgainstBalanceAndIsBoughtOnTheSecondClickOnlyByARoleAllowedToSpend()
         {
             using var backend = new TeamBackendFixture();
             backend.Library.AddOrganization("org-1", "Mocap House");
@@ -50,6 +53,10 @@ namespace Studio2.Tests.Dashboard
             var balanceColour = balanceText.AddComponent<TextMeshProUGUI>();
             balanceText.AddComponent<UIPropertyBehaviourTextColor>().path = nameof(CartViewFloatingPanel.TeamBalanceColor);
             balanceText.SetActive(true);
+            var purchase = UnityHost.NewInactive("Purchase", cartObject.transform).AddComponent<Button>();
+            purchase.gameObject.AddComponent<UIPropertyBehaviourSelectableInteractable>().path = nameof(CartViewFloatingPanel.IsPurchaseButtonInteractable);
+            purchase.onClick.AddListener(cart.PurchaseItems);
+            purchase.gameObject.SetActive(true);
             cartObject.SetActive(true);
             root.SetActive(true);
             try
@@ -65,21 +72,39 @@ namespace Studio2.Tests.Dashboard
                 Assert.Equal(new[] { "Salsa $10", "Tango $12" }, items.GetComponentsInChildren<CartItemEntry>().Select(e => $"{e.Title} {e.Price}"));
                 Assert.Equal("$22", cart.TotalPriceString);
                 Assert.Equal("$0", cart.TeamBalanceString);
+                Assert.False(purchase.interactable);
 
-                cart.PurchaseItems();
+                var teamId = StudioRuntimeUnity.selectedTeamId.Value;
+                backend.Library.SetTeamBalance(teamId, 30);
+                await StudioRuntimeUnity.RequestTeamChange(StudioRuntimeUnity.selectedTeamId);
+                RunFramesUntil(() => cart.TeamBalanceString == "$30" && balanceColour.color == Color.green && purchase.interactable);
+                Assert.Null(cart.UseTeamBalanceTooltipText);
+                backend.Library.SetTeamBalance(teamId, 5);
+                purchase.OnSubmit(null);
                 Assert.Equal("Confirm purchase", cart.CartButtonText);
-                cart.PurchaseItems();
+                purchase.OnSubmit(null);
                 RunFramesUntil(() => errorPopup.IsVisible);
                 Assert.Equal(((int)ErrorCode.MOTION_LIBRARY_CHECKOUT_CART_FAILED).ToString(), errorPopup.ErrorCode);
                 Assert.False(cart.PurchaseCompleted);
 
-                backend.Library.SetTeamBalance(StudioRuntimeUnity.selectedTeamId.Value, 30);
-                await StudioRuntimeUnity.RequestTeamChange(StudioRuntimeUnity.selectedTeamId);
-                RunFramesUntil(() => cart.TeamBalanceString == "$30" && balanceColour.color == Color.green);
-                cart.PurchaseItems();
+                backend.Library.SetTeamBalance(teamId, 30);
+                purchase.OnSubmit(null);
                 RunFramesUntil(() => cart.PurchaseCompleted && items.GetComponentsInChildren<CartItemEntry>().Length == 0 && cart.TeamBalanceString == "$8");
                 Assert.Equal("2 assets successfully purchased", cart.ItemsPurchasedText);
-                Assert.Equal("$8", cart.TeamBalanceString);
+
+                var team = backend.Teams.CreateTeam("Studio B");
+                backend.Teams.AddTeamMember(team.id, TeamBackendFixture.LOCAL_USER_ID, "member");
+                backend.Library.SetTeamBalance(team.id, 100);
+                await StudioRuntimeUnity.RequestTeamChange(new TeamId(team.id));
+                await library.AddAssetToCartAsync((await library.SearchMotionLibraryAsync("salsa")).assets.Single());
+                cart.CloseFloatingPanel();
+                cart.OpenFloatingPanel();
+                RunFramesUntil(() => cart.TeamBalanceString == "$100" && items.GetComponentsInChildren<CartItemEntry>().Length == 1);
+                Assert.False(purchase.interactable);
+                Assert.Equal("Your team role '<b>member</b>' is not allowed to purchase", cart.UseTeamBalanceTooltipText);
+                Assert.Equal("Your team role '<b>member</b>' is not allowed to top-up your team balance", cart.AddToTeamBalanceTooltipText);
+                purchase.OnSubmit(null);
+                Assert.Equal("Purchase", cart.CartButtonText);
             }
             finally
             {

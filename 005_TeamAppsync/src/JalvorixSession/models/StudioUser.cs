@@ -23,6 +23,14 @@ namespace JalvorixSession.models
         [JsonIgnore]
         public bool canCreate => role == RmpTeamRole.creator || role == RmpTeamRole.owner;
 
+        /// <summary>Owners and billing admins may top up the team's balance.</summary>
+        [JsonIgnore]
+        public bool canAddToTeamBalance => role == RmpTeamRole.owner || role == RmpTeamRole.billing_admin;
+
+        /// <summary>Those who may top up the team's balance, and creators, may spend it (buy motion-library assets).</summary>
+        [JsonIgnore]
+        public bool canUseTeamBalance => canAddToTeamBalance || role == RmpTeamRole.creator;
+
         public bool HasName()
         {
             return !string.IsNullOrWhiteSpace(displayName);

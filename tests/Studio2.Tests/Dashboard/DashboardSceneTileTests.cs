@@ -61,7 +61,7 @@ namespace Studio2.Tests.Dashboard
                 DashboardSceneEntry[] Tiles() => teamView.GetComponentsInChildren<DashboardSceneEntry>();
                 DashboardSceneEntry Tile(string name) => Tiles().Single(t => t.SceneName == name);
                 string[] TileNames() => Tiles().Select(t => t.SceneName).OrderBy(n => n).ToArray();
-                RunFramesUntil(() => Tiles().Length == 1 && Tile("Take 1").DescriptionText != null);
+                RunFramesUntil(() => Tiles().Length == 1 && Tile("Take 1").ProjectName != null);
                 Assert.Equal("Updated just now by Ada Lovelace</b>", Tile("Take 1").DescriptionText);
                 Assert.Equal("Shoot", Tile("Take 1").ProjectName);
 

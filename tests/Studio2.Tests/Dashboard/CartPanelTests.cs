@@ -25,7 +25,8 @@ namespace Studio2.Tests.Dashboard
         // B6: the cart panel, in the scene before sign-in, lists the cart with its total against the team's balance (the
         // balance text in the error colour while it does not cover the total, the purchase button off); the owner's role lets
         // the button buy on the second click, a purchase the backend refuses (the balance spent meanwhile) is shown as an
-        // error. In a team where the user is a member, the button stays off and its tooltip names the role.
+        // error. In a team where the user is a member, the button stays off and its tooltip names the role. Clicks come in
+        // frames, so the purchase resumes on the main thread and the bought state is always reached.
         [Fact]
         public async Task TheCartShowsTotalAgainstBalanceAndIsBoughtOnTheSecondClickOnlyByARoleAllowedToSpend()
         {
@@ -80,15 +81,15 @@ namespace Studio2.Tests.Dashboard
                 RunFramesUntil(() => cart.TeamBalanceString == "$30" && balanceColour.color == Color.green && purchase.interactable);
                 Assert.Null(cart.UseTeamBalanceTooltipText);
                 backend.Library.SetTeamBalance(teamId, 5);
-                purchase.OnSubmit(null);
+                UnityHost.InFrame(() => purchase.OnSubmit(null));
                 Assert.Equal("Confirm purchase", cart.CartButtonText);
-                purchase.OnSubmit(null);
+                UnityHost.InFrame(() => purchase.OnSubmit(null));
                 RunFramesUntil(() => errorPopup.IsVisible);
                 Assert.Equal(((int)ErrorCode.MOTION_LIBRARY_CHECKOUT_CART_FAILED).ToString(), errorPopup.ErrorCode);
                 Assert.False(cart.PurchaseCompleted);
 
                 backend.Library.SetTeamBalance(teamId, 30);
-                purchase.OnSubmit(null);
+                UnityHost.InFrame(() => purchase.OnSubmit(null));
                 RunFramesUntil(() => cart.PurchaseCompleted && items.GetComponentsInChildren<CartItemEntry>().Length == 0 && cart.TeamBalanceString == "$8");
                 Assert.Equal("2 assets successfully purchased", cart.ItemsPurchasedText);
 
@@ -103,7 +104,7 @@ namespace Studio2.Tests.Dashboard
                 Assert.False(purchase.interactable);
                 Assert.Equal("Your team role '<b>member</b>' is not allowed to purchase", cart.UseTeamBalanceTooltipText);
                 Assert.Equal("Your team role '<b>member</b>' is not allowed to top-up your team balance", cart.AddToTeamBalanceTooltipText);
-                purchase.OnSubmit(null);
+                UnityHost.InFrame(() => purchase.OnSubmit(null));
                 Assert.Equal("Purchase", cart.CartButtonText);
             }
             finally

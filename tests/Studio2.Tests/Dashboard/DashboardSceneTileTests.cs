@@ -33,7 +33,8 @@ namespace Studio2.Tests.Dashboard
 
         // B5: the dashboard's view of the selected team (instantiated anew after a team switch) lists the team's scenes as
         // tiles the program sets up; a tile tells who updated its scene, and its menu renames, copies and deletes the scene
-        // on the backend (the deletion once the user confirms it), the tiles following.
+        // on the backend (the deletion once the user confirms it), the tiles following; the tiles shown are those that fit
+        // the list's width as it is resized.
         [Fact]
         public async Task TheSelectedTeamsScenesAreTilesWhoseMenusRenameCopyAndDeleteThem()
         {
@@ -45,12 +46,12 @@ namespace Studio2.Tests.Dashboard
             await StudioRuntimeUnity.dashboardAPI.CreateScene(project.project_id, "Take 1");
             var tilePrefab = new GameObject("SceneTile");
             tilePrefab.AddComponent<DashboardSceneEntry>();
-            tilePrefab.AddComponent<LayoutElement>();
+            tilePrefab.AddComponent<LayoutElement>().minWidth = 100f;
             var teamPrefab = new GameObject("TeamView");
             teamPrefab.AddComponent<GenericTeamEntry>();
             var scenesObject = UnityHost.NewInactive("Scenes", teamPrefab.transform);
             scenesObject.AddComponent<RectTransform>();
-            scenesObject.AddComponent<HorizontalLayoutGroup>();
+            scenesObject.AddComponent<HorizontalLayoutGroup>().spacing = 10f;
             UnityHost.SetField(scenesObject.AddComponent<DashboardSceneManager>(), "prefabSource", tilePrefab);
             scenesObject.SetActive(true);
             var teamView = UnityHost.NewInactive("SelectedTeam", scene.Root.transform).AddComponent<DashboardSelectedTeamInstancer>();
@@ -75,6 +76,11 @@ namespace Studio2.Tests.Dashboard
                 RunFramesUntil(() => Tiles().Length == 2);
                 Assert.Equal(new[] { "Take 2", "Take 2 (copy)" }, BackendSceneNames(backend));
                 Assert.Equal(BackendSceneNames(backend), TileNames());
+                var viewport = teamView.gameObject.GetComponentInChildren<DashboardSceneManager>().GetComponent<RectTransform>();
+                viewport.sizeDelta = new Vector2(150f, 100f);   // room for one tile (100 wide, 10 apart)
+                RunFramesUntil(() => Tiles().Length == 1);
+                viewport.sizeDelta = new Vector2(300f, 100f);
+                RunFramesUntil(() => Tiles().Length == 2);
 
                 Click(Tile("Take 2"), "Delete scene");
                 Assert.Equal("Are you sure you want to delete the scene <b>Take 2</b>?", scene.Confirmation.Message);

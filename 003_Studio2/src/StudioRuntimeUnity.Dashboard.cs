@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Threading.Tasks;
 using GarmeDor.models;
@@ -11,17 +12,30 @@ public partial class StudioRuntimeUnity
         return Task.Run(() => sceneManager != null && File.Exists(sceneManager.GetWorldFilePath(scene.scene_id)));
     }
 
-    /// <summary>Opens the scene (its saved world, or a new one) and, when asked, switches the main canvas to the scene view; the open is tracked with its source.</summary>
+    /// <summary>
+    /// Opens the scene (its saved world, or a new one) on the main thread, as the scene view expects, and, when asked,
+    /// switches the main canvas to the scene view; the open is tracked with its source. The task ends once the scene is open.
+    /// </summary>
     public static Task OpenScene(RmpScene scene, SceneOpenSources source, bool showSceneView)
     {
-        return Task.Run(() =>
+        var opened = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        AsyncThread.RunOnMainThread(() =>
         {
-            sceneManager.OpenScene(scene.scene_id, scene.project_id, scene.name);
-            mixPanelTrackingManager?.TrackDashboardSceneOpened(scene.project_id, scene.scene_id, source);
-            if (showSceneView)
+            try
             {
-                AsyncThread.RunOnMainThread(() => StudioUIManager.uiContextManager.SetMainStudioCanvas(MainStudioCanvas.Scene));
+                sceneManager.OpenScene(scene.scene_id, scene.project_id, scene.name);
+                mixPanelTrackingManager?.TrackDashboardSceneOpened(scene.project_id, scene.scene_id, source);
+                if (showSceneView)
+                {
+                    StudioUIManager.uiContextManager.SetMainStudioCanvas(MainStudioCanvas.Scene);
+                }
+                opened.SetResult(true);
+            }
+            catch (Exception exception)
+            {
+                opened.SetException(exception);
             }
         });
+        return opened.Task;
     }
 }

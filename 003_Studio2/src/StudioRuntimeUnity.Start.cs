@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reactive.Disposables;
 using System.Threading.Tasks;
 using DorvaTix.Profilers;
@@ -48,11 +49,14 @@ public partial class StudioRuntimeUnity : ILogMessageReceiver
             await openApplicationMetric.Failed(exception);
             throw;
         }
-        _ = openApplicationMetric.Succeeded(s_teamAPI.rootData.teams.Count, s_teamAPI.selectedTeam.rmp_members.Count,
+        var team = s_teamAPI.selectedTeam;
+        int teamUserCount = new[] { team.rmp_owners, team.rmp_billing_admins, team.rmp_members, team.rmp_creators, team.rmp_viewers }
+            .SelectMany(users => users).Distinct().Count();
+        _ = openApplicationMetric.Succeeded(s_teamAPI.rootData.teams.Count, teamUserCount,
             s_dashboardAPI.dashboardData.projects.Count, sceneManager.activeSceneId == null ? 0 : 1);
     }
 
-    /// <summary>Usage tracking's start (StudioRuntimeUnity.Unblock.cs); nothing while its files are out of the build.</summary>
+    /// <summary>Usage tracking's start: the tracking manager and the managers built on it (StudioRuntimeUnity.Unblock.cs).</summary>
     static partial void StartUsageTracking(Studio2.Scripts.Managers.SystemInfo systemInfo);
     /// <summary>Keeps the crash reports' metadata (user, team, project, scene, environment) as they change.</summary>
     public static ExceptionManager exceptionManager { get; private set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -19,13 +20,33 @@ using StudioRuntimes.FileAPI.Dashboard;
 using StudioRuntimes.FileAPI.Team;
 using StudioRuntimes.Login;
 using StudioRuntimes.Managers;
+using UnityEngine;
 using Logger = Entities.Abstractions.Helper.Logger;
 
 /// <summary>The team services: sign-in, teams, the dashboard's projects and scenes, commerce, connectivity, sync and the motion library.</summary>
 public partial class StudioRuntimeUnity
 {
-    /// <summary>Raised when the selected team's data (members, licence, projects and scenes, library) has been loaded.</summary>
-    public static event EventHandler onTeamDataLoaded;
+    private const float CONNECTIVITY_CHECK_INTERVAL_SECONDS = 5f;
+
+    private static EventHandler s_onTeamDataLoaded;
+    private static bool s_isTeamDataLoaded;
+
+    /// <summary>
+    /// Raised when the selected team's data (members, licence, projects and scenes, library) has been loaded; a handler
+    /// added once it is loaded is called at once (a panel that wakes after the sign-in sees the team).
+    /// </summary>
+    public static event EventHandler onTeamDataLoaded
+    {
+        add
+        {
+            s_onTeamDataLoaded += value;
+            if (s_isTeamDataLoaded)
+            {
+                value(null, EventArgs.Empty);
+            }
+        }
+        remove => s_onTeamDataLoaded -= value;
+    }
 
     private static LoginAPI s_loginAPI;
     private static TeamAPI s_teamAPI;
@@ -54,6 +75,7 @@ public partial class StudioRuntimeUnity
     public static void InitializeTeamServices(AuthEnvironment environment, ISettings settings, IPublicApi publicApi)
     {
         s_environment = environment;
+        s_isTeamDataLoaded = false;
         var logger = Logger.GetLogger();
         var rmpApi = s_rmpApi = new RmpApi(logger, JalvorixUrls.GetRmpApiUrl(environment));
         var motionLibraryApi = new MotionLibraryApi(logger, JalvorixUrls.GetMlApiUrl(environment));
@@ -103,7 +125,24 @@ public partial class StudioRuntimeUnity
         await s_dashboardAPI.LoadDashboardData();
         await motionLibraryManager.InitializeAndLoad(teamId, null);
         actorProfilePresetsManager?.SetActorProfilePresets(await ListActorProfilePresets());
-        onTeamDataLoaded?.Invoke(null, EventArgs.Empty);
+        s_isTeamDataLoaded = true;
+        s_onTeamDataLoaded?.Invoke(null, EventArgs.Empty);
+    }
+
+    /// <summary>The runtime checks the connectivity every few seconds while it runs, so that going offline (and back) is seen by itself.</summary>
+    private void Start()
+    {
+        StartCoroutine(CheckConnectivityPeriodically());
+    }
+
+    private static IEnumerator CheckConnectivityPeriodically()
+    {
+        while (true)
+        {
+            yield return new WaitForSeconds(CONNECTIVITY_CHECK_INTERVAL_SECONDS);
+            var check = s_internetConnectivityManager?.CheckConnectivity();
+            yield return new WaitUntil(() => check == null || check.IsCompleted);
+        }
     }
 
     /// <summary>The team-settings page of the selected team on the account website.</summary>

@@ -59,8 +59,10 @@ public partial class StudioRuntimeUnity
         return Task.WhenAll(handlers.Select(handler => handler(null, EventArgs.Empty)).ToArray());
     }
 
+    /// <summary>At quit the preferences are saved (edits that did not save them themselves are kept) and the exit is raised.</summary>
     private void OnApplicationQuit()
     {
+        playerPrefs?.Save();
         RaiseApplicationExit().Wait(s_applicationExitTimeout);
     }
 }

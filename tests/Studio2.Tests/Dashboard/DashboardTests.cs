@@ -80,17 +80,19 @@ namespace Studio2.Tests.Dashboard
             });
         }
 
-        // B5: tabs switch the UI context's panel; a new project and a scene in it are created through the popup; offline, the
-        // Motion Library tab is unavailable with its reason.
+        // B5: the dashboard, waking after the sign-in (as at the start), greets the user in the team; tabs switch the UI
+        // context's panel; a new project and a scene in it are created through the popup; offline, the Motion Library tab is
+        // unavailable with its reason.
         [Fact]
         public async Task TabsSwitchThePanelAndProjectsAndScenesAreCreatedFromTheDashboard()
         {
             using var backend = new TeamBackendFixture();
+            await backend.SignIn();
             using var scene = new DashboardScene();
             var dashboard = scene.Dashboard;
-            await backend.SignIn();
 
             Assert.EndsWith(", Ada", dashboard.GreetingsText);
+            Assert.Equal("Ada's team", dashboard.TeamName);
             Assert.True(dashboard.CanAddProjectAndScenes);
             dashboard.SetSelectedPanel(DashboardPanelsEnum.Projects);
             Assert.Equal(DashboardPanelsEnum.Projects, StudioUIManager.uiContextManager.selectedDashboardPanelView.Value);

@@ -20,6 +20,7 @@ namespace Studio2.Tests.DeviceJobs
         {
             using var folder = new PrefsFolder();
             StudioRuntimeUnity.LoadPlayerPrefs();
+            new GameObject("StudioRuntimeUnity").AddComponent<StudioRuntimeUnity>();
             LiveStreamingItem unreal = StudioRuntimeUnity.playerPrefs.liveForwardItems.Single(x => x.target == LiveStreamingTarget.UnrealLiveLink);
             LiveStreamingConnectionItem connection = unreal.liveStreamingConnectionItems.Single();
 
@@ -42,11 +43,13 @@ namespace Studio2.Tests.DeviceJobs
             dropdown.RequestOpenDropdown();
             Assert.Equal("Jalvorix JSON v3.0 with LZ4 compression", dropdown.SelectedOption.Name);
             dropdown.SelectOption(dropdown.Options.Single(x => x.Name == "VMC Protocol"));
-            StudioRuntimeUnity.playerPrefs.Save();
 
             Assert.Equal("VMC Protocol", entry.DataFormat);
             cardEntry.InitializeData(unreal);
             Assert.Equal("192.168.1.20:14050", cardEntry.LiveForwardingTargets);
+            Application.Quit();   // the runtime of the start-up scene saves the prefs when the application quits
+            UnityPlayerLoop.RunFrame(0.02f);
+            UnityPlayerLoop.Reset();
 
             StudioRuntimeUnity.LoadPlayerPrefs();
             LiveStreamingConnectionItem kept = StudioRuntimeUnity.playerPrefs.liveForwardItems
@@ -55,8 +58,6 @@ namespace Studio2.Tests.DeviceJobs
             Assert.Equal(14050, kept.port);
             Assert.Equal(LiveStreamingDataFormat.VMCProtocol, kept.dataFormat);
             Assert.True(kept.isIncluded);
-            Object.DestroyImmediate(card);
-            Object.DestroyImmediate(row);
         }
 
         [Fact]

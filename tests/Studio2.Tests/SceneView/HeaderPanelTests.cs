@@ -67,8 +67,8 @@ namespace Studio2.Tests.SceneView
             {
                 var project = await StudioRuntimeUnity.dashboardAPI.CreateProject("Shoot");
                 var take = await StudioRuntimeUnity.dashboardAPI.CreateScene(project.project_id, "Take 1");
-                await StudioRuntimeUnity.OpenScene(take, SceneOpenSources.HOME_RECENT_SCENES, true);
-                await SceneOutlinerHost.RunFramesUntil(() => header.IsSceneCanvasShown);
+                var opening = StudioRuntimeUnity.OpenScene(take, SceneOpenSources.HOME_RECENT_SCENES, true);
+                await SceneOutlinerHost.RunFramesUntil(() => opening.IsCompleted && header.IsSceneCanvasShown);
 
                 Assert.Equal("Shoot / ", header.MainName);
                 Assert.Equal("Take 1", header.SecondaryName);

@@ -14,6 +14,7 @@ using Entities.Persistence;
 using Entities.Pipeline;
 using EntityTypes.Enums;
 using Studio2.Tests.Team;
+using UnityEngine;
 using Xunit;
 
 namespace Studio2.Tests.SceneView
@@ -100,6 +101,31 @@ namespace Studio2.Tests.SceneView
             Assert.Empty(host.Sections[SceneElementType.Clip].Entries);
             Assert.Equal("Walk", folder.FolderItems.Single().Name);
             Assert.True(scene.IsInFolder((ISceneElement)clip, out _));
+        }
+
+        // D1: a scene opened from the dashboard is opened on the main thread, so a Coil Pro connected before gets its row in every opening.
+        [Fact]
+        public async Task D1_ACoilProConnectedBeforeTheDashboardOpensASceneHasItsRowInEveryOpening()
+        {
+            await using var host = new SceneOutlinerHost();
+            await host.Start();
+            using var rack = SimulatedDeviceRack.FromSpecification("coil:CP56@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
+            await SceneOutlinerHost.RunFramesUntil(() => StudioRuntimeUnity.WifiManager.ConnectedDevices.Any(x => x.DeviceID == "CP56" && x.HasInitialized));
+            var project = await StudioRuntimeUnity.dashboardAPI.CreateProject("Coil shoot");
+            int loadedOnThread = 0;
+            StudioRuntimeUnity.sceneManager.onSceneLoaded += (_, _) => loadedOnThread = System.Environment.CurrentManagedThreadId;
+            for (int i = 0; i < 2; i++)
+            {
+                var take = await StudioRuntimeUnity.dashboardAPI.CreateScene(project.project_id, "Take " + i);
+                var opening = StudioRuntimeUnity.OpenScene(take, SceneOpenSources.PROJECTS_VIEW, false);
+                int frameThread = System.Environment.CurrentManagedThreadId;
+                while (!opening.IsCompleted)
+                    UnityPlayerLoop.RunFrame(0.02f);   // frames go on while the scene opens, as the player's do
+                Assert.Equal(frameThread, loadedOnThread);   // the scene view took the scene in a frame
+                await SceneOutlinerHost.RunFramesUntil(() => StudioRuntimeUnity.sceneManager.GetActiveIStudioScene().world.GetLiveActionByDeviceID("CP56") != null);
+                await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.CoilPro].Entries.Count == 1);
+            }
+            StudioRuntimeUnity.CloseScene(StudioRuntimeUnity.activeSceneId);
         }
     }
 }

@@ -83,7 +83,8 @@ namespace Studio2.Tests.Start
                 System.Threading.Thread.Sleep(10);
             }
             Assert.Contains(_backend.Operations<PublicApiBackend>().MixpanelEvents.ToArray(), e => (string)e["event_name"] == "studio_started");
-            Assert.Contains(_backend.Operations<PublicApiBackend>().MixpanelEvents.ToArray(), e => (string)e["event_name"] == "applicationopen_operation");
+            var openApplication = _backend.Operations<PublicApiBackend>().MixpanelEvents.ToArray().Single(e => (string)e["event_name"] == "applicationopen_operation");
+            Assert.Equal(1, (int)openApplication["event_properties"]["no_team_members"]);   // the user, owner of the team
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Studio2.Tests.Team
         }
 
         // B4: the team list shows the signed-in user's other teams with their plans and a click switches the team; the sync
-        // icon follows the sync state, and the first time Studio goes offline its popup opens, once.
+        // icon follows the sync state (the runtime notices going offline by itself), and the first time Studio goes offline its popup opens, once.
         [Fact]
         public async Task TheTeamListSwitchesTeamAndTheSyncIconOpensItsPopupTheFirstTimeOffline()
         {
@@ -60,6 +60,7 @@ namespace Studio2.Tests.Team
             StudioRuntimeUnity.playerPrefs = new StudioPlayerPrefs();
             DependencySolver.Register(StudioInjectionKey.IMixPanelTrackingManager, new StudioMixPanelTrackingManagerDummy());
 
+            var runtime = new GameObject("StudioRuntimeUnity").AddComponent<StudioRuntimeUnity>();
             var root = UnityHost.NewInactive("Header");
             var teamPrefab = new GameObject("TeamEntry");
             teamPrefab.AddComponent<GenericTeamEntry>();
@@ -78,7 +79,7 @@ namespace Studio2.Tests.Team
                 Assert.Equal("Up to date", icon.TooltipText);
 
                 var teamDataLoaded = false;
-                EventHandler onTeamDataLoaded = (_, _) => teamDataLoaded = true;
+                EventHandler onTeamDataLoaded = (_, _) => teamDataLoaded = StudioUIManager.config.selectedTeam.Value.name == "Ada's team";
                 StudioRuntimeUnity.onTeamDataLoaded += onTeamDataLoaded;
                 Shown().First().RequestSelect();
                 RunFramesUntil(() => teamDataLoaded && Shown().Length == 2 && Shown().All(e => e.TeamPlanName != null));
@@ -87,8 +88,11 @@ namespace Studio2.Tests.Team
                 Assert.Equal(new[] { "Studio B: Pro plan", "Studio C: Free plan" }, Shown().Select(e => $"{e.displayName}: {e.TeamPlanName}"));
 
                 backend.Server.Dispose();
-                await ((InternetConnectivityManager)StudioRuntimeUnity.internetConnectivityManager).CheckConnectivity();
-                UnityPlayerLoop.RunFrame(0.02f);
+                WaitUntil(() =>
+                {
+                    UnityPlayerLoop.RunFrame(0.5f);
+                    return icon.TooltipText != "Up to date";
+                });
                 Assert.Equal("No connection - changes will be synced next time you go online", icon.TooltipText);
                 Assert.Same(StudioIconManager.Config.connectionStatusIcons[SyncStatus.Offline], icon.StatusIcon);
                 Assert.True(popup.IsVisible);
@@ -103,6 +107,7 @@ namespace Studio2.Tests.Team
             finally
             {
                 UnityEngine.Object.DestroyImmediate(root);
+                UnityEngine.Object.DestroyImmediate(runtime.gameObject);
                 UnityEngine.Object.DestroyImmediate(teamPrefab);
             }
         }

@@ -168,6 +168,7 @@ namespace Studio2.Tests.Telemetry
             Assert.Equal(1, (int)properties["warning_count"]);
             Assert.Equal(1, (int)properties["error_count"]);
             Assert.Equal(1, (int)properties["exception_count"]);
+            UnityEngine.Object.DestroyImmediate(runtime.gameObject);
         }
 
         [Fact]

@@ -14,7 +14,21 @@ namespace StudioRuntimes.Login
     /// </summary>
     public class LoginAPI : ILoginAPI
     {
-        public event EventHandler onUserLoginSuccess;
+        private EventHandler _onUserLoginSuccess;
+
+        /// <summary>Raised when the user has signed in; a handler added after that is called at once (a panel that wakes later sees the user).</summary>
+        public event EventHandler onUserLoginSuccess
+        {
+            add
+            {
+                _onUserLoginSuccess += value;
+                if (isSignedIn)
+                {
+                    value(this, EventArgs.Empty);
+                }
+            }
+            remove => _onUserLoginSuccess -= value;
+        }
 
         private readonly LocalCognitoIdentityProvider _identityProvider;
         private readonly AppSyncClient[] _clients;
@@ -45,7 +59,7 @@ namespace StudioRuntimes.Login
                 given_name = Attribute("given_name"),
                 family_name = Attribute("family_name")
             };
-            onUserLoginSuccess?.Invoke(this, EventArgs.Empty);
+            _onUserLoginSuccess?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -14,7 +14,21 @@ namespace StudioRuntimes.FileAPI.Team
     /// <summary>The signed-in user's teams, the selected one and its members.</summary>
     public class TeamAPI : ITeamAPI
     {
-        public event EventHandler<TeamChangedEventArgs> onTeamChanged;
+        private EventHandler<TeamChangedEventArgs> _onTeamChanged;
+
+        /// <summary>Raised when another team is selected; a handler added after a team was selected is called at once with it.</summary>
+        public event EventHandler<TeamChangedEventArgs> onTeamChanged
+        {
+            add
+            {
+                _onTeamChanged += value;
+                if (selectedTeam != null)
+                {
+                    value(this, new TeamChangedEventArgs(selectedTeam));
+                }
+            }
+            remove => _onTeamChanged -= value;
+        }
 
         private readonly RmpApi _api;
         private readonly ILoginAPI _loginAPI;
@@ -52,7 +66,7 @@ namespace StudioRuntimes.FileAPI.Team
                 _loginAPI.user.role = team.license?.role ?? RmpTeamRole.viewer;
             }
             selectedTeam = team;
-            onTeamChanged?.Invoke(this, new TeamChangedEventArgs(team));
+            _onTeamChanged?.Invoke(this, new TeamChangedEventArgs(team));
         }
 
         public string GetTeamUsernameById(UserId userId)

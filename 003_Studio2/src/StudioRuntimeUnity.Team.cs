@@ -35,7 +35,8 @@ public partial class StudioRuntimeUnity
 
     /// <summary>
     /// Raised when the selected team's data (members, licence, projects and scenes, library) has been loaded; a handler
-    /// added once it is loaded is called at once (a panel that wakes after the sign-in sees the team).
+    /// added once it is loaded is called on the next frame, once the scene of the panel that woke after the sign-in is
+    /// awake, if it is still added then.
     /// </summary>
     public static event EventHandler onTeamDataLoaded
     {
@@ -44,7 +45,11 @@ public partial class StudioRuntimeUnity
             s_onTeamDataLoaded += value;
             if (s_isTeamDataLoaded)
             {
-                value(null, EventArgs.Empty);
+                AsyncThread.RunOnMainThread(() =>
+                {
+                    if (s_onTeamDataLoaded?.GetInvocationList().Contains(value) == true)
+                        value(null, EventArgs.Empty);
+                });
             }
         }
         remove => s_onTeamDataLoaded -= value;
@@ -90,7 +95,9 @@ public partial class StudioRuntimeUnity
         s_loginAPI = new LoginAPI(identityProvider, rmpApi, motionLibraryApi);
         s_teamAPI = new TeamAPI(rmpApi, s_loginAPI);
         s_teamAPI.onTeamChanged += (_, e) => StudioUIManager.config.selectedTeam.Value = e.Team;
-        s_teamAPI.onTeamChanged += (_, _) => SetCartUserRoleData();
+        s_teamAPI.onTeamChanged += (_, _) => SetCartUserRoleData(FloatingPanel.Get<CartViewFloatingPanel>(FloatingPanelIdentity.LIBRARIES_MOTION_LIBRARY_CART_PANEL));
+        FloatingPanel.onAnyPanelOpening -= FloatingPanel_onAnyPanelOpening;
+        FloatingPanel.onAnyPanelOpening += FloatingPanel_onAnyPanelOpening;
         s_dashboardAPI = new DashboardAPI(rmpApi, s_teamAPI);
         s_commercialManager = new CommercialManager(rmpApi, s_teamAPI, s_dashboardAPI, environment == AuthEnvironment.DevRelease);
         s_internetConnectivityManager = new InternetConnectivityManager(rmpApi.IsReachable);
@@ -154,11 +161,19 @@ public partial class StudioRuntimeUnity
         return new JalvorixUrls(s_environment).GetTeamUrl(s_teamAPI.rootData.teams.IndexOf(s_teamAPI.selectedTeam));
     }
 
-    /// <summary>Tells the cart the user's role in the selected team and whether that role may top up and spend the team's balance.</summary>
-    private static void SetCartUserRoleData()
+    /// <summary>A cart opening after the sign-in (its scene loads after the start) is told the user's role at once.</summary>
+    private static void FloatingPanel_onAnyPanelOpening(object panel, EventArgs e)
     {
-        FloatingPanel.Get<CartViewFloatingPanel>(FloatingPanelIdentity.LIBRARIES_MOTION_LIBRARY_CART_PANEL)?.SetUserRoleData(
-            activeUser.role.ToString(), activeUser.canAddToTeamBalance, activeUser.canUseTeamBalance);
+        if (panel is CartViewFloatingPanel cart && activeUser != null)
+        {
+            SetCartUserRoleData(cart);
+        }
+    }
+
+    /// <summary>Tells the cart the user's role in the selected team and whether that role may top up and spend the team's balance.</summary>
+    private static void SetCartUserRoleData(CartViewFloatingPanel cart)
+    {
+        cart?.SetUserRoleData(activeUser.role.ToString(), activeUser.canAddToTeamBalance, activeUser.canUseTeamBalance);
     }
 
     /// <summary>The id Mixpanel knows the user by: the signed-in user's id (the public API falls back to the machine's).</summary>

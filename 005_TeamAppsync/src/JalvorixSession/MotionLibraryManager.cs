@@ -21,7 +21,30 @@ namespace JalvorixSession
     public class MotionLibraryManager : IMotionLibraryManager
     {
         public event EventHandler<CartUpdatedEventArgs> onCartUpdated;
-        public event EventHandler onTeamLibraryDataUpdated;
+        private EventHandler _onTeamLibraryDataUpdated;
+        private bool _isTeamLibraryLoaded;
+
+        /// <summary>
+        /// Raised when the selected team's library has been loaded; a handler added after that is called on the next frame,
+        /// once the scene of the panel that woke later is awake, if it is still added then.
+        /// </summary>
+        public event EventHandler onTeamLibraryDataUpdated
+        {
+            add
+            {
+                _onTeamLibraryDataUpdated += value;
+                if (_isTeamLibraryLoaded)
+                {
+                    AsyncThread.RunOnMainThread(() =>
+                    {
+                        if (_onTeamLibraryDataUpdated?.GetInvocationList().Contains(value) == true)
+                            value(this, EventArgs.Empty);
+                    });
+                }
+            }
+            remove => _onTeamLibraryDataUpdated -= value;
+        }
+
         public event EventHandler onTeamBalanceTopUp;
         public event EventHandler<List<MotionLibraryAssetViewData>> onTeamPurchaseCompleted;
         public event EventHandler onSearchResultsReturned;
@@ -52,7 +75,8 @@ namespace JalvorixSession
             progressor?.Report(0.75f);
             LoadFacets((await _search.SearchAsync("", 0, null, LibraryType.MotionLibrary, LibraryResultsSorting.Default, teamId)).facets);
             progressor?.Report(1f);
-            onTeamLibraryDataUpdated?.Invoke(this, EventArgs.Empty);
+            _isTeamLibraryLoaded = true;
+            _onTeamLibraryDataUpdated?.Invoke(this, EventArgs.Empty);
         }
 
         public async Task<MotionLibrarySearch.LibrarySearchResults> SearchMotionLibraryAsync(string query, int page = 0,

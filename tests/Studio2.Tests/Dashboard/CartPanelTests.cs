@@ -22,7 +22,7 @@ namespace Studio2.Tests.Dashboard
     [Collection(TeamBackendCollection.NAME)]
     public class CartPanelTests
     {
-        // B6: the cart panel, in the scene before sign-in, lists the cart with its total against the team's balance (the
+        // B6: the cart panel, in a scene loaded after the sign-in (told the user's role when it opens), lists the cart with its total against the team's balance (the
         // balance text in the error colour while it does not cover the total, the purchase button off); the owner's role lets
         // the button buy on the second click, a purchase the backend refuses (the balance spent meanwhile) is shown as an
         // error. In a team where the user is a member, the button stays off and its tooltip names the role. Clicks come in
@@ -35,6 +35,7 @@ namespace Studio2.Tests.Dashboard
             backend.Library.AddMotionAsset("salsa", "Salsa", "org-1", "Standard", 10, new DateTime(2024, 1, 1), new[] { "Dance" });
             backend.Library.AddMotionAsset("tango", "Tango", "org-1", "Standard", 12, new DateTime(2024, 1, 2), new[] { "Dance" });
             DependencySolver.Register(StudioInjectionKey.IMixPanelTrackingManager, new StudioMixPanelTrackingManagerDummy());
+            await backend.SignIn();
             var theme = new ColorTheme();
             theme.uiColors[UIColorTags.SignalErrorPrimary] = Color.red;
             theme.uiColors[UIColorTags.SignalSuccessPrimary] = Color.green;
@@ -62,7 +63,6 @@ namespace Studio2.Tests.Dashboard
             root.SetActive(true);
             try
             {
-                await backend.SignIn();
                 var library = StudioRuntimeUnity.motionLibraryManager;
                 foreach (var asset in (await library.SearchMotionLibraryAsync("")).assets)
                 {

@@ -91,7 +91,7 @@ namespace Studio2.Tests.Dashboard
             using var scene = new DashboardScene();
             var dashboard = scene.Dashboard;
 
-            Assert.EndsWith(", Ada", dashboard.GreetingsText);
+            RunFramesUntil(() => dashboard.GreetingsText?.EndsWith(", Ada") == true);
             Assert.Equal("Ada's team", dashboard.TeamName);
             Assert.True(dashboard.CanAddProjectAndScenes);
             dashboard.SetSelectedPanel(DashboardPanelsEnum.Projects);

@@ -16,7 +16,10 @@ namespace StudioRuntimes.Login
     {
         private EventHandler _onUserLoginSuccess;
 
-        /// <summary>Raised when the user has signed in; a handler added after that is called at once (a panel that wakes later sees the user).</summary>
+        /// <summary>
+        /// Raised when the user has signed in; a handler added after that is called on the next frame, once the scene of the
+        /// panel that woke later is awake (as a sign-in after it woke would reach it), if it is still added then.
+        /// </summary>
         public event EventHandler onUserLoginSuccess
         {
             add
@@ -24,7 +27,11 @@ namespace StudioRuntimes.Login
                 _onUserLoginSuccess += value;
                 if (isSignedIn)
                 {
-                    value(this, EventArgs.Empty);
+                    AsyncThread.RunOnMainThread(() =>
+                    {
+                        if (_onUserLoginSuccess?.GetInvocationList().Contains(value) == true)
+                            value(this, EventArgs.Empty);
+                    });
                 }
             }
             remove => _onUserLoginSuccess -= value;

@@ -44,6 +44,9 @@ namespace Jalvorix.Smartsuit.Studio
         public bool IsVisible { get; private set; }
 
         public event EventHandler onPanelOpen;
+
+        /// <summary>Raised with any panel that is opening, before its own open hook: the program hands it what it shows.</summary>
+        public static event EventHandler onAnyPanelOpening;
         public event EventHandler onPanelClose;
 
         /// <summary>True while a blocking panel is open.</summary>
@@ -134,6 +137,7 @@ namespace Jalvorix.Smartsuit.Studio
             ShowContainer(isVisible);
             if (isVisible)
             {
+                onAnyPanelOpening?.Invoke(this, EventArgs.Empty);
                 OnPanelOpen();
             }
             else

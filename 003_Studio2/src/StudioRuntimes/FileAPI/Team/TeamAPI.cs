@@ -16,7 +16,10 @@ namespace StudioRuntimes.FileAPI.Team
     {
         private EventHandler<TeamChangedEventArgs> _onTeamChanged;
 
-        /// <summary>Raised when another team is selected; a handler added after a team was selected is called at once with it.</summary>
+        /// <summary>
+        /// Raised when another team is selected; a handler added after a team was selected is called with it on the next
+        /// frame (once the scene of the panel that woke later is awake), if it is still added then.
+        /// </summary>
         public event EventHandler<TeamChangedEventArgs> onTeamChanged
         {
             add
@@ -24,7 +27,11 @@ namespace StudioRuntimes.FileAPI.Team
                 _onTeamChanged += value;
                 if (selectedTeam != null)
                 {
-                    value(this, new TeamChangedEventArgs(selectedTeam));
+                    AsyncThread.RunOnMainThread(() =>
+                    {
+                        if (_onTeamChanged?.GetInvocationList().Contains(value) == true)
+                            value(this, new TeamChangedEventArgs(selectedTeam));
+                    });
                 }
             }
             remove => _onTeamChanged -= value;

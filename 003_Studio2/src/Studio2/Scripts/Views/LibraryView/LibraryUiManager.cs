@@ -52,14 +52,6 @@ namespace Studio2.Scripts.Views.LibraryView
             StudioRuntimeUnity.onTeamDataLoaded += StudioRuntimeUnity_onTeamDataLoaded;
         }
 
-        private void Start()
-        {
-            if (StudioRuntimeUnity.selectedTeamId != null)
-            {
-                InitializeLibrary();
-            }
-        }
-
         private void OnDestroy()
         {
             suggestedSearchTags.onTagButtonClicked -= SuggestedSearchTags_onTagButtonClicked;

@@ -95,7 +95,7 @@ public partial class StudioRuntimeUnity
         s_loginAPI = new LoginAPI(identityProvider, rmpApi, motionLibraryApi);
         s_teamAPI = new TeamAPI(rmpApi, s_loginAPI);
         s_teamAPI.onTeamChanged += (_, e) => StudioUIManager.config.selectedTeam.Value = e.Team;
-        s_teamAPI.onTeamChanged += (_, _) => SetCartUserRoleData(FloatingPanel.Get<CartViewFloatingPanel>(FloatingPanelIdentity.LIBRARIES_MOTION_LIBRARY_CART_PANEL));
+        s_teamAPI.onTeamChanged += (_, _) => SetCartUserRoleData(UnityEngine.Object.FindObjectOfType<CartViewFloatingPanel>());
         FloatingPanel.onAnyPanelOpening -= FloatingPanel_onAnyPanelOpening;
         FloatingPanel.onAnyPanelOpening += FloatingPanel_onAnyPanelOpening;
         s_dashboardAPI = new DashboardAPI(rmpApi, s_teamAPI);

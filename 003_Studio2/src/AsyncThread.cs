@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Serilog;
 using UnityEngine;
 using Logger = Entities.Abstractions.Helper.Logger;
@@ -61,6 +62,19 @@ public static class AsyncThread
             }
             s_uniqueActions[key] = action;
         }
+    }
+
+    /// <summary>
+    /// Calls a handler that was added to an event after what the event tells had happened, on the next frame (once the
+    /// scene of the panel that added it is awake, as the event would have reached it), if it is still added then.
+    /// </summary>
+    public static void RunOnMainThreadIfStillAdded(Func<Delegate> handlers, Delegate handler, Action call)
+    {
+        RunOnMainThread(() =>
+        {
+            if (handlers()?.GetInvocationList().Contains(handler) == true)
+                call();
+        });
     }
 
     private static void EnsureRunner()

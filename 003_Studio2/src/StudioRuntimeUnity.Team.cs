@@ -45,11 +45,7 @@ public partial class StudioRuntimeUnity
             s_onTeamDataLoaded += value;
             if (s_isTeamDataLoaded)
             {
-                AsyncThread.RunOnMainThread(() =>
-                {
-                    if (s_onTeamDataLoaded?.GetInvocationList().Contains(value) == true)
-                        value(null, EventArgs.Empty);
-                });
+                AsyncThread.RunOnMainThreadIfStillAdded(() => s_onTeamDataLoaded, value, () => value(null, EventArgs.Empty));
             }
         }
         remove => s_onTeamDataLoaded -= value;

@@ -35,11 +35,7 @@ namespace JalvorixSession
                 _onTeamLibraryDataUpdated += value;
                 if (_isTeamLibraryLoaded)
                 {
-                    AsyncThread.RunOnMainThread(() =>
-                    {
-                        if (_onTeamLibraryDataUpdated?.GetInvocationList().Contains(value) == true)
-                            value(this, EventArgs.Empty);
-                    });
+                    AsyncThread.RunOnMainThreadIfStillAdded(() => _onTeamLibraryDataUpdated, value, () => value(this, EventArgs.Empty));
                 }
             }
             remove => _onTeamLibraryDataUpdated -= value;

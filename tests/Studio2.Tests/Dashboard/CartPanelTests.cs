@@ -27,6 +27,14 @@ namespace Studio2.Tests.Dashboard
         // the button buy on the second click, a purchase the backend refuses (the balance spent meanwhile) is shown as an
         // error. In a team where the user is a member, the button stays off and its tooltip names the role. Clicks come in
         // frames, so the purchase resumes on the main thread and the bought state is always reached.
+        /// <summary>A team switch as the header's team list makes it, in a frame, the frames going on until the team is loaded.</summary>
+        private static void SwitchTeam(TeamId teamId)
+        {
+            Task switching = null;
+            UnityHost.InFrame(() => switching = StudioRuntimeUnity.RequestTeamChange(teamId));
+            RunFramesUntil(() => switching.IsCompleted);
+        }
+
         [Fact]
         public async Task TheCartShowsTotalAgainstBalanceAndIsBoughtOnTheSecondClickOnlyByARoleAllowedToSpend()
         {
@@ -77,7 +85,7 @@ namespace Studio2.Tests.Dashboard
 
                 var teamId = StudioRuntimeUnity.selectedTeamId.Value;
                 backend.Library.SetTeamBalance(teamId, 30);
-                await StudioRuntimeUnity.RequestTeamChange(StudioRuntimeUnity.selectedTeamId);
+                SwitchTeam(StudioRuntimeUnity.selectedTeamId);
                 RunFramesUntil(() => cart.TeamBalanceString == "$30" && balanceColour.color == Color.green && purchase.interactable);
                 Assert.Null(cart.UseTeamBalanceTooltipText);
                 backend.Library.SetTeamBalance(teamId, 5);
@@ -96,7 +104,7 @@ namespace Studio2.Tests.Dashboard
                 var team = backend.Teams.CreateTeam("Studio B");
                 backend.Teams.AddTeamMember(team.id, TeamBackendFixture.LOCAL_USER_ID, "member");
                 backend.Library.SetTeamBalance(team.id, 100);
-                await StudioRuntimeUnity.RequestTeamChange(new TeamId(team.id));
+                SwitchTeam(new TeamId(team.id));
                 await library.AddAssetToCartAsync((await library.SearchMotionLibraryAsync("salsa")).assets.Single());
                 cart.CloseFloatingPanel();
                 cart.OpenFloatingPanel();

@@ -27,11 +27,7 @@ namespace StudioRuntimes.Login
                 _onUserLoginSuccess += value;
                 if (isSignedIn)
                 {
-                    AsyncThread.RunOnMainThread(() =>
-                    {
-                        if (_onUserLoginSuccess?.GetInvocationList().Contains(value) == true)
-                            value(this, EventArgs.Empty);
-                    });
+                    AsyncThread.RunOnMainThreadIfStillAdded(() => _onUserLoginSuccess, value, () => value(this, EventArgs.Empty));
                 }
             }
             remove => _onUserLoginSuccess -= value;

@@ -27,11 +27,7 @@ namespace StudioRuntimes.FileAPI.Team
                 _onTeamChanged += value;
                 if (selectedTeam != null)
                 {
-                    AsyncThread.RunOnMainThread(() =>
-                    {
-                        if (_onTeamChanged?.GetInvocationList().Contains(value) == true)
-                            value(this, new TeamChangedEventArgs(selectedTeam));
-                    });
+                    AsyncThread.RunOnMainThreadIfStillAdded(() => _onTeamChanged, value, () => value(this, new TeamChangedEventArgs(selectedTeam)));
                 }
             }
             remove => _onTeamChanged -= value;

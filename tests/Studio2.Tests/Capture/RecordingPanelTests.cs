@@ -44,6 +44,20 @@ namespace Studio2.Tests.Capture
     [Collection(TelemetryCollection.NAME)]
     public class RecordingPanelTests
     {
+        /// <summary>The recording panel as its scene holds it: with its countdown text, its timer and the calibration recommendation's hook.</summary>
+        internal static RecordingPanel AddRecordingPanel(GameObject inactive)
+        {
+            var panel = inactive.AddComponent<RecordingPanel>();
+            var timer = inactive.AddComponent<LocalTimer>();
+            timer.currentTimeText = inactive.AddComponent<TextMeshProUGUI>();
+            UnityHost.SetField(panel, "countdownText", inactive.AddComponent<TextMeshProUGUI>());
+            UnityHost.SetField(panel, "recordingTimer", timer);
+            var calibrationHook = inactive.AddComponent<FloatingPanelHookOnRequest>();
+            UnityHost.SetField(calibrationHook, "panelIdentity", FloatingPanelIdentity.RECORDING_VIEW_CALIBRATION_RECOMMENDATION);
+            UnityHost.SetField(panel, "calibrationPanelHook", calibrationHook);
+            return panel;
+        }
+
         [Fact]
         public async Task E2_toggle_record_counts_down_records_the_streamed_frames_and_stops_into_a_new_clip_and_an_empty_take_is_refused()
         {
@@ -79,14 +93,7 @@ namespace Studio2.Tests.Capture
             root.AddComponent<UserRatingPanel>();
             var errors = root.AddComponent<ErrorPopupPanel>();
             var panelObject = UnityHost.NewInactive("RecordingPanel");
-            var panel = panelObject.AddComponent<RecordingPanel>();
-            var timer = panelObject.AddComponent<LocalTimer>();
-            timer.currentTimeText = panelObject.AddComponent<TextMeshProUGUI>();
-            UnityHost.SetField(panel, "countdownText", panelObject.AddComponent<TextMeshProUGUI>());
-            UnityHost.SetField(panel, "recordingTimer", timer);
-            var calibrationHook = panelObject.AddComponent<FloatingPanelHookOnRequest>();
-            UnityHost.SetField(calibrationHook, "panelIdentity", FloatingPanelIdentity.RECORDING_VIEW_CALIBRATION_RECOMMENDATION);
-            UnityHost.SetField(panel, "calibrationPanelHook", calibrationHook);
+            var panel = AddRecordingPanel(panelObject);
             panelObject.SetActive(true);
 
             var scene = StudioRuntimeUnity.sceneManager.OpenScene(new SceneId("e2-" + Guid.NewGuid()), new ProjectId("p"), "E2");

@@ -44,10 +44,10 @@ namespace Jalvorix.Smartsuit.Studio
         public bool IsVisible { get; private set; }
 
         public event EventHandler onPanelOpen;
+        public event EventHandler onPanelClose;
 
         /// <summary>Raised with any panel that is opening, before its own open hook: the program hands it what it shows.</summary>
         public static event EventHandler onAnyPanelOpening;
-        public event EventHandler onPanelClose;
 
         /// <summary>True while a blocking panel is open.</summary>
         public static bool IsBlockingPanelOpen

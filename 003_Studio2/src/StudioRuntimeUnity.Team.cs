@@ -17,6 +17,7 @@ using JalvorixSession;
 using JalvorixSession.Interfaces;
 using JalvorixSession.models;
 using Studio2.Scripts.DependencyInjection;
+using Studio2.Scripts.FilteredEventLists;
 using StudioRuntimes.Analytics;
 using StudioRuntimes.FileAPI.Dashboard;
 using StudioRuntimes.FileAPI.Team;
@@ -73,7 +74,8 @@ public partial class StudioRuntimeUnity
 
     /// <summary>
     /// Creates the team services against the environment's backend APIs and registers them for injection. The
-    /// sign-in service signs in the local user the settings name ("LocalUser.*"); usage events go through the public API.
+    /// sign-in service signs in the local user the settings name ("LocalUser.*"), whom the list rules are then told; usage
+    /// events go through the public API.
     /// </summary>
     public static void InitializeTeamServices(AuthEnvironment environment, ISettings settings, IPublicApi publicApi)
     {
@@ -89,6 +91,7 @@ public partial class StudioRuntimeUnity
             settings.GetValue("LocalUser.FamilyName", "User"));
 
         s_loginAPI = new LoginAPI(identityProvider, rmpApi, motionLibraryApi);
+        s_loginAPI.onUserLoginSuccess += (_, _) => FilteredEventListRuleManager.UpdateUser(activeUser);
         s_teamAPI = new TeamAPI(rmpApi, s_loginAPI);
         s_teamAPI.onTeamChanged += (_, e) => StudioUIManager.config.selectedTeam.Value = e.Team;
         s_teamAPI.onTeamChanged += (_, _) => SetCartUserRoleData(UnityEngine.Object.FindObjectOfType<CartViewFloatingPanel>());

@@ -1,9 +1,12 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Entities.Abstractions.Generics;
 using GarmeDor;
 using GarmeDor.models;
 using GarmeDor.models.ValueObjects;
+using JalvorixSession.models;
 using Newtonsoft.Json.Linq;
+using Studio2.Scripts.FilteredEventLists;
 using Xunit;
 
 namespace Studio2.Tests.Team
@@ -36,6 +39,22 @@ namespace Studio2.Tests.Team
             await StudioRuntimeUnity.RequestTeamChange(StudioRuntimeUnity.selectedTeamId);
             Assert.Equal(copy.scene_id, dashboard.dashboardData.scenes.Single().scene_id);
             Assert.Same(dashboard.dashboardData.scenes.Single(), dashboard.GetSceneFromId(project.project_id, copy.scene_id));
+        }
+
+        // B5/C5: the shared collaborators rule, as a list view takes it by its rule type, knows the user the sign-in signed
+        // in: listed first and so kept within its five, ahead of members whose names sort before.
+        [Fact]
+        public async Task TheCollaboratorsListShowsTheSignedInUserFirst()
+        {
+            using var backend = new TeamBackendFixture();
+            await backend.SignIn();
+            var members = new EventList<StudioUser>(new[] { "Aaron", "Abel", "Abigail", "Ace", "Achim" }
+                .Select(name => new StudioUser { userId = new UserId("user-" + name), given_name = name })
+                .Append(new StudioUser { userId = new UserId(TeamBackendFixture.LOCAL_USER_ID), given_name = "Ada", family_name = "Lovelace" }));
+
+            var collaborators = new FilteredReadOnlyEventList(FilteredEventListRuleManager.filterRules[RuleType.DashboardTeamCollaborators], members);
+
+            Assert.Equal(new[] { "Ada Lovelace", "Aaron", "Abel", "Abigail", "Ace" }, collaborators.Cast<StudioUser>().Select(user => user.displayName));
         }
 
         [Fact]

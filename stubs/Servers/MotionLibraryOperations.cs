@@ -1,8 +1,8 @@
 // Part of the backend stand-in (the Jalvorix AppSync GraphQL APIs): the motion-library API, and Algolia's query route
 // for its search indices: publishers,
 // assets, team carts, checkout against the team's balance, orders and the items each team owns. Assets, publishers
-// and balances come only from a test's own calls (AddOrganization, AddMotionAsset, SetTeamBalance); a team starts with
-// no balance and owns nothing.
+// and balances come only from a test's own calls (AddOrganization, AddMotionAsset, SetTeamBalance, TopUpTeamAccount,
+// which the team's onTopUpTeamAccount subscriptions receive); a team starts with no balance and owns nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,6 +60,16 @@ namespace Stubs.Servers
             }
         }
 
+        /// <summary>
+        /// Tops the team's balance up as the account website's payment does (a test's own call), through the mutation
+        /// topUpTeamAccount, so that the subscriptions onTopUpTeamAccount of the team receive it.
+        /// </summary>
+        public void TopUpTeamAccount(string teamId, float amountUsd)
+        {
+            _server.Execute("mutation($team_id: ID!, $amount_usd: Float!) { topUpTeamAccount(team_id: $team_id, amount_usd: $amount_usd) { new_balance_usd } }",
+                new JObject { ["team_id"] = teamId, ["amount_usd"] = amountUsd });
+        }
+
         public void Register(BackendServer server)
         {
             _server = server;
@@ -73,6 +83,8 @@ namespace Stubs.Servers
             server.Mutation("removeCartItem", Handler((args, userId) => RemoveCartItems(UserCart(args, userId), args["product_id"].ToString())));
             server.Mutation("emptyCart", Handler((args, userId) => RemoveCartItems(UserCart(args, userId), null)));
             server.Mutation("checkoutV2", Handler((args, userId) => Checkout((JObject)args["input"], userId)));
+            server.Mutation("topUpTeamAccount", request => TopUp(request.Arguments));
+            server.Subscription("onTopUpTeamAccount", "topUpTeamAccount");
             server.Route("/1/indexes/", (path, body) => Search(Uri.UnescapeDataString(path.Split('/')[3]), body));
         }
 
@@ -225,6 +237,22 @@ namespace Stubs.Servers
                 line.Remove();
             }
             return cart;
+        }
+
+        /// <summary>The top-up paid in and the team's new balance; the team's id beside them, which the subscriptions filter on.</summary>
+        private JObject TopUp(JObject args)
+        {
+            lock (Teams.Lock)
+            {
+                var team = Teams.GetTeam(args["team_id"].ToString());
+                team.balance += (float)args["amount_usd"];
+                return new JObject
+                {
+                    ["team_id"] = team.id,
+                    ["top_up"] = new JObject { ["team_id"] = team.id, ["amount_usd"] = args["amount_usd"], ["status"] = "succeeded", ["created_at"] = DateTime.UtcNow },
+                    ["new_balance_usd"] = team.balance
+                };
+            }
         }
 
         /// <summary>Buys the cart's items the team does not own yet, paid from the team's balance; refused if it is short.</summary>

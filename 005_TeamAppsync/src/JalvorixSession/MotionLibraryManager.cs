@@ -41,6 +41,7 @@ namespace JalvorixSession
             remove => _onTeamLibraryDataUpdated -= value;
         }
 
+        /// <summary>Raised on the main thread when the selected team's balance has been topped up (the API's top-up subscription).</summary>
         public event EventHandler onTeamBalanceTopUp;
         public event EventHandler<List<MotionLibraryAssetViewData>> onTeamPurchaseCompleted;
         public event EventHandler onSearchResultsReturned;
@@ -62,7 +63,9 @@ namespace JalvorixSession
 
         public async Task InitializeAndLoad(TeamId teamId, IProgress<float> progressor)
         {
+            _api.UnsubscribeToTeamBalanceTopUp(_teamId);
             _teamId = teamId;
+            _ = _api.SubscribeToTeamBalanceTopUp(teamId, () => AsyncThread.RunOnMainThread(() => onTeamBalanceTopUp?.Invoke(this, EventArgs.Empty)));
             _organizations = await _api.ListOrganizations();
             progressor?.Report(0.25f);
             await LoadEntitlements();

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using GarmeDor.models;
@@ -63,6 +64,16 @@ namespace GarmeDor
         public Task<RmpOrder> Checkout(string cartId, TeamId teamId)
         {
             return MutateField<RmpOrder>(MotionLibrarySchema.Mutations.CheckoutV2, "checkoutV2", new { input = new { cart_id = cartId, team_id = teamId } });
+        }
+
+        public Task<bool> SubscribeToTeamBalanceTopUp(TeamId teamId, Action handler)
+        {
+            return Subscribe<object>(MotionLibrarySchema.Subscriptions.OnTeamBalanceTopUp(teamId), _ => handler());
+        }
+
+        public void UnsubscribeToTeamBalanceTopUp(TeamId teamId)
+        {
+            Unsubscribe(MotionLibrarySchema.Subscriptions.OnTeamBalanceTopUp(teamId));
         }
     }
 }

@@ -23,8 +23,8 @@ namespace Studio2.Tests.Dashboard
     public class CartPanelTests
     {
         // B6: the cart panel, in a scene loaded after the sign-in (told the user's role when it opens), lists the cart with its total against the team's balance (the
-        // balance text in the error colour while it does not cover the total, the purchase button off); the owner's role lets
-        // the button buy on the second click, a purchase the backend refuses (the balance spent meanwhile) is shown as an
+        // balance text in the error colour while it does not cover the total, the purchase button off); a top-up made on the
+        // backend reaches the open cart through the team's subscription; the owner's role lets the button buy on the second click, a purchase the backend refuses (the balance spent meanwhile) is shown as an
         // error. In a team where the user is a member, the button stays off and its tooltip names the role. Clicks come in
         // frames, so the purchase resumes on the main thread and the bought state is always reached.
         /// <summary>A team switch as the header's team list makes it, in a frame, the frames going on until the team is loaded.</summary>
@@ -84,8 +84,8 @@ namespace Studio2.Tests.Dashboard
                 Assert.False(purchase.interactable);
 
                 var teamId = StudioRuntimeUnity.selectedTeamId.Value;
-                backend.Library.SetTeamBalance(teamId, 30);
-                SwitchTeam(StudioRuntimeUnity.selectedTeamId);
+                RunFramesUntil(() => backend.Server.SubscriberCount("onTopUpTeamAccount") == 1);
+                backend.Library.TopUpTeamAccount(teamId, 30);
                 RunFramesUntil(() => cart.TeamBalanceString == "$30" && balanceColour.color == Color.green && purchase.interactable);
                 Assert.Null(cart.UseTeamBalanceTooltipText);
                 backend.Library.SetTeamBalance(teamId, 5);

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.UI.DashboardView.UI;
 using GarmeDor.models.ValueObjects;
-using Newtonsoft.Json.Linq;
 using Studio2.Scripts.Managers.ShortcutsManager;
 using Studio2.Scripts.UI.MessageBox;
 using Studio2.Scripts.Views.DashboardView.UI.NewDashboard;
@@ -29,6 +28,7 @@ namespace Studio2.Tests.Dashboard
             public CreateUpdateDashboardAssetPanel AssetPanel { get; }
             public TMP_InputField NameInput { get; }
             public ConfirmationDialogPanel Confirmation { get; }
+            private readonly Transform _prefabs;
 
             public DashboardScene()
             {
@@ -43,7 +43,16 @@ namespace Studio2.Tests.Dashboard
                 Confirmation.gameObject.SetActive(true);
                 Dashboard = UnityHost.NewInactive("DashboardPanel", Root.transform).AddComponent<DashboardPanelManager>();
                 Dashboard.gameObject.SetActive(true);
+                _prefabs = UnityHost.NewInactive("Prefabs", Root.transform).transform;
                 Root.SetActive(true);
+            }
+
+            /// <summary>A prefab of a list's entries, kept in an inactive holder of the canvas: its components wake in the copies.</summary>
+            public GameObject NewPrefab(string name)
+            {
+                var prefab = new GameObject(name);
+                prefab.transform.SetParent(_prefabs, false);
+                return prefab;
             }
 
             public void TypeNameAndSubmit(string name)
@@ -132,10 +141,7 @@ namespace Studio2.Tests.Dashboard
             var team = backend.Teams.CreateTeam("Studio B");
             backend.Teams.AddTeamMember(team.id, TeamBackendFixture.LOCAL_USER_ID, "creator");
             backend.Teams.AddTeamMember(team.id, "user-grace", "owner", "grace@example.org", "Grace", "Hopper");
-            var project = backend.ExecuteAs("user-grace", "mutation($team_id: ID!, $name: String!) { createProject(team_id: $team_id, name: $name) { project_id } }",
-                new JObject { ["team_id"] = team.id, ["name"] = "Grace's project" });
-            backend.ExecuteAs("user-grace", "mutation($team_id: ID!, $project_id: ID!, $name: String!) { createScene(team_id: $team_id, project_id: $project_id, name: $name) { scene_id } }",
-                new JObject { ["team_id"] = team.id, ["project_id"] = (string)project["data"]["createProject"]["project_id"], ["name"] = "Dance" });
+            DashboardSceneTileTests.CreateProjectWithScene(backend, "user-grace", team.id, "Grace's project", "Dance");
             await StudioRuntimeUnity.RequestTeamChange(new TeamId(team.id));
             var gracesScene = StudioRuntimeUnity.dashboardAPI.dashboardData.scenes.Single();
 

@@ -26,7 +26,9 @@ namespace Studio2.Scripts.FilteredEventLists.Rules
 
         public override IEnumerable<RmpScene> FilterList(IEnumerable<RmpScene> listToFilter)
         {
-            return listToFilter.Where(x => !x.is_deleted && (!StudioRuntimeUnity.playerPrefs.showOwnScenesOnly.Value || x.created_by == _studioUser?.userId));
+            var selectedProject = StudioUIManager.config.selectedProject.Value;
+            return listToFilter.Where(x => !x.is_deleted && (!StudioRuntimeUnity.playerPrefs.showOwnScenesOnly.Value || x.created_by == _studioUser?.userId))
+                .Where(x => selectedProject == null || x.project_id == selectedProject.project_id);
         }
 
         public override IEnumerable<RmpScene> SortList(IEnumerable<RmpScene> listToSort)

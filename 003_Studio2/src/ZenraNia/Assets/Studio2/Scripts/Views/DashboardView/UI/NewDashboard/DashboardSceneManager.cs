@@ -52,6 +52,7 @@ namespace Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard
             SetFilterRule(_projectScenesRule);
             StudioUIManager.onSceneThumbnailUpdated += StudioUIManager_onSceneThumbnailUpdated;
             StudioRuntimeUnity.playerPrefs.showOwnScenesOnly.onValueChanged += ShowOwnScenesOnly_onValueChanged;
+            StudioUIManager.config.selectedProject.onValueChanged += SelectedProject_onValueChanged;
             
             _limitActiveChildren = new LimitActiveChildrenInViewport(gameObject, prefabSource,
                 container, _projectScenesRule);
@@ -63,6 +64,7 @@ namespace Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard
             base.OnDestroy();
             StudioUIManager.onSceneThumbnailUpdated -= StudioUIManager_onSceneThumbnailUpdated;
             StudioRuntimeUnity.playerPrefs.showOwnScenesOnly.onValueChanged -= ShowOwnScenesOnly_onValueChanged;
+            StudioUIManager.config.selectedProject.onValueChanged -= SelectedProject_onValueChanged;
             if (_limitActiveChildren != null)
             {
                 _limitActiveChildren.onMaxVisibleChildrenChanged -= LimitActiveChildren_onMaxVisibleChildrenChanged;
@@ -113,6 +115,11 @@ namespace Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard
         }
 
         void ShowOwnScenesOnly_onValueChanged(object sender, bool e)
+        {
+            FilterDataSource();
+        }
+
+        void SelectedProject_onValueChanged(object sender, RmpProject e)
         {
             FilterDataSource();
         }

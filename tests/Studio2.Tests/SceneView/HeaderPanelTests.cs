@@ -5,6 +5,7 @@ using Assets.Studio2.Scripts.Views.DeviceManagerView;
 using Assets.Studio2.Scripts.Views.DeviceManagerView.Panels;
 using Assets.Studio2.Scripts.Views.HeaderView;
 using Assets.Studio2.Scripts.Views.SceneView;
+using Assets.Studio2.Scripts.Views.SceneView.UI.StudioSettings;
 using DeviceSimulators;
 using Entities;
 using Entities.Animation;
@@ -15,13 +16,17 @@ using Jalvorix.Smartsuit.Studio;
 using Assets.Studio2.Scripts.Views.UI.DashboardView.UI;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using Studio2.Scripts.Managers;
+using Studio2.Scripts.UI;
 using Studio2.Scripts.Views.ContextMenuView;
 using Studio2.Scripts.Views.HeaderView;
+using Studio2.Tests.Actors;
 using Studio2.Tests.Dashboard;
+using Studio2.Tests.Preferences;
 using Studio2.Tests.Team;
 using Studio2.Tests.UI;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -39,6 +44,16 @@ namespace Studio2.Tests.SceneView
 
         private static void Click(RightClickContextMenu menu, string name) => menu.ClickMenuItem(menu.MenuItems.Single(x => x.Name == name));
 
+        /// <summary>The header as its scene holds it, with its home and scene menus.</summary>
+        private static HeaderPanel AddHeader(GameObject root, out RightClickContextMenu sceneMenu)
+        {
+            sceneMenu = root.AddComponent<RightClickContextMenu>();
+            var header = root.AddComponent<HeaderPanel>();
+            UnityHost.SetField(header, "homeContextMenu", root.AddComponent<RightClickContextMenu>());
+            UnityHost.SetField(header, "activeSceneContextMenu", sceneMenu);
+            return header;
+        }
+
         // D7: the header names the opened scene's project and scene (and the open clip), its scene menu navigates, renames the scene
         // on the backend (the breadcrumb follows) and closes the scene;
         // the device button follows a suit connecting and tells of it in a toaster.
@@ -48,10 +63,7 @@ namespace Studio2.Tests.SceneView
             await using var host = new SceneOutlinerHost();
             await host.Start();
             var root = UnityHost.NewInactive("Header");
-            var sceneMenu = root.AddComponent<RightClickContextMenu>();
-            var header = root.AddComponent<HeaderPanel>();
-            UnityHost.SetField(header, "homeContextMenu", root.AddComponent<RightClickContextMenu>());
-            UnityHost.SetField(header, "activeSceneContextMenu", sceneMenu);
+            var header = AddHeader(root, out var sceneMenu);
             var deviceManager = root.AddComponent<DeviceManagerFloatingPanel>();
             UnityHost.SetField(deviceManager, "_panels", new SerializedDictionary<DevicePropertiesPanelView, DeviceManagerBasePanel>());
             var devicesListHook = root.AddComponent<FloatingPanelHookOnRequest>();
@@ -127,6 +139,55 @@ namespace Studio2.Tests.SceneView
             }
             finally
             {
+                Object.DestroyImmediate(root);
+            }
+        }
+
+        // D7/A2: the header's settings button opens the studio settings; a Command API key typed there is saved at once, so
+        // the next start reads it from the prefs file, and the setting's reset button puts the default back (saved too).
+        [Fact]
+        public async Task D7_SettingsButtonOpensTheStudioSettings_AChangedKeyIsKeptAtTheNextStart_AndItsResetRestoresTheDefault()
+        {
+            using var folder = new PrefsFolder();
+            StudioRuntimeUnity.LoadPlayerPrefs();
+            await using var host = new ActorSceneHost();
+            await host.Start();
+            var root = UnityHost.NewInactive("Header");
+            var header = AddHeader(root, out _);
+            var settingsButton = root.AddComponent<Button>();
+            var settings = UnityHost.NewInactive("StudioSettings");
+            var panel = settings.AddComponent<StudioSettingsFloatingPanel>();
+            var keyInput = UnityHost.NewInactive("CommandApiKey", settings.transform).AddComponent<TMP_InputField>();
+            keyInput.gameObject.AddComponent<UIPropertyBehaviourInputFieldTextMeshPro>().path = nameof(panel.CommandApiKey);
+            var resetKey = UnityHost.NewInactive("ResetCommandApiKey", settings.transform).AddComponent<UIMethodEnumBehaviourButton>();
+            resetKey.path = nameof(panel.ResetSettingToDefault);
+            resetKey.valueType = typeof(StudioSettingsEnum).FullName;
+            resetKey.value = nameof(StudioSettingsEnum.COMMAND_API_KEY);
+            keyInput.gameObject.SetActive(true);
+            resetKey.gameObject.SetActive(true);
+            settings.SetActive(true);
+            root.SetActive(true);
+            settingsButton.onClick.AddListener(header.OpenStudioSettings);   // the controls' bindings in the scene
+            keyInput.onEndEdit.AddListener(panel.SetCommandApiKey);
+            try
+            {
+                UnityHost.InFrame(settingsButton.onClick.Invoke);
+                Assert.True(panel.IsVisible);
+                Assert.Equal(StudioSettingsOptions.DEFAULT_COMMAND_API_KEY, keyInput.text);
+
+                UnityHost.InFrame(() => { keyInput.OnSelect(null); keyInput.text = "s3cret"; keyInput.OnDeselect(null); });
+                StudioRuntimeUnity.LoadPlayerPrefs();   // the next start
+                Assert.Equal("s3cret", StudioRuntimeUnity.playerPrefs.studioSettingsOptions.commandApiKey.Value);
+
+                UnityHost.InFrame(resetKey.button.onClick.Invoke);
+                UnityPlayerLoop.RunFrame(0.02f);
+                Assert.Equal(StudioSettingsOptions.DEFAULT_COMMAND_API_KEY, keyInput.text);
+                StudioRuntimeUnity.LoadPlayerPrefs();
+                Assert.True(StudioRuntimeUnity.playerPrefs.studioSettingsOptions.AreDefaultSettings());
+            }
+            finally
+            {
+                Object.DestroyImmediate(settings);
                 Object.DestroyImmediate(root);
             }
         }

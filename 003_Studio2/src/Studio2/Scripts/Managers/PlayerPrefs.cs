@@ -479,7 +479,7 @@ namespace Studio2.Scripts.Managers
             Save.Invoke();
         }
 
-        private void ResetSettingToDefault(StudioSettingsEnum setting)
+        public void ResetSettingToDefault(StudioSettingsEnum setting)
         {
             switch (setting)
             {

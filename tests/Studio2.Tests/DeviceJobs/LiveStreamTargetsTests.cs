@@ -5,8 +5,10 @@ using Assets.Studio2.Scripts.Views.LiveStreamingView.UI;
 using Assets.Studio2.Scripts.Views.UI.LiveStreamingView;
 using Studio.LiveStreamFrames.Structs;
 using Studio2.Scripts.DependencyInjection;
+using Studio2.Scripts.UI;
 using Studio2.Tests.Preferences;
 using Studio2.Tests.UI;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -106,17 +108,9 @@ namespace Studio2.Tests.DeviceJobs
             StudioRuntimeUnity.LoadPlayerPrefs();
             DependencySolver.Register(StudioInjectionKey.IMixPanelTrackingManager, new StudioMixPanelTrackingManagerDummy());
             LiveStreamingItem blender = StudioRuntimeUnity.playerPrefs.liveForwardItems.Single(x => x.target == LiveStreamingTarget.Blender);
-            GameObject prefab = UnityHost.NewInactive("ConnectionRowPrefab");
-            UnityHost.SetField(prefab.AddComponent<LiveStreamingConnectionEntry>(), "dataFormatDropdownField", prefab.AddComponent<GenericDropdownField>());
-            prefab.SetActive(true);
-            GameObject popupObject = UnityHost.NewInactive("ConnectionsPopup");
-            GameObject list = UnityHost.NewInactive("Connections", popupObject.transform);
-            var manager = list.AddComponent<LiveStreamingConnectionsManager>();
-            UnityHost.SetField(manager, "prefabSource", prefab);
-            list.SetActive(true);
-            var popup = popupObject.AddComponent<LiveStreamingTargetConnectionsPanel>();
-            UnityHost.SetField(popup, "liveStreamingConnectionsManager", manager);
-            popupObject.SetActive(true);
+            var view = new GameObject("LiveStreamingView");
+            LiveStreamingTargetConnectionsPanel popup = HostConnectionsPopup(view.transform);
+            GameObject list = popup.gameObject.GetComponentInChildren<LiveStreamingConnectionsManager>().gameObject;
             popup.SetEntryData(blender);
             popup.OpenFloatingPanel();
 
@@ -131,8 +125,62 @@ namespace Studio2.Tests.DeviceJobs
             Assert.Equal(2, list.GetComponentsInChildren<LiveStreamingConnectionEntry>().Length);
             StudioRuntimeUnity.LoadPlayerPrefs();
             Assert.Equal(2, StudioRuntimeUnity.playerPrefs.liveForwardItems.Single(x => x.target == LiveStreamingTarget.Blender).liveStreamingConnectionItems.Count);
-            Object.DestroyImmediate(popupObject);
-            Object.DestroyImmediate(prefab);
+            Object.DestroyImmediate(view);
+        }
+
+        // G6: the view lists a card per target; a card's click opens the connections popup with its target's connections,
+        // and a connection edited there shows on the card once the popup closes.
+        [Fact]
+        public void ATargetCardOpensItsConnectionsPopupAndShowsWhatWasEditedThereAfterItCloses()
+        {
+            using var folder = new PrefsFolder();
+            StudioRuntimeUnity.LoadPlayerPrefs();
+            LiveStreamingItem unreal = StudioRuntimeUnity.playerPrefs.liveForwardItems.Single(x => x.target == LiveStreamingTarget.UnrealLiveLink);
+            var view = new GameObject("LiveStreamingView");
+            LiveStreamingTargetConnectionsPanel popup = HostConnectionsPopup(view.transform);
+            GameObject cardPrefab = UnityHost.NewInactive("TargetCard", view.transform);
+            cardPrefab.AddComponent<LiveStreamingCenterPanelEntry>();
+            GameObject cardText = UnityHost.NewInactive("ConnectionsText", cardPrefab.transform);
+            cardText.AddComponent<UIPropertyBehaviourTextMeshPro>().path = nameof(LiveStreamingCenterPanelEntry.LiveForwardingTargets);
+            cardText.SetActive(true);
+            cardPrefab.SetActive(true);
+            GameObject cards = UnityHost.NewInactive("Targets", view.transform);
+            UnityHost.SetField(cards.AddComponent<LiveStreamingCenterPanelManager>(), "prefabSource", cardPrefab);
+            cards.SetActive(true);
+            UnityPlayerLoop.RunFrame(0.02f);
+
+            var shown = cards.GetComponentsInChildren<LiveStreamingCenterPanelEntry>();
+            Assert.Equal(StudioRuntimeUnity.playerPrefs.liveForwardItems.Count, shown.Length);
+            LiveStreamingCenterPanelEntry card = shown.Single(x => x.value == unreal);
+            UnityHost.InFrame(card.OpenConnectionsPanel);
+            UnityPlayerLoop.RunFrame(0.02f);
+
+            Assert.True(popup.IsVisible);
+            Assert.Equal(unreal.name, popup.PluginName);
+            LiveStreamingConnectionEntry row = popup.GetComponentsInChildren<LiveStreamingConnectionEntry>().Single();
+            Assert.Same(unreal.liveStreamingConnectionItems.Single(), row.value);
+            UnityHost.InFrame(() => { row.SetIp("192.168.1.30"); row.ToggleIsIncluded(); });
+            UnityHost.InFrame(popup.CloseFloatingPanel);
+            UnityPlayerLoop.RunFrame(0.02f);
+            Assert.Equal("192.168.1.30:14043", card.gameObject.GetComponentInChildren<TextMeshProUGUI>().text);
+            Object.DestroyImmediate(view);
+        }
+
+        /// <summary>The target connections popup as its scene holds it: its list makes a row per connection from a row prefab.</summary>
+        private static LiveStreamingTargetConnectionsPanel HostConnectionsPopup(Transform view)
+        {
+            GameObject prefab = UnityHost.NewInactive("ConnectionRowPrefab", view);
+            UnityHost.SetField(prefab.AddComponent<LiveStreamingConnectionEntry>(), "dataFormatDropdownField", prefab.AddComponent<GenericDropdownField>());
+            prefab.SetActive(true);
+            GameObject popupObject = UnityHost.NewInactive("ConnectionsPopup", view);
+            GameObject list = UnityHost.NewInactive("Connections", popupObject.transform);
+            var manager = list.AddComponent<LiveStreamingConnectionsManager>();
+            UnityHost.SetField(manager, "prefabSource", prefab);
+            list.SetActive(true);
+            var popup = popupObject.AddComponent<LiveStreamingTargetConnectionsPanel>();
+            UnityHost.SetField(popup, "liveStreamingConnectionsManager", manager);
+            popupObject.SetActive(true);
+            return popup;
         }
 
         [Fact]

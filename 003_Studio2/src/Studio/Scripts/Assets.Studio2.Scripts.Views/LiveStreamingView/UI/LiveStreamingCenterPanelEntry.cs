@@ -1,4 +1,6 @@
+using System;
 using System.Collections;
+using Jalvorix.Smartsuit.Studio;
 using Studio.LiveStreamFrames.Structs;
 using UnityEngine;
 
@@ -29,6 +31,22 @@ namespace Assets.Studio2.Scripts.Views.LiveStreamingView.UI
             base.OnEntryDestroyed();
             StudioUIManager.config.liveForwardItems.onObjectAdded -= LiveForwardItems_onObjectAdded;
             StudioUIManager.config.liveForwardItems.onObjectRemoved -= LiveForwardItems_onObjectRemoved;
+        }
+
+        /// <summary>The card's button: opens the connections popup with this card's target.</summary>
+        public void OpenConnectionsPanel()
+        {
+            var panel = FloatingPanel.Get<LiveStreamingTargetConnectionsPanel>(FloatingPanelIdentity.LIVE_STREAM_POPUP_SETTINGS_PANEL);
+            panel.SetEntryData(value);
+            panel.onPanelClose += ConnectionsPanel_onPanelClose;
+            panel.OpenFloatingPanel();
+        }
+
+        private void ConnectionsPanel_onPanelClose(object sender, EventArgs e)
+        {
+            ((FloatingPanel)sender).onPanelClose -= ConnectionsPanel_onPanelClose;
+            LiveForwardingTargets = StudioUIManager.config.GetTextForLiveStreamingItem(value);
+            RaiseOnValueChanged();
         }
 
         private void LiveForwardItems_onObjectAdded(object sender, object e)

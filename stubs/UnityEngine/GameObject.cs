@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.GameObject (UnityEngine.CoreModule): components, active state, lookups.
+// Stand-in for Unity's UnityEngine.GameObject (UnityEngine.CoreModule): components, active state, lookups, messages.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -77,6 +77,9 @@ namespace UnityEngine
         }
 
         internal void SetActiveWithoutNotify(bool value) => activeSelfValue = value;
+
+        /// <summary>Calls the message on the object's active behaviours, as Unity does (e.g. OnMouseDown on a clicked collider's object).</summary>
+        public void SendMessage(string methodName) => UnityPlayerLoop.SendToGameObject(this, methodName);
 
         internal void ReplaceTransform(Transform t)
         {

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.UI.DragAndDrop;
+using Assets.Studio2.Scripts.Views.Entities3DView;
 using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.SceneOutliner;
 using DeviceSimulators;
@@ -14,6 +15,7 @@ using Entities.Persistence;
 using Entities.Pipeline;
 using EntityTypes.Enums;
 using Studio2.Tests.Team;
+using Studio2.Tests.UI;
 using UnityEngine;
 using Xunit;
 
@@ -52,9 +54,10 @@ namespace Studio2.Tests.SceneView
             return coil;
         }
 
-        // D1: a loaded scene fills one row per kind under its section, its saved suit (still paired) and Coil Pro going live when they connect; a row renames its entity; a clip dropped on a folder moves into it.
+        // D1: a loaded scene fills one row per kind under its section, its saved suit (still paired) and Coil Pro going live when they connect; a click on an actor
+        // in the 3D view selects its row and the suit's row dropped on it there pairs the suit with it; a row renames its entity; a clip dropped on a folder moves into it.
         [Fact]
-        public async Task D1_LoadedSceneFillsEachSection_RenameRenamesTheActor_ClipDroppedOnFolderMovesIntoIt()
+        public async Task D1_LoadedSceneFillsEachSection_ActorIn3DViewTakesClickAndDrop_RenameRenamesTheActor_ClipDroppedOnFolderMovesIntoIt()
         {
             await using var host = new SceneOutlinerHost();
             await host.Start();
@@ -75,6 +78,15 @@ namespace Studio2.Tests.SceneView
             Assert.True(((UICoilDevice)host.Sections[SceneElementType.CoilPro].Entries.Single().value).IsLive);
             Assert.Same(host.Row(SceneElementType.Actor, "Actor").value, ((UILiveInput)host.Sections[SceneElementType.LiveInput].Entries.Single().value).PairedActor);
             Assert.Empty(host.Sections[SceneElementType.Folder].Entries);
+
+            var bobRow = host.Row(SceneElementType.Actor, "Bob");
+            Assert.True(EntityVisualizer.Instance.TryGetVisualizedEntity(scene.world.RootEntities.Single(x => x.name == "Bob"), out var bob));
+            StudioUIManager.config.isHovering3DViewport.Value = true;   // the pointer is over the 3D view
+            UnityHost.InFrame(() => bob.gameObject.SendMessage("OnMouseDown"));
+            Assert.Same(bobRow.value, ScenePresenter.instance.SelectedSceneItem);
+            var suitRow = (UILiveInput)host.Sections[SceneElementType.LiveInput].Entries.Single().value;
+            UnityHost.InFrame(() => bob.GetComponent<DragAndDropReceiver3D>().ReceiveDrop(suitRow.SenderInitializationArgs));
+            await SceneOutlinerHost.RunFramesUntil(() => suitRow.PairedActor == bobRow.value);
 
             var actorRow = host.Row(SceneElementType.Actor, "Actor");
             actorRow.StartRename();

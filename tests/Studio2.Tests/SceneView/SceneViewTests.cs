@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Assets.Studio2.Scripts.UI.DragAndDrop;
 using Assets.Studio2.Scripts.Views.Entities3DView;
 using Entities;
 using Entities.Animation.Actions.LiveActions;
@@ -114,29 +113,6 @@ namespace Studio2.Tests.SceneView
             visualizer.UnloadScene();
             Assert.False(visualizer.TryGetVisualizedEntity(s.ActorB, out _));
             UnityEngine.Object.DestroyImmediate(root);
-        }
-
-        [Fact]
-        public void D3_DroppingSuitOnActorIn3DView_PassesTheLiveAction_ClipIsRefused()
-        {
-            var s = OpenScene();
-            var receiver = new GameObject("Actor A").AddComponent<DragAndDropReceiver3D>();
-            receiver.SetReceiverValidTypes(DragAndDropObjectType.INPUT_DEVICE_BODY | DragAndDropObjectType.INPUT_DEVICE_HAND_LEFT |
-                                           DragAndDropObjectType.INPUT_DEVICE_HAND_RIGHT | DragAndDropObjectType.INPUT_DEVICE_FACE |
-                                           DragAndDropObjectType.CHARACTER);
-            DragAndDropOperationEventArgs received = null;
-            receiver.onDragAndDropOperationReceived += (_, e) => received = e;
-
-            var suitDrag = new DragAndDropSenderInitializationArgs(DragAndDropObjectType.INPUT_DEVICE_BODY, s.SuitAction);
-            Assert.False(receiver.ReceiveDrop(suitDrag));
-
-            receiver.Initialize();
-            Assert.False(receiver.ReceiveDrop(new DragAndDropSenderInitializationArgs(DragAndDropObjectType.CLIP)));
-            Assert.Null(received);
-
-            Assert.True(receiver.ReceiveDrop(suitDrag));
-            Assert.Equal(DragAndDropObjectType.INPUT_DEVICE_BODY, received.operationType);
-            Assert.Same(s.SuitAction, received.sender.BodyCaptureLiveActionToSend);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Studio2.Scripts.UI.DragAndDrop;
 using Entities;
 using Entities.Animation.ClipPlayer;
 using Entities.Components.LiveInput;
@@ -57,6 +58,7 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
                 return;
             var go = new GameObject(entity.name);
             go.transform.SetParent(transform);
+            go.AddComponent<EntityMouseBehaviours>().Initialize(entity, go.AddComponent<DragAndDropReceiver3D>(), LoadedScene);   // as the entity's prefab: clicks select it, drops reach an actor
             var visualizedEntity = go.AddComponent<VisualizedEntity>();
             visualizedEntity.Initialize(entity);
             if (entity.TryGetComponent<CoilProComponent>(out _))

@@ -55,9 +55,9 @@ namespace Studio2.Tests.SceneView
         }
 
         // D1: a loaded scene fills one row per kind under its section, its saved suit (still paired) and Coil Pro going live when they connect; a click on an actor
-        // in the 3D view selects its row and the suit's row dropped on it there pairs the suit with it; a row renames its entity; a clip dropped on a folder moves into it.
+        // in the 3D view selects its row and the suit's row dropped on it there pairs the suit with it; a row renames its entity; a folder takes a clip row, not a character row.
         [Fact]
-        public async Task D1_LoadedSceneFillsEachSection_ActorIn3DViewTakesClickAndDrop_RenameRenamesTheActor_ClipDroppedOnFolderMovesIntoIt()
+        public async Task D1_LoadedSceneFillsEachSection_ActorIn3DViewTakesClickAndDrop_RenameRenamesTheActor_FolderTakesOnlyClips()
         {
             await using var host = new SceneOutlinerHost();
             await host.Start();
@@ -106,6 +106,10 @@ namespace Studio2.Tests.SceneView
             host.Sections[SceneElementType.Clip].PressAddButton();
             await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.Folder].Entries.Count == 1);
             var folder = (UIClipFolder)host.Sections[SceneElementType.Folder].Entries.Single().value;
+            var characterDrag = ((UICharacter)host.Sections[SceneElementType.Character].Entries.Single().value).SenderInitializationArgs;
+            Task characterDrop = null;
+            UnityHost.InFrame(() => characterDrop = ((SceneOutlinerInstancerClip)host.Sections[SceneElementType.Clip]).DropOnFolder(new DragAndDropOperationEventArgs(characterDrag.senderTypes, characterDrag), folder));
+            await characterDrop;   // not taken: the folder stays empty
             var clip = scene.world.animation.sceneAnimationClips.Single();
             var drag = new DragAndDropSenderInitializationArgs(DragAndDropObjectType.CLIP, clipPlayerToSend: clip);
             await ((SceneOutlinerInstancerClip)host.Sections[SceneElementType.Clip]).DropOnFolder(new DragAndDropOperationEventArgs(DragAndDropObjectType.CLIP, drag), folder);

@@ -18,9 +18,11 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutliner
             DragAndDropReceivedCallback = dragAndDropReceivedCallback;
         }
 
-        /// <summary>A clip row dropped on a folder row (or on the section itself, folder null).</summary>
+        /// <summary>A clip row dropped on a folder row (or on the section itself, folder null); other rows are not taken.</summary>
         public Task DropOnFolder(DragAndDropOperationEventArgs args, UIClipFolder folder)
         {
+            if (args.operationType != DragAndDropObjectType.CLIP)
+                return Task.CompletedTask;
             return DragAndDropReceivedCallback?.Invoke(args, folder) ?? Task.CompletedTask;
         }
 

@@ -17,6 +17,7 @@ using EntityTypes.Enums;
 using Studio2.Tests.Team;
 using Studio2.Tests.UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Studio2.Tests.SceneView
@@ -81,7 +82,8 @@ namespace Studio2.Tests.SceneView
 
             var bobRow = host.Row(SceneElementType.Actor, "Bob");
             Assert.True(EntityVisualizer.Instance.TryGetVisualizedEntity(scene.world.RootEntities.Single(x => x.name == "Bob"), out var bob));
-            StudioUIManager.config.isHovering3DViewport.Value = true;   // the pointer is over the 3D view
+            var viewport = new GameObject("3D viewport").AddComponent<Viewport3DHoverHandler>();
+            UnityHost.InFrame(() => viewport.OnPointerEnter(new PointerEventData(null)));   // the pointer enters the 3D view
             UnityHost.InFrame(() => bob.gameObject.SendMessage("OnMouseDown"));
             Assert.Same(bobRow.value, ScenePresenter.instance.SelectedSceneItem);
             var suitRow = (UILiveInput)host.Sections[SceneElementType.LiveInput].Entries.Single().value;

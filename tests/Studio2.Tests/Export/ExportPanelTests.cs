@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown;
 using Assets.Studio2.Scripts.Views.SceneView;
@@ -16,6 +17,8 @@ using Studio2.Scripts.Views.ExporterView.UI;
 using Studio2.Tests.Actors;
 using Studio2.Tests.UI;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -41,7 +44,9 @@ namespace Studio2.Tests.Export
             Directory.CreateDirectory(_folder);
             await _host.Start();                              // signed in: a personal team on the free plan
             _popups = UnityHost.NewInactive("Popups");
-            _popups.AddComponent<UserRatingPanel>();
+            var rating = _popups.AddComponent<UserRatingPanel>();  // opens after enough core actions (the prefs keep the count)
+            UnityHost.SetField(rating, "questions", new UserRatingQuestion[0]);
+            UnityHost.SetField(rating, "confirmationContainer", UnityHost.NewInactive("Confirmation", _popups.transform));
             _popups.AddComponent<ErrorPopupPanel>();
             _popups.AddComponent<GenericPaywallFloatingPanel>();
             _popups.SetActive(true);
@@ -99,9 +104,18 @@ namespace Studio2.Tests.Export
             _panel.BrowseForFolder();
         }
 
+        /// <summary>The user clicks the panel's button that calls back the given method, in a frame.</summary>
+        private void Click(UnityAction onClick)
+        {
+            var button = UnityHost.NewInactive("Button", _panelObject.transform).AddComponent<Button>();
+            button.onClick.AddListener(onClick);
+            button.gameObject.SetActive(true);
+            UnityHost.InFrame(() => button.OnSubmit(null));
+        }
+
         private void ExportAndWait()
         {
-            _panel.Export();
+            Click(_panel.Export);
             var clock = Stopwatch.StartNew();
             while (!_panel.ExportFinishedSuccess && !_panel.ExportFinishedError)
             {
@@ -129,6 +143,29 @@ namespace Studio2.Tests.Export
                 Directory.GetFiles(_folder).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal(25, ExportTests.FbxKeyCount(Path.Combine(_folder, "Walk_motion_2.fbx")));
             Assert.Equal(13, ExportTests.FbxKeyCount(Path.Combine(_folder, "Run_motion_1.fbx")));
+        }
+
+        [Fact]
+        public async Task E6_a_take_of_two_actors_exported_as_one_file_keeps_each_actors_root_and_bones_in_the_fbx_and_the_bvh_file()
+        {
+            await ChooseRecordedClips(2, ("Walk", 0.3));
+            Click(_panel.ResetOptionsToDefault);
+            ChooseFolder(_folder);
+            Click(_panel.ToggleExportAsSeparateFiles);
+            Assert.False(_panel.ExportAsSeparateFiles);
+
+            Pick("FbxFormatDropdownField", "Ascii");
+            ExportAndWait();
+            Click(_panel.ReturnToExportWindow);
+            Pick("exportFormatDropdownField", "Bvh");
+            ExportAndWait();
+
+            var skeletons = new[] { "Actor_1", "Actor_1:Hips", "Actor_2", "Actor_2:Hips" };
+            Assert.Equal(new[] { "Walk.bvh", "Walk.fbx" }, Directory.GetFiles(_folder).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(skeletons.Prepend("Actor"), Regex.Matches(File.ReadAllText(Path.Combine(_folder, "Walk.fbx")),
+                "Model::([^\"]+)").Select(m => m.Groups[1].Value));
+            Assert.Equal(skeletons, Regex.Matches(File.ReadAllText(Path.Combine(_folder, "Walk.bvh")), @"JOINT (\S+)")
+                .Select(m => m.Groups[1].Value));
         }
 
         [Fact]

@@ -50,9 +50,14 @@ namespace EntitiesExporters.Helper
             };
             var exposed = options.ToExposedEntityOptions();
 
-            foreach (var clip in clips.Where(c => c.HasClipExposedEntities(exposed) || !c.mainTarget.IsValid))
+            var exported = clips.Where(c => c.HasClipExposedEntities(exposed) || !c.mainTarget.IsValid).ToList();
+            foreach (var clip in exported)
             {
                 clip.TryGetMainTargetEntity(out var target);
+                // a take of several actors in one file: each actor under its own root, its bones named after it
+                var actorRoot = exported.Count > 1
+                    ? motion.GetOrAddBone(options, null, target, $"{target?.name}_{exported.IndexOf(clip) + 1}").Name
+                    : null;
                 foreach (var layer in clip.GetLayers())
                 {
                     foreach (var path in layer.action.baseFCurves.paths)
@@ -60,7 +65,7 @@ namespace EntitiesExporters.Helper
                         cancellationToken.ThrowIfCancellationRequested();
                         var bar = path.IndexOf('|');
                         var animatablePath = AnimatablePath.Parse(path.Substring(bar + 1));
-                        var bone = motion.GetOrAddBone(options, animatablePath.boneName, target);
+                        var bone = motion.GetOrAddBone(options, animatablePath.boneName, target, actorRoot);
                         var curve = layer.action.baseFCurves.GetBaseCurve(path);
                         if (curve is Vector3Curve positions && curve.keyCount > 0 && animatablePath.property == AnimationClip.PositionProperty)
                             bone.Positions = motion.Evaluate(positions, range.start);
@@ -91,9 +96,9 @@ namespace EntitiesExporters.Helper
             return values;
         }
 
-        private Bone GetOrAddBone(IExportOptions options, string boneName, Entity target)
+        private Bone GetOrAddBone(IExportOptions options, string boneName, Entity target, string actorRoot)
         {
-            var name = string.IsNullOrEmpty(boneName) ? RootName : ExportOptionsHelper.GetExportedBoneName(options, boneName);
+            var name = string.IsNullOrEmpty(boneName) ? actorRoot ?? RootName : GetBoneName(options, boneName, actorRoot);
             var bone = Bones.FirstOrDefault(b => b.Name == name);
             if (bone != null)
                 return bone;
@@ -102,12 +107,15 @@ namespace EntitiesExporters.Helper
             bone = new Bone
             {
                 Name = name,
-                ParentName = parent == null || parent == target ? null : ExportOptionsHelper.GetExportedBoneName(options, parent.name),
+                ParentName = parent == null || parent == target ? (name == actorRoot ? null : actorRoot) : GetBoneName(options, parent.name, actorRoot),
                 Positions = Enumerable.Repeat(Vector3.Zero, FrameCount).ToArray(),
                 Rotations = Enumerable.Repeat(Quaternion.Identity, FrameCount).ToArray()
             };
             Bones.Add(bone);
             return bone;
         }
+
+        private static string GetBoneName(IExportOptions options, string boneName, string actorRoot) =>
+            (actorRoot == null ? "" : actorRoot + ":") + ExportOptionsHelper.GetExportedBoneName(options, boneName);
     }
 }

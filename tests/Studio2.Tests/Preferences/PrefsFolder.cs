@@ -20,7 +20,7 @@ namespace Studio2.Tests.Preferences
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, null);
+            Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, TestRun.PersistentDataPath);
             if (Directory.Exists(Path))
             {
                 Directory.Delete(Path, true);

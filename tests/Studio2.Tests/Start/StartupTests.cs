@@ -51,7 +51,7 @@ namespace Studio2.Tests.Start
             typeof(StudioRuntimeUnity).GetField("onApplicationExit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             UnityPlayerLoop.Reset();
             Environment.SetEnvironmentVariable(Application.StreamingAssetsPathVariable, null);
-            Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, null);
+            Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, TestRun.PersistentDataPath);
             _updateServer.Dispose();
             _backend.Dispose();
             Directory.Delete(_folder, true);

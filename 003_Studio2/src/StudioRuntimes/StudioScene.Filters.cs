@@ -21,7 +21,7 @@ namespace StudioRuntimes
         public void RequestSetLocomotionFilter(IActorClip clip, bool enable)
         {
             var locomotion = GetLocomotion(clip);
-            SetUndoable(locomotion.enabled, enable, value => locomotion.enabled = value);
+            SetFilterUndoable(clip, locomotion.enabled, enable, value => locomotion.enabled = value);
         }
 
         public void SetActiveSnapSpacing(IActorClip clip, bool enable)
@@ -66,7 +66,8 @@ namespace StudioRuntimes
         public IFloatChangeHandle RequestHandleForStepHeightChange(IActorClip clip)
         {
             var locomotion = GetLocomotion(clip);
-            return new FloatChangeHandle(() => locomotion.stepHeight, value => locomotion.stepHeight = value, _history);
+            var body = clip.GetBodyLayer();
+            return new FloatChangeHandle(() => locomotion.stepHeight, value => locomotion.stepHeight = value, _history, () => body.RequestChange(body.range));
         }
 
         /// <summary>Applies key edits to a bool curve (foot locks) as one undoable step.</summary>

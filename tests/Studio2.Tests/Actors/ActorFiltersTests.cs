@@ -1,16 +1,21 @@
+using System.Linq;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.UIComponents.Elements;
 using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.RightPanel.SceneSelectionDetails;
 using Assets.Studio2.Scripts.Views.SceneView.UI.CommercialFlows;
+using DeviceLibrary;
 using Entities;
 using Entities.Animation;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Animation.Constraints;
 using Entities.Components;
+using Entities.Components.Animation;
 using Entities.Components.LiveInput;
 using EntityTypes;
+using EntityTypes.Enums;
 using Studio2.Tests.Export;
+using Studio2.Tests.SceneView;
 using Studio2.Tests.UI;
 using StudioRuntimes;
 using TMPro;
@@ -44,13 +49,16 @@ namespace Studio2.Tests.Actors
             return view;
         }
 
-        /// <summary>Records a take of the actor's inputs and opens it in the clip view with the actor selected; the actor's clip of it.</summary>
-        private static async Task<IActorClip> RecordAndSelect(IStudioScene scene, Entity actor, params BaseLiveAction[] inputs)
+        /// <summary>
+        /// Records a take of the actor's inputs and, as the user does in the outliner, opens it in the clip view (double-click
+        /// on its row) and selects the actor's row; the actor's clip of it.
+        /// </summary>
+        private static async Task<IActorClip> RecordAndSelect(SceneOutlinerHost host, IStudioScene scene, params BaseLiveAction[] inputs)
         {
             var clip = await RecordedTakes.Record(scene, "Walk", 0.5, inputs);
-            UnityPlayerLoop.RunFrame(0.02f);                  // the outliner mirrors the new clip
-            ScenePresenter.instance.SetActiveClip(ScenePresenter.instance.ClipHandler.GetUIClipWithGuid(clip.guid));
-            ScenePresenter.instance.SelectSceneItem(actor);
+            await SceneOutlinerHost.RunFramesUntil(() => host.Row(SceneElementType.Clip, "Walk") != null);   // the outliner mirrors the new clip
+            UnityHost.InFrame(() => host.Row(SceneElementType.Clip, "Walk").DoubleClick());
+            UnityHost.InFrame(() => host.Row(SceneElementType.Actor, "Actor").Select());
             return (IActorClip)clip.GetClips()[0];
         }
 
@@ -62,44 +70,49 @@ namespace Studio2.Tests.Actors
         }
 
         [Fact]
-        public async Task F3_TurningLocomotionOnForTheSelectedActorsClipSetsItInTheClipAndAsksForAPostProcess_FilterTogglesAndTheirUndoShowAtOnce()
+        public async Task F3_SelectingTheActorsRowInAClipFillsTheFilters_TurningLocomotionOnSetsItInTheClipAndAsksForAPostProcess_FilterTogglesStepHeightAndTheirUndoShowAtOnce()
         {
-            await using var host = new ActorSceneHost();
+            await using var host = new SceneOutlinerHost();
             await host.Start();
             var view = HostFiltersView(out _);
-            var scene = host.OpenScene("F3-locomotion");
-            var suit = RecordedTakes.AddActorWithSuit(scene, out var actor);
-            UnityPlayerLoop.RunFrame(0.02f);                  // the outliner mirrors the new actor
-            var clip = await RecordAndSelect(scene, actor, suit);
-            view.UpdateContent();
-            Assert.True(view.IsLocomotionFilterAvailable);
+            var scene = host.Runtime.OpenScene("F3-locomotion");
+            var suit = RecordedTakes.AddActorWithSuit(scene, out _, InputDevices.Smartsuit_Pro_II);
+            await SceneOutlinerHost.RunFramesUntil(() => host.Row(SceneElementType.Actor, "Actor") != null);
+            var clip = await RecordAndSelect(host, scene, suit);
+            Assert.True(view.IsLocomotionFilterAvailable);    // the selection filled the section
             Assert.False(view.IsLocomotionFilterEnabled);
             Assert.False(scene.postProcessController.HasPendingChanges);
 
             view.ToggleLocomotionFilter();
 
             Assert.True(clip.GetLocomotionData().IsLocomotionEnabled);
+            Assert.True(view.IsLocomotionFilterEnabled && view.IsKneePopFilterAvailable && view.IsElevationTrackingAvailable);
             Assert.True(scene.postProcessController.HasPendingChanges);
             scene.postProcessController.CurrentTimeChanged(TimeLong.zero, false);  // paused: the clip is processed
             Assert.False(scene.postProcessController.HasPendingChanges);
-            Assert.True(view.IsLocomotionFilterEnabled);
-            Assert.True(view.IsElevationTrackingAvailable);
 
+            view.ToggleLocomotionElevationTracking();         // a Smartsuit Pro II's take: its step height is typed in
+            var stepHeight = view.GetComponent<TMP_InputField>();
+            Type(stepHeight, "0.3");
             view.ToggleKneePopFilter();                       // a filter toggle shows at once, and so does its undo
             view.ToggleToeBendFilter();
             Assert.True(view.IsKneePopFilterEnabled && view.IsToeBendFilterEnabled);
             Assert.True(scene.Undo());
             Assert.False(view.IsToeBendFilterEnabled);
+            Assert.True(scene.Undo() && scene.Undo());        // knee pop, then the step height (Ctrl+Z twice)
+            Assert.Equal("0.05", stepHeight.text);
+            Assert.True(scene.Undo() && scene.Undo());        // elevation tracking, then locomotion
+            Assert.False(view.IsLocomotionFilterEnabled || view.IsKneePopFilterAvailable);
             Object.DestroyImmediate(view.gameObject);
         }
 
         [Fact]
         public async Task F3_TheLiveViewGivesTheActorsHandsSmoothingAndFaceModifiers_AFaceCaptureMultiplierSliderChangesTheClipsFaceConfigurationOnceFinalised_AndResetPutsTheDefaultsBack()
         {
-            await using var host = new ActorSceneHost();
+            await using var host = new SceneOutlinerHost();
             await host.Start();
             var view = HostFiltersView(out var faceCapture);
-            var scene = host.OpenScene("F3-face");
+            var scene = host.Runtime.OpenScene("F3-face");
             var suit = RecordedTakes.AddActorWithSuit(scene, out var actor);
             var phone = new Entity("Face phone");
             phone.AddComponent(new FaceCaptureComponent("FC-1"));
@@ -110,12 +123,11 @@ namespace Studio2.Tests.Actors
             scene.world.AddEntity(gloveEntity);
             var glove = gloveEntity.AddComponent(new SmartglovesComponent("SG-1", false)).CreateLiveAction();
             scene.world.animation.sceneLiveActions.Add(glove);
-            UnityPlayerLoop.RunFrame(0.02f);
+            await SceneOutlinerHost.RunFramesUntil(() => host.Row(SceneElementType.Actor, "Actor") != null);
             var newton = actor.GetComponent<NewtonComponent>();
             scene.world.SetPairing(newton, LayerRole.FaceCapture, face);
             scene.world.SetPairing(newton, LayerRole.GloveL, glove);
-            ScenePresenter.instance.SelectSceneItem(actor);   // the live view: the actor's live input gives the filters
-            view.UpdateContent();
+            UnityHost.InFrame(() => host.Row(SceneElementType.Actor, "Actor").Select());   // the live view: the actor's live input gives the filters
             Assert.True(faceCapture.ShowFaceCaptureModifiers);
             Assert.True(view.IsHandsSmoothingFilterAvailable);
             var smoothing = view.IsHandsSmoothingFilterEnabled;
@@ -123,8 +135,7 @@ namespace Studio2.Tests.Actors
             Assert.NotEqual(smoothing, view.IsHandsSmoothingFilterEnabled);
             view.ToggleHandsSmoothingFilter();
 
-            var clip = await RecordAndSelect(scene, actor, suit, face);
-            view.UpdateContent();
+            var clip = await RecordAndSelect(host, scene, suit, face);
             Assert.True(faceCapture.ShowFaceCaptureModifiers);
             Assert.True(faceCapture.FaceApplyCorrections);
             var configuration = clip.GetFaceLayer().action.GetFirstConstraintByType<FaceCaptureConstraint>().Configuration;
@@ -146,20 +157,22 @@ namespace Studio2.Tests.Actors
         [Fact]
         public async Task F3_ACoilProsCustomHeightFieldChangesTheCoilEntitysHeight()
         {
-            await using var host = new ActorSceneHost();
+            await using var host = new SceneOutlinerHost();
             await host.Start();
             var viewObject = UnityHost.NewInactive("CoilProOptions");
             var heightField = HostMeasurementField(viewObject);
             var view = viewObject.AddComponent<CoilProOptionsView>();
             UnityHost.SetField(view, "_coilHeightInputField", heightField);
             viewObject.SetActive(true);
-            var scene = host.OpenScene("F3-coil");
+            var scene = host.Runtime.OpenScene("F3-coil");
             var coil = new Entity("Coil Pro");
             var coilPro = coil.AddComponent(new CoilProComponent("CP-1"));
+            coil.AddComponent(new AnimatableComponent());     // as a connected coil's entity is made
             scene.world.AddEntity(coil);
-            UnityPlayerLoop.RunFrame(0.02f);
-            ScenePresenter.instance.SelectSceneItem(coil);
-            view.UpdateContent();
+            scene.world.animation.sceneLiveActions.Add(coilPro.CreateLiveAction());
+            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.CoilPro].Entries.Count == 1);
+            UnityHost.InFrame(() => host.Sections[SceneElementType.CoilPro].Entries.Single().Select());
+            Assert.True(view.HasContent);                     // the selection filled the section
             Assert.False(view.ShowCustomHeightInputField);
 
             view.ToggleUsesCustomHeight();
@@ -183,7 +196,6 @@ namespace Studio2.Tests.Actors
             paywallObject.SetActive(true);
 
             var view = HostFiltersView(out _);
-            view.UpdateContent();
 
             Assert.False(paywall.IsVisible);
             view.ToggleLocomotionElevationTracking();

@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using DeviceLibrary;
 using Entities;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Animation.ClipPlayer;
@@ -15,8 +16,8 @@ namespace Studio2.Tests.Export
     /// <summary>Takes recorded in an opened scene from a suit streaming frames.</summary>
     internal static class RecordedTakes
     {
-        /// <summary>An actor with a hips bone and a Smartsuit Pro paired to it, in the scene's world.</summary>
-        public static BodyCaptureLiveAction AddActorWithSuit(IStudioScene scene, out Entity actor)
+        /// <summary>An actor with a hips bone and a Smartsuit Pro (of the given model) paired to it, in the scene's world.</summary>
+        public static BodyCaptureLiveAction AddActorWithSuit(IStudioScene scene, out Entity actor, InputDevices suitModel = InputDevices.SmartsuitPro)
         {
             actor = new Entity("Actor");
             actor.AddComponent(new NewtonComponent());
@@ -24,7 +25,7 @@ namespace Studio2.Tests.Export
             actor.AddChild(new Entity("Hips"));
             scene.world.AddEntity(actor);
             var suitEntity = new Entity("Suit");
-            suitEntity.AddComponent(new SmartsuitProComponent("SP-1"));
+            suitEntity.AddComponent(new SmartsuitProComponent("SP-1", suitModel));
             scene.world.AddEntity(suitEntity);
             var suit = new BodyCaptureLiveAction("Suit", "SP-1", suitEntity) { pairedTarget = actor };
             scene.world.animation.sceneLiveActions.Add(suit);

@@ -4,19 +4,24 @@ using EntitiesUserFunctions.Commands;
 
 namespace StudioRuntimes.TransformHandles
 {
-    /// <summary>A float change handle over a getter and setter, committing into a scene's undo history.</summary>
+    /// <summary>
+    /// A float change handle over a getter and setter, committing into a scene's undo history; undo and redo raise
+    /// <c>changed</c> when given, so views of the value refresh.
+    /// </summary>
     public class FloatChangeHandle : IFloatChangeHandle
     {
         private readonly Func<float> _get;
         private readonly Action<float> _set;
         private readonly CommandHistory _history;
+        private readonly Action _changed;
         private float _startValue;
 
-        public FloatChangeHandle(Func<float> get, Action<float> set, CommandHistory history)
+        public FloatChangeHandle(Func<float> get, Action<float> set, CommandHistory history, Action changed = null)
         {
             _get = get;
             _set = set;
             _history = history;
+            _changed = changed;
             _startValue = get();
         }
 
@@ -31,8 +36,14 @@ namespace StudioRuntimes.TransformHandles
             if (from == to)
                 return;
 
-            _history.Push(new DelegateCommand(() => _set(to), () => _set(from)));
+            _history.Push(new DelegateCommand(() => SetAndRaise(to), () => SetAndRaise(from)));
             _startValue = to;
+        }
+
+        private void SetAndRaise(float value)
+        {
+            _set(value);
+            _changed?.Invoke();
         }
     }
 }

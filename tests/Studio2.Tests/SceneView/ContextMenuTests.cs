@@ -2,6 +2,7 @@ using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
 using DeviceSimulators;
+using Assets.Studio2.Scripts.Views.Entities3DView;
 using Assets.Studio2.Scripts.Views.SceneView;
 using Entities;
 using Entities.Animation;
@@ -11,6 +12,7 @@ using Entities.Pipeline;
 using EntityTypes.Enums;
 using Studio2.Scripts.Models.Sources.ContextMenu;
 using Studio2.Tests.Team;
+using Studio2.Tests.UI;
 using Xunit;
 
 namespace Studio2.Tests.SceneView
@@ -103,14 +105,22 @@ namespace Studio2.Tests.SceneView
             Assert.True(Item(suitRow.value.ContextMenuItems, "Unpair from Actor").Click());
             Assert.False(actor.GetComponent<NewtonComponent>().TryGetPairedBodyCapture(out _));
 
-            // Coil Pro: its visibility is a check mark that toggles
+            // Coil Pro: its visibility is a check mark that toggles; the 3D view's floor disc shows the capture space as set, and hides with the coil
             var coilRow = host.Sections[SceneElementType.CoilPro].Entries.Single();
+            var disc = EntityVisualizer.Instance.transform.Cast<UnityEngine.Transform>()
+                .Single(t => t.name == "coilFloorGradientPrefab(Clone)").GetComponent<UnityEngine.MeshRenderer>().material;
+            Assert.Equal(0.3f, disc.GetFloat("_GradientAlpha"));
             coilRow.OpenContextMenu();
             var shown = Item(coilRow.value.ContextMenuItems, "Show Coil Pro");
             Assert.True(shown.IsChecked);
-            shown.Click();
+            UnityHost.InFrame(() => shown.Click());
+            Assert.Equal(0f, disc.GetFloat("_GradientAlpha"));
             coilRow.OpenContextMenu();
             Assert.False(Item(coilRow.value.ContextMenuItems, "Show Coil Pro").IsChecked);
+            UnityHost.InFrame(() => Item(coilRow.value.ContextMenuItems, "Show Coil Pro").Click());
+            Assert.Equal(0.3f, disc.GetFloat("_GradientAlpha"));
+            UnityHost.InFrame(() => Item(coilRow.value.ContextMenuItems, "Show capture space").Click());
+            Assert.Equal(0f, disc.GetFloat("_GradientAlpha"));
 
             // character: camera follow turns into stop; generic entity: back to the world origin
             var characterRow = host.Row(SceneElementType.Character, "Character");

@@ -60,7 +60,10 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
             var visualizedEntity = go.AddComponent<VisualizedEntity>();
             visualizedEntity.Initialize(entity);
             if (entity.TryGetComponent<CoilProComponent>(out _))
+            {
                 go.AddComponent<CoilProVisualization>().Initialize(visualizedEntity, coilFloorGradientPrefab, coilInnerRadiusPrefab);
+                visualizedEntity.ApplyCoilVisibility();
+            }
             _visualizedEntities[entity] = visualizedEntity;
         }
 

@@ -3,6 +3,7 @@ using Entities;
 using Entities.Components;
 using Entities.Components.Animation;
 using Entities.Events;
+using Entities.Extensions;
 using Entities.Components.LiveInput;
 using Entities.Helper.Enums;
 using Entities.Persistence;
@@ -27,8 +28,9 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
 
         private World _world;
         private int _positionChangeId;
+        private int _coilCaptureSpaceChangeId, _coilVisibilityChangeId;
 
-        /// <summary>Takes the entity's name and position, and follows its position.</summary>
+        /// <summary>Takes the entity's name and position, and follows its position (and a Coil Pro's capture space and visibility).</summary>
         public void Initialize(Entity entity)
         {
             Entity = entity;
@@ -38,6 +40,12 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
             if (_world == null)   // an actor being made in the profile panel, not yet in the scene
                 return;
             _positionChangeId = _world.RegisterComponentPropertyValueChange(entity.transform, nameof(TransformComponent.localPosition));
+            if (entity.TryGetComponent(out CoilProComponent coilPro))
+            {
+                _coilCaptureSpaceChangeId = _world.RegisterComponentPropertyValueChange(coilPro, nameof(CoilProComponent.IsCaptureSpaceVisible));
+                if (entity.TryGetComponent(out AnimatableComponent animatable))
+                    _coilVisibilityChangeId = _world.RegisterComponentPropertyValueChange(animatable, nameof(AnimatableComponent.entityVisibilityState));
+            }
             _world.OnComponentPropertyValueChanged += World_OnComponentPropertyValueChanged;
         }
 
@@ -47,12 +55,28 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
                 return;
             _world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
             _world.UnRegisterComponentPropertyValueChange(_positionChangeId);
+            _world.UnRegisterComponentPropertyValueChange(_coilCaptureSpaceChangeId);
+            _world.UnRegisterComponentPropertyValueChange(_coilVisibilityChangeId);
         }
 
         private void World_OnComponentPropertyValueChanged(object sender, ComponentPropertyChangedEvent e)
         {
             if (e.Key == _positionChangeId)
                 transform.position = Entity.transform.position.ConvertToUnity();
+            else if (e.Key == _coilCaptureSpaceChangeId || e.Key == _coilVisibilityChangeId)
+                ApplyCoilVisibility();
+        }
+
+        /// <summary>A Coil Pro's visualization shows its capture space as the coil sets it, and hides with the coil.</summary>
+        public void ApplyCoilVisibility()
+        {
+            var coilVisualization = GetComponent<CoilProVisualization>();
+            if (GetVisibilityState().IsHidden())
+                coilVisualization.SetCoilCaptureSpaceVisibilityOverride(false);
+            else
+                coilVisualization.ClearCoilCaptureSpaceVisibilityOverride();
+            coilVisualization.ApplyCoilVisualizationVisibility();
+            coilVisualization.ApplyCoilGradiantRangeVisibilityState();
         }
 
         /// <summary>Hidden while a mode hides it, else the visibility the user set on it.</summary>

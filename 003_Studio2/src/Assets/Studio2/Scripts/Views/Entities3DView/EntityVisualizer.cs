@@ -58,7 +58,8 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
                 return;
             var go = new GameObject(entity.name);
             go.transform.SetParent(transform);
-            go.AddComponent<EntityMouseBehaviours>().Initialize(entity, go.AddComponent<DragAndDropReceiver3D>(), LoadedScene);   // as the entity's prefab: clicks select it, drops reach an actor
+            if (entity.GetEntityType() != EntityType.GenericEntity)   // as the entity's prefab: clicks select it, drops reach an actor
+                go.AddComponent<EntityMouseBehaviours>().Initialize(entity, go.AddComponent<DragAndDropReceiver3D>(), LoadedScene);
             var visualizedEntity = go.AddComponent<VisualizedEntity>();
             visualizedEntity.Initialize(entity);
             if (entity.TryGetComponent<CoilProComponent>(out _))

@@ -120,6 +120,8 @@ namespace UnityEngine.EventSystems
         public float clickTime { get; set; }
 
         public bool fullyExited { get; set; }
+
+        public GameObject pointerDrag { get; set; }
     }
 
     public partial interface IEventSystemHandler

@@ -55,10 +55,19 @@ namespace Studio2.Tests.SceneView
             return coil;
         }
 
-        // D1: a loaded scene fills one row per kind under its section, its saved suit (still paired) and Coil Pro going live when they connect; a click on an actor
-        // in the 3D view selects its row and the suit's row dropped on it there pairs the suit with it; a row renames its entity; a folder takes a clip row, not a character row.
+        /// <summary>A row dragged and released on a drop target, in frames as the event system gives them: the drop only while the row's drag is on.</summary>
+        private static void DragRow(SceneOutlinerEntry row, IDropHandler target)
+        {
+            var pointer = new PointerEventData(null) { pointerDrag = row.gameObject };
+            UnityHost.InFrame(() => row.OnBeginDrag(pointer));
+            UnityHost.InFrame(() => { if (pointer.pointerDrag != null) target.OnDrop(pointer); });
+        }
+
+        // D1, D3: a loaded scene fills one row per kind under its section, its saved suit (still paired) and Coil Pro going live when they connect; a click on an actor
+        // in the 3D view selects its row, a click on the suit there does nothing; rows dragged onto an actor's row pair the suit with it or retarget it to the character,
+        // the glove's row released over the hovered actor in the 3D view pairs the glove, a clip's changes nothing; a row renames its entity; a folder row takes a clip row, not a character row.
         [Fact]
-        public async Task D1_LoadedSceneFillsEachSection_ActorIn3DViewTakesClickAndDrop_RenameRenamesTheActor_FolderTakesOnlyClips()
+        public async Task D1_LoadedSceneFillsEachSection_RowsDroppedOnActorsPairAndRetarget_RenameRenamesTheActor_FolderTakesOnlyClips()
         {
             await using var host = new SceneOutlinerHost();
             await host.Start();
@@ -68,29 +77,43 @@ namespace Studio2.Tests.SceneView
             await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.CoilPro].Entries.Count == 1);
             StudioRuntimeUnity.CloseScene(earlierId);
             var scene = host.Runtime.OpenScene("D1", SavedScene());
-            using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS53@wifi; coil:CP53@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
-            await SceneOutlinerHost.RunFramesUntil(() => scene.world.GetLiveActionByDeviceID("SS53")?.IsDataReceiverLive() == true &&
-                                                         scene.world.GetLiveActionByDeviceID("CP53")?.IsDataReceiverLive() == true);
+            using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS53@wifi; glove-left:SG53L@wifi; coil:CP53@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
+            await SceneOutlinerHost.RunFramesUntil(() => new[] { "SS53", "SG53L", "CP53" }.All(x => scene.world.GetLiveActionByDeviceID(x)?.IsDataReceiverLive() == true));
 
             Assert.Equal(2, host.Sections[SceneElementType.Actor].Entries.Count);
-            foreach (var section in new[] { SceneElementType.Character, SceneElementType.Clip, SceneElementType.LiveInput, SceneElementType.CoilPro })
+            foreach (var section in new[] { SceneElementType.Character, SceneElementType.Clip, SceneElementType.CoilPro })
                 Assert.Single(host.Sections[section].Entries);
-            Assert.Equal(2, scene.world.RootEntities.Count(x => x.GetComponent<BaseLiveInputComponent>() != null));
+            Assert.Equal(2, host.Sections[SceneElementType.LiveInput].Entries.Count);
+            Assert.Equal(3, scene.world.RootEntities.Count(x => x.GetComponent<BaseLiveInputComponent>() != null));
             Assert.True(((UICoilDevice)host.Sections[SceneElementType.CoilPro].Entries.Single().value).IsLive);
-            Assert.Same(host.Row(SceneElementType.Actor, "Actor").value, ((UILiveInput)host.Sections[SceneElementType.LiveInput].Entries.Single().value).PairedActor);
+            var suitRow = host.Sections[SceneElementType.LiveInput].Entries.Single(x => x.DragPayload.senderTypes == DragAndDropObjectType.INPUT_DEVICE_BODY);
+            var gloveRow = host.Sections[SceneElementType.LiveInput].Entries.Single(x => x != suitRow);
+            Assert.Same(host.Row(SceneElementType.Actor, "Actor").value, ((UILiveInput)suitRow.value).PairedActor);
             Assert.Empty(host.Sections[SceneElementType.Folder].Entries);
 
+            var errors = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (message, stack, type) => { if (type is LogType.Exception or LogType.Error) errors.Add(message + stack); };
             var bobRow = host.Row(SceneElementType.Actor, "Bob");
             Assert.True(EntityVisualizer.Instance.TryGetVisualizedEntity(scene.world.RootEntities.Single(x => x.name == "Bob"), out var bob));
+            Assert.True(EntityVisualizer.Instance.TryGetVisualizedEntity(scene.world.RootEntities.Single(x => x.name == "Suit"), out var suit));
             var viewport = new GameObject("3D viewport").AddComponent<Viewport3DHoverHandler>();
             UnityHost.InFrame(() => viewport.OnPointerEnter(new PointerEventData(null)));   // the pointer enters the 3D view
             UnityHost.InFrame(() => bob.gameObject.SendMessage("OnMouseDown"));
             Assert.Same(bobRow.value, ScenePresenter.instance.SelectedSceneItem);
-            var suitRow = (UILiveInput)host.Sections[SceneElementType.LiveInput].Entries.Single().value;
-            UnityHost.InFrame(() => bob.GetComponent<DragAndDropReceiver3D>().ReceiveDrop(suitRow.SenderInitializationArgs));
-            await SceneOutlinerHost.RunFramesUntil(() => suitRow.PairedActor == bobRow.value);
-
+            UnityHost.InFrame(() => suit.gameObject.SendMessage("OnMouseDown"));   // a device has no row to select
+            Assert.Same(bobRow.value, ScenePresenter.instance.SelectedSceneItem);
+            DragRow(suitRow, bobRow);
+            await SceneOutlinerHost.RunFramesUntil(() => ((UILiveInput)suitRow.value).PairedActor == bobRow.value);
+            UnityHost.InFrame(() => bob.gameObject.SendMessage("OnMouseEnter"));
+            DragRow(gloveRow, viewport);
+            await SceneOutlinerHost.RunFramesUntil(() => ((UILiveInput)gloveRow.value).PairedActor == bobRow.value);
+            DragRow(host.Sections[SceneElementType.Clip].Entries.Single(), viewport);
             var actorRow = host.Row(SceneElementType.Actor, "Actor");
+            DragRow(host.Row(SceneElementType.Character, "Character"), actorRow);
+            await SceneOutlinerHost.RunFramesUntil(() => ((UIActor)actorRow.value).IsRetargeted);
+            Assert.Same(bobRow.value, ((UILiveInput)gloveRow.value).PairedActor);
+            Assert.Empty(errors);
+
             actorRow.StartRename();
             actorRow.SubmitRename("Alice");
             Assert.Equal("Alice", scene.world.RootEntities.First(x => x.GetComponent<NewtonComponent>() != null).name);
@@ -107,18 +130,15 @@ namespace Studio2.Tests.SceneView
 
             host.Sections[SceneElementType.Clip].PressAddButton();
             await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.Folder].Entries.Count == 1);
-            var folder = (UIClipFolder)host.Sections[SceneElementType.Folder].Entries.Single().value;
-            var characterDrag = ((UICharacter)host.Sections[SceneElementType.Character].Entries.Single().value).SenderInitializationArgs;
-            Task characterDrop = null;
-            UnityHost.InFrame(() => characterDrop = ((SceneOutlinerInstancerClip)host.Sections[SceneElementType.Clip]).DropOnFolder(new DragAndDropOperationEventArgs(characterDrag.senderTypes, characterDrag), folder));
-            await characterDrop;   // not taken: the folder stays empty
-            var clip = scene.world.animation.sceneAnimationClips.Single();
-            var drag = new DragAndDropSenderInitializationArgs(DragAndDropObjectType.CLIP, clipPlayerToSend: clip);
-            await ((SceneOutlinerInstancerClip)host.Sections[SceneElementType.Clip]).DropOnFolder(new DragAndDropOperationEventArgs(DragAndDropObjectType.CLIP, drag), folder);
+            var folderRow = host.Sections[SceneElementType.Folder].Entries.Single();
+            var folder = (UIClipFolder)folderRow.value;
+            DragRow(host.Row(SceneElementType.Character, "Character"), folderRow);   // not taken: the folder stays empty
+            DragRow(host.Sections[SceneElementType.Clip].Entries.Single(), folderRow);
+            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.Clip].Entries.Count == 0);
 
-            Assert.Empty(host.Sections[SceneElementType.Clip].Entries);
             Assert.Equal("Walk", folder.FolderItems.Single().Name);
-            Assert.True(scene.IsInFolder((ISceneElement)clip, out _));
+            Assert.True(scene.IsInFolder((ISceneElement)scene.world.animation.sceneAnimationClips.Single(), out _));
+            Assert.Empty(errors);
         }
 
         // D1: a scene opened from the dashboard is opened on the main thread, so a Coil Pro connected before gets its row in every opening.

@@ -8,6 +8,7 @@ using Assets.Studio2.Scripts.Views.SceneView.SceneOutliner;
 using Entities.Abstractions.Generics;
 using EntityTypes.Enums;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
+using Studio2.Scripts.Exceptions;
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Presenters;
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Views;
 using Studio2.Scripts.UI.MessageBox;
@@ -89,6 +90,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
                 instancer.onEntryDoubleClicked += Instancer_onEntryDoubleClicked;
                 instancer.onFoldingChanged += Instancer_onFoldingChanged;
                 instancer.onAddButtonPressed += Instancer_onAddButtonPressed;
+                instancer.onDropOnEntry += Instancer_onDropOnEntry;
             }
 
             foreach (var entry in _entryInstancers)
@@ -110,6 +112,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
                 instancer.onEntryDoubleClicked -= Instancer_onEntryDoubleClicked;
                 instancer.onFoldingChanged -= Instancer_onFoldingChanged;
                 instancer.onAddButtonPressed -= Instancer_onAddButtonPressed;
+                instancer.onDropOnEntry -= Instancer_onDropOnEntry;
             }
 
             Presenter.TeardownPresenter();
@@ -158,6 +161,31 @@ namespace Assets.Studio2.Scripts.Views.SceneView
                     break;
                 default:
                     throw new NotImplementedException(instancer.SceneElementType.ToString());
+            }
+        }
+
+        /// <summary>A row dropped on an actor row goes to the actor, on a folder row to the clips section.</summary>
+        private async void Instancer_onDropOnEntry(object sender, (ISceneOutlinerItem target, DragAndDropOperationEventArgs drop) e)
+        {
+            try
+            {
+                switch (e.target)
+                {
+                    case UIActor actor:
+                        await actor.DragAndDropReceivedCallback(e.drop, actor);
+                        break;
+                    case UIClipFolder folder:
+                        await ((SceneOutlinerInstancerClip)_entryInstancers[SceneElementType.Clip]).DropOnFolder(e.drop, folder);
+                        break;
+                }
+            }
+            catch (ErrorCodeException ex)
+            {
+                ErrorPopupPanel.ShowMessage(ex, this.transform);
+            }
+            catch (Exception ex)
+            {
+                ErrorPopupPanel.ShowMessage(ErrorCode.DRAG_AND_DROP_FAILED, ex, this.transform);
             }
         }
 

@@ -58,7 +58,7 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
                 return;
             var go = new GameObject(entity.name);
             go.transform.SetParent(transform);
-            if (entity.GetEntityType() != EntityType.GenericEntity)   // as the entity's prefab: clicks select it, drops reach an actor
+            if (entity.GetEntityType() is not (EntityType.GenericEntity or EntityType.Device))   // as the entity's prefab: clicks select it, drops reach an actor; a device has no outliner item of its own
                 go.AddComponent<EntityMouseBehaviours>().Initialize(entity, go.AddComponent<DragAndDropReceiver3D>(), LoadedScene);
             var visualizedEntity = go.AddComponent<VisualizedEntity>();
             visualizedEntity.Initialize(entity);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Studio2.Scripts.FilteredEventLists.Rules;
+using Assets.Studio2.Scripts.UI.DragAndDrop;
 using Entities.Abstractions.Generics;
 using EntityTypes.Enums;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
@@ -19,6 +20,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutliner
         public event EventHandler<SceneOutlinerEntry> onEntrySelected;
         public event EventHandler<ISceneOutlinerItem> onRequestContextMenu;
         public event EventHandler<ISceneOutlinerItem> onEntryDoubleClicked;
+        public event EventHandler<(ISceneOutlinerItem target, DragAndDropOperationEventArgs drop)> onDropOnEntry;
         public event EventHandler<bool> onFoldingChanged;
         public event EventHandler<FloatingPanelHookOnRequest> onAddButtonPressed;
 
@@ -106,6 +108,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutliner
             entry.onRenameRequested += Entry_onRenameRequested;
             entry.onDoubleClicked += Entry_onDoubleClicked;
             entry.onContextMenuRequested += Entry_onContextMenuRequested;
+            entry.onDropReceived += Entry_onDropReceived;
             _entries.Add(entry);
             OnEntryCreated(entry);
             return entry;
@@ -117,6 +120,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutliner
             entry.onRenameRequested -= Entry_onRenameRequested;
             entry.onDoubleClicked -= Entry_onDoubleClicked;
             entry.onContextMenuRequested -= Entry_onContextMenuRequested;
+            entry.onDropReceived -= Entry_onDropReceived;
             entry.OnEntryDestroyed();
             _entries.Remove(entry);
             if (entry.IsSelected)
@@ -138,6 +142,8 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutliner
         private void Entry_onDoubleClicked(object sender, EventArgs e) => onEntryDoubleClicked?.Invoke(this, ((SceneOutlinerEntry)sender).value);
 
         private void Entry_onContextMenuRequested(object sender, EventArgs e) => onRequestContextMenu?.Invoke(this, ((SceneOutlinerEntry)sender).value);
+
+        private void Entry_onDropReceived(object sender, DragAndDropOperationEventArgs e) => onDropOnEntry?.Invoke(this, (((SceneOutlinerEntry)sender).value, e));
 
         public void SelectOutlinerItem(ISceneOutlinerItem item) => GetEntry(item)?.SetSelected(true);
 

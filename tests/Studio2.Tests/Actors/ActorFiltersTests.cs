@@ -155,7 +155,7 @@ namespace Studio2.Tests.Actors
         }
 
         [Fact]
-        public async Task F3_ACoilProsCustomHeightFieldChangesTheCoilEntitysHeight()
+        public async Task F3_ACoilProsCustomHeightFieldChangesTheCoilEntitysHeight_HeightAndInvertedShowTheirUndoAndRedoAtOnce()
         {
             await using var host = new SceneOutlinerHost();
             await host.Start();
@@ -177,10 +177,19 @@ namespace Studio2.Tests.Actors
 
             view.ToggleUsesCustomHeight();
             Assert.True(view.ShowCustomHeightInputField);
-            Type(viewObject.GetComponent<TMP_InputField>(), "2.5");
+            var heightText = viewObject.GetComponent<TMP_InputField>();
+            UnityHost.InFrame(() => Type(heightText, "2.5"));
 
             Assert.True(coilPro.UseCustomHeight);
             Assert.Equal(2.5f, coilPro.GetHeightFromFloor(), 3);
+            UnityHost.InFrame(view.ToggleIsInverted);
+            Assert.True(coilPro.IsUpsideDown() && view.IsInverted);
+            UnityHost.InFrame(() => { scene.Undo(); scene.Undo(); });   // Ctrl+Z twice: inverted, then the height
+            Assert.False(coilPro.IsUpsideDown() || view.IsInverted);
+            Assert.Equal("1.00", heightText.text);
+            UnityHost.InFrame(() => { scene.Redo(); scene.Redo(); });   // Ctrl+Y twice
+            Assert.True(view.IsInverted);
+            Assert.Equal("2.50", heightText.text);
             Object.DestroyImmediate(viewObject);
         }
 

@@ -68,6 +68,8 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             _changeIds.Add(world.RegisterComponentPropertyValueChange(animatableComponent, nameof(AnimatableComponent.entityVisibilityState)));
             _changeIds.Add(world.RegisterComponentPropertyValueChange(coilProComponent, nameof(CoilProComponent.IsCaptureSpaceVisible)));
             _changeIds.Add(world.RegisterComponentPropertyValueChange(coilProComponent, nameof(CoilProComponent.UseCustomHeight)));
+            _changeIds.Add(world.RegisterComponentPropertyValueChange(coilProComponent, nameof(CoilProComponent.CustomHeight)));
+            _changeIds.Add(world.RegisterComponentPropertyValueChange(coilProComponent, nameof(CoilProComponent.IsUpsideDown)));
             _changeIds.Add(world.RegisterComponentPropertyValueChange(transformComponent, nameof(TransformComponent.localPosition)));
             _changeIds.Add(world.RegisterComponentPropertyValueChange(transformComponent, nameof(TransformComponent.localRotationEuler)));
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -9,12 +10,24 @@ using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.UI.CommercialFlows;
 using Assets.Studio2.Scripts.Views.SceneView.UI.LACS;
 using Assets.Studio2.Scripts.Views.UserRatingView;
+using DeviceSimulators;
+using Entities;
+using Entities.Animation;
+using Entities.Animation.AnimXCurves;
+using Entities.Animation.ClipPlayer;
+using Entities.Animator;
+using Entities.Components;
+using Entities.Components.LiveInput;
 using Entities.Exporters;
+using Entities.Pipeline;
+using EntityTypes;
+using EntityTypes.LiveInputFrames;
 using SFB;
 using Studio2.Scripts.UI.MessageBox;
 using Studio2.Scripts.Views.ContextMenuView;
 using Studio2.Scripts.Views.ExporterView.UI;
 using Studio2.Tests.Actors;
+using Studio2.Tests.SceneView;
 using Studio2.Tests.UI;
 using UnityEngine;
 using UnityEngine.Events;
@@ -145,27 +158,106 @@ namespace Studio2.Tests.Export
             Assert.Equal(13, ExportTests.FbxKeyCount(Path.Combine(_folder, "Run_motion_1.fbx")));
         }
 
-        [Fact]
-        public async Task E6_a_take_of_two_actors_exported_as_one_file_keeps_each_actors_root_and_bones_in_the_fbx_and_the_bvh_file()
+        /// <summary>Each joint of a BVH file with its parent (the file's ROOT left out): a joint is nested under the one a tab less indented above it.</summary>
+        private static Dictionary<string, string> BvhParents(string path)
         {
-            await ChooseRecordedClips(2, ("Walk", 0.3));
+            var parents = new Dictionary<string, string>();
+            var atDepth = new Dictionary<int, string>();
+            foreach (Match joint in Regex.Matches(File.ReadAllText(path), @"^(\t*)(?:ROOT|JOINT) (\S+)", RegexOptions.Multiline))
+            {
+                var depth = joint.Groups[1].Length;
+                atDepth[depth] = joint.Groups[2].Value;
+                if (depth > 0)
+                    parents[joint.Groups[2].Value] = atDepth[depth - 1];
+            }
+            return parents;
+        }
+
+        /// <summary>Each model of an ASCII FBX file with the model it is connected under (the one under the scene's root left out).</summary>
+        private static Dictionary<string, string> FbxParents(string path)
+        {
+            var text = File.ReadAllText(path);
+            var models = Regex.Matches(text, "Model: (\\d+), \"Model::([^\"]+)\"").ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+            return Regex.Matches(text, "C: \"OO\",(\\d+),(\\d+)").Where(c => models.ContainsKey(c.Groups[1].Value) && models.ContainsKey(c.Groups[2].Value))
+                .ToDictionary(c => models[c.Groups[1].Value], c => models[c.Groups[2].Value]);
+        }
+
+        [Fact]
+        public async Task E6_a_take_of_two_actors_in_streaming_suits_and_gloves_moves_their_skeletons_live_and_in_playback_and_each_file_keeps_their_skeletons()
+        {
+            var world = _host.Scene.world;
+            var actors = new[] { EntityFactory.CreateEntityWithActorProfile(), EntityFactory.CreateEntityWithActorProfile() };
+            Array.ForEach(actors, world.AddEntity);
+            var frames = new Dictionary<string, LiveInputFrame>();
+            IClipPlayer take;
+            using (SimulatedDeviceRack.FromSpecification("smartsuit:SA; glove-left:GL; glove-right:GR; smartsuit:SB", _host.Devices.receiver, _host.Devices.remoteApi))
+            {
+                await SceneOutlinerHost.RunFramesUntil(() => world.animation.sceneLiveActions.Count(a => a.IsDataReceiverLive()) == 4);
+                foreach (var (actor, device) in new[] { (0, "SA"), (0, "GL"), (0, "GR"), (1, "SB") })
+                {
+                    var live = world.GetLiveActionByDeviceID(device);
+                    live.onFrameReceived += (_, frame) => frames[device] = frame;
+                    await ScenePresenter.instance.PairLiveInputWithActor(actors[actor].GetComponent<NewtonComponent>(), live.GetLiveInputComponent<BaseLiveInputComponent>());
+                }
+                await _host.Scene.worldAnimatorController.Record(TimeLong.zero, "Walk", new RecordingContext());
+                await SceneOutlinerHost.RunFramesUntil(() => _host.Scene.worldAnimatorController.currentTime.GetSeconds() >= 0.3);
+                take = await _host.Scene.worldAnimatorController.StopRecording(TimeLong.zero, null, false, false);
+            }
+            UnityPlayerLoop.RunFrame(0.02f);                  // the last frames arrive; the outliner mirrors the new clip
+
+            // live: each suit sensor turned its segment's bone (every bone but the root and the ten fingers), each glove its own hand
+            Entity Bone(Entity actor, string name) => actor.GetSelfAndDescendants().Single(e => e.name == name);
+            var suitBones = frames["SB"].bones.Keys.ToList();
+            Assert.Equal(actors[1].GetSelfAndDescendants().Count() - 11, suitBones.Count);
+            Assert.All(frames["SB"].bones, b => Assert.Equal(b.Value.rotation, Bone(actors[1], b.Key).transform.localRotation));
+            Assert.Empty(frames["GL"].bones.Keys.Intersect(frames["GR"].bones.Keys));
+            var fingers = frames["GL"].bones.Concat(frames["GR"].bones).Where(b => !suitBones.Contains(b.Key)).ToList();
+            Assert.Equal(10, fingers.Count);
+            Assert.All(fingers, b => Assert.Equal(b.Value.rotation, Bone(actors[0], b.Key).transform.localRotation));
+
+            // playback halfway sets the same bones from the recorded curves
+            var uiClip = ScenePresenter.instance.ClipHandler.GetUIClipWithGuid(take.guid);
+            ScenePresenter.instance.SetActiveClip(uiClip);
+            var half = take.GetDuration() * 0.5;
+            _host.Scene.worldAnimatorController.GoTo(half, false);
+            var clips = take.GetClips();
+            foreach (var (actor, bones) in new[] { (actors[1], suitBones), (actors[0], fingers.Select(b => b.Key).ToList()) })
+            {
+                var layers = clips.Single(c => c.mainTarget.component.entity == actor).GetLayers();
+                Assert.All(bones, name => Assert.Equal(layers.Select(l => l.action.baseFCurves.GetBaseCurve(AnimationClip.GetCurvePath(name, AnimationClip.RotationProperty)))
+                    .OfType<QuaternionCurve>().Single().Evaluate(half), Bone(actor, name).transform.localRotation));
+            }
+
+            // the files, one for the take and one per actor: every bone under its skeleton parent, each actor's root alone under the file's root
+            var fingerNames = fingers.Select(b => b.Key).ToList();
+            Dictionary<string, string> Skeleton(Entity actor, string root, string prefix) => actor.GetSelfAndDescendants()
+                .Where(b => b != actor && (actor == actors[0] || !fingerNames.Contains(b.name)))
+                .ToDictionary(b => prefix + b.name, b => b.parent == actor ? root : prefix + b.parent.name);
+            var combined = clips.SelectMany((c, i) => Skeleton(c.mainTarget.component.entity, $"Actor_{i + 1}", $"Actor_{i + 1}:")
+                .Append(KeyValuePair.Create($"Actor_{i + 1}", "Actor"))).ToDictionary(x => x.Key, x => x.Value);
+            uiClip.SetIsSelectedForExport(true);
             Click(_panel.ResetOptionsToDefault);
             ChooseFolder(_folder);
-            Click(_panel.ToggleExportAsSeparateFiles);
-            Assert.False(_panel.ExportAsSeparateFiles);
-
             Pick("FbxFormatDropdownField", "Ascii");
-            ExportAndWait();
-            Click(_panel.ReturnToExportWindow);
-            Pick("exportFormatDropdownField", "Bvh");
-            ExportAndWait();
-
-            var skeletons = new[] { "Actor_1", "Actor_1:Hips", "Actor_2", "Actor_2:Hips" };
-            Assert.Equal(new[] { "Walk.bvh", "Walk.fbx" }, Directory.GetFiles(_folder).Select(Path.GetFileName).OrderBy(n => n));
-            Assert.Equal(skeletons.Prepend("Actor"), Regex.Matches(File.ReadAllText(Path.Combine(_folder, "Walk.fbx")),
-                "Model::([^\"]+)").Select(m => m.Groups[1].Value));
-            Assert.Equal(skeletons, Regex.Matches(File.ReadAllText(Path.Combine(_folder, "Walk.bvh")), @"JOINT (\S+)")
-                .Select(m => m.Groups[1].Value));
+            foreach (var separate in new[] { false, true })
+            {
+                Click(_panel.ToggleExportAsSeparateFiles);
+                Assert.Equal(separate, _panel.ExportAsSeparateFiles);
+                foreach (var format in new[] { "Fbx", "Bvh" })
+                {
+                    Pick("exportFormatDropdownField", format);
+                    ExportAndWait();
+                    Click(_panel.ReturnToExportWindow);
+                }
+            }
+            Assert.Equal(combined, FbxParents(Path.Combine(_folder, "Walk.fbx")));
+            Assert.Equal(combined, BvhParents(Path.Combine(_folder, "Walk.bvh")));
+            for (var i = 0; i < clips.Count; i++)
+            {
+                var skeleton = Skeleton(clips[i].mainTarget.component.entity, "Actor", "");
+                Assert.Equal(skeleton, FbxParents(Path.Combine(_folder, $"Walk_motion_{i + 1}.fbx")));
+                Assert.Equal(skeleton, BvhParents(Path.Combine(_folder, $"Walk_motion_{i + 1}.bvh")));
+            }
         }
 
         [Fact]

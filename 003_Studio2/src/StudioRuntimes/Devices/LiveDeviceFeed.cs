@@ -13,8 +13,11 @@ using Entities.Animation.Actions.LiveActions;
 using Entities.Abstractions.Remote;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
+using Entities.JalvorixCaptureTools.SensorHub.Smartglove;
+using Entities.JalvorixCaptureTools.SensorHub.SmartsuitPro;
 using Entities.Persistence;
 using EntityTypes;
+using EntityTypes.Animation;
 using EntityTypes.LiveInputFrames;
 
 namespace StudioRuntimes.Devices
@@ -26,6 +29,22 @@ namespace StudioRuntimes.Devices
     /// </summary>
     public class LiveDeviceFeed : IDisposable
     {
+        /// <summary>The actor's bone each Smartsuit Pro sensor drives: the bone of the sensor's body segment.</summary>
+        private static readonly Dictionary<SmartsuitMCUSensorType, HumanBodyBone> s_suitSensorBones = new Dictionary<SmartsuitMCUSensorType, HumanBodyBone>
+        {
+            [SmartsuitMCUSensorType.Hip] = HumanBodyBone.Hips, [SmartsuitMCUSensorType.Stomach] = HumanBodyBone.Spine,
+            [SmartsuitMCUSensorType.Chest] = HumanBodyBone.Chest, [SmartsuitMCUSensorType.Neck] = HumanBodyBone.Neck,
+            [SmartsuitMCUSensorType.Head] = HumanBodyBone.Head,
+            [SmartsuitMCUSensorType.LeftShoulder] = HumanBodyBone.LeftShoulder, [SmartsuitMCUSensorType.LeftArm] = HumanBodyBone.LeftUpperArm,
+            [SmartsuitMCUSensorType.LeftForearm] = HumanBodyBone.LeftLowerArm, [SmartsuitMCUSensorType.LeftHand] = HumanBodyBone.LeftHand,
+            [SmartsuitMCUSensorType.RightShoulder] = HumanBodyBone.RightShoulder, [SmartsuitMCUSensorType.RightArm] = HumanBodyBone.RightUpperArm,
+            [SmartsuitMCUSensorType.RightForearm] = HumanBodyBone.RightLowerArm, [SmartsuitMCUSensorType.RightHand] = HumanBodyBone.RightHand,
+            [SmartsuitMCUSensorType.LeftThigh] = HumanBodyBone.LeftUpperLeg, [SmartsuitMCUSensorType.LeftShin] = HumanBodyBone.LeftLowerLeg,
+            [SmartsuitMCUSensorType.LeftFoot] = HumanBodyBone.LeftFoot,
+            [SmartsuitMCUSensorType.RightThigh] = HumanBodyBone.RightUpperLeg, [SmartsuitMCUSensorType.RightShin] = HumanBodyBone.RightLowerLeg,
+            [SmartsuitMCUSensorType.RightFoot] = HumanBodyBone.RightFoot
+        };
+
         private readonly WiFiManager _wifiManager;
         private readonly IRemoteApiDeviceManager _remoteApiDeviceManager;
         private readonly World _world;
@@ -112,19 +131,42 @@ namespace StudioRuntimes.Devices
         private void WifiManager_onFrameReceived(object sender, WiFiDeviceFrame frame)
         {
             var liveFrame = new LiveInputFrame(new TimeLong(_clock.Elapsed.TotalSeconds));
-            InputDevices family = frame.Device.GetInputDevice(false);
             for (int i = 0; i < frame.Rotations.Length && i < frame.SensorTypes.Length; i++)
             {
                 float[] q = frame.Rotations[i];
-                liveFrame.bones[GetBoneName(family, frame.SensorTypes[i])] = new BonePose(Vector3.Zero, new Quaternion(q[1], q[2], q[3], q[0]));
+                string boneName = GetBoneName(frame.Device, frame.SensorTypes[i]);
+                if (boneName != null)
+                {
+                    liveFrame.bones[boneName] = new BonePose(Vector3.Zero, new Quaternion(q[1], q[2], q[3], q[0]));
+                }
             }
 
             AsyncThread.RunOnMainThread(() => _world.GetLiveActionByDeviceID(frame.Device.DeviceID)?.PushFrame(liveFrame));
         }
 
-        private static string GetBoneName(InputDevices family, byte sensorType)
+        /// <summary>
+        /// The actor's bone a sensor's pose drives: a suit sensor the bone of its segment, a glove's wrist sensor the hand
+        /// and its finger sensors the fingers of the glove's side; null for a sensor that drives no bone (the glove's arm
+        /// sensor, which tracks in the Coil Pro's field).
+        /// </summary>
+        private static string GetBoneName(IDevice device, byte sensorType)
         {
-            return family is InputDevices.Suit or InputDevices.Smartgloves ? DeviceLibraryHelper.GetSensorDisplayName(family, sensorType) : "";
+            switch (device.GetInputDevice(false))
+            {
+                case InputDevices.Suit:
+                    return s_suitSensorBones.TryGetValue((SmartsuitMCUSensorType)sensorType, out HumanBodyBone bone) ? bone.ToString() : null;
+                case InputDevices.Smartgloves:
+                    bool isRight = device.GetInputDeviceType() == InputDeviceTypes.SmartgloveRight;
+                    return (SmartgloveMCUSensorName)sensorType switch
+                    {
+                        SmartgloveMCUSensorName.Wrist => (isRight ? HumanBodyBone.RightHand : HumanBodyBone.LeftHand).ToString(),
+                        SmartgloveMCUSensorName.Thumb or SmartgloveMCUSensorName.Index or SmartgloveMCUSensorName.Middle
+                            or SmartgloveMCUSensorName.Ring or SmartgloveMCUSensorName.Pinky => (isRight ? "Right" : "Left") + (SmartgloveMCUSensorName)sensorType,
+                        _ => null
+                    };
+                default:
+                    return "";
+            }
         }
 
         private void EnsureLiveAction(IDevice device)

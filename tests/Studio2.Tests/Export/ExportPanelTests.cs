@@ -182,14 +182,38 @@ namespace Studio2.Tests.Export
                 .ToDictionary(c => models[c.Groups[1].Value], c => models[c.Groups[2].Value]);
         }
 
+        /// <summary>Each joint of a BVH file with its OFFSET.</summary>
+        private static Dictionary<string, System.Numerics.Vector3> BvhOffsets(string path) =>
+            Regex.Matches(File.ReadAllText(path), @"JOINT (\S+)\s*\{\s*OFFSET (\S+) (\S+) (\S+)")
+                .ToDictionary(m => m.Groups[1].Value, m => new System.Numerics.Vector3(Float(m.Groups[2].Value), Float(m.Groups[3].Value), Float(m.Groups[4].Value)));
+
+        private static float Float(string text) => float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+
+        /// <summary>The first key of the "Lcl Translation" curves of the named models of an ASCII FBX file.</summary>
+        private static Dictionary<string, System.Numerics.Vector3> FbxFirstTranslations(string path, IEnumerable<string> names)
+        {
+            var text = File.ReadAllText(path);
+            var curves = Regex.Matches(text, @"AnimationCurve: (\d+),.*?KeyValueFloat: \*\d+ \{\s*a: ([^,}\s]+)", RegexOptions.Singleline).ToDictionary(m => m.Groups[1].Value, m => Float(m.Groups[2].Value));
+            float Key(string node, string axis) => curves[Regex.Match(text, $"C: \"OP\",(\\d+),{node}, \"d\\|{axis}\"").Groups[1].Value];
+            return names.ToDictionary(n => n, n =>
+            {
+                var model = Regex.Match(text, $"Model: (\\d+), \"Model::{n}\"").Groups[1].Value;
+                var node = Regex.Match(text, $"C: \"OP\",(\\d+),{model}, \"Lcl Translation\"").Groups[1].Value;
+                return new System.Numerics.Vector3(Key(node, "X"), Key(node, "Y"), Key(node, "Z"));
+            });
+        }
+
         [Fact]
         public async Task E6_a_take_of_two_actors_in_streaming_suits_and_gloves_moves_their_skeletons_live_and_in_playback_and_each_file_keeps_their_skeletons()
         {
             var world = _host.Scene.world;
             var actors = new[] { EntityFactory.CreateEntityWithActorProfile(), EntityFactory.CreateEntityWithActorProfile() };
             Array.ForEach(actors, world.AddEntity);
+            var offsets = actors.SelectMany(a => a.GetSelfAndDescendants()).ToDictionary(e => e, e => e.transform.localPosition);
             var frames = new Dictionary<string, LiveInputFrame>();
             IClipPlayer take;
+            Entity Bone(Entity actor, string name) => actor.GetSelfAndDescendants().Single(e => e.name == name);
+            List<string> suitBones, fingerNames;
             using (SimulatedDeviceRack.FromSpecification("smartsuit:SA; glove-left:GL; glove-right:GR; smartsuit:SB", _host.Devices.receiver, _host.Devices.remoteApi))
             {
                 await SceneOutlinerHost.RunFramesUntil(() => world.animation.sceneLiveActions.Count(a => a.IsDataReceiverLive()) == 4);
@@ -202,34 +226,43 @@ namespace Studio2.Tests.Export
                 await _host.Scene.worldAnimatorController.Record(TimeLong.zero, "Walk", new RecordingContext());
                 await SceneOutlinerHost.RunFramesUntil(() => _host.Scene.worldAnimatorController.currentTime.GetSeconds() >= 0.3);
                 take = await _host.Scene.worldAnimatorController.StopRecording(TimeLong.zero, null, false, false);
+                UnityPlayerLoop.RunFrame(0.02f);              // the last frames arrive; the outliner mirrors the new clip
+
+                // live: each suit sensor turned its segment's bone (every bone but the root and the ten fingers), each glove its own hand; each bone keeps its offset
+                suitBones = frames["SB"].bones.Keys.ToList();
+                Assert.Equal(actors[1].GetSelfAndDescendants().Count() - 11, suitBones.Count);
+                Assert.All(frames["SB"].bones, b => Assert.Equal(b.Value.rotation, Bone(actors[1], b.Key).transform.localRotation));
+                Assert.Empty(frames["GL"].bones.Keys.Intersect(frames["GR"].bones.Keys));
+                var fingers = frames["GL"].bones.Concat(frames["GR"].bones).Where(b => !suitBones.Contains(b.Key)).ToList();
+                Assert.Equal(10, fingers.Count);
+                Assert.All(fingers, b => Assert.Equal(b.Value.rotation, Bone(actors[0], b.Key).transform.localRotation));
+                Assert.All(offsets, o => Assert.Equal(o.Value, o.Key.transform.localPosition));
+                fingerNames = fingers.Select(b => b.Key).ToList();
+
+                // the take open and paused at two times shows the recorded curves while the devices keep streaming: rotations as recorded, positions the offsets
+                ScenePresenter.instance.SetActiveClip(ScenePresenter.instance.ClipHandler.GetUIClipWithGuid(take.guid));
+                foreach (var time in new[] { take.GetDuration() * 0.5, take.GetDuration() * 0.25 })
+                {
+                    _host.Scene.worldAnimatorController.GoTo(time, false);
+                    var streamed = frames["SB"];
+                    await SceneOutlinerHost.RunFramesUntil(() => frames["SB"] != streamed);
+                    foreach (var (actor, bones) in new[] { (actors[1], suitBones), (actors[0], fingerNames) })
+                    {
+                        var layers = take.GetClips().Single(c => c.mainTarget.component.entity == actor).GetLayers();
+                        T Curve<T>(string name, string property) => layers.Select(l => l.action.baseFCurves.GetBaseCurve(AnimationClip.GetCurvePath(name, property))).OfType<T>().Single();
+                        Assert.All(bones, name => Assert.Equal(Curve<QuaternionCurve>(name, AnimationClip.RotationProperty).Evaluate(time), Bone(actor, name).transform.localRotation));
+                        Assert.All(bones, name => Assert.Equal(offsets[Bone(actor, name)], Curve<Vector3Curve>(name, AnimationClip.PositionProperty).Evaluate(time)));
+                    }
+                }
+
+                // the clip closed, live frames move the actor again
+                ScenePresenter.instance.DeselectActiveClip();
+                await SceneOutlinerHost.RunFramesUntil(() => frames["SB"].bones.All(b => b.Value.rotation == Bone(actors[1], b.Key).transform.localRotation));
             }
-            UnityPlayerLoop.RunFrame(0.02f);                  // the last frames arrive; the outliner mirrors the new clip
-
-            // live: each suit sensor turned its segment's bone (every bone but the root and the ten fingers), each glove its own hand
-            Entity Bone(Entity actor, string name) => actor.GetSelfAndDescendants().Single(e => e.name == name);
-            var suitBones = frames["SB"].bones.Keys.ToList();
-            Assert.Equal(actors[1].GetSelfAndDescendants().Count() - 11, suitBones.Count);
-            Assert.All(frames["SB"].bones, b => Assert.Equal(b.Value.rotation, Bone(actors[1], b.Key).transform.localRotation));
-            Assert.Empty(frames["GL"].bones.Keys.Intersect(frames["GR"].bones.Keys));
-            var fingers = frames["GL"].bones.Concat(frames["GR"].bones).Where(b => !suitBones.Contains(b.Key)).ToList();
-            Assert.Equal(10, fingers.Count);
-            Assert.All(fingers, b => Assert.Equal(b.Value.rotation, Bone(actors[0], b.Key).transform.localRotation));
-
-            // playback halfway sets the same bones from the recorded curves
             var uiClip = ScenePresenter.instance.ClipHandler.GetUIClipWithGuid(take.guid);
-            ScenePresenter.instance.SetActiveClip(uiClip);
-            var half = take.GetDuration() * 0.5;
-            _host.Scene.worldAnimatorController.GoTo(half, false);
             var clips = take.GetClips();
-            foreach (var (actor, bones) in new[] { (actors[1], suitBones), (actors[0], fingers.Select(b => b.Key).ToList()) })
-            {
-                var layers = clips.Single(c => c.mainTarget.component.entity == actor).GetLayers();
-                Assert.All(bones, name => Assert.Equal(layers.Select(l => l.action.baseFCurves.GetBaseCurve(AnimationClip.GetCurvePath(name, AnimationClip.RotationProperty)))
-                    .OfType<QuaternionCurve>().Single().Evaluate(half), Bone(actor, name).transform.localRotation));
-            }
 
             // the files, one for the take and one per actor: every bone under its skeleton parent, each actor's root alone under the file's root
-            var fingerNames = fingers.Select(b => b.Key).ToList();
             Dictionary<string, string> Skeleton(Entity actor, string root, string prefix) => actor.GetSelfAndDescendants()
                 .Where(b => b != actor && (actor == actors[0] || !fingerNames.Contains(b.name)))
                 .ToDictionary(b => prefix + b.name, b => b.parent == actor ? root : prefix + b.parent.name);
@@ -257,6 +290,10 @@ namespace Studio2.Tests.Export
                 var skeleton = Skeleton(clips[i].mainTarget.component.entity, "Actor", "");
                 Assert.Equal(skeleton, FbxParents(Path.Combine(_folder, $"Walk_motion_{i + 1}.fbx")));
                 Assert.Equal(skeleton, BvhParents(Path.Combine(_folder, $"Walk_motion_{i + 1}.bvh")));
+                // every joint at its skeleton offset: the BVH OFFSETs in metres, the FBX translations in centimetres
+                var actorOffsets = clips[i].mainTarget.component.entity.GetSelfAndDescendants().Where(b => skeleton.ContainsKey(b.name)).ToDictionary(b => b.name, b => offsets[b]);
+                Assert.Equal(actorOffsets, BvhOffsets(Path.Combine(_folder, $"Walk_motion_{i + 1}.bvh")));
+                Assert.Equal(actorOffsets.ToDictionary(o => o.Key, o => o.Value * 100f), FbxFirstTranslations(Path.Combine(_folder, $"Walk_motion_{i + 1}.fbx"), actorOffsets.Keys));
             }
         }
 

@@ -224,7 +224,8 @@ namespace Entities.Animator
                 var curves = layer.action.baseFCurves;
                 foreach (var bone in frame.bones)
                 {
-                    curves.GetOrAddCurve<Vector3Curve>(AnimationClip.GetCurvePath(bone.Key, AnimationClip.PositionProperty)).AddKey(elapsed, bone.Value.position);
+                    if (bone.Value.position is System.Numerics.Vector3 position)
+                        curves.GetOrAddCurve<Vector3Curve>(AnimationClip.GetCurvePath(bone.Key, AnimationClip.PositionProperty)).AddKey(elapsed, position);
                     curves.GetOrAddCurve<QuaternionCurve>(AnimationClip.GetCurvePath(bone.Key, AnimationClip.RotationProperty)).AddKey(elapsed, bone.Value.rotation);
                 }
 

@@ -19,15 +19,16 @@ namespace EntityTypes.LiveInputFrames
         public Dictionary<string, float> blendshapes { get; } = new Dictionary<string, float>();
     }
 
+    /// <summary>A bone's local pose; a pose without a position (a sensor sends only its rotation) turns the bone and leaves its offset.</summary>
     public readonly struct BonePose
     {
-        public BonePose(Vector3 position, Quaternion rotation)
+        public BonePose(Vector3? position, Quaternion rotation)
         {
             this.position = position;
             this.rotation = rotation;
         }
 
-        public Vector3 position { get; }
+        public Vector3? position { get; }
         public Quaternion rotation { get; }
     }
 }

@@ -137,7 +137,7 @@ namespace StudioRuntimes.Devices
                 string boneName = GetBoneName(frame.Device, frame.SensorTypes[i]);
                 if (boneName != null)
                 {
-                    liveFrame.bones[boneName] = new BonePose(Vector3.Zero, new Quaternion(q[1], q[2], q[3], q[0]));
+                    liveFrame.bones[boneName] = new BonePose(null, new Quaternion(q[1], q[2], q[3], q[0]));
                 }
             }
 

@@ -68,10 +68,11 @@ namespace Entities.Animation.Actions.LiveActions
             SetDataReceiverLive(true);
             inputProcessRate.RegisterFrame(frame.time);
 
+            // while a clip is open its actors show the clip, not live frames
             var target = pairedTarget ?? liveInputEntity;
-            if (target != null)
+            if (target != null && target.world?.activeClip == null)
             {
-                foreach (var bone in frame.bones)
+                foreach (var bone in frame.bones.ToList())
                 {
                     var entity = string.IsNullOrEmpty(bone.Key)
                         ? target
@@ -79,7 +80,10 @@ namespace Entities.Animation.Actions.LiveActions
                     if (entity == null)
                         continue;
 
-                    entity.transform.localPosition = bone.Value.position;
+                    if (bone.Value.position is System.Numerics.Vector3 position)
+                        entity.transform.localPosition = position;
+                    else
+                        frame.bones[bone.Key] = new BonePose(entity.transform.localPosition, bone.Value.rotation);   // recorded with the bone's offset
                     entity.transform.localRotation = bone.Value.rotation;
                 }
             }

@@ -100,7 +100,19 @@ namespace StudioRuntimes
             switch (element)
             {
                 case Entity entity:
-                    _history.Execute(new DelegateCommand(() => world.RemoveEntity(entity), () => world.AddEntity(entity)));
+                    // an actor's removal ends its pairings as unpairing does, and its undo pairs them again
+                    var newton = entity.GetComponent<NewtonComponent>();
+                    var paired = new List<Entities.Animation.Actions.LiveActions.BaseLiveAction>();
+                    _history.Execute(new DelegateCommand(() =>
+                    {
+                        paired = newton?.GetPairedLiveActions().ToList() ?? paired;
+                        paired.ForEach(liveAction => world.SetPairing(newton, liveAction.layerRole, null));
+                        world.RemoveEntity(entity);
+                    }, () =>
+                    {
+                        world.AddEntity(entity);
+                        paired.ForEach(liveAction => world.SetPairing(newton, liveAction.layerRole, liveAction));
+                    }));
                     break;
                 case IClipPlayer clip:
                     _history.Execute(DeleteClipCommand(clip));

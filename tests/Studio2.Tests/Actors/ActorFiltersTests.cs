@@ -184,12 +184,20 @@ namespace Studio2.Tests.Actors
             Assert.Equal(2.5f, coilPro.GetHeightFromFloor(), 3);
             UnityHost.InFrame(view.ToggleIsInverted);
             Assert.True(coilPro.IsUpsideDown() && view.IsInverted);
-            UnityHost.InFrame(() => { scene.Undo(); scene.Undo(); });   // Ctrl+Z twice: inverted, then the height
+            SceneOutlinerHost.PressCtrl(KeyCode.Z);       // Ctrl+Z twice: inverted, then the height
+            SceneOutlinerHost.PressCtrl(KeyCode.Z);
             Assert.False(coilPro.IsUpsideDown() || view.IsInverted);
             Assert.Equal("1.00", heightText.text);
-            UnityHost.InFrame(() => { scene.Redo(); scene.Redo(); });   // Ctrl+Y twice
+            SceneOutlinerHost.PressCtrl(KeyCode.Y);       // Ctrl+Y twice
+            SceneOutlinerHost.PressCtrl(KeyCode.Y);
             Assert.True(view.IsInverted);
             Assert.Equal("2.50", heightText.text);
+            foreach (var height in new[] { "3.2", "2.2" })   // each new height's undo goes back to the height shown before it
+            {
+                UnityHost.InFrame(() => Type(heightText, height));
+                SceneOutlinerHost.PressCtrl(KeyCode.Z);
+                Assert.Equal("2.50", heightText.text);
+            }
             Object.DestroyImmediate(viewObject);
         }
 

@@ -23,9 +23,10 @@ namespace Studio2.Tests.SceneView
         private static ContextMenuItem Item(System.Collections.Generic.IEnumerable<IContextMenuItem> menu, string name) =>
             menu.OfType<ContextMenuItem>().Single(x => x.Name == name);
 
-        // D2: the actor's menu offers the connected suit for pairing and choosing it pairs; removing asks first.
+        // D2: the actor's menu offers the connected suit for pairing and choosing it pairs; removing asks first, unpairs the suit, and Ctrl+Z gives the actor back
+        // with the suit and the clip that targets him, rows and model agreeing through Ctrl+Y and Ctrl+Z.
         [Fact]
-        public async Task D2_ActorMenuPairsWithTheLiveSuit_AndRemovingAsksForConfirmation()
+        public async Task D2_ActorMenuPairsWithTheLiveSuit_AndRemovingAsksForConfirmation_AndItsUndoGivesBackThePairingAndTheClipsTarget()
         {
             await using var host = new SceneOutlinerHost();
             await host.Start();
@@ -35,6 +36,7 @@ namespace Studio2.Tests.SceneView
             using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS52@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
             await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.LiveInput].Entries.Count == 1 &&
                                                          scene.world.animation.sceneLiveActions.Single().IsDataReceiverLive());
+            scene.world.animation.sceneAnimationClips.Add(new ActorClip("Leap") { mainTarget = new ComponentReference(actor.GetComponent<AnimatableComponent>()) });
             var row = host.Row(SceneElementType.Actor, "Actor");
 
             row.OpenContextMenu();
@@ -54,6 +56,27 @@ namespace Studio2.Tests.SceneView
             await SceneOutlinerHost.RunFramesUntil(() => host.Row(SceneElementType.Actor, "Actor") == null);
             Assert.DoesNotContain(actor, scene.world.RootEntities);
             Assert.False(host.Confirmation.IsVisible);
+            var suit = (UILiveInput)host.Sections[SceneElementType.LiveInput].Entries.Single().value;
+            var leap = ((UIClip)host.Sections[SceneElementType.Clip].Entries.Single().value).ClipMotions.Single();
+            Assert.False(newton.TryGetPairedBodyCapture(out _) || suit.HasPairedActor || leap.HasTargetActor);
+
+            var errors = new System.Collections.Generic.List<string>();
+            UnityEngine.Application.logMessageReceived += (message, stack, type) => { if (type is UnityEngine.LogType.Exception or UnityEngine.LogType.Error) errors.Add(message + stack); };
+            foreach (var key in new[] { UnityEngine.KeyCode.Z, UnityEngine.KeyCode.Y, UnityEngine.KeyCode.Z })
+            {
+                SceneOutlinerHost.PressCtrl(key);
+                await SceneOutlinerHost.RunFramesUntil(() => (host.Row(SceneElementType.Actor, "Actor") != null) == (key == UnityEngine.KeyCode.Z));
+                var actorRow = (UIActor)host.Row(SceneElementType.Actor, "Actor")?.value;
+                Assert.Equal(actorRow != null, newton.TryGetPairedBodyCapture(out _));
+                Assert.Same(actorRow, suit.PairedActor);
+                Assert.Same(actorRow, leap.TargetActor);
+                Assert.Same(actorRow == null ? null : suit, actorRow?.PairedSuit);
+            }
+            row = host.Row(SceneElementType.Actor, "Actor");
+            row.OpenContextMenu();
+            Assert.True(Item(row.value.ContextMenuItems, "Unpair live input").SubItems.OfType<ContextMenuItem>().Single().Click());
+            await SceneOutlinerHost.RunFramesUntil(() => !newton.TryGetPairedBodyCapture(out _) && !suit.HasPairedActor && !((UIActor)row.value).IsBodyDevicePaired);
+            Assert.Empty(errors);
         }
         // D2: the clip, folder, live-input, Coil Pro, character and generic-entity menus offer what the item's state allows.
         [Fact]

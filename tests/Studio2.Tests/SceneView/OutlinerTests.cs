@@ -65,7 +65,7 @@ namespace Studio2.Tests.SceneView
 
         // D1, D3: a loaded scene fills one row per kind under its section, its saved suit (still paired) and Coil Pro going live when they connect; a click on an actor
         // in the 3D view selects its row, a click on the suit there does nothing; rows dragged onto an actor's row pair the suit with it or retarget it to the character,
-        // the glove's row released over the hovered actor in the 3D view pairs the glove, a clip's changes nothing; a row renames its entity; a folder row takes a clip row, not a character row.
+        // the left glove's row released over the hovered actor in the 3D view pairs the glove and the right glove's row dropped on him takes his right hand, a clip's changes nothing; a row renames its entity; a folder row takes a clip row, not a character row.
         [Fact]
         public async Task D1_LoadedSceneFillsEachSection_RowsDroppedOnActorsPairAndRetarget_RenameRenamesTheActor_FolderTakesOnlyClips()
         {
@@ -77,17 +77,18 @@ namespace Studio2.Tests.SceneView
             await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.CoilPro].Entries.Count == 1);
             StudioRuntimeUnity.CloseScene(earlierId);
             var scene = host.Runtime.OpenScene("D1", SavedScene());
-            using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS53@wifi; glove-left:SG53L@wifi; coil:CP53@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
-            await SceneOutlinerHost.RunFramesUntil(() => new[] { "SS53", "SG53L", "CP53" }.All(x => scene.world.GetLiveActionByDeviceID(x)?.IsDataReceiverLive() == true));
+            using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS53@wifi; glove-left:SG53L@wifi; glove-right:SG53R@wifi; coil:CP53@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
+            await SceneOutlinerHost.RunFramesUntil(() => new[] { "SS53", "SG53L", "SG53R", "CP53" }.All(x => scene.world.GetLiveActionByDeviceID(x)?.IsDataReceiverLive() == true));
 
             Assert.Equal(2, host.Sections[SceneElementType.Actor].Entries.Count);
             foreach (var section in new[] { SceneElementType.Character, SceneElementType.Clip, SceneElementType.CoilPro })
                 Assert.Single(host.Sections[section].Entries);
-            Assert.Equal(2, host.Sections[SceneElementType.LiveInput].Entries.Count);
-            Assert.Equal(3, scene.world.RootEntities.Count(x => x.GetComponent<BaseLiveInputComponent>() != null));
+            Assert.Equal(3, host.Sections[SceneElementType.LiveInput].Entries.Count);
+            Assert.Equal(4, scene.world.RootEntities.Count(x => x.GetComponent<BaseLiveInputComponent>() != null));
             Assert.True(((UICoilDevice)host.Sections[SceneElementType.CoilPro].Entries.Single().value).IsLive);
             var suitRow = host.Sections[SceneElementType.LiveInput].Entries.Single(x => x.DragPayload.senderTypes == DragAndDropObjectType.INPUT_DEVICE_BODY);
-            var gloveRow = host.Sections[SceneElementType.LiveInput].Entries.Single(x => x != suitRow);
+            var gloveRow = host.Sections[SceneElementType.LiveInput].Entries.Single(x => x.DragPayload.senderTypes == DragAndDropObjectType.INPUT_DEVICE_HAND_LEFT);
+            var rightGloveRow = host.Sections[SceneElementType.LiveInput].Entries.Single(x => x.DragPayload.senderTypes == DragAndDropObjectType.INPUT_DEVICE_HAND_RIGHT);
             Assert.Same(host.Row(SceneElementType.Actor, "Actor").value, ((UILiveInput)suitRow.value).PairedActor);
             Assert.Empty(host.Sections[SceneElementType.Folder].Entries);
 
@@ -107,6 +108,12 @@ namespace Studio2.Tests.SceneView
             UnityHost.InFrame(() => bob.gameObject.SendMessage("OnMouseEnter"));
             DragRow(gloveRow, viewport);
             await SceneOutlinerHost.RunFramesUntil(() => ((UILiveInput)gloveRow.value).PairedActor == bobRow.value);
+            DragRow(rightGloveRow, bobRow);   // each glove in its own hand's slot: selecting Bob marks both
+            await SceneOutlinerHost.RunFramesUntil(() => ((UILiveInput)rightGloveRow.value).PairedActor == bobRow.value);
+            Assert.Same(gloveRow.value, ((UIActor)bobRow.value).PairedGloveLeft);
+            Assert.Same(rightGloveRow.value, ((UIActor)bobRow.value).PairedGloveRight);
+            UnityHost.InFrame(bobRow.Select);
+            Assert.True(gloveRow.IsSecondarySelected && rightGloveRow.IsSecondarySelected);
             DragRow(host.Sections[SceneElementType.Clip].Entries.Single(), viewport);
             var actorRow = host.Row(SceneElementType.Actor, "Actor");
             DragRow(host.Row(SceneElementType.Character, "Character"), actorRow);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.UI.Popups;
+using Assets.Studio2.Scripts.Views.CenterPanelView;
 using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.SceneOutliner;
 using EntityTypes.Enums;
@@ -31,7 +32,7 @@ namespace Studio2.Tests.SceneView
         };
 
         private readonly GameObject _root = UnityHost.NewInactive("Studio");
-        private GameObject _outliner;
+        private GameObject _outliner, _centerPanel;
 
         public ActorSceneHost Runtime { get; } = new ActorSceneHost();
         public SceneOutlinerView View { get; private set; }
@@ -47,6 +48,9 @@ namespace Studio2.Tests.SceneView
             _root.SetActive(true);
             await Runtime.Start();
             typeof(StudioRuntimeUnity).GetProperty(nameof(StudioRuntimeUnity.mixPanelTrackingManager)).SetValue(null, Runtime.Tracking);
+            _centerPanel = UnityHost.NewInactive("CenterPanel");   // takes Ctrl+Z and Ctrl+Y in the opened scene
+            _centerPanel.AddComponent<CenterPanel>();
+            _centerPanel.SetActive(true);
 
             _outliner = UnityHost.NewInactive("SceneOutliner");
             var entryPrefab = UnityHost.NewInactive("Entry", _outliner.transform).AddComponent<SceneOutlinerEntry>();
@@ -79,6 +83,17 @@ namespace Studio2.Tests.SceneView
         public SceneOutlinerEntry Row(SceneElementType section, string name) =>
             Sections[section].Entries.FirstOrDefault(x => x.value.Name == name);
 
+        /// <summary>Ctrl held with the key in a frame, as the user gives a shortcut (Ctrl+Z undo, Ctrl+Y redo).</summary>
+        public static void PressCtrl(KeyCode key)
+        {
+            Input.PressKey(KeyCode.LeftControl);
+            Input.PressKey(key);
+            UnityPlayerLoop.RunFrame(0.02f);
+            Input.ReleaseKey(key);
+            Input.ReleaseKey(KeyCode.LeftControl);
+            UnityPlayerLoop.RunFrame(0.02f);
+        }
+
         /// <summary>Runs frames (the scene view mirrors the world on the main thread) until the condition holds.</summary>
         public static async Task RunFramesUntil(Func<bool> condition)
         {
@@ -95,6 +110,7 @@ namespace Studio2.Tests.SceneView
         {
             View.Teardown();
             Object.DestroyImmediate(_outliner);
+            Object.DestroyImmediate(_centerPanel);
             await Runtime.DisposeAsync();
             Object.DestroyImmediate(_root);
         }

@@ -15,6 +15,7 @@ namespace StudioRuntimes.TransformHandles
         private readonly CommandHistory _history;
         private readonly Action _changed;
         private float _startValue;
+        private bool _isChanging;
 
         public FloatChangeHandle(Func<float> get, Action<float> set, CommandHistory history, Action changed = null)
         {
@@ -27,12 +28,20 @@ namespace StudioRuntimes.TransformHandles
 
         public float GetCurrentValue() => _get();
 
-        public void UpdateContinuous(float value) => _set(value);
+        public void UpdateContinuous(float value)
+        {
+            // an edit starts from the value shown then, which undo and redo may have changed since the last commit
+            if (!_isChanging)
+                _startValue = _get();
+            _isChanging = true;
+            _set(value);
+        }
 
         public void Commit()
         {
             var from = _startValue;
             var to = _get();
+            _isChanging = false;
             if (from == to)
                 return;
 

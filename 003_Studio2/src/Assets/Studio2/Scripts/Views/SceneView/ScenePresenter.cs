@@ -1137,6 +1137,9 @@ namespace Assets.Studio2.Scripts.Views.SceneView
                 case UICoilDevice:
                     ResolveCoilPairedStatus();
                     break;
+                case UIActor uiActor:
+                    ClipHandler.AddTargetActorToClips(uiActor);
+                    break;
                 case UILiveInput uiLiveInput:
                     uiLiveInput.PairedActor?.RaiseOnValueUpdated();
                     ResolveInputCoilPairedStatus(uiLiveInput);
@@ -1227,6 +1230,14 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         {
             var uiLiveInput = LiveInputHandler.GetUIInputFromGuid(args.liveAction.guid);
             var isPairing = args.isPaired == PairStatusEventArg.EventType.Pair;
+
+            // an actor given back by undo gets its row on the next frame (RootEntities_onItemAdded): its pairing follows the row
+            if (isPairing && args.liveClip.TryGetMainTargetEntity(out var pairedEntity) && pairedEntity.world != null
+                && !ActorHandler.GetActorsInScene().Contains(pairedEntity))
+            {
+                AsyncThread.RunUniqueActionOnMainThread($"Pair_{args.liveAction.guid}_mirror", () => World_onPairStatusUpdated(sender, args));
+                return;
+            }
 
             LiveInputPairArgs liveInputPairArgs;
 

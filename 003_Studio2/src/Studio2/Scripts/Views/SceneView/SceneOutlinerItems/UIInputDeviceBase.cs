@@ -10,7 +10,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
     public abstract class UIInputDeviceBase : BaseSceneOutlinerItem
     {
         public InputDevices InputDevice { get; }
-        public InputDeviceTypes DeviceType { get; }
+        public InputDeviceTypes DeviceType { get; protected set; }
         public bool HasDiagnostics { get; }
         public override Sprite Icon { get; }
         public bool IsLive { get; protected set; }

@@ -26,6 +26,8 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             SceneElementType.LiveInput, inputDevice)
         {
             SenderInitializationArgs = senderInitializationArgs;
+            if (senderInitializationArgs.senderTypes == DragAndDropObjectType.INPUT_DEVICE_HAND_RIGHT)
+                DeviceType = InputDeviceTypes.SmartgloveRight;   // the glove model does not tell the hand, the live input does
         }
 
         public void SetCanBeRenamed(bool canBeRenamed, string userDefinedName)

@@ -197,6 +197,18 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             }
         }
 
+        public void AddTargetActorToClips(UIActor addedActor)
+        {
+            foreach (var uiClip in _guidToUIClipDict.Values)
+            {
+                foreach (var motion in uiClip.ClipMotions)
+                {
+                    if (GetAnimationClipWithGuid(motion.Guid).TryGetMainTargetEntity(out Entity targetEntity) && targetEntity.guid == addedActor.Guid)
+                        motion.SetTargetActor(addedActor);
+                }
+            }
+        }
+
         private void RemoveTargetUIActorFromUIClip(UIClip clip, UIActor actor)
         {
             clip.RemoveActor(actor);

@@ -182,6 +182,10 @@ namespace Studio2.Tests.Export
                 .ToDictionary(c => models[c.Groups[1].Value], c => models[c.Groups[2].Value]);
         }
 
+        /// <summary>Equal but for float rounding (curves interpolate between their keys).</summary>
+        private static void AssertNear(System.Numerics.Vector3 expected, System.Numerics.Vector3 actual) =>
+            Assert.True(System.Numerics.Vector3.Distance(expected, actual) < 1e-4f, $"expected {expected}, got {actual}");
+
         /// <summary>Each joint of a BVH file with its OFFSET.</summary>
         private static Dictionary<string, System.Numerics.Vector3> BvhOffsets(string path) =>
             Regex.Matches(File.ReadAllText(path), @"JOINT (\S+)\s*\{\s*OFFSET (\S+) (\S+) (\S+)")
@@ -251,7 +255,7 @@ namespace Studio2.Tests.Export
                         var layers = take.GetClips().Single(c => c.mainTarget.component.entity == actor).GetLayers();
                         T Curve<T>(string name, string property) => layers.Select(l => l.action.baseFCurves.GetBaseCurve(AnimationClip.GetCurvePath(name, property))).OfType<T>().Single();
                         Assert.All(bones, name => Assert.Equal(Curve<QuaternionCurve>(name, AnimationClip.RotationProperty).Evaluate(time), Bone(actor, name).transform.localRotation));
-                        Assert.All(bones, name => Assert.Equal(offsets[Bone(actor, name)], Curve<Vector3Curve>(name, AnimationClip.PositionProperty).Evaluate(time)));
+                        Assert.All(bones, name => AssertNear(offsets[Bone(actor, name)], Curve<Vector3Curve>(name, AnimationClip.PositionProperty).Evaluate(time)));
                     }
                 }
 
@@ -292,8 +296,10 @@ namespace Studio2.Tests.Export
                 Assert.Equal(skeleton, BvhParents(Path.Combine(_folder, $"Walk_motion_{i + 1}.bvh")));
                 // every joint at its skeleton offset: the BVH OFFSETs in metres, the FBX translations in centimetres
                 var actorOffsets = clips[i].mainTarget.component.entity.GetSelfAndDescendants().Where(b => skeleton.ContainsKey(b.name)).ToDictionary(b => b.name, b => offsets[b]);
-                Assert.Equal(actorOffsets, BvhOffsets(Path.Combine(_folder, $"Walk_motion_{i + 1}.bvh")));
-                Assert.Equal(actorOffsets.ToDictionary(o => o.Key, o => o.Value * 100f), FbxFirstTranslations(Path.Combine(_folder, $"Walk_motion_{i + 1}.fbx"), actorOffsets.Keys));
+                var bvh = BvhOffsets(Path.Combine(_folder, $"Walk_motion_{i + 1}.bvh"));
+                var fbx = FbxFirstTranslations(Path.Combine(_folder, $"Walk_motion_{i + 1}.fbx"), actorOffsets.Keys);
+                Assert.Equal(actorOffsets.Keys.OrderBy(n => n), bvh.Keys.OrderBy(n => n));
+                Assert.All(actorOffsets, o => { AssertNear(o.Value, bvh[o.Key]); AssertNear(o.Value * 100f, fbx[o.Key]); });
             }
         }
 

@@ -23,28 +23,30 @@ namespace Studio2.Tests.SceneView
         private static ContextMenuItem Item(System.Collections.Generic.IEnumerable<IContextMenuItem> menu, string name) =>
             menu.OfType<ContextMenuItem>().Single(x => x.Name == name);
 
-        // D2: the actor's menu offers the connected suit for pairing and choosing it pairs; removing asks first, unpairs the suit, and Ctrl+Z gives the actor back
-        // with the suit and the clip that targets him, rows and model agreeing through Ctrl+Y and Ctrl+Z.
+        // D2: the actor's menu offers the connected suit and glove for pairing and choosing them pairs; removing asks first and unpairs them, and Ctrl+Z gives the actor
+        // back with them and with the clip that targets him, rows and model agreeing through Ctrl+Y and Ctrl+Z; unpairing all devices then unpairs both.
         [Fact]
-        public async Task D2_ActorMenuPairsWithTheLiveSuit_AndRemovingAsksForConfirmation_AndItsUndoGivesBackThePairingAndTheClipsTarget()
+        public async Task D2_ActorMenuPairsWithTheLiveSuitAndGlove_AndRemovingAsksForConfirmation_AndItsUndoGivesBackThePairingsAndTheClipsTarget()
         {
             await using var host = new SceneOutlinerHost();
             await host.Start();
             var scene = host.Runtime.OpenScene("D2");
             var actor = EntityFactory.CreateEntityWithActorProfile();
             scene.world.AddEntity(actor);
-            using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS52@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
-            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.LiveInput].Entries.Count == 1 &&
-                                                         scene.world.animation.sceneLiveActions.Single().IsDataReceiverLive());
+            using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS52@wifi; glove-right:SG52R@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
+            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.LiveInput].Entries.Count == 2 &&
+                                                         scene.world.animation.sceneLiveActions.All(x => x.IsDataReceiverLive()));
             scene.world.animation.sceneAnimationClips.Add(new ActorClip("Leap") { mainTarget = new ComponentReference(actor.GetComponent<AnimatableComponent>()) });
             var row = host.Row(SceneElementType.Actor, "Actor");
 
             row.OpenContextMenu();
             var pairing = Item(row.value.ContextMenuItems, "Pair with live input");
             Assert.False(Item(row.value.ContextMenuItems, "Unpair live input").CanBeClicked);
-            Assert.True(pairing.SubItems.Single().Click());
+            Assert.Equal(2, pairing.SubItems.Count);
+            Assert.All(pairing.SubItems, x => Assert.True(x.Click()));
             var newton = actor.GetComponent<NewtonComponent>();
-            await SceneOutlinerHost.RunFramesUntil(() => newton.TryGetPairedBodyCapture(out _));
+            bool Paired() => newton.TryGetPairedBodyCapture(out _) && newton.TryGetPairedSmartgloveRight(out _);
+            await SceneOutlinerHost.RunFramesUntil(Paired);
             row.OpenContextMenu();
             Assert.True(Item(row.value.ContextMenuItems, "Unpair live input").CanBeClicked);
 
@@ -56,9 +58,9 @@ namespace Studio2.Tests.SceneView
             await SceneOutlinerHost.RunFramesUntil(() => host.Row(SceneElementType.Actor, "Actor") == null);
             Assert.DoesNotContain(actor, scene.world.RootEntities);
             Assert.False(host.Confirmation.IsVisible);
-            var suit = (UILiveInput)host.Sections[SceneElementType.LiveInput].Entries.Single().value;
+            var inputs = host.Sections[SceneElementType.LiveInput].Entries.Select(x => (UILiveInput)x.value).ToList();
             var leap = ((UIClip)host.Sections[SceneElementType.Clip].Entries.Single().value).ClipMotions.Single();
-            Assert.False(newton.TryGetPairedBodyCapture(out _) || suit.HasPairedActor || leap.HasTargetActor);
+            Assert.False(newton.TryGetPairedBodyCapture(out _) || newton.TryGetPairedSmartgloveRight(out _) || inputs.Any(x => x.HasPairedActor) || leap.HasTargetActor);
 
             var errors = new System.Collections.Generic.List<string>();
             UnityEngine.Application.logMessageReceived += (message, stack, type) => { if (type is UnityEngine.LogType.Exception or UnityEngine.LogType.Error) errors.Add(message + stack); };
@@ -67,15 +69,15 @@ namespace Studio2.Tests.SceneView
                 SceneOutlinerHost.PressCtrl(key);
                 await SceneOutlinerHost.RunFramesUntil(() => (host.Row(SceneElementType.Actor, "Actor") != null) == (key == UnityEngine.KeyCode.Z));
                 var actorRow = (UIActor)host.Row(SceneElementType.Actor, "Actor")?.value;
-                Assert.Equal(actorRow != null, newton.TryGetPairedBodyCapture(out _));
-                Assert.Same(actorRow, suit.PairedActor);
+                Assert.Equal(actorRow != null, Paired());
+                Assert.All(inputs, x => Assert.Same(actorRow, x.PairedActor));
                 Assert.Same(actorRow, leap.TargetActor);
-                Assert.Same(actorRow == null ? null : suit, actorRow?.PairedSuit);
+                Assert.Equal(actorRow == null ? 0 : 2, new[] { actorRow?.PairedSuit, actorRow?.PairedGloveRight }.Intersect(inputs).Count());
             }
             row = host.Row(SceneElementType.Actor, "Actor");
             row.OpenContextMenu();
-            Assert.True(Item(row.value.ContextMenuItems, "Unpair live input").SubItems.OfType<ContextMenuItem>().Single().Click());
-            await SceneOutlinerHost.RunFramesUntil(() => !newton.TryGetPairedBodyCapture(out _) && !suit.HasPairedActor && !((UIActor)row.value).IsBodyDevicePaired);
+            Assert.True(Item(Item(row.value.ContextMenuItems, "Unpair live input").SubItems, "Unpair all devices").Click());
+            await SceneOutlinerHost.RunFramesUntil(() => !newton.TryGetPairedBodyCapture(out _) && !newton.TryGetPairedSmartgloveRight(out _) && !inputs.Any(x => x.HasPairedActor) && !((UIActor)row.value).HasPairedDevices);
             Assert.Empty(errors);
         }
         // D2: the clip, folder, live-input, Coil Pro, character and generic-entity menus offer what the item's state allows.

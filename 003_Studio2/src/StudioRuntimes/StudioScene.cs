@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Entities;
 using Entities.Abstractions.Generics;
 using Entities.Animation;
+using Entities.Animation.Actions.LiveActions;
 using Entities.Animation.ClipPlayer;
 using Entities.Animation.Layers;
 using Entities.Animator;
@@ -102,10 +103,10 @@ namespace StudioRuntimes
                 case Entity entity:
                     // an actor's removal ends its pairings as unpairing does, and its undo pairs them again
                     var newton = entity.GetComponent<NewtonComponent>();
-                    var paired = new List<Entities.Animation.Actions.LiveActions.BaseLiveAction>();
+                    List<BaseLiveAction> paired = null;
                     _history.Execute(new DelegateCommand(() =>
                     {
-                        paired = newton?.GetPairedLiveActions().ToList() ?? paired;
+                        paired = newton?.GetPairedLiveActions().ToList() ?? new List<BaseLiveAction>();
                         paired.ForEach(liveAction => world.SetPairing(newton, liveAction.layerRole, null));
                         world.RemoveEntity(entity);
                     }, () =>

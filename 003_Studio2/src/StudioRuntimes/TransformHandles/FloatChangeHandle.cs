@@ -14,8 +14,7 @@ namespace StudioRuntimes.TransformHandles
         private readonly Action<float> _set;
         private readonly CommandHistory _history;
         private readonly Action _changed;
-        private float _startValue;
-        private bool _isChanging;
+        private float? _startValue;   // the value the edit under way began from; null between edits
 
         public FloatChangeHandle(Func<float> get, Action<float> set, CommandHistory history, Action changed = null)
         {
@@ -23,7 +22,6 @@ namespace StudioRuntimes.TransformHandles
             _set = set;
             _history = history;
             _changed = changed;
-            _startValue = get();
         }
 
         public float GetCurrentValue() => _get();
@@ -31,22 +29,19 @@ namespace StudioRuntimes.TransformHandles
         public void UpdateContinuous(float value)
         {
             // an edit starts from the value shown then, which undo and redo may have changed since the last commit
-            if (!_isChanging)
-                _startValue = _get();
-            _isChanging = true;
+            _startValue ??= _get();
             _set(value);
         }
 
         public void Commit()
         {
-            var from = _startValue;
+            var from = _startValue ?? _get();
             var to = _get();
-            _isChanging = false;
+            _startValue = null;
             if (from == to)
                 return;
 
             _history.Push(new DelegateCommand(() => SetAndRaise(to), () => SetAndRaise(from)));
-            _startValue = to;
         }
 
         private void SetAndRaise(float value)

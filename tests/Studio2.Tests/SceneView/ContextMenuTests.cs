@@ -62,8 +62,7 @@ namespace Studio2.Tests.SceneView
             var leap = ((UIClip)host.Sections[SceneElementType.Clip].Entries.Single().value).ClipMotions.Single();
             Assert.False(newton.TryGetPairedBodyCapture(out _) || newton.TryGetPairedSmartgloveRight(out _) || inputs.Any(x => x.HasPairedActor) || leap.HasTargetActor);
 
-            var errors = new System.Collections.Generic.List<string>();
-            UnityEngine.Application.logMessageReceived += (message, stack, type) => { if (type is UnityEngine.LogType.Exception or UnityEngine.LogType.Error) errors.Add(message + stack); };
+            var errors = host.CaptureLoggedErrors();
             foreach (var key in new[] { UnityEngine.KeyCode.Z, UnityEngine.KeyCode.Y, UnityEngine.KeyCode.Z })
             {
                 SceneOutlinerHost.PressCtrl(key);

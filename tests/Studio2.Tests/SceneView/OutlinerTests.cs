@@ -92,8 +92,7 @@ namespace Studio2.Tests.SceneView
             Assert.Same(host.Row(SceneElementType.Actor, "Actor").value, ((UILiveInput)suitRow.value).PairedActor);
             Assert.Empty(host.Sections[SceneElementType.Folder].Entries);
 
-            var errors = new System.Collections.Generic.List<string>();
-            Application.logMessageReceived += (message, stack, type) => { if (type is LogType.Exception or LogType.Error) errors.Add(message + stack); };
+            var errors = host.CaptureLoggedErrors();
             var bobRow = host.Row(SceneElementType.Actor, "Bob");
             Assert.True(EntityVisualizer.Instance.TryGetVisualizedEntity(scene.world.RootEntities.Single(x => x.name == "Bob"), out var bob));
             Assert.True(EntityVisualizer.Instance.TryGetVisualizedEntity(scene.world.RootEntities.Single(x => x.name == "Suit"), out var suit));

@@ -33,6 +33,7 @@ namespace Studio2.Tests.SceneView
 
         private readonly GameObject _root = UnityHost.NewInactive("Studio");
         private GameObject _outliner, _centerPanel;
+        private readonly List<string> _loggedErrors = new List<string>();
 
         public ActorSceneHost Runtime { get; } = new ActorSceneHost();
         public SceneOutlinerView View { get; private set; }
@@ -83,6 +84,19 @@ namespace Studio2.Tests.SceneView
         public SceneOutlinerEntry Row(SceneElementType section, string name) =>
             Sections[section].Entries.FirstOrDefault(x => x.value.Name == name);
 
+        /// <summary>From now on, the errors and exceptions logged (with their stack) until the host goes.</summary>
+        public List<string> CaptureLoggedErrors()
+        {
+            Application.logMessageReceived += Application_logMessageReceived;
+            return _loggedErrors;
+        }
+
+        private void Application_logMessageReceived(string message, string stack, LogType type)
+        {
+            if (type is LogType.Exception or LogType.Error)
+                _loggedErrors.Add(message + stack);
+        }
+
         /// <summary>Ctrl held with the key in a frame, as the user gives a shortcut (Ctrl+Z undo, Ctrl+Y redo).</summary>
         public static void PressCtrl(KeyCode key)
         {
@@ -108,6 +122,7 @@ namespace Studio2.Tests.SceneView
 
         public async ValueTask DisposeAsync()
         {
+            Application.logMessageReceived -= Application_logMessageReceived;
             View.Teardown();
             Object.DestroyImmediate(_outliner);
             Object.DestroyImmediate(_centerPanel);

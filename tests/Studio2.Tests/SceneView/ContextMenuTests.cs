@@ -23,8 +23,9 @@ namespace Studio2.Tests.SceneView
         private static ContextMenuItem Item(System.Collections.Generic.IEnumerable<IContextMenuItem> menu, string name) =>
             menu.OfType<ContextMenuItem>().Single(x => x.Name == name);
 
-        // D2: the actor's menu offers the connected suit and glove for pairing and choosing them pairs; removing asks first and unpairs them, and Ctrl+Z gives the actor
-        // back with them and with the clip that targets him, rows and model agreeing through Ctrl+Y and Ctrl+Z; unpairing all devices then unpairs both.
+        // D2: the actor's menu offers the connected suit and glove for pairing and choosing them pairs; removing asks first and unpairs them; with his clip removed after him,
+        // Ctrl+Z gives the clip back with no actor, then the actor with his pairings and the clip's target, rows and model agreeing through Ctrl+Y, Ctrl+Y, Ctrl+Z, Ctrl+Z;
+        // unpairing all devices then unpairs both.
         [Fact]
         public async Task D2_ActorMenuPairsWithTheLiveSuitAndGlove_AndRemovingAsksForConfirmation_AndItsUndoGivesBackThePairingsAndTheClipsTarget()
         {
@@ -36,7 +37,8 @@ namespace Studio2.Tests.SceneView
             using var rack = SimulatedDeviceRack.FromSpecification("smartsuit:SS52@wifi; glove-right:SG52R@wifi", host.Runtime.Devices.receiver, host.Runtime.Devices.remoteApi);
             await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.LiveInput].Entries.Count == 2 &&
                                                          scene.world.animation.sceneLiveActions.All(x => x.IsDataReceiverLive()));
-            scene.world.animation.sceneAnimationClips.Add(new ActorClip("Leap") { mainTarget = new ComponentReference(actor.GetComponent<AnimatableComponent>()) });
+            var clip = new ActorClip("Leap") { mainTarget = new ComponentReference(actor.GetComponent<AnimatableComponent>()) };
+            scene.world.animation.sceneAnimationClips.Add(clip);
             var row = host.Row(SceneElementType.Actor, "Actor");
 
             row.OpenContextMenu();
@@ -59,19 +61,29 @@ namespace Studio2.Tests.SceneView
             Assert.DoesNotContain(actor, scene.world.RootEntities);
             Assert.False(host.Confirmation.IsVisible);
             var inputs = host.Sections[SceneElementType.LiveInput].Entries.Select(x => (UILiveInput)x.value).ToList();
-            var leap = ((UIClip)host.Sections[SceneElementType.Clip].Entries.Single().value).ClipMotions.Single();
-            Assert.False(newton.TryGetPairedBodyCapture(out _) || newton.TryGetPairedSmartgloveRight(out _) || inputs.Any(x => x.HasPairedActor) || leap.HasTargetActor);
+            UIClipMotion Leap() => ((UIClip)host.Row(SceneElementType.Clip, "Leap")?.value)?.ClipMotions.Single();
+            Assert.False(newton.TryGetPairedBodyCapture(out _) || newton.TryGetPairedSmartgloveRight(out _) || inputs.Any(x => x.HasPairedActor) || Leap().HasTargetActor);
 
+            // his clip is removed too; undone, it comes back with no actor until he does, and Ctrl+Y removes both again in order
             var errors = host.CaptureLoggedErrors();
-            foreach (var key in new[] { UnityEngine.KeyCode.Z, UnityEngine.KeyCode.Y, UnityEngine.KeyCode.Z })
+            var clipRow = host.Row(SceneElementType.Clip, "Leap");
+            clipRow.OpenContextMenu();
+            Assert.True(Item(clipRow.value.ContextMenuItems, "Remove from scene").Click());
+            host.Confirmation.Confirm();
+            await SceneOutlinerHost.RunFramesUntil(() => Leap() == null);
+            var steps = new[] { (UnityEngine.KeyCode.Z, false, true), (UnityEngine.KeyCode.Z, true, true), (UnityEngine.KeyCode.Y, false, true),
+                                (UnityEngine.KeyCode.Y, false, false), (UnityEngine.KeyCode.Z, false, true), (UnityEngine.KeyCode.Z, true, true) };
+            foreach (var (key, hasActor, hasClip) in steps)
             {
                 SceneOutlinerHost.PressCtrl(key);
-                await SceneOutlinerHost.RunFramesUntil(() => (host.Row(SceneElementType.Actor, "Actor") != null) == (key == UnityEngine.KeyCode.Z));
+                await SceneOutlinerHost.RunFramesUntil(() => (host.Row(SceneElementType.Actor, "Actor") != null) == hasActor && (Leap() != null) == hasClip);
                 var actorRow = (UIActor)host.Row(SceneElementType.Actor, "Actor")?.value;
-                Assert.Equal(actorRow != null, Paired());
+                Assert.Equal(hasActor, Paired());
                 Assert.All(inputs, x => Assert.Same(actorRow, x.PairedActor));
-                Assert.Same(actorRow, leap.TargetActor);
-                Assert.Equal(actorRow == null ? 0 : 2, new[] { actorRow?.PairedSuit, actorRow?.PairedGloveRight }.Intersect(inputs).Count());
+                Assert.Same(actorRow, Leap()?.TargetActor);
+                Assert.Equal(hasClip, scene.world.animation.sceneAnimationClips.Contains(clip));
+                Assert.Same(actor, clip.mainTarget.component.entity);
+                Assert.Equal(hasActor ? 2 : 0, new[] { actorRow?.PairedSuit, actorRow?.PairedGloveRight }.Intersect(inputs).Count());
             }
             row = host.Row(SceneElementType.Actor, "Actor");
             row.OpenContextMenu();

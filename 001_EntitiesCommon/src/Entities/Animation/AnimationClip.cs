@@ -98,7 +98,8 @@ namespace Entities.Animation
 
         public bool TryGetMainTargetEntity(out Entity entity)
         {
-            entity = mainTarget.IsValid ? mainTarget.component.entity : null;
+            // an actor removed from the scene keeps the clip's reference but is not its target until he is back
+            entity = mainTarget.IsValid && mainTarget.component.entity.world != null ? mainTarget.component.entity : null;
             return entity != null;
         }
 

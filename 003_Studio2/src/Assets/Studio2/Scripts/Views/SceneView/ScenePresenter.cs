@@ -1232,7 +1232,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             var isPairing = args.isPaired == PairStatusEventArg.EventType.Pair;
 
             // an actor given back by undo gets its row on the next frame (RootEntities_onItemAdded): its pairing follows the row
-            if (isPairing && args.liveClip.TryGetMainTargetEntity(out var pairedEntity) && pairedEntity.world != null
+            if (isPairing && args.liveClip.TryGetMainTargetEntity(out var pairedEntity)
                 && !ActorHandler.GetActorsInScene().Contains(pairedEntity))
             {
                 AsyncThread.RunUniqueActionOnMainThread($"Pair_{args.liveAction.guid}_mirror", () => World_onPairStatusUpdated(sender, args));

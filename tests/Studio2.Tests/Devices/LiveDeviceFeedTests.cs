@@ -22,6 +22,8 @@ namespace Studio2.Tests.Devices
             var world = new World("Live");
             using var wifi = new WiFiManager(new IPEndPoint(IPAddress.Loopback, 0));
             using var remote = new RemoteApiDeviceManager(new IPEndPoint(IPAddress.Loopback, 0));
+            using (var stray = new System.Net.Sockets.UdpClient())   // a packet whose deviceId is no string is skipped
+                await stray.SendAsync(System.Text.Encoding.UTF8.GetBytes("{\"deviceId\":{}}"), remote.LocalEndPoint);
             wifi.StartListening();
             using var feed = new LiveDeviceFeed(wifi, remote, world);
             using var rack = new SimulatedDeviceRack(wifi.MotionEngineListener.LocalEndPoint, remote.LocalEndPoint);

@@ -99,7 +99,7 @@ namespace Entities.Abstractions.Remote
                 {
                     return;
                 }
-                catch (Exception e) when (e is JsonException || e is SocketException)
+                catch (Exception e)
                 {
                     _logger.Debug("Ignored a remote app packet: {Message}", e.Message);
                 }

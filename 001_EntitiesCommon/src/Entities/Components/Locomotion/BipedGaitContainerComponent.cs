@@ -43,6 +43,11 @@ namespace Entities.Components.Locomotion
             }
 
             var elapsed = seconds - state.time;
+            if (elapsed < 0)
+            {
+                _feet[footBoneName] = new FootState { position = position, time = seconds };
+                return false;
+            }
             if (elapsed > 0)
             {
                 var planted = (position - state.position).Length() / elapsed < BaseLayer.FootLockSpeed;

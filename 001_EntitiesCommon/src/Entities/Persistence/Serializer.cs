@@ -1,5 +1,8 @@
+using System;
 using System.IO;
+using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace Entities.Persistence
 {
@@ -12,9 +15,29 @@ namespace Entities.Persistence
             private static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings
             {
                 TypeNameHandling = TypeNameHandling.Auto,
+                SerializationBinder = new ModelTypeBinder(),
                 Formatting = Formatting.Indented,
                 ObjectCreationHandling = ObjectCreationHandling.Auto
             };
+
+            private sealed class ModelTypeBinder : ISerializationBinder
+            {
+                private static readonly DefaultSerializationBinder s_default = new DefaultSerializationBinder();
+
+                public Type BindToType(string assemblyName, string typeName)
+                {
+                    var modelAssembly = typeof(World).Assembly;
+                    if (assemblyName != null && new AssemblyName(assemblyName).Name != modelAssembly.GetName().Name)
+                        throw new JsonSerializationException($"Type '{typeName}' is not part of the entity model.");
+                    var type = s_default.BindToType(assemblyName, typeName);
+                    if (type.Assembly != modelAssembly)
+                        throw new JsonSerializationException($"Type '{typeName}' is not part of the entity model.");
+                    return type;
+                }
+
+                public void BindToName(Type serializedType, out string assemblyName, out string typeName) =>
+                    s_default.BindToName(serializedType, out assemblyName, out typeName);
+            }
 
             public static void SaveWorldResource(string path, World world)
             {

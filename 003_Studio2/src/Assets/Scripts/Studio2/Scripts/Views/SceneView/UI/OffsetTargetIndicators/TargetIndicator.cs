@@ -148,7 +148,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.OffsetTargetIndicators
             //the target is outside the 3d viewport and behind camera
             else
             {
-                targetIndicatorScreenPosition *= -1f;
+                targetIndicatorScreenPosition = 2f * viewArea3dPosition - targetIndicatorScreenPosition;
                 UpdateIndicatorGameObject(true, targetIndicatorScreenPosition);
             }
         }

@@ -126,7 +126,8 @@ namespace Studio2.Scripts.Models
 
         protected void ReInitializeDatasource()
         {
-            Dispose(false);
+            DestroyEntries(false);
+            RemoveDataSourceHandlers();
             CreateEntries();
         }
 

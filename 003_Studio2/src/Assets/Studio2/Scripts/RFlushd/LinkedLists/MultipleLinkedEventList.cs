@@ -73,8 +73,16 @@ namespace Studio2.Scripts.Models
         {
             foreach (var item in linkedLists.ToList())
             {
-                var list = (EventList<T>)item;
-                RemoveLinkedList(list); 
+                var list = item as EventList<T>;
+                if (list != null)
+                {
+                    RemoveLinkedList(list);
+                }
+                else
+                {
+                    linkedLists.Remove(item);
+                    onLinkedListRemoved?.Invoke(this, item);
+                }
             }
 
             Clear();

@@ -139,6 +139,11 @@ namespace Studio2.Scripts.StudioApplicationLayer.Presenters.SceneViewPresenters.
 
         public void RequestCommitStepHeight(float stepHeight)
         {
+            if (_snapSpacingStepHeightHandle == null)
+            {
+                return;
+            }
+
             RequestUpdateStepHeight(stepHeight);
             _snapSpacingStepHeightHandle.Commit();
             RequestPostProcessControllerUpdate();

@@ -146,6 +146,7 @@ namespace Studio2.Tests.SceneView
                 presenter.SelectSceneItem(presenter.LiveInputHandler.GetUILiveInputsInScene()[0]);
                 UnityPlayerLoop.RunFrame(0.02f);
                 Assert.Contains("Device ID", action.GetComponentsInChildren<DetailsPropertyCell>(true).Select(c => c.Name));
+                Assert.Equal("Suit", action.GetComponent<ActionDetailsPanel>().ActionName);
             }
             finally
             {

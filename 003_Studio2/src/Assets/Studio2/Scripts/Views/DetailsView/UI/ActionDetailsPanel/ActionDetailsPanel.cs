@@ -21,7 +21,7 @@ namespace Studio2.Scripts.Views.DetailsView.UI.ActionDetailsPanel
         private readonly LinkedEventList<BaseExposedDetail> _actionProperties = new LinkedEventList<BaseExposedDetail>();
 
         private IStudioScene _activeScene;
-        private readonly Entities.Animation.Actions.LiveActions.BaseLiveAction _selectedLiveAction;
+        private Entities.Animation.Actions.LiveActions.BaseLiveAction _selectedLiveAction;
 
         [StudioInject(StudioInjectionKey.IStudioSceneManager)]
         private readonly ISceneManager _sceneManager;
@@ -75,6 +75,7 @@ namespace Studio2.Scripts.Views.DetailsView.UI.ActionDetailsPanel
         private void ScenePresenter_onSelectedSceneItemChanged(object sender, Assets.Studio2.Scripts.Views.SceneView.SelectedSceneItemChangedEventArgs e)
         {
             _actionProperties.UnLinkAndClear();
+            _selectedLiveAction = null;
             if (_activeScene == null)
             {
                 throw new NullReferenceException(nameof(_activeScene));
@@ -83,6 +84,7 @@ namespace Studio2.Scripts.Views.DetailsView.UI.ActionDetailsPanel
             if (e.NewSelectedItem?.ItemType == EntityTypes.Enums.SceneElementType.ANIMATION_ACTION)
             {
                 var action = Assets.Studio2.Scripts.Views.SceneView.ScenePresenter.instance.LiveInputHandler.GetBaseLiveActionFromGuid(e.NewSelectedItem.Guid);
+                _selectedLiveAction = action;
                 if (action != null)
                 {
                     var exposedAction = ExposedPropertyFactory.GetProperties(action, _activeScene.world);

@@ -36,6 +36,6 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
 
         /// <summary>A preset is edited without an actor (null): nothing is hidden for it.</summary>
         public void SetActorProfileEditVisibility(bool isEditing, Entity actorEntity) =>
-            ShowOnlyTheseAnimatedEntities(isEditing, actorEntity == null ? null : new[] { actorEntity });
+            ShowOnlyTheseAnimatedEntities(isEditing && actorEntity != null, actorEntity == null ? null : new[] { actorEntity });
     }
 }

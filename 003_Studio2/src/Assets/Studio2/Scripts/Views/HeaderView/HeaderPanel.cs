@@ -129,7 +129,7 @@ namespace Studio2.Scripts.Views.HeaderView
                     mainName += $"{_loadedProject.name} / ";
                 }
 
-                if (_activeClip != null)
+                if (_activeClip != null && _loadedScene != null)
                 {
                     mainName += $"{_loadedScene.name} / ";
                 }

@@ -32,6 +32,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutliner
         protected readonly SceneOutlinerEntryRule rule = new SceneOutlinerEntryRule();
         private readonly List<SceneOutlinerEntry> _entries = new List<SceneOutlinerEntry>();
         private EventList<ISceneOutlinerItem> _dataSource;
+        private volatile bool _filterPending;
 
         public SceneElementType SceneElementType => _sceneElementType;
         public IReadOnlyList<SceneOutlinerEntry> Entries => _entries;
@@ -74,6 +75,14 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutliner
         /// <summary>An item changed (its name, or whether it is interactable, e.g. an actor outside the clip being viewed): rows follow.</summary>
         private void Item_onValueUpdated(object sender, EventArgs e)
         {
+            _filterPending = true;
+        }
+
+        private void Update()
+        {
+            if (!_filterPending)
+                return;
+            _filterPending = false;
             FilterDataSource();
         }
 

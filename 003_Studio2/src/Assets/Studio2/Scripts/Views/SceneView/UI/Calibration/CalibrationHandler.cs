@@ -338,7 +338,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration {
             var mainActorPosition = mainActorCalibrationBasePosition.ConvertToEntity();
             mainActorTransform.transform.SetLocalPosition(mainActorPosition);
             mainActorTransform.transform.LookAt(calibrationOrigin.transform);
-            System.Numerics.Vector3 rotationEuler = calibrationOrigin.transform.localRotationEuler;
+            System.Numerics.Vector3 rotationEuler = mainActorTransform.transform.localRotationEuler;
             rotationEuler.X = 0;
             mainActorTransform.transform.SetLocalRotationEuler(rotationEuler);
             

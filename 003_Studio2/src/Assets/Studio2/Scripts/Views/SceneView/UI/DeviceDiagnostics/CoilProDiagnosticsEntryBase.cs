@@ -43,6 +43,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics
         {
             StudioUIManager.uiContextManager.IsInClipIsolationMode.onValueChanged -= IsInClipIsolationMode_onValueChanged;
             HideFeaturesManager.liveInputDebugInfo.isVisible.onValueChanged -= LiveInputDebugInfo_onValueChanged;
+            StudioRuntimeUnity.worldAnimator.Value.onTimeUpdated -= Value_onTimeUpdated;
         }
 
         private void IsInClipIsolationMode_onValueChanged(object sender, bool isInIsolationMode)

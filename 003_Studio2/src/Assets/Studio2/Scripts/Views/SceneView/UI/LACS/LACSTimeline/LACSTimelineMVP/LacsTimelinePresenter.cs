@@ -718,7 +718,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.LACSTimeli
 				return;
 			}
 
-			AnimationClip currentClip = _activeScene.world?.activeClip?.GetFirstValidClip();
+			AnimationClip currentClip = _activeMotion;
 
 			UpdateLocomotionCache(currentClip, eventArgs.Range);
 

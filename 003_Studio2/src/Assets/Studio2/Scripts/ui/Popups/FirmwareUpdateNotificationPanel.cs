@@ -186,6 +186,11 @@ namespace Assets.Studio2.Scripts.UI.Popups
 
                 await Task.Delay(MS_DELAY_TO_CHECK_FOR_MATCHING_USB);
 
+                if (_upgradeableDevice != null || !StudioRuntimeUnity.UsbAndWifiDevices.Contains(device))
+                {
+                    return;
+                }
+
                 if (wifiDevice.TryGetMatchingDevice(out IUSBDevice matchUsb) && !matchUsb.HasInitialized)
                 {
                     return;

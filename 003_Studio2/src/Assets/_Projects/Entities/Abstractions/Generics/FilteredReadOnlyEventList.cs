@@ -108,8 +108,10 @@ namespace Studio2.Scripts.FilteredEventLists
             var oldlist = new List<object>(_filteredList);
             foreach (var removedValue in oldlist)
             {
-                _filteredList.Remove(removedValue);
+                var removedIndex = _filteredList.IndexOf(removedValue);
+                _filteredList.RemoveAt(removedIndex);
                 onObjectRemoved?.Invoke(this, removedValue);
+                onObjectRemovedAt?.Invoke(this, new EventArgsObjectIndex<object>(removedValue, removedIndex));
             }
         }
 
@@ -117,8 +119,10 @@ namespace Studio2.Scripts.FilteredEventLists
         {
             foreach (var value in _filteredList.Except(incomingList).ToList())
             {
-                _filteredList.Remove(value);
+                var removedIndex = _filteredList.IndexOf(value);
+                _filteredList.RemoveAt(removedIndex);
                 onObjectRemoved?.Invoke(this, value);
+                onObjectRemovedAt?.Invoke(this, new EventArgsObjectIndex<object>(value, removedIndex));
             }
 
             for (int i = 0; i < incomingList.Count; i++)
@@ -137,6 +141,7 @@ namespace Studio2.Scripts.FilteredEventLists
                     _filteredList.Insert(i, value);
                     if (movedValue)
                     {
+                        onObjectAdded?.Invoke(this, value);
                         onObjectAddedAt?.Invoke(this, new EventArgsObjectIndex<object>(value, i));
                     }
                     else

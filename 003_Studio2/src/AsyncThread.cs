@@ -18,6 +18,7 @@ public static class AsyncThread
     private static readonly List<string> s_uniqueKeys = new List<string>();
     private static readonly Dictionary<string, Action> s_uniqueActions = new Dictionary<string, Action>();
     private static Runner s_runner;
+    private static float s_now;
 
     /// <summary>
     /// When set, actions run at once on the calling thread instead of being queued.
@@ -37,7 +38,7 @@ public static class AsyncThread
         lock (s_lock)
         {
             EnsureRunner();
-            s_queue.Add(new QueuedAction(action, Time.unscaledTime + delay, key));
+            s_queue.Add(new QueuedAction(action, s_now + delay, key));
         }
     }
 
@@ -77,6 +78,16 @@ public static class AsyncThread
         });
     }
 
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+    private static void CreateRunnerOnMainThread()
+    {
+        lock (s_lock)
+        {
+            s_now = Time.unscaledTime;
+            EnsureRunner();
+        }
+    }
+
     private static void EnsureRunner()
     {
         if (s_runner != null) return;
@@ -91,7 +102,7 @@ public static class AsyncThread
         var toRun = new List<QueuedAction>();
         lock (s_lock)
         {
-            var now = Time.unscaledTime;
+            var now = s_now = Time.unscaledTime;
             for (int i = 0; i < s_queue.Count; i++)
             {
                 if (s_queue[i].dueTime <= now)

@@ -98,6 +98,19 @@ namespace UnityEngine
     public sealed partial class ExecuteAlways : Attribute
     {
     }
+
+    public enum RuntimeInitializeLoadType
+    {
+        BeforeSceneLoad,
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed partial class RuntimeInitializeOnLoadMethodAttribute : Attribute
+    {
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType)
+        {
+        }
+    }
 }
 
 namespace UnityEngine.Serialization

@@ -44,7 +44,20 @@ namespace DorvaTix
             }
 
             _subscriberCounts.Remove(profiler);
-            _profilers.Remove(profiler.GetType());
+            Type profilerKey = null;
+            foreach (KeyValuePair<Type, IStudioProfiler> entry in _profilers)
+            {
+                if (ReferenceEquals(entry.Value, profiler))
+                {
+                    profilerKey = entry.Key;
+                    break;
+                }
+            }
+
+            if (profilerKey != null)
+            {
+                _profilers.Remove(profilerKey);
+            }
             profiler.Dispose();
         }
 

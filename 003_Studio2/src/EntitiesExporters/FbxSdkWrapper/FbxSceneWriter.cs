@@ -73,7 +73,7 @@ namespace EntitiesExporters.FbxSdkWrapper
             AddCurve(node.LclRotation.GetCurve(layer, "Z", true), motion, rotation, v => v.Z, reduceConstantKeys);
         }
 
-        /// <summary>A key per frame; with the reducer, a key only where the value changes (and the last frame).</summary>
+        /// <summary>A key per frame; with the reducer, a key only where the value changes or a hold ends (and the last frame).</summary>
         private static void AddCurve(FbxAnimCurve curve, ExportedMotion motion, Vector3[] values,
             System.Func<Vector3, float> component, bool reduceConstantKeys)
         {
@@ -81,7 +81,8 @@ namespace EntitiesExporters.FbxSdkWrapper
             for (var frame = 0; frame < motion.FrameCount; frame++)
             {
                 var value = component(values[frame]);
-                if (reduceConstantKeys && frame > 0 && frame < motion.FrameCount - 1 && value == component(values[frame - 1]))
+                if (reduceConstantKeys && frame > 0 && frame < motion.FrameCount - 1 && value == component(values[frame - 1])
+                    && value == component(values[frame + 1]))
                     continue;
                 var time = new FbxTime();
                 time.SetSecondDouble(motion.StartSeconds + motion.GetFrameSeconds(frame));

@@ -189,6 +189,7 @@ namespace Jalvorix.Smartsuit.Studio
                 }
                 canvasGroup.alpha = isVisible ? 1f : 0f;
                 canvasGroup.interactable = isVisible;
+                canvasGroup.blocksRaycasts = isVisible;
                 return;
             }
             container.SetActive(isVisible);

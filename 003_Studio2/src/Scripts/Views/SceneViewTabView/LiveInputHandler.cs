@@ -107,7 +107,9 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         {
             var liveAction = GetBaseLiveActionFromGuid(uiLiveInput.Guid);
             liveAction.onDataReceiverLiveStateChanged -= BaseLiveAction_onDataReceiverLiveStateChanged;
-            SetLiveState(liveAction);
+            _view.RemoveOutlinerItem(uiLiveInput);
+            _guidToUILiveInputDict.Remove(uiLiveInput.Guid);
+            _guidToBaseLiveActionDict.Remove(uiLiveInput.Guid);
 
             if (liveAction is SmartgloveLiveAction sgLiveAction)
             {

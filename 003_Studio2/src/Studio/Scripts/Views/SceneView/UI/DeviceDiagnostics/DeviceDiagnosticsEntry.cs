@@ -134,6 +134,10 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics
             {
                 SetWifiDevice(wifiDevice);
             }
+            else
+            {
+                SetWifiDevice(null);
+            }
             SetLiveDiagnosticsDevice();
         }
 
@@ -329,7 +333,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics
         {
             IInputDevice inputDevice = null;
             
-            if (Device != null && Device.IsDeviceServiceCompatible() && Device.SensorWifiData.Sensors.Count() > 0) { inputDevice = Device; }
+            if (Device != null && Device.IsDeviceServiceCompatible() && Device.SensorWifiData.Sensors?.Count() > 0) { inputDevice = Device; }
             else if (DeviceLiveAction != null) { inputDevice = DeviceLiveAction; }
             else if (_playbackLiveInputComponent != null && _cachedPlaybackDeviceSensors?.Count() > 0) { inputDevice = _playbackLiveInputComponent; }
 

@@ -134,7 +134,7 @@ namespace Studio2.Scripts.Managers
             if (File.Exists(s_fullFileName))
             {
                 string json = File.ReadAllText(s_fullFileName);
-                playerPrefs = JsonConvert.DeserializeObject<StudioPlayerPrefs>(json);
+                playerPrefs = JsonConvert.DeserializeObject<StudioPlayerPrefs>(json) ?? new StudioPlayerPrefs();
             }
             else
             {

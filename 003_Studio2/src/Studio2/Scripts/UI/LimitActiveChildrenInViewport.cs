@@ -119,7 +119,7 @@ namespace Studio2.Scripts.UI
         
         private void UpdateMaxFilterRange(int maxRange)
         {
-            _rule.UpdateMaxRangeValue(maxRange);
+            _rule?.UpdateMaxRangeValue(maxRange);
         }
     }
 }

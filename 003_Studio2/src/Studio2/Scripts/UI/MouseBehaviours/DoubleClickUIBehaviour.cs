@@ -43,6 +43,11 @@ namespace Studio2.Scripts.UI.MouseBehaviours
         [SerializeField]
         public event EventHandler<PointerEventData> onDoubleClick;
 
+        private void OnDisable()
+        {
+            clickCount = 0;
+        }
+
         /// <inheritdoc cref="IPointerClickHandler.OnPointerClick"/>
         public void OnPointerClick(PointerEventData eventData)
         {

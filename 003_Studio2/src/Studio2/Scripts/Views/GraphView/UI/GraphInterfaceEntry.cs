@@ -42,6 +42,7 @@ namespace Studio2.Scripts.Views.GraphView.UI
             if (!addToSelection)
             {
                 DeselectAllKeys();
+                selected = null;
                 onSelectSingleKeyInThisEntry?.Invoke(this, EventArgs.Empty);
             }
             if (selected == null)

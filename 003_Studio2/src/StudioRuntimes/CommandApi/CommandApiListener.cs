@@ -60,6 +60,7 @@ namespace StudioRuntimes.CommandApi
                 catch (Exception e)
                 {
                     _logger.Warning(e, "Command API: no answer sent to {Url}", context.Request.Url);
+                    context.Response.Abort();
                 }
             }
         }

@@ -95,6 +95,7 @@ namespace StudioRuntimes
         public void RevertLocomotionFootLocks(BaseLayer layer)
         {
             layer.GenerateLocomotionCurves(out var left, out var right);
+            var edits = new List<(FloatCurve curve, List<EditCurveOperation> operations)>();
             foreach (var (curve, foot) in new[] { ((FloatCurve)left, BaseLayer.LeftFoot), ((FloatCurve)right, BaseLayer.RightFoot) })
             {
                 var generated = layer.GetGeneratedFootLockCurve(foot);
@@ -103,8 +104,31 @@ namespace StudioRuntimes
                     .Concat(Enumerable.Range(0, generated.keyCount)
                         .Select(i => new EditCurveOperation(EditCurveOperation.OperationType.SetKey, generated.GetKeyTime(i), generated.GetKeyValue(i))))
                     .ToList();
-                EditBoolCurve(layer.action, curve, operations);
+                if (operations.Count > 0)
+                    edits.Add((curve, operations));
             }
+
+            if (edits.Count == 0)
+                return;
+
+            var undos = new List<EditCurveOperation>[edits.Count];
+            _history.Execute(new DelegateCommand(
+                () =>
+                {
+                    for (var i = 0; i < edits.Count; i++)
+                    {
+                        undos[i] = edits[i].curve.Apply(edits[i].operations);
+                        edits[i].curve.RaiseChangeRequested(edits[i].operations[0].time);
+                    }
+                },
+                () =>
+                {
+                    for (var i = edits.Count - 1; i >= 0; i--)
+                    {
+                        edits[i].curve.Apply(undos[i]);
+                        edits[i].curve.RaiseChangeRequested(edits[i].operations[0].time);
+                    }
+                }));
         }
 
         public void ChangeFaceCaptureConfiguration(IActorClip clip, FaceCorrectionConfiguration configuration)

@@ -59,6 +59,9 @@ namespace Studio2.Tests.Entities
             var foot = layer.action.baseFCurves.GetOrAddCurve<Vector3Curve>(AnimationClip.GetCurvePath(BaseLayer.LeftFoot, AnimationClip.PositionProperty));
             for (var i = 0; i <= 20; i++)   // planted for the first second, then moving 1 m/s
                 foot.AddKey(new TimeLong(i * 0.1), new System.Numerics.Vector3(i <= 10 ? 0f : (i - 10) * 0.1f, 0f, 0f));
+            var rightFoot = layer.action.baseFCurves.GetOrAddCurve<Vector3Curve>(AnimationClip.GetCurvePath(BaseLayer.RightFoot, AnimationClip.PositionProperty));
+            rightFoot.AddKey(TimeLong.zero, System.Numerics.Vector3.Zero);   // planted throughout
+            rightFoot.AddKey(new TimeLong(2.0), System.Numerics.Vector3.Zero);
 
             layer.GenerateLocomotionCurves(out var left, out _);
             var manager = new BooleanCurveSegmentManager((FloatCurve)left, layer);
@@ -83,6 +86,9 @@ namespace Studio2.Tests.Entities
 
             scene.RevertLocomotionFootLocks(layer);
             Assert.Equal(1.0, Assert.Single(manager.GenerateSegments()).endKey.time.GetSeconds(), 3);
+
+            scene.Undo();   // the revert of both feet is one step
+            Assert.Equal(new[] { 1.0, 1.7 }, manager.GenerateSegments().Select(s => System.Math.Round(s.endKey.time.GetSeconds(), 3)));
         }
     }
 }

@@ -15,8 +15,8 @@ public partial class StudioUIManagerConfig
     /// <summary>The icon shown next to a humanoid mapping status.</summary>
     public readonly Dictionary<HumanoidComponent.Status, Texture2D> HumanoidStatusIcons = new Dictionary<HumanoidComponent.Status, Texture2D>
     {
-        { HumanoidComponent.Status.NotMapped, new Texture2D() },
-        { HumanoidComponent.Status.Incomplete, new Texture2D() },
-        { HumanoidComponent.Status.Valid, new Texture2D() },
+        { HumanoidComponent.Status.NotMapped, Texture2D.whiteTexture },
+        { HumanoidComponent.Status.Incomplete, Texture2D.whiteTexture },
+        { HumanoidComponent.Status.Valid, Texture2D.whiteTexture },
     };
 }

@@ -113,6 +113,7 @@ namespace UnityEngine
 
     public sealed partial class Texture2D : Texture
     {
+        public static Texture2D whiteTexture { get; } = new Texture2D();
     }
 
     public enum RenderTextureFormat

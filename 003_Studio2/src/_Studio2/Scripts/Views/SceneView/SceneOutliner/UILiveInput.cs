@@ -53,6 +53,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         public void AttachCoil(UICoilDevice coil)
         {
             if (AttachedCoil == coil) return;
+            AttachedCoil?.AffectedInputDevices.Remove(this);
             AttachedCoil = coil;
             AttachedCoil.AffectedInputDevices.Add(this);
             RaiseOnValueUpdated();

@@ -23,6 +23,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         private readonly Dictionary<Guid, UICoilDevice> _guidToUILiveInputDict = new Dictionary<Guid, UICoilDevice>();
         private readonly Dictionary<Guid, Entity> _guidToEntityDict = new Dictionary<Guid, Entity>();
         private readonly List<int> _changeIds = new List<int>();
+        private readonly Dictionary<Guid, List<int>> _guidToChangeIdsDict = new Dictionary<Guid, List<int>>();
         public event EventHandler<UICoilDevice> onLiveStateChanged;
         private IStudioScene _activeScene;
         private ISceneOutlinerView _view;
@@ -46,6 +47,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             _guidToUILiveInputDict.Clear();
             _guidToEntityDict.Clear();
             _changeIds.Clear();
+            _guidToChangeIdsDict.Clear();
         }
 
         public UICoilDevice CreateUICoilDeviceFromEntity(Entity entity, IStudioScene activeScene)
@@ -65,6 +67,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             UpdateUICoilValuesFromComponent(coilDevice, coilProComponent, animatableComponent);
 
             IWorldOfEntities world = _activeScene.world;
+            int firstChangeIdIndex = _changeIds.Count;
             _changeIds.Add(world.RegisterComponentPropertyValueChange(animatableComponent, nameof(AnimatableComponent.entityVisibilityState)));
             _changeIds.Add(world.RegisterComponentPropertyValueChange(coilProComponent, nameof(CoilProComponent.IsCaptureSpaceVisible)));
             _changeIds.Add(world.RegisterComponentPropertyValueChange(coilProComponent, nameof(CoilProComponent.UseCustomHeight)));
@@ -72,6 +75,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             _changeIds.Add(world.RegisterComponentPropertyValueChange(coilProComponent, nameof(CoilProComponent.IsUpsideDown)));
             _changeIds.Add(world.RegisterComponentPropertyValueChange(transformComponent, nameof(TransformComponent.localPosition)));
             _changeIds.Add(world.RegisterComponentPropertyValueChange(transformComponent, nameof(TransformComponent.localRotationEuler)));
+            _guidToChangeIdsDict.Add(coilDevice.Guid, _changeIds.GetRange(firstChangeIdIndex, _changeIds.Count - firstChangeIdIndex));
 
             world.OnComponentPropertyValueChanged += World_OnComponentPropertyValueChanged;
 
@@ -107,12 +111,13 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
             IWorldOfEntities world = _activeScene.world;
             world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
-            foreach (var changeId in _changeIds)
+            foreach (var changeId in _guidToChangeIdsDict[coil.Guid])
             {
                 world.UnRegisterComponentPropertyValueChange(changeId);
+                _changeIds.Remove(changeId);
             }
 
-            _changeIds.Clear();
+            _guidToChangeIdsDict.Remove(coil.Guid);
             _guidToEntityDict.Remove(coil.Guid);
             _guidToUILiveInputDict.Remove(coil.Guid);
             _view.RemoveOutlinerItem(coil);

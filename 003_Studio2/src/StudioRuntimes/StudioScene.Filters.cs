@@ -71,43 +71,13 @@ namespace StudioRuntimes
         }
 
         /// <summary>Applies key edits to a bool curve (foot locks) as one undoable step.</summary>
-        public void EditBoolCurve(AnimationAction action, FloatCurve curve, List<EditCurveOperation> operations)
+        public void EditBoolCurve(AnimationAction action, FloatCurve curve, List<EditCurveOperation> operations) =>
+            EditBoolCurves(new[] { (curve, operations) });
+
+        /// <summary>Applies key edits to bool curves as one undoable step; a curve without edits is left out.</summary>
+        private void EditBoolCurves(IEnumerable<(FloatCurve curve, List<EditCurveOperation> operations)> curveEdits)
         {
-            if (operations == null || operations.Count == 0)
-                return;
-
-            List<EditCurveOperation> undo = null;
-            var changedAt = operations[0].time;
-            _history.Execute(new DelegateCommand(
-                () =>
-                {
-                    undo = curve.Apply(operations);
-                    curve.RaiseChangeRequested(changedAt);
-                },
-                () =>
-                {
-                    curve.Apply(undo);
-                    curve.RaiseChangeRequested(changedAt);
-                }));
-        }
-
-        /// <summary>Puts both feet's lock curves back to the generated ones, as one undoable step.</summary>
-        public void RevertLocomotionFootLocks(BaseLayer layer)
-        {
-            layer.GenerateLocomotionCurves(out var left, out var right);
-            var edits = new List<(FloatCurve curve, List<EditCurveOperation> operations)>();
-            foreach (var (curve, foot) in new[] { ((FloatCurve)left, BaseLayer.LeftFoot), ((FloatCurve)right, BaseLayer.RightFoot) })
-            {
-                var generated = layer.GetGeneratedFootLockCurve(foot);
-                var operations = Enumerable.Range(0, curve.keyCount)
-                    .Select(i => new EditCurveOperation(EditCurveOperation.OperationType.RemoveKey, curve.GetKeyTime(i)))
-                    .Concat(Enumerable.Range(0, generated.keyCount)
-                        .Select(i => new EditCurveOperation(EditCurveOperation.OperationType.SetKey, generated.GetKeyTime(i), generated.GetKeyValue(i))))
-                    .ToList();
-                if (operations.Count > 0)
-                    edits.Add((curve, operations));
-            }
-
+            var edits = curveEdits.Where(e => e.operations?.Count > 0).ToList();
             if (edits.Count == 0)
                 return;
 
@@ -129,6 +99,25 @@ namespace StudioRuntimes
                         edits[i].curve.RaiseChangeRequested(edits[i].operations[0].time);
                     }
                 }));
+        }
+
+        /// <summary>Puts both feet's lock curves back to the generated ones, as one undoable step.</summary>
+        public void RevertLocomotionFootLocks(BaseLayer layer)
+        {
+            layer.GenerateLocomotionCurves(out var left, out var right);
+            var edits = new List<(FloatCurve curve, List<EditCurveOperation> operations)>();
+            foreach (var (curve, foot) in new[] { ((FloatCurve)left, BaseLayer.LeftFoot), ((FloatCurve)right, BaseLayer.RightFoot) })
+            {
+                var generated = layer.GetGeneratedFootLockCurve(foot);
+                var operations = Enumerable.Range(0, curve.keyCount)
+                    .Select(i => new EditCurveOperation(EditCurveOperation.OperationType.RemoveKey, curve.GetKeyTime(i)))
+                    .Concat(Enumerable.Range(0, generated.keyCount)
+                        .Select(i => new EditCurveOperation(EditCurveOperation.OperationType.SetKey, generated.GetKeyTime(i), generated.GetKeyValue(i))))
+                    .ToList();
+                edits.Add((curve, operations));
+            }
+
+            EditBoolCurves(edits);
         }
 
         public void ChangeFaceCaptureConfiguration(IActorClip clip, FaceCorrectionConfiguration configuration)

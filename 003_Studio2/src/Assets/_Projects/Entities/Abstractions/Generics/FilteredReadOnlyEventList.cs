@@ -108,21 +108,23 @@ namespace Studio2.Scripts.FilteredEventLists
             var oldlist = new List<object>(_filteredList);
             foreach (var removedValue in oldlist)
             {
-                var removedIndex = _filteredList.IndexOf(removedValue);
-                _filteredList.RemoveAt(removedIndex);
-                onObjectRemoved?.Invoke(this, removedValue);
-                onObjectRemovedAt?.Invoke(this, new EventArgsObjectIndex<object>(removedValue, removedIndex));
+                RemoveFromFilteredList(removedValue);
             }
+        }
+
+        private void RemoveFromFilteredList(object value)
+        {
+            var removedIndex = _filteredList.IndexOf(value);
+            _filteredList.RemoveAt(removedIndex);
+            onObjectRemoved?.Invoke(this, value);
+            onObjectRemovedAt?.Invoke(this, new EventArgsObjectIndex<object>(value, removedIndex));
         }
 
         private void MirrorFilteredListToUpdatedList(List<object> incomingList)
         {
             foreach (var value in _filteredList.Except(incomingList).ToList())
             {
-                var removedIndex = _filteredList.IndexOf(value);
-                _filteredList.RemoveAt(removedIndex);
-                onObjectRemoved?.Invoke(this, value);
-                onObjectRemovedAt?.Invoke(this, new EventArgsObjectIndex<object>(value, removedIndex));
+                RemoveFromFilteredList(value);
             }
 
             for (int i = 0; i < incomingList.Count; i++)

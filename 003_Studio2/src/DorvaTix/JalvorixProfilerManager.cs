@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace DorvaTix
@@ -44,20 +45,7 @@ namespace DorvaTix
             }
 
             _subscriberCounts.Remove(profiler);
-            Type profilerKey = null;
-            foreach (KeyValuePair<Type, IStudioProfiler> entry in _profilers)
-            {
-                if (ReferenceEquals(entry.Value, profiler))
-                {
-                    profilerKey = entry.Key;
-                    break;
-                }
-            }
-
-            if (profilerKey != null)
-            {
-                _profilers.Remove(profilerKey);
-            }
+            _profilers.Remove(_profilers.First(entry => ReferenceEquals(entry.Value, profiler)).Key);
             profiler.Dispose();
         }
 

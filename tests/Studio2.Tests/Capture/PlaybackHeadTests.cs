@@ -12,7 +12,7 @@ namespace Studio2.Tests.Capture
     public class PlaybackHeadTests
     {
         [Fact]
-        public void Scrubbing_asks_for_one_time_per_animator_update_and_a_click_is_told_and_asks_again()
+        public void Scrubbing_asks_for_each_dragged_time_the_animator_setting_the_slider_asks_for_none_and_a_click_is_told_and_asks_again()
         {
             var headObject = UnityHost.NewInactive("PlaybackHead");
             var slider = headObject.AddComponent<Slider>();
@@ -25,13 +25,13 @@ namespace Studio2.Tests.Capture
             head.onAnimationTimeUpdated += (_, time) => requested.Add(time);
             head.onPlaybackHeadClicked += (_, _) => clicks++;
 
-            slider.value = 0.25f;
-            slider.value = 0.5f;                     // the animator has not answered yet: not asked again
-            Assert.Equal(new List<float> { 0.25f }, requested);
+            UnityHost.InFrame(() => slider.value = 0.25f);   // dragged while paused: every step seeks
+            UnityHost.InFrame(() => slider.value = 0.5f);
+            Assert.Equal(new List<float> { 0.25f, 0.5f }, requested);
 
-            head.SetSliderValue(0.25f);              // the panel follows the animator's time
-            slider.value = 0.75f;
-            Assert.Equal(new List<float> { 0.25f, 0.75f }, requested);
+            head.SetSliderValue(0.6f);               // the panel follows the animator's time: no seek back
+            UnityHost.InFrame(() => slider.value = 0.75f);
+            Assert.Equal(new List<float> { 0.25f, 0.5f, 0.75f }, requested);
 
             head.SetSliderValue(0.75f);
             head.OnPointerDown(new PointerEventData(null));

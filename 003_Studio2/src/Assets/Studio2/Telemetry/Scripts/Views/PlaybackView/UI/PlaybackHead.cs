@@ -26,6 +26,7 @@ namespace Studio2.Scripts.Views.PlaybackView.UI
 
         public void SetSliderValue(float value)
         {
+            updateAnimation = false;
             slider.value = value;
             updateAnimation = true;
         }
@@ -34,7 +35,6 @@ namespace Studio2.Scripts.Views.PlaybackView.UI
         {
             if (updateAnimation)
             {
-                updateAnimation = false;
                 onAnimationTimeUpdated?.Invoke(this, time);
             }
         }

@@ -17,7 +17,8 @@ namespace Studio2.Tests.Capture
     [Collection(Studio2.Tests.Team.TeamBackendCollection.NAME)]
     public class PlaybackPanelTests
     {
-        private static void PressKeys(params KeyCode[] keys)
+        /// <summary>The keys held together in a frame, as the user gives a shortcut.</summary>
+        internal static void PressKeys(params KeyCode[] keys)
         {
             foreach (var key in keys)
                 Input.PressKey(key);

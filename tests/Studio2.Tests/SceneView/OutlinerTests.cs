@@ -147,6 +147,47 @@ namespace Studio2.Tests.SceneView
             Assert.Empty(errors);
         }
 
+        // D1: with two characters and two actors, H on a selected row tells of its visibility change once; with one character removed from the scene, the other's row still follows its changes.
+        [Fact]
+        public async Task D1_AVisibilityChangeIsToldOnceAmongSeveralCharactersAndActors_AndTheRestStillFollowAfterOneIsRemoved()
+        {
+            await using var host = new SceneOutlinerHost();
+            await host.Start();
+            var world = new World("D1 visibility");
+            foreach (var name in new[] { "Ann", "Ben" })
+            {
+                var character = new Entity(name);
+                character.AddComponent(new HumanoidComponent());
+                character.AddComponent(new AnimatableComponent());
+                world.AddEntity(character);
+                var actor = EntityFactory.CreateEntityWithActorProfile();
+                actor.name = name + "'s actor";
+                world.AddEntity(actor);
+            }
+            var scene = host.Runtime.OpenScene("D1 visibility", world);
+            await SceneOutlinerHost.RunFramesUntil(() => host.Sections[SceneElementType.Character].Entries.Count == 2 && host.Sections[SceneElementType.Actor].Entries.Count == 2);
+            int told = 0;
+            ScenePresenter.instance.CharacterHandler.onVisibilityChanged += (_, _) => told++;
+            ScenePresenter.instance.ActorHandler.onVisibilityChanged += (_, _) => told++;
+            foreach (var row in new[] { host.Row(SceneElementType.Character, "Ann"), host.Row(SceneElementType.Actor, "Ann's actor") })
+            {
+                UnityHost.InFrame(row.Select);
+                Capture.PlaybackPanelTests.PressKeys(KeyCode.H);
+            }
+            Assert.Equal(2, told);
+
+            var ann = host.Row(SceneElementType.Character, "Ann");
+            ann.OpenContextMenu();
+            Assert.True(ann.value.ContextMenuItems.OfType<Studio2.Scripts.Models.Sources.ContextMenu.ContextMenuItem>().Single(x => x.Name == "Remove from scene").Click());
+            host.Confirmation.Confirm();
+            await SceneOutlinerHost.RunFramesUntil(() => host.Row(SceneElementType.Character, "Ann") == null);
+            var ben = host.Row(SceneElementType.Character, "Ben");
+            UnityHost.InFrame(ben.Select);
+            Capture.PlaybackPanelTests.PressKeys(KeyCode.H);
+            Assert.Equal(scene.world.RootEntities.Single(x => x.name == "Ben").GetComponent<AnimatableComponent>().entityVisibilityState, ((UICharacter)ben.value).VisibilityState);
+            Assert.Equal(3, told);
+        }
+
         // D1: a scene opened from the dashboard is opened on the main thread, so a Coil Pro connected before gets its row in every opening.
         [Fact]
         public async Task D1_ACoilProConnectedBeforeTheDashboardOpensASceneHasItsRowInEveryOpening()

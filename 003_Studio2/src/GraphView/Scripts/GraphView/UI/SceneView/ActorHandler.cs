@@ -92,6 +92,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             // Register
             var world = _activeScene.world;
 
+            world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
             world.OnComponentPropertyValueChanged += World_OnComponentPropertyValueChanged;
             var changeIds = new List<int>();
 
@@ -121,7 +122,8 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
             // Unregister
             var world = _activeScene.world;
-            world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
+            if (_guidToUIActorDict.Count == 1)
+                world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
 
             var registeredChangeIds = _changeIdsToGuid
                 .Where(x => x.Value == actor.Guid)

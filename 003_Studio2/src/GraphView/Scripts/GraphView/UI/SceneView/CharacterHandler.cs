@@ -78,6 +78,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
             // Register
             var world = _activeScene.world;
+            world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
             world.OnComponentPropertyValueChanged += World_OnComponentPropertyValueChanged;
             var changeIds = new List<int>();
             if (entity.TryGetComponent(out AnimatableComponent animatableComponent))
@@ -106,7 +107,8 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
             // Unregister
             var world = _activeScene.world;
-            world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
+            if (_guidToUICharacterDict.Count == 1)
+                world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
 
             var registeredChangeIds = _changeIdsToGuid
                 .Where(x => x.Value == character.Guid)

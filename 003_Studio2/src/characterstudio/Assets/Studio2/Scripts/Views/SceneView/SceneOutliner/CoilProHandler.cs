@@ -77,6 +77,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             _changeIds.Add(world.RegisterComponentPropertyValueChange(transformComponent, nameof(TransformComponent.localRotationEuler)));
             _guidToChangeIdsDict.Add(coilDevice.Guid, _changeIds.GetRange(firstChangeIdIndex, _changeIds.Count - firstChangeIdIndex));
 
+            world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
             world.OnComponentPropertyValueChanged += World_OnComponentPropertyValueChanged;
 
             coilAction.onDataReceiverLiveStateChanged += CoilProLiveAction_onDataReceiverLiveStateChanged;
@@ -110,7 +111,8 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             coilAction.onDataReceiverLiveStateChanged -= CoilProLiveAction_onDataReceiverLiveStateChanged;
 
             IWorldOfEntities world = _activeScene.world;
-            world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
+            if (_guidToUILiveInputDict.Count == 1)
+                world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
             foreach (var changeId in _guidToChangeIdsDict[coil.Guid])
             {
                 world.UnRegisterComponentPropertyValueChange(changeId);

@@ -82,8 +82,8 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
                     }
                     finally
                     {
-                        currentlyProcessing = false;
                         servedTasks.Clear();
+                        currentlyProcessing = false;
                     }
                 });
             }

@@ -20,7 +20,7 @@ namespace Studio2.Tests.SceneView
     [Collection(TeamBackendCollection.NAME)]
     public class ContextMenuTests
     {
-        private static ContextMenuItem Item(System.Collections.Generic.IEnumerable<IContextMenuItem> menu, string name) =>
+        internal static ContextMenuItem Item(System.Collections.Generic.IEnumerable<IContextMenuItem> menu, string name) =>
             menu.OfType<ContextMenuItem>().Single(x => x.Name == name);
 
         // D2: the actor's menu offers the connected suit and glove for pairing and choosing them pairs; removing asks first and unpairs them; with his clip removed after him,

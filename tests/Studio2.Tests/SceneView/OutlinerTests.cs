@@ -178,7 +178,7 @@ namespace Studio2.Tests.SceneView
 
             var ann = host.Row(SceneElementType.Character, "Ann");
             ann.OpenContextMenu();
-            Assert.True(ann.value.ContextMenuItems.OfType<Studio2.Scripts.Models.Sources.ContextMenu.ContextMenuItem>().Single(x => x.Name == "Remove from scene").Click());
+            Assert.True(ContextMenuTests.Item(ann.value.ContextMenuItems, "Remove from scene").Click());
             host.Confirmation.Confirm();
             await SceneOutlinerHost.RunFramesUntil(() => host.Row(SceneElementType.Character, "Ann") == null);
             var ben = host.Row(SceneElementType.Character, "Ben");

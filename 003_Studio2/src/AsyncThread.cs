@@ -83,14 +83,16 @@ public static class AsyncThread
     {
         lock (s_lock)
         {
-            s_now = Time.unscaledTime;
             EnsureRunner();
         }
     }
 
+    /// <summary>Creates the runner where there is none; the clock is read with it, as both need the main thread.</summary>
     private static void EnsureRunner()
     {
         if (s_runner != null) return;
+
+        s_now = Time.unscaledTime;
 
         var gameObject = new GameObject(nameof(AsyncThread)) { hideFlags = HideFlags.HideAndDontSave };
         Object.DontDestroyOnLoad(gameObject);
